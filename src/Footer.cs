@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using com.dalvalin.space;
+
+/// <summary>
+/// The footer overlay. Each button opens one screen, screenNames[i] for buttons[i]; those screens
+/// are roots that ScreenManager opens on a cleared stack. The button of the last footer screen
+/// opened stays marked active while deeper screens are open.
+/// </summary>
+public class Footer : MonoBehaviour
+{
+    public static Footer Instance;
+
+    public FooterButton[] buttons;
+    public string[] screenNames;
+
+    public Dictionary<string, FooterButton> screenMap = new Dictionary<string, FooterButton>();
+
+    private FooterButton mActive;
+
+    void Awake()
+    {
+        Instance = this;
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            screenMap[screenNames[i]] = buttons[i];
+        }
+        ScreenManager.OnScreenChanged += HandleOnScreenChanged;
+    }
+
+    void OnDestroy()
+    {
+        ScreenManager.OnScreenChanged -= HandleOnScreenChanged;
+        Instance = null;
+    }
+
+    public void OnFooterButtonPressed(FooterButton button)
+    {
+        ScreenManager.Instance.Transition(screenNames[Array.IndexOf(buttons, button)]);
+    }
+
+    public FooterButton GetActiveFooter()
+    {
+        return mActive;
+    }
+
+    private void HandleOnScreenChanged(UIScreen screen)
+    {
+        FooterButton button;
+        if (!screenMap.TryGetValue(screen.name, out button))
+        {
+            return;
+        }
+
+        mActive = button;
+        foreach (FooterButton b in buttons)
+        {
+            b.activeImage.SetActive(b == button);
+            b.inactiveImage.SetActive(b != button);
+        }
+    }
+}
