@@ -92,6 +92,7 @@ namespace UnityEngine
             }
             OnEndOfFrame?.Invoke();
             RunDestroys();
+            Input.EndFrame();
         }
 
         static IEnumerable<MonoBehaviour> Behaviours(GameObject[] live)
@@ -162,6 +163,8 @@ namespace UnityEngine
             assets.Clear();
             MovementEffects.Timing.KillCoroutines();
             QuitRequested = false;
+            Input.EndFrame();
+            Input.SetTouches();
             Time.Restart();
         }
     }

@@ -11,7 +11,8 @@ namespace UnityEngine
         [NonSerialized] Transform mParent;
         [NonSerialized] readonly List<Transform> mChildren = new List<Transform>();
 
-        public Vector3 localPosition = Vector3.zero;
+        internal Vector3 mLocalPosition = Vector3.zero;
+        public virtual Vector3 localPosition { get { return mLocalPosition; } set { mLocalPosition = value; } }
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
@@ -62,11 +63,8 @@ namespace UnityEngine
         }
 
         /// <summary>A Transform that replaces another on the same object (a RectTransform added later) takes its place in the hierarchy.</summary>
-        internal virtual void TakeOver(Transform old)
+        internal void TakeOver(Transform old)
         {
-            localPosition = old.localPosition;
-            localRotation = old.localRotation;
-            localScale = old.localScale;
             var p = old.mParent;
             if (p != null)
             {
@@ -77,6 +75,9 @@ namespace UnityEngine
             }
             foreach (var c in old.mChildren) { c.mParent = this; mChildren.Add(c); }
             old.mChildren.Clear();
+            localPosition = old.localPosition;
+            localRotation = old.localRotation;
+            localScale = old.localScale;
         }
 
         public void DetachChildren()
@@ -162,6 +163,13 @@ namespace UnityEngine
         public void Translate(Vector3 translation) { position += rotation * translation; }
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
         public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
         public void LookAt(Transform target) { LookAt(target.position); }
     }

@@ -1,0 +1,365 @@
+// Stand-in for the Unity engine: the UI's controls (UnityEngine.UI Selectable, Button, Toggle,
+// ToggleGroup, Slider, InputField, Dropdown, ScrollRect, ColorBlock). They keep their state and
+// raise their events when a value changes, as Unity's do. There is no on-screen keyboard: an
+// InputField changes only through its text. A ScrollRect moves its content when dragged (kept
+// inside the viewport, as the Clamped movement type does), glides with its velocity afterwards,
+// and reports the new normalised position in LateUpdate.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [Serializable]
+    public struct ColorBlock
+    {
+        public Color normalColor, highlightedColor, pressedColor, disabledColor;
+        public float colorMultiplier, fadeDuration;
+
+        public static ColorBlock defaultColorBlock
+        {
+            get
+            {
+                return new ColorBlock
+                {
+                    normalColor = new Color32(255, 255, 255, 255),
+                    highlightedColor = new Color32(245, 245, 245, 255),
+                    pressedColor = new Color32(200, 200, 200, 255),
+                    disabledColor = new Color32(200, 200, 200, 128),
+                    colorMultiplier = 1f,
+                    fadeDuration = 0.1f
+                };
+            }
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
+        public Graphic targetGraphic { get; set; }
+        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+
+        [SerializeField] bool mIsOn;
+        [SerializeField] ToggleGroup mGroup;
+
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        public ToggleGroup group
+        {
+            get { return mGroup; }
+            set
+            {
+                if (mGroup != null) mGroup.UnregisterToggle(this);
+                mGroup = value;
+                if (mGroup != null && IsActive())
+                {
+                    mGroup.RegisterToggle(this);
+                    if (mIsOn) mGroup.NotifyToggleOn(this);
+                }
+            }
+        }
+
+        /// <summary>In an active group that allows no switching off, the last toggle on stays on.</summary>
+        public bool isOn
+        {
+            get { return mIsOn; }
+            set
+            {
+                if (mIsOn == value) return;
+                mIsOn = value;
+                if (mGroup != null && IsActive() && (mIsOn || !mGroup.AnyTogglesOn()))
+                {
+                    mIsOn = true;
+                    mGroup.NotifyToggleOn(this);
+                }
+                if (mIsOn == value) onValueChanged.Invoke(mIsOn);
+            }
+        }
+
+        protected override void OnEnable() { if (mGroup != null) mGroup.RegisterToggle(this); }
+        protected override void OnDisable() { if (mGroup != null) mGroup.UnregisterToggle(this); }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        [NonSerialized] readonly List<Toggle> toggles = new List<Toggle>();
+
+        public void RegisterToggle(Toggle toggle) { if (!toggles.Contains(toggle)) toggles.Add(toggle); }
+        public void UnregisterToggle(Toggle toggle) { toggles.Remove(toggle); }
+
+        public void NotifyToggleOn(Toggle toggle)
+        {
+            foreach (var t in toggles.ToArray()) if (t != toggle) t.isOn = false;
+        }
+
+        public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+
+        [SerializeField] float mMinValue, mMaxValue = 1f, mValue;
+
+        public RectTransform handleRect { get; set; }
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        public float minValue { get { return mMinValue; } set { mMinValue = value; this.value = mValue; } }
+        public float maxValue { get { return mMaxValue; } set { mMaxValue = value; this.value = mValue; } }
+
+        public float value
+        {
+            get { return mValue; }
+            set
+            {
+                float v = Mathf.Clamp(value, mMinValue, mMaxValue);
+                if (v == mValue) return;
+                mValue = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+
+        [SerializeField] string mText = "";
+
+        public int characterLimit { get; set; }
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+
+        public string text
+        {
+            get { return mText; }
+            set
+            {
+                var v = value ?? "";
+                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+                if (v == mText) return;
+                mText = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+
+        /// <summary>Would open the device keyboard; there is none.</summary>
+        public void ActivateInputField() { }
+    }
+
+    public class Dropdown : Selectable
+    {
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+        [Serializable]
+        public class OptionData
+        {
+            public string text;
+            public OptionData(string text) { this.text = text; }
+        }
+
+        [SerializeField] int mValue;
+
+        public List<OptionData> options { get; set; } = new List<OptionData>();
+        public Text captionText { get; set; }
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+
+        public int value
+        {
+            get { return mValue; }
+            set
+            {
+                if (value == mValue || options.Count == 0) return;
+                mValue = Mathf.Clamp(value, 0, options.Count - 1);
+                RefreshShownValue();
+                onValueChanged.Invoke(mValue);
+            }
+        }
+
+        public void AddOptions(List<string> texts)
+        {
+            foreach (var t in texts) options.Add(new OptionData(t));
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            options.Clear();
+            mValue = 0;
+            RefreshShownValue();
+        }
+
+        void RefreshShownValue()
+        {
+            if (captionText != null) captionText.text = mValue < options.Count ? options[mValue].text : "";
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    {
+        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+        const float DecelerationRate = 0.135f, ScrollSensitivity = 1f;
+
+        [NonSerialized] bool dragging;
+        [NonSerialized] Vector2 pointerStart, contentStart, prevPosition;
+        [NonSerialized] Rect prevContent, prevView;
+
+        public RectTransform content { get; set; }
+        public RectTransform viewport { get; set; }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
+        public Vector2 velocity { get; set; }
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+
+        RectTransform ViewRect { get { return viewport != null ? viewport : (RectTransform)transform; } }
+        Rect ViewBounds { get { return ViewRect.rect; } }
+
+        /// <summary>The content's rect in the view's space, at least as large as the view.</summary>
+        Rect ContentBounds
+        {
+            get
+            {
+                var r = content.rect;
+                Vector2 a = ViewRect.InverseTransformPoint(content.TransformPoint(r.min));
+                Vector2 b = ViewRect.InverseTransformPoint(content.TransformPoint(r.max));
+                Vector2 min = Vector2.Min(a, b), size = Vector2.Max(a, b) - min, view = ViewBounds.size;
+                for (int i = 0; i < 2; i++)
+                {
+                    float excess = view[i] - size[i];
+                    if (excess <= 0f) continue;
+                    min[i] -= excess * content.pivot[i];
+                    size[i] = view[i];
+                }
+                return new Rect(min, size);
+            }
+        }
+
+        public Vector2 normalizedPosition
+        {
+            get { return new Vector2(GetNormalized(0), GetNormalized(1)); }
+            set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
+        }
+
+        public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(value, 1); } }
+
+        float GetNormalized(int axis)
+        {
+            if (content == null) return 0f;
+            Rect c = ContentBounds, v = ViewBounds;
+            if (c.size[axis] <= v.size[axis]) return v.min[axis] > c.min[axis] ? 1f : 0f;
+            return (v.min[axis] - c.min[axis]) / (c.size[axis] - v.size[axis]);
+        }
+
+        void SetNormalized(float value, int axis)
+        {
+            if (content == null) return;
+            Rect c = ContentBounds, v = ViewBounds;
+            float hidden = c.size[axis] - v.size[axis];
+            float shift = v.min[axis] - value * hidden - c.min[axis];
+            var pos = content.anchoredPosition;
+            pos[axis] += shift;
+            content.anchoredPosition = pos;
+            var vel = velocity;
+            vel[axis] = 0f;
+            velocity = vel;
+        }
+
+        /// <summary>How far the content must move, after moving by delta, to lie within the view.</summary>
+        Vector2 Overflow(Vector2 delta)
+        {
+            Rect c = ContentBounds, v = ViewBounds;
+            Vector2 min = c.min + delta, max = c.max + delta, offset = Vector2.zero;
+            for (int i = 0; i < 2; i++)
+            {
+                if (i == 0 ? !horizontal : !vertical) continue;
+                if (min[i] > v.min[i]) offset[i] = v.min[i] - min[i];
+                else if (max[i] < v.max[i]) offset[i] = v.max[i] - max[i];
+            }
+            return offset;
+        }
+
+        void MoveContentTo(Vector2 position)
+        {
+            var current = content.anchoredPosition;
+            if (!horizontal) position.x = current.x;
+            if (!vertical) position.y = current.y;
+            position += Overflow(position - current);
+            content.anchoredPosition = position;
+        }
+
+        Vector2 LocalPoint(Vector2 screen) { return ViewRect.InverseTransformPoint(screen); }
+
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { velocity = Vector2.zero; }
+
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+            if (content == null || !IsActive()) return;
+            dragging = true;
+            pointerStart = LocalPoint(eventData.position);
+            contentStart = content.anchoredPosition;
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (!dragging || content == null || !IsActive()) return;
+            MoveContentTo(contentStart + LocalPoint(eventData.position) - pointerStart);
+        }
+
+        public virtual void OnEndDrag(PointerEventData eventData) { dragging = false; }
+
+        public virtual void OnScroll(PointerEventData eventData)
+        {
+            if (content == null || !IsActive()) return;
+            var delta = eventData.scrollDelta;
+            delta.y *= -1f;
+            if (vertical && !horizontal) { if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x; delta.x = 0f; }
+            if (horizontal && !vertical) { if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y; delta.y = 0f; }
+            MoveContentTo(content.anchoredPosition + delta * ScrollSensitivity);
+        }
+
+        protected virtual void LateUpdate()
+        {
+            if (content == null) return;
+            float dt = Time.unscaledDeltaTime;
+            var pos = content.anchoredPosition;
+            if (dragging && dt > 0f)
+                velocity = Vector2.Lerp(velocity, (pos - prevPosition) / dt, dt * 10f);
+            else if (!dragging && velocity != Vector2.zero)
+            {
+                var v = velocity * Mathf.Pow(DecelerationRate, dt);
+                if (v.magnitude < 1f) v = Vector2.zero;
+                var target = pos + v * dt;
+                var overflow = Overflow(target - pos);
+                for (int i = 0; i < 2; i++) if (overflow[i] != 0f) v[i] = 0f;
+                velocity = v;
+                MoveContentTo(target);
+            }
+            Rect c = ContentBounds, view = ViewBounds;
+            pos = content.anchoredPosition;
+            if (pos != prevPosition || c != prevContent || view != prevView)
+            {
+                onValueChanged.Invoke(normalizedPosition);
+                prevPosition = pos;
+                prevContent = c;
+                prevView = view;
+            }
+        }
+    }
+}
