@@ -134,6 +134,7 @@ namespace UnityEngine
                 return replacement;
             }
             var c = (Component)Activator.CreateInstance(type, true);
+            Serialization.FillNulls(c);
             c.Attach(this);
             ComponentList.Add(c);
             if (registered && activeInHierarchy) c.OnBecameActive();

@@ -79,8 +79,12 @@ namespace UnityEngine
             var copy = (Object)original.MemberwiseClone();
             copy.instanceId = nextInstanceId++;
             copy.name = original.name + "(Clone)";
+            copy.OwnCopies();
             return copy;
         }
+
+        /// <summary>Called on a copy made by Instantiate: takes its own copies of the state it shares with the original.</summary>
+        internal virtual void OwnCopies() { }
 
         static GameObject CloneGameObject(GameObject original, Transform parent)
         {

@@ -1,7 +1,8 @@
-// Stand-in for the Unity engine: the part of Unity's serialisation that Instantiate uses. A copy
-// gets the fields Unity would serialise (public or [SerializeField], not [NonSerialized], of a
-// serialisable type); other fields keep the values a new instance starts with. References to
-// objects inside the copied hierarchy point into the copy.
+// Stand-in for the Unity engine: the part of Unity's serialisation that Instantiate and
+// AddComponent use. A copy gets the fields Unity would serialise (public or [SerializeField], not
+// [NonSerialized], of a serialisable type); other fields keep the values a new instance starts
+// with. References to objects inside the copied hierarchy point into the copy. A new component's
+// serialised strings, arrays, lists and serialisable class objects are empty, not null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,6 +48,30 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
             if (IsStandIn(t)) return true;
             return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !(t.IsGenericType && !t.IsValueType);
+        }
+
+        /// <summary>
+        /// As Unity's serialiser leaves a new component or ScriptableObject: its serialised fields
+        /// of string, array, List or serialisable class type are not null.
+        /// </summary>
+        public static void FillNulls(object obj, int depth = 0)
+        {
+            if (depth > 7 || IsStandIn(obj.GetType())) return;
+            foreach (var f in SerializedFields(obj.GetType()))
+            {
+                var t = f.FieldType;
+                if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface) continue;
+                object value;
+                if (t == typeof(string)) value = "";
+                else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsClass && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    value = Activator.CreateInstance(t, true);
+                    FillNulls(value, depth + 1);
+                }
+                else continue;
+                f.SetValue(obj, value);
+            }
         }
 
         public static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)

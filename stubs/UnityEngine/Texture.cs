@@ -50,6 +50,8 @@ namespace UnityEngine
             pixels = new Color32[mWidth * mHeight];
         }
 
+        internal override void OwnCopies() { pixels = (Color32[])pixels.Clone(); }
+
         public bool LoadImage(byte[] data) { return LoadImage(data, false); }
 
         public bool LoadImage(byte[] data, bool markNonReadable)

@@ -22,6 +22,7 @@ namespace UnityEngine
         volatile bool mDone;
         byte[] mBytes = new byte[0];
         string mError;
+        AssetBundle mBundle;
         Dictionary<string, string> mHeaders = new Dictionary<string, string>();
         readonly CancellationTokenSource cancel = new CancellationTokenSource();
 
@@ -136,6 +137,16 @@ namespace UnityEngine
                 var tex = new Texture2D(2, 2);
                 LoadImageIntoTexture(tex);
                 return tex;
+            }
+        }
+
+        /// <summary>The bundle the response holds (see AssetBundle), made once.</summary>
+        public AssetBundle assetBundle
+        {
+            get
+            {
+                if (!mDone || mError != null) return null;
+                return mBundle ?? (mBundle = AssetBundle.FromBytes(mBytes));
             }
         }
 
