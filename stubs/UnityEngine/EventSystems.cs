@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.EventSystems. UIBehaviour is the MonoBehaviour base of
 // the UI components; EventSystem.current tells whether a pointer that Input reports lies over a
-// UI graphic that takes raycasts. Pointer events reach handlers only through their callers (the
-// game's own forwarding, or a test).
+// raycast-taking graphic on a canvas, and holds the selected object. Pointer events reach
+// handlers only through their callers (the game's own forwarding, or a test).
 using System;
 
 namespace UnityEngine.EventSystems
@@ -18,6 +18,8 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
+
+        public GameObject currentSelectedGameObject { get; internal set; }
 
         protected override void OnEnable() { if (current == null) current = this; }
         protected override void OnDisable() { if (current == this) current = null; }
@@ -42,7 +44,7 @@ namespace UnityEngine.EventSystems
                 point = Input.GetTouch(i).position;
             }
             foreach (var g in FindObjectsOfType<UI.Graphic>())
-                if (g.raycastTarget && g.BlocksRaycasts() && g.ScreenRect().Contains(point)) return true;
+                if (g.raycastTarget && g.GetComponentInParent<Canvas>() != null && g.BlocksRaycasts() && g.ScreenRect().Contains(point)) return true;
             return false;
         }
     }

@@ -30,7 +30,7 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool isInitialized { get { return isActiveAndEnabled; } }
 
-        public void Play(string stateName) { state = stateName; }
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { state = stateName; }
         public void SetBool(string name, bool value) { bools[name] = value; }
         public void SetTrigger(string name) { triggers.Add(name); }
     }

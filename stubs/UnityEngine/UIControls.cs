@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the UI's controls (UnityEngine.UI Selectable, Button, Toggle,
 // ToggleGroup, Slider, InputField, Dropdown, ScrollRect, ColorBlock). They keep their state and
-// raise their events when a value changes, as Unity's do. There is no on-screen keyboard: an
+// raise their events when a value changes, as Unity's do; a Selectable tints its target graphic
+// with the colour of its state (normal or disabled). There is no on-screen keyboard: an
 // InputField changes only through its text. A ScrollRect moves its content when dragged (kept
 // inside the viewport, as the Clamped movement type does), glides with its velocity afterwards,
 // and reports the new normalised position in LateUpdate.
@@ -37,9 +38,34 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Selectable : UIBehaviour
     {
-        public bool interactable { get; set; } = true;
+        protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
+
+        [SerializeField] bool mInteractable = true;
+
+        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Graphic targetGraphic { get; set; }
         public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
+
+        public bool interactable
+        {
+            get { return mInteractable; }
+            set { if (mInteractable == value) return; mInteractable = value; if (IsActive()) DoStateTransition(State, false); }
+        }
+
+        SelectionState State { get { return mInteractable ? SelectionState.Normal : SelectionState.Disabled; } }
+
+        public virtual void Select() { if (EventSystem.current != null) EventSystem.current.currentSelectedGameObject = gameObject; }
+
+        protected override void OnEnable() { DoStateTransition(State, true); }
+
+        /// <summary>Tints the target graphic with the state's colour.</summary>
+        protected virtual void DoStateTransition(SelectionState state, bool instant)
+        {
+            if (targetGraphic == null) return;
+            var c = state == SelectionState.Highlighted ? colors.highlightedColor : state == SelectionState.Pressed ? colors.pressedColor
+                : state == SelectionState.Disabled ? colors.disabledColor : colors.normalColor;
+            targetGraphic.CrossFadeColor(c * colors.colorMultiplier, instant ? 0f : colors.fadeDuration, true, true);
+        }
     }
 
     public class Button : Selectable
@@ -90,7 +116,11 @@ namespace UnityEngine.UI
             }
         }
 
-        protected override void OnEnable() { if (mGroup != null) mGroup.RegisterToggle(this); }
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (mGroup != null) mGroup.RegisterToggle(this);
+        }
         protected override void OnDisable() { if (mGroup != null) mGroup.UnregisterToggle(this); }
     }
 

@@ -56,6 +56,12 @@ namespace UnityEngine
         {
             return UI.Text.Measure(str, settings.fontSize, 0f).x * settings.scaleFactor;
         }
+
+        /// <summary>Wrapped at the settings' extents' width.</summary>
+        public float GetPreferredHeight(string str, TextGenerationSettings settings)
+        {
+            return UI.Text.Measure(str, settings.fontSize, settings.generationExtents.x).y * settings.scaleFactor;
+        }
     }
 }
 
