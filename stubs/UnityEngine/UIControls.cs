@@ -131,12 +131,12 @@ namespace UnityEngine.UI
         public void RegisterToggle(Toggle toggle) { if (!toggles.Contains(toggle)) toggles.Add(toggle); }
         public void UnregisterToggle(Toggle toggle) { toggles.Remove(toggle); }
 
-        public void NotifyToggleOn(Toggle toggle)
+        internal void NotifyToggleOn(Toggle toggle)
         {
             foreach (var t in toggles.ToArray()) if (t != toggle) t.isOn = false;
         }
 
-        public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
+        internal bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
     }
 
     public class Slider : Selectable
