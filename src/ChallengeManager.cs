@@ -192,7 +192,7 @@ public class ChallengeManager : MonoBehaviour
         {
             foreach (ObjectSpawnerBehavior spawner in RoomData.Spawners)
         {
-                if (spawner.transform.FindChild("spawner_cube") == null)
+                if (spawner.transform.Find("spawner_cube") == null)
                 {
                     Util.AddChild(spawner.transform, Resources.Load<GameObject>("World/Prefabs/Environment/spawner_cube"));
                 }
@@ -202,9 +202,9 @@ public class ChallengeManager : MonoBehaviour
         {
             foreach (ObjectSpawnerBehavior spawner in RoomData.Spawners)
             {
-                if (spawner.transform.FindChild("spawner_cube") != null)
+                if (spawner.transform.Find("spawner_cube") != null)
                 {
-                    Destroy(spawner.transform.FindChild("spawner_cube").gameObject);
+                    Destroy(spawner.transform.Find("spawner_cube").gameObject);
                 }
             }
         }
@@ -352,7 +352,7 @@ public class ChallengeManager : MonoBehaviour
         {
             enableSpawnerTweakerTool = false;
         }
-        challengesWithoutVoting = PlayerPrefs.GetInt("ChallengesWithoutVoting");
+        challengesWithoutVoting = PlayerPrefs.GetInt(GameConstants.PlayerPrefKeys.ChallengesWithoutVoting);
         votingReminder = Util.GetInt(Engine.GameData.config, "VOTING_REMINDER");
         // A missing or zero config value falls back to a reminder every 35 submissions.
         votingReminder = (votingReminder == 0 ? 35 : votingReminder);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using HutongGames.PlayMaker;
 using UnityEngine.UI;
 
 

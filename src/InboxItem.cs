@@ -144,7 +144,7 @@ public class InboxItem : UIRowBase, IBeginDragHandler, IEndDragHandler, IPointer
         SafeSet.SafeSetActive(loadWheel,  message != null && message.id == mData.id);
         // Read challenge mail replaces its subject with the challenge title and stars, but only
         // when the challenge is found.
-        if(mData.MessageType == MailData.Type.challenge && mData.is_read){
+        if(mData.MessageType == MailData.Type.event_results && mData.is_read){
             ChallengeData challengeData = ChallengeManager.Instance.GetChallengeByID(mData.result.webChallengeData.id);
             if(challengeData!=null){
                 SafeSet.SetText(subjectLabel, challengeData.Title + ": " + TextFormat.Stars(mData.result.StyleScore) );

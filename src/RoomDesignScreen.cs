@@ -1240,7 +1240,7 @@ public class RoomDesignScreen : UIScreen
             // The indicator is left alone during animated scrolls, so it does not chase a
             // programmatic jump.
             if(!furnitureGrid.IsAnimating)
-                selector.MoveIndicator(headerIndex, sendReceipt: false);
+                selector.MoveIndicator(headerIndex);
         }
     }
 

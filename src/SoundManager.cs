@@ -1,11 +1,4 @@
 using UnityEngine;
-using LinqTools;
-using com.dalvalin.cwg5multi;
-using Spine.Unity;
-using com.dalvalin.vikingsblood;
-using Engine.SimpleScript;
-using com.dalvalin.space.SpaceParsers;
-using com.dalvalin.DesignHome.Audio;
 
 /// <summary>
 /// Plays one looping ambience clip per room and fades it in and out. Everything is skipped unless

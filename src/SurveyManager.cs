@@ -5,7 +5,6 @@ using UnityEngine;
 using MiniJSON;
 using Prime31;
 using com.dalvalin.space;
-using com.dalvalin.space.Engine;
 
 /// <summary>
 /// Picks the survey to offer, and treats an opened survey as finished once its web view is closed
@@ -95,25 +94,25 @@ public class SurveyManager : MonoBehaviour
 			instance = this;
 		}
 		//check surveydata
-		if(GameData.surveyDatas == null)
+		if(Engine.GameData.surveyDatas == null)
 		{
 			// Without survey data the web-view handler is never subscribed and the lists stay
 			// empty, so CurrentSurvey returns null.
 			Debug.Log("Survey Data is null");
 			return;
 		}
-		if(GameData.surveyDatas.Count <= 0)
+		if(Engine.GameData.surveyDatas.Count <= 0)
 		{
 			Debug.Log("Nothing is surveyData");
 			return;
 		}
 		surveyDatas = new List<SurveyData>();
-		surveyDatas = GameData.surveyDatas;
+		surveyDatas = Engine.GameData.surveyDatas;
 		
 		EtceteraAndroidManager.webViewCancelledEvent += OnWebViewCancelled;
 		
 		//get priority config
-		sortPriority = Util.GetString(GameData.config, "CLIENT_SURVEY_PRIORITY", "id");
+		sortPriority = Util.GetString(Engine.GameData.config, "CLIENT_SURVEY_PRIORITY", "id");
 		FindAvailableSurveys();
 	}
 	

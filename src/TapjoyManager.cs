@@ -304,7 +304,7 @@ public class TapjoyManager : MonoBehaviour
 		PushTapjoyToaster();
 
 		CrashManager.Log("[TapJoyManager] - OnTapjoyContentDismiss() Uptime: " + Time.realtimeSinceStartup + " seconds");
-		MailManager.Instance.FetchMail(saveToHistory: true);
+		MailManager.Instance.FetchMail(true);
 	}
 
 	private void OnTapjoyAwardCurrency(string currencyName, int balance)

@@ -39,6 +39,10 @@ namespace GameConstants
         public const long twoDays = 172800;
         public const long week = 604800;
     }
+
+    public class TimeInSeconds {
+        public const long DAY = TimeIntervals.day;
+    }
     
     /// <summary>
     /// Characters in the Unicode Private Use Area. They show as icons only in a font that maps
@@ -122,6 +126,11 @@ namespace GameConstants
         public static readonly string Color = "Color";
     }
     
+    /// <summary>
+    /// Indexes BackendUrl.Urls and ServerName. PROD is another name for Production.
+    /// </summary>
+    public enum Backend { Production, PROD = Production, Stage, Dev }
+
     /// <summary>
     /// Urls holds only index 0, which pairs with ServerName[0], "Prod".
     /// </summary>

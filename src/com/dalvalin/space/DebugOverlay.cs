@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using com.dalvalin.unity.utils;
 using MovementEffects;
 using UnityEngine;
 using UnityEngine.UI;

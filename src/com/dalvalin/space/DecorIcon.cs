@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MovementEffects;
-using P31RestKit;
 using UnityEngine;
 using UnityEngine.UI;
 

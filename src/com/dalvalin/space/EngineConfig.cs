@@ -30,7 +30,8 @@ namespace com.dalvalin.space {
         /// and dragging a body part into the scene, but it is done 'automatically' without
         /// actually dragging it into the scene
         /// </summary>
-        CanFlyMode
+        CanFlyMode,
+        Local
 
     }
 

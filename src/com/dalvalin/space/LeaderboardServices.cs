@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using com.dalvalin.space.WebData;
-using EggCartonSyncEnums;
 using MiniJSON;
 using UnityEngine;
 

@@ -7,6 +7,8 @@ namespace com.dalvalin.space
 	{
 		public static NanigansAPI Instance;
 
+		[Flags]
+		public enum SharingFlags { Image = 1 }
 
 		[System.Runtime.InteropServices.DllImport("__Internal")]
 		private static extern float UnityTrackPurchase(float value, string sku, double qty, string currencyCode, string userID );

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UInput = UnityEngine.Input;
 using UnityEngine.UI;
-using PixelLogger;
 
 namespace com.dalvalin.space
 {

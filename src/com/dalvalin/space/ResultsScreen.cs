@@ -1,5 +1,3 @@
-using DataModel;
-using ZalraDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using UnityEngine.Events;
-using Engine;
 using UnityEngine.UI;
 
 namespace com.dalvalin.space
@@ -110,7 +109,7 @@ namespace com.dalvalin.space
 				Debug.LogError("[SpaceGameManager] Error - Could not find 'Main Camera' prefab");
 				return;
 			}
-			GameObject instantiated = Instantiate(mainCameraPrefab);
+			GameObject instantiated = UnityEngine.Object.Instantiate(mainCameraPrefab);
 			Camera camera = instantiated.GetComponent<Camera>();
 
 			if (camera != null)
@@ -126,9 +125,9 @@ namespace com.dalvalin.space
 
 			OnScreenChanged = null;
             GameObject canvasGo = canvasLayers.gameObject;
-			DestroyImmediate(canvasGo);
+			UnityEngine.Object.DestroyImmediate(canvasGo);
 
-			Destroy(Engine.game.GetMainCamera().gameObject);
+			UnityEngine.Object.Destroy(Engine.game.GetMainCamera().gameObject);
 
 			canvasLayers = null;
 			Instance = null;

@@ -5,6 +5,8 @@ namespace com.dalvalin.space {
 public class SpaceGameManager : GameManager {
 
   public RenderDebugger mRenderDebugger;
+  public SpaceProfiler mSpaceProfiler = new SpaceProfiler();
+  public static bool profilerIsActive;
   LoadLightProbes mLightProbes;
 
 
@@ -19,6 +21,7 @@ public class SpaceGameManager : GameManager {
 
   public override void Update() {
     base.Update();
+    if (profilerIsActive) mSpaceProfiler.Update();
 
     // Many queue requests in one frame lead to a single DynamicGI.UpdateEnvironment call.
     if (mEnvironmentUpdateQueued) {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EggCartonSyncEnums;
 using Prime31;
 
 namespace com.dalvalin.space
@@ -14,9 +13,9 @@ namespace com.dalvalin.space
 		{
 			switch (mode)
 			{
-				// CORE adds the infrastructure managers: platform listeners, web service, assets,
+				// LOADING adds the infrastructure managers: platform listeners, web service, assets,
 				// popups and loading.
-				case Engine.ProcessingMode.CORE:
+				case Engine.ProcessingMode.LOADING:
 					gameObject.AddComponent<EtceteraEventListener>();
 					gameObject.AddComponent<EtceteraAndroidEventListener>();
 					gameObject.AddComponent<MemoryManager>();

@@ -612,7 +612,7 @@ namespace com.dalvalin.space
 				ChallengeFeedScreen feedScreen = GameObject.Find("ChallengeFeedScreen").GetComponent<ChallengeFeedScreen>();
 				Transform content = feedScreen.challengeScroll.Scroll.content;
 
-				ChallengeLayout challengeLayout = content.FindChild("ChallengeLayout").GetComponent<ChallengeLayout>();
+				ChallengeLayout challengeLayout = content.Find("ChallengeLayout").GetComponent<ChallengeLayout>();
 
 				infoBox.StartDismiss();
 				PopupManager.Instance.QueuePopup("ChallengeInfoPopup", (popup) => {
@@ -677,7 +677,7 @@ namespace com.dalvalin.space
 			}
 
 			Transform dailyChallenge = FindFirstChallenge(content);
-			Transform enterButton = dailyChallenge.FindChild("ChallengeImageLayout/EnterButton");
+			Transform enterButton = dailyChallenge.Find("ChallengeImageLayout/EnterButton");
 
 			ShowDialog(enterButton as RectTransform, new Vector3(x, -570, 0));
 
@@ -686,7 +686,7 @@ namespace com.dalvalin.space
 			while (FindFirstChallenge(content) != null)
 			{
 				dailyChallenge = FindFirstChallenge(content);
-				enterButton = dailyChallenge.FindChild("ChallengeImageLayout/EnterButton");
+				enterButton = dailyChallenge.Find("ChallengeImageLayout/EnterButton");
 
 				infoBox.Follow(enterButton as RectTransform, new Vector3(x, -570, 0));
 				yield return new WaitForEndOfFrame();

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Engine.Events;
 
 namespace com.dalvalin.space {
 

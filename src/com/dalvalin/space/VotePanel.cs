@@ -1,5 +1,4 @@
 using UnityEngine;
-using com.dalvalin.sensa;
 using UnityEngine.UI;
 
 namespace com.dalvalin.space

@@ -4,9 +4,6 @@ using com.dalvalin.space;
 using UnityEngine;
 using MovementEffects;
 
-using Engine;
-using Engine.Events;
-using EggCartonSyncEnums;
 using com.dalvalin.space.WebData;
 using MiniJSON;
 

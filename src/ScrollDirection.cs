@@ -1,0 +1,1 @@
+public enum ScrollDirection { Vertical, Horizontal, Both, Auto }

@@ -1,0 +1,4 @@
+public static class SerializedEvents
+{
+	public delegate void ObjectEvent(UIRowBase row);
+}

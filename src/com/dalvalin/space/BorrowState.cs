@@ -1,0 +1,4 @@
+namespace com.dalvalin.space
+{
+    public enum BorrowState { Unknown, Ready, Cooldown, NotConnected, NoFriends }
+}

@@ -1,0 +1,4 @@
+namespace com.dalvalin.space
+{
+    public enum ChallengeCategory { None, Daily, Tutorial }
+}

@@ -1,0 +1,4 @@
+namespace com.dalvalin.space
+{
+    public enum DownloadType { WWW, File, Resources, ServerRender }
+}

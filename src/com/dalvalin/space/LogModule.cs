@@ -1,0 +1,4 @@
+namespace com.dalvalin.space
+{
+    public enum LogModule { PERSONAL, ENGINE, UI, GAME, NETWORK, PIPELINE }
+}

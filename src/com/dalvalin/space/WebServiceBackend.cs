@@ -1,0 +1,7 @@
+namespace com.dalvalin.space
+{
+    public static class WebServiceBackend
+    {
+        public const GameConstants.Backend Live = GameConstants.Backend.Production;
+    }
+}
