@@ -231,7 +231,8 @@ namespace Space.Server
 
         JsonArray ChallengesEntered(Player p)
         {
-            return new JsonArray(entries.Where(e => e.User == p.Id).Select(e => (JsonNode)ChallengeRef(e.Challenge, e.Version)).ToArray());
+            return new JsonArray(entries.Where(e => e.User == p.Id).OrderByDescending(e => Json.Long(Challenge(e.Challenge), "end_date"))
+                .Select(e => (JsonNode)ChallengeRef(e.Challenge, e.Version)).ToArray());
         }
 
         static JsonObject ChallengeRef(int id, int version)
@@ -644,7 +645,9 @@ namespace Space.Server
         Reply ActivateSurvey(Player p, JsonObject json)
         {
             int id = Json.Int(json, "surveyId");
-            if (Data.Find("surveys", "id", id) == null) return Json.Refuse("unknown_survey", "This survey is no longer available");
+            var survey = Data.Find("surveys", "id", id);
+            long end = Json.Long(survey, "end_date");
+            if (survey == null || Now < Json.Long(survey, "start_date") || end != 0 && Now >= end) return Json.Refuse("unknown_survey", "This survey is no longer available");
             if (p.CompletedSurveys.Contains(id)) return Json.Refuse("survey_completed", "You have already taken this survey");
             p.ActiveSurveys.Add(id);
             return Json.Ok(new JsonObject { ["surveyId"] = id });

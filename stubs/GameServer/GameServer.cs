@@ -202,7 +202,7 @@ namespace Space.Server
             return (Root[key] as JsonArray ?? new JsonArray()).OfType<JsonObject>();
         }
 
-        public JsonObject Find(string list, string key, JsonNode value)
+        public JsonObject Find(string list, string key, object value)
         {
             return List(list).FirstOrDefault(o => Json.Str(o, key) == value?.ToString());
         }
