@@ -41,7 +41,7 @@ namespace Space.Server
         public List<Entry[]> Pairs;
     }
 
-    public class Backend
+    class Backend
     {
         public const string Host = "api.backend.example", SessionHeader = "X-Session-Token";
         /// <summary>Wallet names in CurrencyCode order; the index is the wallet key.</summary>
@@ -71,7 +71,12 @@ namespace Space.Server
                 if (!players.TryGetValue(userId, out Player owner))
                     players[userId] = owner = new Player { Id = userId, Name = Json.Str(seed, "name") ?? "", Created = Now };
                 lastId = Math.Max(lastId, userId);
-                entries.Add(new Entry { Challenge = Json.Int(seed, "challenge_id"), Version = Json.Int(Challenge(Json.Int(seed, "challenge_id")), "version_i"), User = userId, Items = Ints(seed["items"]), Wins = Json.Int(seed, "wins"), Votes = Json.Int(seed, "votes") });
+                int challenge = Json.Int(seed, "challenge_id");
+                entries.Add(new Entry
+                {
+                    Challenge = challenge, Version = Json.Int(Challenge(challenge), "version_i"), User = userId, Items = Ints(seed["items"]),
+                    Wins = Json.Int(seed, "wins"), Votes = Json.Int(seed, "votes")
+                });
             }
             foreach (var e in entries) e.Id = ++lastId;
         }
@@ -111,7 +116,9 @@ namespace Space.Server
                 case "social/unfollow": return Toggle(p, json, p.Following, false);
                 case "social/favorite": return Toggle(p, json, p.Favorites, true);
                 case "social/unfavorite": return Toggle(p, json, p.Favorites, false);
-                case "social/inventory": return Json.Ok(new JsonObject { ["users"] = new JsonArray(Ints(json["userIds"]).Where(players.ContainsKey).Select(u => (JsonNode)new JsonObject { ["userId"] = u, ["inventory"] = Inventory(players[u]) }).ToArray()) });
+                case "social/inventory":
+                    var users = Ints(json["userIds"]).Where(players.ContainsKey).Select(u => (JsonNode)new JsonObject { ["userId"] = u, ["inventory"] = Inventory(players[u]) });
+                    return Json.Ok(new JsonObject { ["users"] = new JsonArray(users.ToArray()) });
                 case "social/update-friends": return Json.Ok(new JsonObject { ["friends"] = new JsonArray() });
                 case "PrepForJudging":
                 case "PrepForJudgingBatch": return PrepForJudging(p);

@@ -21,7 +21,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Space.Server
 {
-    public record Reply(int Status, string ContentType, byte[] Body);
+    record Reply(int Status, string ContentType, byte[] Body);
 
     public static class GameServer
     {
@@ -172,7 +172,7 @@ namespace Space.Server
     }
 
     /// <summary>gamedata.json: its text, hash and zip, and lookups into its content.</summary>
-    public class GameData
+    class GameData
     {
         public readonly string Text, Md5;
         public readonly JsonObject Root;
@@ -215,7 +215,7 @@ namespace Space.Server
     }
 
     /// <summary>Reading loosely typed JSON (numbers may come as strings) and building answers.</summary>
-    public static class Json
+    static class Json
     {
         public static JsonNode Parse(byte[] body)
         {
