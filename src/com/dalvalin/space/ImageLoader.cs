@@ -5,17 +5,18 @@ using UnityEngine.UI;
 namespace com.dalvalin.space
 {
     /// <summary>
-    /// Shows a texture that AssetManager loads into its RawImage. While it loads, the default image
-    /// and the preload block show; the texture then fades in over mFadeDuration. A failed load
-    /// keeps the block and shows failedLoadPopup, whose dismissal calls RefreshCache. The loader
-    /// holds a reference on its wrapper until it is cleared or destroyed, so a shown texture is not
-    /// unloaded.
+    /// Shows a texture that AssetManager loads into its RawImage. While it loads, the default
+    /// image, the preload block and the spinner show; the texture then fades in over
+    /// mFadeDuration. A failed load keeps the block and shows failedLoadPopup, whose dismissal
+    /// calls RefreshCache. The loader holds a reference on its wrapper until it is cleared or
+    /// destroyed, so a shown texture is not unloaded.
     /// </summary>
     public class ImageLoader : MonoBehaviour
     {
         public RawImage image;
         public Texture defaultImage;
         public Graphic preloadImageBlock;
+        public GameObject spinner;
         public ImageFailedLoadPopup failedLoadPopup;
         public float mFadeDuration = 0.3f;
 
@@ -55,6 +56,7 @@ namespace com.dalvalin.space
         public void SetLoading()
         {
             SafeSet.SafeSetActive(preloadImageBlock, true);
+            SafeSet.SafeSetActive(spinner, true);
         }
 
         /// <summary>
@@ -65,6 +67,7 @@ namespace com.dalvalin.space
             Release();
             image.texture = defaultImage;
             SafeSet.SafeSetActive(preloadImageBlock, false);
+            SafeSet.SafeSetActive(spinner, false);
             SafeSet.SafeSetActive(failedLoadPopup, false);
         }
 
@@ -84,6 +87,7 @@ namespace com.dalvalin.space
         {
             image.texture = texture;
             SafeSet.SafeSetActive(preloadImageBlock, false);
+            SafeSet.SafeSetActive(spinner, false);
         }
 
         /// <summary>
@@ -129,6 +133,7 @@ namespace com.dalvalin.space
         {
             image.texture = texture != null ? texture : defaultImage;
             SafeSet.SafeSetActive(preloadImageBlock, texture == null);
+            SafeSet.SafeSetActive(spinner, false);
             SafeSet.SafeSetActive(failedLoadPopup, texture == null);
             if (OnImageChanged != null)
             {

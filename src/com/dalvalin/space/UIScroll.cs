@@ -114,7 +114,8 @@ namespace com.dalvalin.space
         private void Setup()
         {
             mScroll = GetComponent<ScrollRect>();
-            mScrollAxis = mScroll.vertical ? 1 : 0;
+            // The same rule as the header controller's, so both agree on the axis.
+            mScrollAxis = mScroll.horizontal ? 0 : 1;
             mHeaderController = GetComponent<UIScrollHeaderController>();
             if (mHeaderController == null)
             {
@@ -128,6 +129,7 @@ namespace com.dalvalin.space
             content.anchorMin = mScrollAxis == 1 ? new Vector2(0, 1) : Vector2.zero;
             content.anchorMax = mScrollAxis == 1 ? Vector2.one : new Vector2(0, 1);
             content.pivot = mScrollAxis == 1 ? new Vector2(0.5f, 1) : new Vector2(0, 0.5f);
+            content.sizeDelta = Vector2.zero;
         }
 
         private void OnDestroy()
