@@ -69,20 +69,9 @@ namespace com.dalvalin.space
                 return;
             }
 
-            userData = ParseUser(response.data);
+            userData = new UserData(response.data);
             PixlogManager.Instance.SetUserID(userData.user_id.ToString());
             GamedataManager.Instance.Load(HandleOnGamedataRecieved, RetryLoading);
-        }
-
-        static UserData ParseUser(Dictionary<string, object> data)
-        {
-            UserData user = new UserData(Util.GetInt(data, "user_id"));
-            user.ParseProfile(data);
-            user.ParseCurrency(data);
-            user.ParseInventory(data);
-            user.ParseQuests(data);
-            user.ParseSurveyHistory(data);
-            return user;
         }
 
         void HandleOnGamedataRecieved(string json)

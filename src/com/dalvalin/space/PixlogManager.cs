@@ -12,7 +12,6 @@ namespace com.dalvalin.space
     public class PixlogManager : MonoBehaviour
     {
         const string DEFAULT_PIXEL_URL = "https://pixel.example/0s.gif";
-        const string USER_ID_KEY = "PixlogUserID";
 
         static PixlogManager instance;
 
@@ -32,21 +31,23 @@ namespace com.dalvalin.space
 
         public string mKochavaDeviceID;
 
+        string userId = string.Empty;
+
         float designSessionStart;
 
         #region Ids
 
         /// <summary>
-        /// Kept in PlayerPrefs, so events sent before the next login still carry the id.
+        /// The logged-in player's id, set at login; empty before.
         /// </summary>
         public string GetUserID()
         {
-            return PlayerPrefs.GetString(USER_ID_KEY, string.Empty);
+            return userId;
         }
 
-        public void SetUserID(string userId)
+        public void SetUserID(string id)
         {
-            PlayerPrefs.SetString(USER_ID_KEY, userId);
+            userId = id;
         }
 
         public string GetUnityID()
