@@ -108,7 +108,6 @@ public class PopupManager : MonoBehaviour
         else
         {
             popup = Util.AddChild(CanvasLayers.Instance.popups, prefab).GetComponent<PopupBase>();
-            popup.name = prefab.name;
         }
 
         openPopups.Add(popup);
