@@ -579,7 +579,7 @@ public class ChallengeManager : MonoBehaviour
             if (registerWithUndo)
                 undoService.RegisterEvent(new UndoService.SelectionEvent()
                 {
-                    SpecialHandling = linkWithNext ? UndoService.Handling.LinkedWithNextOperation : UndoService.Handling.Default
+                    SpecialHandling = linkWithNext ? UndoService.Handling.AutomaticAction : UndoService.Handling.None
                 });
         }
         else if (doubleTapRemovesItem && mCurrentSpawner != null && mCurrentSpawner == spawner)
@@ -625,7 +625,7 @@ public class ChallengeManager : MonoBehaviour
                 {
                     Spawner = spawner,
                     Item = spawner.FurnitureData,
-                    SpecialHandling = linkWithNext ? UndoService.Handling.LinkedWithNextOperation : UndoService.Handling.Default
+                    SpecialHandling = linkWithNext ? UndoService.Handling.AutomaticAction : UndoService.Handling.None
                 });
 
         }

@@ -752,7 +752,7 @@ public class RoomDesignScreen : UIScreen
             filterChanged = SelectBestSpawner();
         }
 
-        filterEvent.SpecialHandling = filterChanged ? UndoService.Handling.SpecialHandling : UndoService.Handling.NormalHandling;
+        filterEvent.SpecialHandling = filterChanged ? UndoService.Handling.AutomaticAction : UndoService.Handling.None;
         filterEvent.FiltersEnd = searchBar.GetSeedList();
         ChallengeManager.Instance.undoService.RegisterEvent(filterEvent);
 

@@ -101,7 +101,7 @@ public class AccountSettingsPopup : PopupBase
                         dict.Add("facebook_id", PlayerPrefs.GetString("FacebookID"));
                         // On success the game is reset with Facebook logged out. On error only a
                         // message is shown and the link is left as it was.
-                        WebServiceManager.CallWebService("RemoveMapping", Json.Serialize(dict), delegate(string data ){
+                        WebServiceManager.CallWebService("RemoveMapping", MiniJSON.Json.Serialize(dict), delegate(string data ){
                             FacebookManager.Instance.LogOut();
                             PopupManager.Instance.DismissPopup(); 
                             Engine.Reset();

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using MiniJSON;
-using Prime31;
 using System.Collections.Generic;
 using MovementEffects;
 

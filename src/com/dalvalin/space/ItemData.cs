@@ -151,7 +151,7 @@ namespace com.dalvalin.space
                     break;
 
                 currentTex.Value = System.Convert.ToUInt32( textureStrings[i] );
-                texIDtoMaterialMap.Add(currentTex.tex_id + "," + currentTex.mat_id + "," + currentTex.type.ToString());
+                texIDtoMaterialMap.Add(currentTex.tex_id + "," + currentTex.mat_id + "," + (int)currentTex.type);
             }
 
             return texIDtoMaterialMap;

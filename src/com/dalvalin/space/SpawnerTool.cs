@@ -249,7 +249,7 @@ namespace com.dalvalin.space
 		void SaveToCMS()
 		{
 			string url = "http://cms.example:8888/index.php/UpdateSpawnerSettings";
-			string postStr = Json.Serialize(spawnerDataDict);
+			string postStr = MiniJSON.Json.Serialize(spawnerDataDict);
 			Debug.Log(postStr);
 			Action<string, string> successCallback = (string myURL, string response) => 
 			{

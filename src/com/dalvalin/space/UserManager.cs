@@ -276,7 +276,7 @@ namespace com.dalvalin.space {
         /// IfIncorrect gets server minus local. Example: server 12, local 10 gives 2.
         /// </summary>
         private static void CheckKeysCallback (string data, Action<int> IfIncorrect, Action IfCorrect) {
-            var json = Json.Deserialize(data) as Dictionary<string, object>;
+            var json = MiniJSON.Json.Deserialize(data) as Dictionary<string, object>;
             data = null;
             var curJson = Util.GetDict(json, "currency");
             var curValue = mUserData.GetWalletValue(CurrencyCode.Keys);

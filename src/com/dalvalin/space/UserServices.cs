@@ -8,7 +8,7 @@ namespace com.dalvalin.space {
 	/// success and failure.
 	/// </summary>
 	public static class UserServices {
-		public static void User(Action<string> callback, Action<string> failCallback) {
+		public static void User(Action<string> callback, Action<string> failCallback = null) {
 			WebServiceManager.CallWebService("user", null, callback, failCallback);
 		}
 
