@@ -109,6 +109,7 @@ namespace UnityEngine
                     if (EngineLoop.RethrowExceptions) throw;
                     return;
                 }
+                if (finished) return;
                 if (!more) { stack.Pop(); continue; }
                 var y = top.Current;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { stack.Push(nested); continue; }

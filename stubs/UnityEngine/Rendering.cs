@@ -91,6 +91,8 @@ namespace UnityEngine
 
         Material() { }
 
+        public Material(Shader shader) { this.shader = shader; name = shader.name; }
+
         public Material(Material source)
         {
             name = source.name;

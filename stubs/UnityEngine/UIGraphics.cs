@@ -75,7 +75,15 @@ namespace UnityEngine.UI
 
         public virtual Color color { get { return mColor; } set { mColor = value; } }
         public bool raycastTarget { get; set; } = true;
-        public Material material { get; set; }
+        [SerializeField] Material mMaterial;
+        [NonSerialized] static Material defaultMaterial;
+
+        /// <summary>As in Unity, a graphic without its own material reports the default UI material.</summary>
+        public Material material
+        {
+            get { return mMaterial != null ? mMaterial : defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("UI/Default"))); }
+            set { mMaterial = value; }
+        }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
 
         public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
