@@ -36,19 +36,22 @@ namespace UnityEngine
             pendingDestroy.Add((obj, Time.time + delay));
         }
 
+        /// <summary>An engine asset at the given Resources path (a texture, a text...): Resources.Load returns it.</summary>
+        public static void AddAsset(string path, Object asset) { assets[path] = asset; }
+
         /// <summary>
-        /// Makes an object an engine asset at the given Resources path, as a prefab is in Unity:
-        /// Resources.Load returns it and a GameObject leaves the scene (it is copied with Instantiate).
+        /// A prefab at the given Resources path, as the engine holds one: the objects the builder
+        /// creates stay out of the scene and are not woken (no Awake); Resources.Load returns the
+        /// root, which Instantiate copies into the scene.
         /// </summary>
-        public static void AddAsset(string path, Object asset)
+        public static void AddAsset(string path, Func<GameObject> build)
         {
-            if (asset is GameObject go)
-            {
-                if (go.activeInHierarchy) go.PropagateActive(false);
-                go.Unregister();
-            }
-            assets[path] = asset;
+            BuildingAsset = true;
+            try { assets[path] = build(); }
+            finally { BuildingAsset = false; }
         }
+
+        internal static bool BuildingAsset;
 
         internal static Object FindAsset(string path)
         {

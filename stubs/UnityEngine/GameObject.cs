@@ -26,7 +26,7 @@ namespace UnityEngine
             mTransform = new Transform();
             mTransform.Attach(this);
             ComponentList.Add(mTransform);
-            Register();
+            if (!EngineLoop.BuildingAsset) Register();
         }
 
         public GameObject(string name, params Type[] components) : this(name)

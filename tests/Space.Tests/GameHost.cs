@@ -5,6 +5,9 @@ using Space.Server;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Space.Tests
 {
@@ -30,8 +33,10 @@ namespace Space.Tests
             Environment.SetEnvironmentVariable("SPACE_SERVER", ServerUrl);
             if (withPrefabs)
             {
-                EngineLoop.AddAsset("World/Prefabs/Main Camera", MainCameraPrefab());
-                EngineLoop.AddAsset("UI/Prefabs/Canvas", CanvasPrefab());
+                EngineLoop.AddAsset("World/Prefabs/Main Camera", MainCameraPrefab);
+                EngineLoop.AddAsset("UI/Prefabs/Canvas", CanvasPrefab);
+                EngineLoop.AddAsset("World/Prefabs/TapjoyUnity", () => new GameObject("TapjoyUnity", typeof(TapjoyManager)));
+                EngineLoop.AddAsset("World/Prefabs/ZenmetorAdsObject", () => new GameObject("ZenmetorAdsObject", typeof(ZenmetorAdsManager)));
             }
         }
 
@@ -64,8 +69,14 @@ namespace Space.Tests
             if (!EngineLoop.RunUntil(condition, seconds)) throw new TimeoutException("Timed out waiting for " + what);
         }
 
+        /// <summary>Ends the game through the engine's own termination (managers deinitialised), then clears the scene.</summary>
         public void Dispose()
         {
+            if (EngineObject != null)
+            {
+                Engine.AppWillTerminate();
+                EngineLoop.RunFrames(3);
+            }
             EngineLoop.Reset();
             EventManager.ClearEvents();
             GameServer.Stop();
@@ -87,7 +98,6 @@ namespace Space.Tests
         public static GameObject CanvasPrefab()
         {
             var canvas = new GameObject("Canvas");
-            canvas.SetActive(false);
             canvas.AddComponent<RectTransform>();
             canvas.AddComponent<Canvas>();
             canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(750, 1334);
