@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using com.dalvalin.space;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Space.Tests
+{
+    /// <summary>
+    /// Prefabs as the engine builds them for the jobs of issue 14: a root carrying the game's
+    /// component, each serialised reference the prefab sets filled with a child object of the
+    /// field's type (the game's own components filled the same way). Prefab references (fields
+    /// named *prefab*) are left to the caller.
+    /// </summary>
+    public static class JobPrefabs
+    {
+        public static GameObject Build<T>(string name, Action<T> set = null) where T : Component
+        {
+            var root = new GameObject(name, typeof(RectTransform));
+            var component = Put<T>(root);
+            set?.Invoke(component);
+            return root;
+        }
+
+        /// <summary>Adds the component to an object of a prefab being built, its references filled as Build does.</summary>
+        public static T Put<T>(GameObject go) where T : Component
+        {
+            var component = go.AddComponent<T>();
+            Fill(component, new List<Component> { component });
+            return component;
+        }
+
+        /// <summary>The component of a prefab built as Build does, for fields that hold a prefab by its component.</summary>
+        public static T Of<T>(Action<T> set = null) where T : Component
+        {
+            return Build(typeof(T).Name, set).GetComponent<T>();
+        }
+
+        /// <summary>Registers Build&lt;T&gt; as the asset at path; the asset's name is the path's last part.</summary>
+        public static void Add<T>(string path, Action<T> set = null) where T : Component
+        {
+            EngineLoop.AddAsset(path, () => Build(path.Substring(path.LastIndexOf('/') + 1), set));
+        }
+
+        /// <summary>A vertical ScrollRect on the object, with its viewport and content.</summary>
+        public static ScrollRect Scroll(GameObject go)
+        {
+            var scroll = go.GetComponent<ScrollRect>() ?? go.AddComponent<ScrollRect>();
+            scroll.horizontal = false;
+            scroll.viewport = GameHost.Layer(go, "Viewport");
+            scroll.content = GameHost.Layer(scroll.viewport.gameObject, "Content");
+            return scroll;
+        }
+
+        static void Fill(Component component, List<Component> path)
+        {
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var t = f.FieldType;
+                    if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.GetValue(component) != null
+                        || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t) || t.IsAbstract)
+                        continue;
+                    var owner = path.Find(t.IsInstanceOfType);
+                    if (owner != null) { f.SetValue(component, owner); continue; }
+                    var child = new GameObject(f.Name, typeof(RectTransform));
+                    child.transform.SetParent(component.transform, false);
+                    if (t == typeof(GameObject)) { f.SetValue(component, child); continue; }
+                    if (typeof(Transform).IsAssignableFrom(t)) { f.SetValue(component, child.transform); continue; }
+                    var made = child.AddComponent(t == typeof(Graphic) ? typeof(Image) : t == typeof(Selectable) ? typeof(Button) : t);
+                    f.SetValue(component, made);
+                    if (made is UIScroll || child.GetComponent<ScrollRect>() != null) Scroll(child);
+                    if (child.GetComponent<Selectable>() is Selectable selectable) selectable.targetGraphic = child.GetComponent<Graphic>() ?? child.AddComponent<Image>();
+                    if (child.GetComponent<Slider>() is Slider slider) slider.handleRect = GameHost.Layer(child, "Handle").gameObject.AddComponent<Image>().rectTransform;
+                    if (made.GetType().Assembly == typeof(Engine).Assembly && path.Count < 5)
+                        Fill(made, new List<Component>(path) { made });
+                }
+        }
+    }
+}
+
+namespace Space.Tests
+{
+    /// <summary>The engine assets a room needs: camera, canvas with its footer, spawner, materials, the design screen and popups.</summary>
+    public static class JobRooms
+    {
+        public static void AddAssets()
+        {
+            EngineLoop.AddAsset("World/Prefabs/Main Camera", () =>
+            {
+                var camera = GameHost.MainCameraPrefab();
+                camera.GetComponentInChildren<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+                new GameObject("BlindCamera", typeof(Camera)).transform.SetParent(camera.transform);
+                return camera;
+            });
+            EngineLoop.AddAsset("UI/Prefabs/Canvas", () =>
+            {
+                var canvas = GameHost.CanvasPrefab();
+                canvas.GetComponent<CanvasLayers>().overlayList.list.Add(JobPrefabs.Build<Footer>("Footer"));
+                return canvas;
+            });
+            EngineLoop.AddAsset("World/Prefabs/Environment/CubeSpawner", () => new GameObject("CubeSpawner", typeof(ObjectSpawnerBehavior), typeof(SpawnerAlignment)));
+            EngineLoop.AddAsset("World/Materials/Shadow/Transparent", new Material(Shader.Find("Transparent")));
+            JobPrefabs.Add<RoomDesignScreen>("UI/Prefabs/Screens/RoomDesignScreen", s =>
+            {
+                s.iconPrefab = JobPrefabs.Build<DecorIcon>("DecorIcon");
+                s.lightTweakPanel.gameObject.SetActive(false);
+                s.searchBar.gameObject.AddComponent<Button>();
+                var requirements = JobPrefabs.Put<RequirementsPanel>(s.requirementsPanel);
+                requirements.requirementButtons.Add(JobPrefabs.Put<RequirementButton>(GameHost.Layer(requirements.requirementsContainer.gameObject, "RequirementButton").gameObject));
+            });
+            JobPrefabs.Add<ChallengeFeedScreen>("UI/Prefabs/Screens/ChallengeFeedScreen", s =>
+            {
+                s.headerStrings = new[] { "LIVE", "VOTING", "RESULTS" };
+                s.headerColors = new[] { Color.white, Color.white, Color.white };
+                s.challengeScroll.defaultHeader = JobPrefabs.Of<ChallengeFeedHeader>();
+                s.challengeScroll.defaultLayout = JobPrefabs.Of<ChallengeLayout>();
+            });
+            JobPrefabs.Add<GenericPopup>("UI/Prefabs/Popups/GenericPopup");
+        }
+
+        /// <summary>Enters the challenge as the feed's popup does, until the design screen is open.</summary>
+        public static RoomDesignScreen Enter(GameHost host, int challengeId)
+        {
+            ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(challengeId));
+            host.RunUntil(() => ChallengeManager.ChallengeIsActive && !ChallengeManager.Instance.ChallengeLoading, "the design screen");
+            return (RoomDesignScreen)ScreenManager.Instance.OpenScreen;
+        }
+    }
+}
