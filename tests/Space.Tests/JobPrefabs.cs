@@ -10,8 +10,9 @@ namespace Space.Tests
     /// <summary>
     /// Prefabs as the engine builds them for the jobs of issue 14: a root carrying the game's
     /// component, each serialised reference the prefab sets filled with a child object of the
-    /// field's type (the game's own components filled the same way). Prefab references (fields
-    /// named *prefab*) are left to the caller.
+    /// field's type (the game's own components filled the same way). A field named *prefab* of a game
+    /// component type gets a prefab of its own built the same way; other prefab fields are left to
+    /// the caller.
     /// </summary>
     public static class JobPrefabs
     {
@@ -59,22 +60,25 @@ namespace Space.Tests
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     var t = f.FieldType;
-                    if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.GetValue(component) != null
-                        || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t) || t.IsAbstract)
+                    if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(HideInInspector)) || f.GetValue(component) != null
+                        || t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t) || t.IsAbstract)
                         continue;
-                    var owner = path.Find(t.IsInstanceOfType);
+                    bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                    if (prefab && (t == typeof(GameObject) || t.Assembly != typeof(Engine).Assembly)) continue;
+                    var owner = prefab ? null : path.Find(t.IsInstanceOfType);
                     if (owner != null) { f.SetValue(component, owner); continue; }
                     var child = new GameObject(f.Name, typeof(RectTransform));
-                    child.transform.SetParent(component.transform, false);
+                    if (!prefab) child.transform.SetParent(component.transform, false);
                     if (t == typeof(GameObject)) { f.SetValue(component, child); continue; }
                     if (typeof(Transform).IsAssignableFrom(t)) { f.SetValue(component, child.transform); continue; }
                     var made = child.AddComponent(t == typeof(Graphic) ? typeof(Image) : t == typeof(Selectable) ? typeof(Button) : t);
                     f.SetValue(component, made);
                     if (made is UIScroll || child.GetComponent<ScrollRect>() != null) Scroll(child);
+                    if (made is UIScroll list) list.defaultHeader = Of<UIScrollHeader>();
                     if (child.GetComponent<Selectable>() is Selectable selectable) selectable.targetGraphic = child.GetComponent<Graphic>() ?? child.AddComponent<Image>();
                     if (child.GetComponent<Slider>() is Slider slider) slider.handleRect = GameHost.Layer(child, "Handle").gameObject.AddComponent<Image>().rectTransform;
                     if (made.GetType().Assembly == typeof(Engine).Assembly && path.Count < 5)
-                        Fill(made, new List<Component>(path) { made });
+                        Fill(made, prefab ? new List<Component> { made } : new List<Component>(path) { made });
                 }
         }
     }
@@ -105,6 +109,8 @@ namespace Space.Tests
             JobPrefabs.Add<RoomDesignScreen>("UI/Prefabs/Screens/RoomDesignScreen", s =>
             {
                 s.iconPrefab = JobPrefabs.Build<DecorIcon>("DecorIcon");
+                s.furnitureItemPrefab = JobPrefabs.Of<FurnitureItemButton>();
+                s.noItemsOwnedPrefab = JobPrefabs.Of<FullCanvasWidthLayout>();
                 s.lightTweakPanel.gameObject.SetActive(false);
                 s.searchBar.gameObject.AddComponent<Button>();
                 var requirements = JobPrefabs.Put<RequirementsPanel>(s.requirementsPanel);
