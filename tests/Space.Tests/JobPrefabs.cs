@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using com.dalvalin.space;
 using UnityEngine;
@@ -10,9 +11,9 @@ namespace Space.Tests
     /// <summary>
     /// Prefabs as the engine builds them for the jobs of issue 14: a root carrying the game's
     /// component, each serialised reference the prefab sets filled with a child object of the
-    /// field's type (the game's own components filled the same way). A field named *prefab* of a game
-    /// component type gets a prefab of its own built the same way; other prefab fields are left to
-    /// the caller.
+    /// field's type (the game's own components filled the same way). A prefab reference (a field
+    /// named *prefab* or default*) of a component type gets a prefab of its own built the same way;
+    /// the other prefab references are left to the caller, lists' default headers aside.
     /// </summary>
     public static class JobPrefabs
     {
@@ -63,8 +64,8 @@ namespace Space.Tests
                     if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(HideInInspector)) || f.GetValue(component) != null
                         || t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t) || t.IsAbstract)
                         continue;
-                    bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
-                    if (prefab && (t == typeof(GameObject) || t.Assembly != typeof(Engine).Assembly)) continue;
+                    bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || f.Name.StartsWith("default");
+                    if (prefab && t == typeof(GameObject)) continue;
                     var owner = prefab ? null : path.Find(t.IsInstanceOfType);
                     if (owner != null) { f.SetValue(component, owner); continue; }
                     var child = new GameObject(f.Name, typeof(RectTransform));
@@ -75,6 +76,7 @@ namespace Space.Tests
                     f.SetValue(component, made);
                     if (made is UIScroll || child.GetComponent<ScrollRect>() != null) Scroll(child);
                     if (made is UIScroll list) list.defaultHeader = Of<UIScrollHeader>();
+                    if (made is UIContainer container) { container.scroll = Scroll(child); container.defaultHeader = Build<UIScrollHeader>("Header"); }
                     if (child.GetComponent<Selectable>() is Selectable selectable) selectable.targetGraphic = child.GetComponent<Graphic>() ?? child.AddComponent<Image>();
                     if (child.GetComponent<Slider>() is Slider slider) slider.handleRect = GameHost.Layer(child, "Handle").gameObject.AddComponent<Image>().rectTransform;
                     if (made.GetType().Assembly == typeof(Engine).Assembly && path.Count < 5)
@@ -123,7 +125,37 @@ namespace Space.Tests
                 s.challengeScroll.defaultHeader = JobPrefabs.Of<ChallengeFeedHeader>();
                 s.challengeScroll.defaultLayout = JobPrefabs.Of<ChallengeLayout>();
             });
-            JobPrefabs.Add<GenericPopup>("UI/Prefabs/Popups/GenericPopup");
+            JobPrefabs.Add<GenericPopup>("UI/Prefabs/Popups/GenericPopup", p =>
+                p.buttons = new[] { JobPrefabs.Put<GenericButton>(GameHost.Layer(p.gameObject, "Button").gameObject) });
+            JobPrefabs.Add<ChallengeInfoPopup>("UI/Prefabs/Popups/ChallengeInfoPopup", p =>
+            {
+                p.prizePrefab = JobPrefabs.Build<PrizeButton>("PrizeButton");
+                p.topDesignPrefab = JobPrefabs.Build<InfoDesignLayout>("InfoDesignLayout");
+                p.seriesPrizePrefab = JobPrefabs.Build<SeriesPrizeScroll>("SeriesPrizeScroll", s =>
+                {
+                    s.dots.Add(GameHost.Layer(s.dotGrid.gameObject, "Dot").gameObject.AddComponent<Text>());
+                    s.prizeGrid.defaultLayout = JobPrefabs.Build<PrizeButton>("PrizeButton");
+                });
+                p.topDesignsGrid.AddComponent<GridLayoutGroup>();
+            });
+            JobPrefabs.Add<SubmitPopup>("UI/Prefabs/Popups/SubmitPopup");
+            JobPrefabs.Add<UserLevelUpPopup>("UI/Prefabs/Popups/UserLevelUpPopup");
+        }
+
+        /// <summary>Puts each item in its spawner as the design screen does: the icon selects the spawner, the row the item, and an unowned item, previewed, is bought through its purchase button.</summary>
+        public static void Furnish(GameHost host, params (string spawner, int item)[] design)
+        {
+            var manager = ChallengeManager.Instance;
+            foreach (var (name, id) in design)
+            {
+                var item = ItemManager.GetByItemID(id);
+                manager.SelectSpawner(manager.RoomData.Spawners.First(s => s.name == name), false);
+                manager.SelectItem(item, true, true);
+                if (manager.RoomData.GetPreview(manager.CurrentSpawner) == item)
+                    manager.TryPurchaseItem(item, t => { });
+                EngineLoop.RunFrames(60); System.Console.WriteLine("=== " + manager.CurrentSpawner + " " + manager.CurrentSpawner?.SpawnedObject + " prev " + manager.RoomData.GetPreview(manager.CurrentSpawner) + " owned " + UserManager.GetItemCount(id));
+                host.RunUntil(() => manager.CurrentSpawner.SpawnedObject != null && manager.RoomData.GetPreview(manager.CurrentSpawner) == null, "placing " + id);
+            }
         }
 
         /// <summary>Enters the challenge as the feed's popup does, until the design screen is open.</summary>

@@ -13,20 +13,16 @@ namespace Space.Tests
             {
                 JobRooms.AddAssets();
                 host.LoadToGame();
-                System.Console.WriteLine("==== ENTER");
                 var screen = JobRooms.Enter(host, 204);
-                System.Console.WriteLine("==== room " + (ChallengeManager.Instance.RoomData != null) + " " + ChallengeManager.Instance.CurrentChallenge);
-                var cm = ChallengeManager.Instance;
-                bool done = false;
-                cm.TryPurchaseItem(ItemManager.GetByItemID(1002), t => done = true);
-                host.RunUntil(() => done, "buy");
-                System.Console.WriteLine("==== bought " + UserManager.GetItemCount(1002));
-                ObjectSpawnerBehavior sofa = null;
-                foreach (var sp in cm.RoomData.Spawners) if (sp.name == "sofa_01") sofa = sp;
-                cm.SelectSpawner(sofa);
-                cm.SelectItem(ItemManager.GetByItemID(1002));
-                EngineLoop.RunFrames(100);
-                System.Console.WriteLine("==== placed " + sofa.FurnitureData + " " + sofa.SpawnedObject + " " + cm.RoomData.IsFull);
+                JobRooms.Furnish(host, ("sofa_01", 1002), ("chair_01", 1004), ("lamp_01", 1008));
+                System.Console.WriteLine("==== furnished " + ChallengeManager.Instance.RoomData.IsFull + " cash " + UserManager.MyUserData.GetWalletValue(CurrencyCode.Cash));
+                screen.OnSubmitButtonPressed();
+                EngineLoop.RunFrames(2);
+                var info = (ChallengeInfoPopup)PopupManager.Instance.CurrentPopup;
+                System.Console.WriteLine("==== popup " + info + " " + info.footerButtonLabel.text);
+                info.OnFooterButtonPressed();
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup is SubmitPopup, "submit popup", 10);
+                System.Console.WriteLine("==== submitted " + UserManager.ChallengeIsEntered(ChallengeManager.Instance.GetChallengeByID(204)) + " keys " + UserManager.MyUserData.Keys);
             }
         }
     }

@@ -63,8 +63,13 @@ namespace com.dalvalin.space
             SetItem(spawner, null);
         }
 
+        /// <summary>
+        /// Raises no change when there is nothing to clear.
+        /// </summary>
         public void ClearItems(List<ObjectSpawnerBehavior> spawners)
         {
+            if (spawners.Count == 0)
+                return;
             foreach (ObjectSpawnerBehavior spawner in spawners)
             {
                 Place(spawner, null);

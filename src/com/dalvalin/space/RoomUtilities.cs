@@ -19,11 +19,11 @@ namespace com.dalvalin.space
         }
 
         /// <summary>
-        /// How many spawners show the piece, placed, borrowed or previewed.
+        /// How many spawners show the piece, placed or borrowed; previews are not counted.
         /// </summary>
         public static int GetCount(RoomData roomData, int itemId)
         {
-            return roomData.Spawners.Count(spawner => spawner.HasObject && spawner.FurnitureData.id == itemId);
+            return roomData.Spawners.Count(spawner => spawner.HasObject && spawner.FurnitureData.id == itemId && !roomData.previewSpawners.Contains(spawner));
         }
 
         public static int GetBorrowCount(RoomData roomData, int itemId)
