@@ -52,7 +52,7 @@ namespace Space.Server
         const long BorrowCooldown = 86400;
 
         public readonly GameData Data;
-        /// <summary>Uploaded profile images by asset path.</summary>
+        /// <summary>Uploaded profile images by asset path, and designs' screen captures by "renders/&lt;entry id&gt;".</summary>
         public readonly Dictionary<string, byte[]> Uploads = new Dictionary<string, byte[]>();
         readonly Dictionary<int, Player> players = new Dictionary<int, Player>();
         readonly Dictionary<string, int> sessions = new Dictionary<string, int>();
@@ -60,7 +60,7 @@ namespace Space.Server
         readonly Random random = new Random();
         int lastId;
 
-        static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
+        static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + GameServer.ClockOffset; } }
 
         public Backend(GameData data)
         {
@@ -72,9 +72,11 @@ namespace Space.Server
                     players[userId] = owner = new Player { Id = userId, Name = Json.Str(seed, "name") ?? "", Created = Now };
                 lastId = Math.Max(lastId, userId);
                 int challenge = Json.Int(seed, "challenge_id");
+                var items = Ints(seed["items"]);
+                foreach (int item in items) owner.Inventory[item] = 1;
                 entries.Add(new Entry
                 {
-                    Challenge = challenge, Version = Json.Int(Challenge(challenge), "version_i"), User = userId, Items = Ints(seed["items"]),
+                    Challenge = challenge, Version = Json.Int(Challenge(challenge), "version_i"), User = userId, Items = items,
                     Wins = Json.Int(seed, "wins"), Votes = Json.Int(seed, "votes")
                 });
             }
@@ -361,7 +363,8 @@ namespace Space.Server
 
         /// <summary>
         /// Enters a design in a live challenge: debits the entry cost (keys), credits the challenge's
-        /// entry rewards and the design value of its items, and starts the borrow cooldowns.
+        /// entry rewards and the design value of its items, keeps its screen capture as the entry's
+        /// render and starts the borrow cooldowns.
         /// </summary>
         Reply Submit(Player p, JsonObject json, bool tutorial)
         {
@@ -381,6 +384,7 @@ namespace Space.Server
             {
                 var entry = new Entry { Id = ++lastId, Challenge = id, Version = Json.Int(challenge, "version_i"), User = p.Id, Items = items };
                 entries.Add(entry);
+                if (Json.Str(json, "image") is string image) Uploads["renders/" + entry.Id] = System.Convert.FromBase64String(image);
                 p.DesignValue += items.Sum(i => Json.Int(Data.Find("items", "id", i), "cost_amount_i"));
                 LevelUp(p);
                 if (friends.Count > 0) p.NextBorrow = Now + BorrowCooldown;

@@ -32,6 +32,8 @@ namespace Space.Server
         public static readonly List<string> PixelLog = new List<string>();
         /// <summary>What the CMS received, by action name then challenge id.</summary>
         public static readonly Dictionary<string, JsonObject> CmsSettings = new Dictionary<string, JsonObject>();
+        /// <summary>Seconds added to the server's clock, so that a test can move time on; Start resets it.</summary>
+        public static long ClockOffset;
 
         public static void Main(string[] args)
         {
@@ -43,6 +45,7 @@ namespace Space.Server
         public static string Start(int port = 0)
         {
             Stop();
+            ClockOffset = 0;
             backend = new Backend(new GameData(AppContext.BaseDirectory));
             PixelLog.Clear();
             CmsSettings.Clear();
@@ -91,10 +94,10 @@ namespace Space.Server
             await ctx.Response.Body.WriteAsync(reply.Body);
         }
 
-        /// <summary>Uploaded profile images as sent, other images blank, bundles as zips of Bundles/name/.</summary>
+        /// <summary>Uploads as sent (an entry's render at any size), other images blank, bundles as zips of Bundles/name/.</summary>
         static Reply Asset(string path)
         {
-            if (backend.Uploads.TryGetValue(path, out byte[] upload)) return new Reply(200, "image/jpeg", upload);
+            if (backend.Uploads.TryGetValue(path, out byte[] upload) || backend.Uploads.TryGetValue(path.Split('_')[0], out upload)) return new Reply(200, "image/jpeg", upload);
             string ext = Path.GetExtension(path).ToLowerInvariant();
             if (ext == ".png" || ext == ".jpg" || ext == ".jpeg") return new Reply(200, "image/png", BlankPng(8, 8));
             var zip = new MemoryStream();

@@ -140,6 +140,7 @@ namespace Space.Tests
             });
             JobPrefabs.Add<SubmitPopup>("UI/Prefabs/Popups/SubmitPopup");
             JobPrefabs.Add<UserLevelUpPopup>("UI/Prefabs/Popups/UserLevelUpPopup");
+            JobPrefabs.Add<OOCPopup>("UI/Prefabs/Popups/OOCPopup", p => p.storeItemPrefab = JobPrefabs.Build<StoreButton>("StoreButton"));
         }
 
         /// <summary>Puts each item in its spawner as the design screen does: the icon selects the spawner, the row the item, and an unowned item, previewed, is bought through its purchase button.</summary>
@@ -153,7 +154,6 @@ namespace Space.Tests
                 manager.SelectItem(item, true, true);
                 if (manager.RoomData.GetPreview(manager.CurrentSpawner) == item)
                     manager.TryPurchaseItem(item, t => { });
-                EngineLoop.RunFrames(60); System.Console.WriteLine("=== " + manager.CurrentSpawner + " " + manager.CurrentSpawner?.SpawnedObject + " prev " + manager.RoomData.GetPreview(manager.CurrentSpawner) + " owned " + UserManager.GetItemCount(id));
                 host.RunUntil(() => manager.CurrentSpawner.SpawnedObject != null && manager.RoomData.GetPreview(manager.CurrentSpawner) == null, "placing " + id);
             }
         }

@@ -91,8 +91,9 @@ namespace com.dalvalin.space
             }
 
             /// <summary>
-            /// Sends {"challenge", "items": ids placed, "borrowed": [{"userId", "itemId"}]} to
-            /// SubmitDesign. The server takes the entry cost itself.
+            /// Sends {"challenge", "items": ids placed, "borrowed": [{"userId", "itemId"}], "image":
+            /// the design screen's capture as base64 JPG} to SubmitDesign. The server takes the
+            /// entry cost itself.
             /// </summary>
             public static Action SubmitDesign(ChallengeData challenge, RoomData roomData, Transaction transaction)
             {
@@ -100,6 +101,8 @@ namespace com.dalvalin.space
                 {
                     var dict = DesignRequest(challenge, roomData, new List<int>());
                     dict.Add("borrowed", roomData.GetBorrowedItems);
+                    var capture = (UnityEngine.Texture2D)Engine.screen.GetScreen("RoomDesignScreen").GetComponent<RoomDesignScreen>().GetScreenCap();
+                    dict.Add("image", Convert.ToBase64String(capture.EncodeToJPG()));
                     Submit("SubmitDesign", dict, transaction);
                 };
             }

@@ -1,0 +1,237 @@
+using System;
+using System.Linq;
+using com.dalvalin.space;
+using Space.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    /// <summary>Submitting a design, a challenge closing while designing, and borrowing a friend's item.</summary>
+    public class DesignJobsTests
+    {
+        static readonly (string, int)[] OwnDesign = { ("sofa_01", 1002), ("chair_01", 1004), ("lamp_01", 1008) };
+
+        static GameHost Load()
+        {
+            var host = new GameHost();
+            JobRooms.AddAssets();
+            host.LoadToGame();
+            return host;
+        }
+
+        static PopupBase Popup { get { return PopupManager.Instance.CurrentPopup; } }
+
+        /// <summary>The design screen's ENTER opens the challenge's info popup, whose footer submits.</summary>
+        static void PressEnter(RoomDesignScreen screen)
+        {
+            screen.OnSubmitButtonPressed();
+            ((ChallengeInfoPopup)Popup).OnFooterButtonPressed();
+        }
+
+        [Fact]
+        public void SubmittingFromTheInfoPopupEntersTheDesignWithItsCapture()
+        {
+            using (var host = Load())
+            {
+                var screen = JobRooms.Enter(host, 204);
+                JobRooms.Furnish(host, OwnDesign);
+
+                PressEnter(screen);
+                host.RunUntil(() => Popup is SubmitPopup, "the submit popup");
+
+                var challenge = ChallengeManager.Instance.GetChallengeByID(204);
+                Assert.True(UserManager.ChallengeIsEntered(challenge));
+                Assert.Equal(8, UserManager.MyUserData.Keys);
+                Assert.Equal(1000 - 600 + 100, UserManager.GetWalletValue(CurrencyCode.Cash));
+                Assert.Equal(600, UserManager.MyProfile.designValue);
+                Assert.Equal("You have earned \uE020100", ((SubmitPopup)Popup).rewardLabel.text);
+
+                WebResponseData top = null;
+                LeaderboardServices.FetchTopDesigns(204, r => top = r);
+                host.RunUntil(() => top != null, "the challenge's designs");
+                var entry = new EntryData((System.Collections.Generic.Dictionary<string, object>)Util.GetList(top.data, "leaderboard").Single());
+                Assert.Equal(new[] { 1002, 1004, 1008 }, entry.items.OrderBy(i => i));
+                var render = new WWW(string.Format(entry.image_resize_url, 512));
+                host.RunUntil(() => render.isDone, "the design's render");
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, render.bytes.Take(2));
+
+                PopupManager.Instance.DismissPopup();
+                EngineLoop.RunFrames(2);
+                Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
+                Assert.Null(ChallengeManager.Instance.CurrentChallenge);
+                Assert.False(ChallengeManager.Instance.SubmissionPending);
+            }
+        }
+
+        [Fact]
+        public void ASubmissionStopsAtAnUnmetRuleAnEmptyRequiredSpawnerShortKeysOrTheServersRefusal()
+        {
+            using (var host = Load())
+            {
+                var manager = ChallengeManager.Instance;
+                JobRooms.Enter(host, 204);
+                JobRooms.Furnish(host, ("sofa_01", 1002), ("chair_01", 1003));
+
+                manager.SubmitRoomDesign();
+                var message = (GenericPopup.Message)Popup.Data;
+                Assert.Equal("CANNOT ENTER CHALLENGE", message.title);
+                Assert.Equal("This event requires: \n\nUse no red items.", message.text);
+                Assert.False(manager.SubmissionPending);
+                PopupManager.Instance.CloseAll();
+
+                manager.RoomData.ClearItem(manager.RoomData.Spawners.First(s => s.name == "chair_01"));
+                manager.SelectSpawner(null);
+                manager.SubmitRoomDesign();
+                Assert.Equal("chair_01", manager.CurrentSpawner.name);
+                Assert.Null(Popup);
+
+                JobRooms.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
+                manager.CurrentChallenge.Cost = 11;
+                manager.SubmitRoomDesign();
+                Assert.IsType<OOCPopup>(Popup);
+                PopupManager.Instance.CloseAll();
+
+                manager.CurrentChallenge.Cost = 2;
+                GameServer.ClockOffset = manager.CurrentChallenge.EndTime - CSTime.Now;
+                manager.SubmitRoomDesign();
+                host.RunUntil(() => !manager.SubmissionPending, "the refusal");
+                Assert.False(UserManager.ChallengeIsEntered(manager.CurrentChallenge));
+                Assert.Equal(10, UserManager.MyUserData.Keys);
+                Assert.Null(Popup);
+            }
+        }
+
+        [Fact]
+        public void TheDesignScreensTimeCheckEndsTheDesignWhenTheChallengeCloses()
+        {
+            using (var host = Load())
+            {
+                var screen = JobRooms.Enter(host, 204);
+                try
+                {
+                    CSTime.TimeOffset = (int)(ChallengeManager.Instance.CurrentChallenge.EndTime - CSTime.Now);
+                    host.RunUntil(() => Popup is GenericPopup, "the closed message");
+                    Assert.True(screen.timerGroup.activeSelf);
+                    Assert.Equal("CHALLENGE CLOSED", ((GenericPopup.Message)Popup.Data).title);
+
+                    ((GenericPopup)Popup).buttons[0].button.onClick.Invoke();
+                    EngineLoop.RunFrames(2);
+                    Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
+                }
+                finally { CSTime.TimeOffset = 0; }
+            }
+        }
+
+        [Fact]
+        public void TheClosedMessageWaitsForAPendingSubmissionAndOtherPopupsButReplacesTheInfoPopup()
+        {
+            using (var host = Load())
+            {
+                var manager = ChallengeManager.Instance;
+                var screen = JobRooms.Enter(host, 204);
+                Func<bool> closed = () => (Popup?.Data as GenericPopup.Message)?.title == "CHALLENGE CLOSED";
+                int toClose = (int)(manager.CurrentChallenge.EndTime - CSTime.Now);
+                try
+                {
+                    screen.OnSubmitButtonPressed();
+                    CSTime.TimeOffset = toClose;
+                    host.RunUntil(closed, "the closed message over the info popup");
+                    Assert.Single(CanvasLayers.Instance.popups.GetComponentsInChildren<PopupBase>());
+                    PopupManager.Instance.CloseAll();
+
+                    CSTime.TimeOffset = 0;
+                    JobRooms.Enter(host, 204);
+                    manager.SubmissionPending = true;
+                    CSTime.TimeOffset = toClose;
+                    EngineLoop.RunFrames(30);
+                    Assert.Null(Popup);
+
+                    manager.SubmissionPending = false;
+                    PopupManager.Instance.Message("NOTICE", "Another message");
+                    EngineLoop.RunFrames(30);
+                    Assert.Equal("NOTICE", ((GenericPopup.Message)Popup.Data).title);
+                    PopupManager.Instance.DismissPopup();
+                    host.RunUntil(closed, "the closed message");
+                }
+                finally { CSTime.TimeOffset = 0; }
+            }
+        }
+
+        /// <summary>Follows a designer as the foreign profile's button does, after looking the designer up.</summary>
+        static UserData Follow(GameHost host, int userId)
+        {
+            var friend = UserManager.GetUser(userId);
+            bool found = false;
+            UserManager.Instance.FetchUserDetails(friend, () => found = true);
+            host.RunUntil(() => found, "the designer's profile");
+            UserManager.ToggleFollow(friend);
+            host.RunUntil(() => !friend.FollowPending, "the follow");
+            return friend;
+        }
+
+        /// <summary>Opens the borrow panel, picks the friend as its friend row does and borrows the item as its item row does.</summary>
+        static void Borrow(GameHost host, RoomDesignScreen screen, UserData friend, string spawner, int itemId)
+        {
+            var manager = ChallengeManager.Instance;
+            host.RunUntil(() => UserManager.Instance.FriendCount >= 0, "the friends to borrow from");
+            screen.mBorrowPanel.Open();
+            manager.SelectSpawner(manager.RoomData.Spawners.First(s => s.name == spawner), false);
+            manager.TrySelectFriend(friend);
+            host.RunUntil(() => !friend.InventoryPending, "the friend's inventory");
+            manager.SelectBorrowedItem(ItemManager.GetByItemID(itemId));
+            host.RunUntil(() => manager.CurrentSpawner.SpawnedObject != null, "the borrowed item");
+        }
+
+        [Fact]
+        public void BorrowingAFriendsItemPlacesItWhileThePanelAsksForASignIn()
+        {
+            using (var host = Load())
+            {
+                var maple = Follow(host, 500);
+                var screen = JobRooms.Enter(host, 204);
+
+                Borrow(host, screen, maple, "sofa_01", 1001);
+
+                Assert.Equal(new[] { 500 }, UserManager.Instance.facebookFriends);
+                Assert.Equal(new[] { 1001, 1005, 1007, 1009, 1011 }, maple.Inventory.Keys.OrderBy(i => i));
+                var borrow = ChallengeManager.Instance.RoomData.GetBorrowedItems.Single();
+                Assert.Equal((500, 1001), (borrow.userId, borrow.itemId));
+                Assert.True(ChallengeManager.IsBorrowed());
+                var notConnected = screen.mBorrowPanel.noBorrowLayout;
+                Assert.True(notConnected.gameObject.activeSelf);
+                Assert.Equal(BorrowState.NotConnected, notConnected.Data);
+                Assert.Equal("SIGN IN TO FACEBOOK TO START BORROWING!", notConnected.label.text);
+            }
+        }
+
+        [Fact]
+        public void ADesignWithABorrowedItemStartsTheCooldownsLevelsUpAndRemindsToVote()
+        {
+            using (var host = new GameHost())
+            {
+                JobRooms.AddAssets();
+                PlayerPrefs.SetInt(GameConstants.PlayerPrefKeys.ChallengesWithoutVoting, 34);
+                host.LoadToGame();
+                var maple = Follow(host, 500);
+                var screen = JobRooms.Enter(host, 204);
+                Borrow(host, screen, maple, "sofa_01", 1001);
+                JobRooms.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
+
+                PressEnter(screen);
+                host.RunUntil(() => UserManager.ChallengeIsEntered(ChallengeManager.Instance.GetChallengeByID(204)), "the entry");
+
+                Assert.Equal(2, UserManager.MyProfile.userLevel);
+                Assert.IsType<UserLevelUpPopup>(Popup);
+                long day = CSTime.Now + 86000;
+                Assert.True(UserManager.Instance.NextBorrow > day);
+                Assert.True(maple.borrowInfo.nextBorrow > day);
+                Assert.Equal(BorrowState.Cooldown, screen.mBorrowPanel.GetBorrowState());
+                PopupManager.Instance.DismissPopup();
+                Assert.IsType<SubmitPopup>(Popup);
+                PopupManager.Instance.DismissPopup();
+                Assert.Equal("YOUR VOTES MATTER!", ((GenericPopup.Message)Popup.Data).title);
+            }
+        }
+    }
+}
