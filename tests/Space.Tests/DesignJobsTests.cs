@@ -15,7 +15,7 @@ namespace Space.Tests
         static GameHost Load()
         {
             var host = new GameHost();
-            JobRooms.AddAssets();
+            JobAssets.Add();
             host.LoadToGame();
             return host;
         }
@@ -34,8 +34,8 @@ namespace Space.Tests
         {
             using (var host = Load())
             {
-                var screen = JobRooms.Enter(host, 204);
-                JobRooms.Furnish(host, OwnDesign);
+                var screen = JobAssets.Enter(host, 204);
+                JobAssets.Furnish(host, OwnDesign);
 
                 PressEnter(screen);
                 host.RunUntil(() => Popup is SubmitPopup, "the submit popup");
@@ -70,8 +70,8 @@ namespace Space.Tests
             using (var host = Load())
             {
                 var manager = ChallengeManager.Instance;
-                JobRooms.Enter(host, 204);
-                JobRooms.Furnish(host, ("sofa_01", 1002), ("chair_01", 1003));
+                JobAssets.Enter(host, 204);
+                JobAssets.Furnish(host, ("sofa_01", 1002), ("chair_01", 1003));
 
                 manager.SubmitRoomDesign();
                 var message = (GenericPopup.Message)Popup.Data;
@@ -86,7 +86,7 @@ namespace Space.Tests
                 Assert.Equal("chair_01", manager.CurrentSpawner.name);
                 Assert.Null(Popup);
 
-                JobRooms.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
+                JobAssets.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
                 manager.CurrentChallenge.Cost = 11;
                 manager.SubmitRoomDesign();
                 Assert.IsType<OOCPopup>(Popup);
@@ -107,7 +107,7 @@ namespace Space.Tests
         {
             using (var host = Load())
             {
-                var screen = JobRooms.Enter(host, 204);
+                var screen = JobAssets.Enter(host, 204);
                 try
                 {
                     CSTime.TimeOffset = (int)(ChallengeManager.Instance.CurrentChallenge.EndTime - CSTime.Now);
@@ -129,7 +129,7 @@ namespace Space.Tests
             using (var host = Load())
             {
                 var manager = ChallengeManager.Instance;
-                var screen = JobRooms.Enter(host, 204);
+                var screen = JobAssets.Enter(host, 204);
                 Func<bool> closed = () => (Popup?.Data as GenericPopup.Message)?.title == "CHALLENGE CLOSED";
                 int toClose = (int)(manager.CurrentChallenge.EndTime - CSTime.Now);
                 try
@@ -141,7 +141,7 @@ namespace Space.Tests
                     PopupManager.Instance.CloseAll();
 
                     CSTime.TimeOffset = 0;
-                    JobRooms.Enter(host, 204);
+                    JobAssets.Enter(host, 204);
                     manager.SubmissionPending = true;
                     CSTime.TimeOffset = toClose;
                     EngineLoop.RunFrames(30);
@@ -189,7 +189,7 @@ namespace Space.Tests
             using (var host = Load())
             {
                 var maple = Follow(host, 500);
-                var screen = JobRooms.Enter(host, 204);
+                var screen = JobAssets.Enter(host, 204);
 
                 Borrow(host, screen, maple, "sofa_01", 1001);
 
@@ -210,13 +210,13 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                JobRooms.AddAssets();
+                JobAssets.Add();
                 PlayerPrefs.SetInt(GameConstants.PlayerPrefKeys.ChallengesWithoutVoting, 34);
                 host.LoadToGame();
                 var maple = Follow(host, 500);
-                var screen = JobRooms.Enter(host, 204);
+                var screen = JobAssets.Enter(host, 204);
                 Borrow(host, screen, maple, "sofa_01", 1001);
-                JobRooms.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
+                JobAssets.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
 
                 PressEnter(screen);
                 host.RunUntil(() => UserManager.ChallengeIsEntered(ChallengeManager.Instance.GetChallengeByID(204)), "the entry");

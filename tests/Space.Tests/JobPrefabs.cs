@@ -88,10 +88,10 @@ namespace Space.Tests
 
 namespace Space.Tests
 {
-    /// <summary>The engine assets a room needs: camera, canvas with its footer, spawner, materials, the design screen and popups.</summary>
-    public static class JobRooms
+    /// <summary>The engine assets the jobs need: camera, canvas with its footer, spawner, materials, screens and popups; entering and furnishing a room.</summary>
+    public static class JobAssets
     {
-        public static void AddAssets()
+        public static void Add()
         {
             EngineLoop.AddAsset("World/Prefabs/Main Camera", () =>
             {
@@ -125,6 +125,8 @@ namespace Space.Tests
                 s.challengeScroll.defaultHeader = JobPrefabs.Of<ChallengeFeedHeader>();
                 s.challengeScroll.defaultLayout = JobPrefabs.Of<ChallengeLayout>();
             });
+            JobPrefabs.Add<VoteStartScreen>("UI/Prefabs/Screens/VoteStartScreen");
+            JobPrefabs.Add<VoteScreen>("UI/Prefabs/Screens/VoteScreen", s => s.panelPrefab = JobPrefabs.Build<VotePanel>("VotePanel"));
             JobPrefabs.Add<GenericPopup>("UI/Prefabs/Popups/GenericPopup", p =>
                 p.buttons = new[] { JobPrefabs.Put<GenericButton>(GameHost.Layer(p.gameObject, "Button").gameObject) });
             JobPrefabs.Add<ChallengeInfoPopup>("UI/Prefabs/Popups/ChallengeInfoPopup", p =>
