@@ -127,6 +127,24 @@ namespace Space.Tests
             });
             JobPrefabs.Add<VoteStartScreen>("UI/Prefabs/Screens/VoteStartScreen");
             JobPrefabs.Add<VoteScreen>("UI/Prefabs/Screens/VoteScreen", s => s.panelPrefab = JobPrefabs.Build<VotePanel>("VotePanel"));
+            JobPrefabs.Add<ResultsScreen>("UI/Prefabs/Screens/ResultsScreen", s =>
+            {
+                s.prizePrefab = JobPrefabs.Build<PrizeButton>("PrizeButton");
+                s.topDesignPrefab = JobPrefabs.Build<InfoDesignLayout>("InfoDesignLayout");
+                s.prizeGrid.gameObject.AddComponent<GridLayoutGroup>();
+                s.topDesignGrid.gameObject.AddComponent<GridLayoutGroup>();
+                s.shareButton.gameObject.AddComponent<Button>();
+            });
+            JobPrefabs.Add<DesignInfoScreen>("UI/Prefabs/Screens/DesignInfoScreen", s =>
+            {
+                s.itemGrid.defaultLayout = JobPrefabs.Build<InventoryItemButton>("InventoryItemButton");
+                s.shareDesignButton.gameObject.AddComponent<Button>();
+            });
+            JobPrefabs.Add<LeaderboardScreen>("UI/Prefabs/Screens/LeaderboardScreen", s =>
+            {
+                s.scrollPrefab = JobPrefabs.Build<LeaderboardScroll>("LeaderboardScroll", l => l.grid.defaultLayout = JobPrefabs.Build<LeaderboardLayout>("LeaderboardLayout"));
+                s.topDesignsGrid.defaultLayout = JobPrefabs.Build<TopDesignLayout>("TopDesignLayout");
+            });
             JobPrefabs.Add<GenericPopup>("UI/Prefabs/Popups/GenericPopup", p =>
                 p.buttons = new[] { JobPrefabs.Put<GenericButton>(GameHost.Layer(p.gameObject, "Button").gameObject) });
             JobPrefabs.Add<ChallengeInfoPopup>("UI/Prefabs/Popups/ChallengeInfoPopup", p =>
@@ -143,6 +161,17 @@ namespace Space.Tests
             JobPrefabs.Add<SubmitPopup>("UI/Prefabs/Popups/SubmitPopup");
             JobPrefabs.Add<UserLevelUpPopup>("UI/Prefabs/Popups/UserLevelUpPopup");
             JobPrefabs.Add<OOCPopup>("UI/Prefabs/Popups/OOCPopup", p => p.storeItemPrefab = JobPrefabs.Build<StoreButton>("StoreButton"));
+        }
+
+        /// <summary>Enters challenge 204, furnishes it with bought items and submits it from the info popup, ending on the feed.</summary>
+        public static void SubmitDesign(GameHost host)
+        {
+            var screen = Enter(host, 204);
+            Furnish(host, ("sofa_01", 1002), ("chair_01", 1004), ("lamp_01", 1008));
+            screen.OnSubmitButtonPressed();
+            ((ChallengeInfoPopup)PopupManager.Instance.CurrentPopup).OnFooterButtonPressed();
+            host.RunUntil(() => PopupManager.Instance.CurrentPopup is SubmitPopup, "the submit popup");
+            PopupManager.Instance.DismissPopup();
         }
 
         /// <summary>Puts each item in its spawner as the design screen does: the icon selects the spawner, the row the item, and an unowned item, previewed, is bought through its purchase button.</summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using com.dalvalin.space;
+using Space.Server;
 using UnityEngine;
 using Xunit;
 
@@ -103,6 +104,109 @@ namespace Space.Tests
                 }
                 Assert.Null(voting.CurrentVotingData);
                 host.RunUntil(() => UserManager.MyUserData.Keys == 11, "the keys from user");
+            }
+        }
+
+        [Fact]
+        public void AResultsMailOpensTheEnteredChallengesResults()
+        {
+            using (var host = Load())
+            {
+                JobAssets.SubmitDesign(host);
+                var challenge = ChallengeManager.Instance.GetChallengeByID(204);
+                GameServer.ClockOffset = challenge.VoteEndTime - CSTime.Now + 1;
+                var mail = MailManager.Instance;
+                mail.FetchMail();
+                host.RunUntil(() => mail.inbox.Any(m => m.MessageType == MailData.Type.event_results), "the results mail");
+
+                mail.ReadMail(mail.inbox.First(m => m.MessageType == MailData.Type.event_results), m => ScreenManager.Instance.Transition("ResultsScreen", m.result));
+                host.RunUntil(() => ScreenManager.Instance.OpenScreen is ResultsScreen, "the results screen");
+                var results = (ResultsScreen)ScreenManager.Instance.OpenScreen;
+                Assert.Equal("FRESH START", results.challengeLabel.text);
+                Assert.Equal("0.0", results.scoreLabel.text);
+                Assert.DoesNotContain(results.prizeGrid.GetComponentsInChildren<PrizeButton>(), p => p.gameObject.activeSelf);
+                host.RunUntil(() => results.topDesignGrid.GetComponentsInChildren<InfoDesignLayout>().Length == 9, "the top designs");
+                var top = results.topDesignGrid.GetComponentsInChildren<InfoDesignLayout>();
+                Assert.Equal(UserManager.UserId, ((EntryData)top[0].GetData()).user_id);
+                Assert.Null(top[1].GetData());
+            }
+        }
+
+        [Theory]
+        [InlineData(true, 2.9f, 0)]
+        [InlineData(true, 3f, 1)]
+        [InlineData(true, 4.5f, 2)]
+        [InlineData(false, 4.5f, -1)]
+        public void TheResultsShowThePrizesTheScoreReachedOrGoBackWithoutTheChallenge(bool withChallenge, float score, int prizes)
+        {
+            using (var host = Load())
+            {
+                var mail = new Dictionary<string, object> { { "score", score }, { "image_resize_url", "https://cdn.assets.example/renders/1_{0}.jpg" } };
+                if (withChallenge) mail["challenge"] = new Dictionary<string, object> { { "id", 204 }, { "version_i", 1 } };
+                ScreenManager.Instance.Transition("ResultsScreen", new ResultData(mail));
+
+                var shown = ((ResultsScreen)ScreenManager.Instance.GetScreen("ResultsScreen").GetComponent<ResultsScreen>()).prizeGrid
+                    .GetComponentsInChildren<PrizeButton>().Where(p => p.gameObject.activeSelf).ToList();
+                if (prizes < 0)
+                {
+                    Assert.Equal("SORRY!", ((GenericPopup.Message)PopupManager.Instance.CurrentPopup.Data).title);
+                    Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
+                    return;
+                }
+                Assert.Equal(prizes, shown.Count);
+                Assert.All(shown, p => Assert.Equal(prizes > 1, p.border.activeSelf));
+                Assert.Equal(new[] { "\uE028 3.0 Prize", "\uE028 4.0 Prize" }.Take(prizes), shown.Select(p => p.starLabel.text));
+            }
+        }
+
+        [Fact]
+        public void AnEntrysInfoShowsItsRenderItemsSponsorSeriesAndWhenItsResultsAreDue()
+        {
+            using (var host = Load())
+            {
+                JobAssets.SubmitDesign(host);
+                UserManager.FetchMyEntries(0, 20);
+                host.RunUntil(() => UserManager.myEntries[204] != null, "my designs");
+                ChallengeManager.Instance.ShowChallengeInfo(ChallengeManager.Instance.GetChallengeByID(204), true);
+                ((ChallengeInfoPopup)PopupManager.Instance.CurrentPopup).OnMyDesignButtonPressed();
+
+                var info = (DesignInfoScreen)ScreenManager.Instance.OpenScreen;
+                var entry = UserManager.myEntries[204];
+                Assert.Equal(string.Format(entry.image_resize_url, VotingManager.Instance.RenderFullSize), info.roomImage.textureWrapper.key);
+                Assert.Equal("Fresh Start", info.titleLabel.text);
+                Assert.Equal(ChallengeManager.Instance.GetChallengeByID(204).ResultsTimeRemaining(), info.scoreLabel.text);
+                Assert.Equal(TextFormat.Likes(0), info.likesLabel.text);
+                Assert.Equal("Greenroom", info.sponsorLabel.text);
+                Assert.Equal("Series Home Refresh - Event - 3", info.seriesLabel.text);
+                Assert.True(info.userNameLabel.gameObject.activeSelf);
+                Assert.Equal(new[] { 1002, 1004, 1008 }, Enumerable.Range(0, info.itemGrid.Count).Select(i => ((FurnitureData)info.itemGrid[i]).id).OrderBy(i => i));
+            }
+        }
+
+        [Fact]
+        public void AnEntrysInfoShowsTheScoreOfAJudgedDesignAndHidesTheAuthorOfOneBeingJudged()
+        {
+            using (var host = Load())
+            {
+                ChallengeManager.Instance.ShowChallengeInfo(ChallengeManager.Instance.GetChallengeByID(201), true);
+                var popup = (ChallengeInfoPopup)PopupManager.Instance.CurrentPopup;
+                host.RunUntil(() => popup.topDesignsGroup.activeSelf, "the challenge's top designs");
+                popup.topDesignsGrid.GetComponentsInChildren<InfoDesignLayout>()[0].OnPressed();
+
+                var info = (DesignInfoScreen)ScreenManager.Instance.OpenScreen;
+                Assert.Equal("3.8", info.scoreLabel.text);
+                Assert.Equal("Maple", info.userNameLabel.text);
+                Assert.True(info.userNameLabel.gameObject.activeSelf);
+                Assert.False(info.sponsorLabel.gameObject.activeSelf);
+
+                ScreenManager.Instance.OnBackPressed();
+                var voting = VotingManager.Instance;
+                voting.FetchVotingData();
+                host.RunUntil(() => voting.CurrentPair != null, "the pairs to judge");
+                ScreenManager.Instance.Transition("DesignInfoScreen", voting.CurrentPair[1]);
+                info = (DesignInfoScreen)ScreenManager.Instance.OpenScreen;
+                Assert.False(info.userNameLabel.gameObject.activeSelf);
+                Assert.Equal(voting.GetCurrentChallenge().ResultsTimeRemaining(), info.scoreLabel.text);
             }
         }
     }
