@@ -144,6 +144,7 @@ namespace Space.Tests
             {
                 s.scrollPrefab = JobPrefabs.Build<LeaderboardScroll>("LeaderboardScroll", l => l.grid.defaultLayout = JobPrefabs.Build<LeaderboardLayout>("LeaderboardLayout"));
                 s.topDesignsGrid.defaultLayout = JobPrefabs.Build<TopDesignLayout>("TopDesignLayout");
+                s.selector.tabPrefab = JobPrefabs.Build<SelectorTab>("SelectorTab");
             });
             JobPrefabs.Add<GenericPopup>("UI/Prefabs/Popups/GenericPopup", p =>
                 p.buttons = new[] { JobPrefabs.Put<GenericButton>(GameHost.Layer(p.gameObject, "Button").gameObject) });

@@ -209,5 +209,57 @@ namespace Space.Tests
                 Assert.Equal(voting.GetCurrentChallenge().ResultsTimeRemaining(), info.scoreLabel.text);
             }
         }
+
+        static LeaderboardScreen OpenLeaderboards(GameHost host)
+        {
+            ScreenManager.Instance.Transition("LeaderboardScreen");
+            var screen = (LeaderboardScreen)ScreenManager.Instance.OpenScreen;
+            host.RunUntil(() => !screen.topDesignSpinner.activeSelf && !screen.leaderboardSpinner.activeSelf, "the leaderboards");
+            return screen;
+        }
+
+        [Fact]
+        public void TheLeaderboardsShowTopDesignsByChallengeAndTheBoardsAskingAGuestToSignIn()
+        {
+            using (var host = Load())
+            {
+                GameServer.ClockOffset = ChallengeManager.Instance.GetChallengeByID(202).VoteEndTime - CSTime.Now + 1;
+                var screen = OpenLeaderboards(host);
+
+                var headers = screen.topDesignsGrid.scroll.GetComponentsInChildren<UIScrollHeader>().Select(h => h.label.text).OrderBy(t => t);
+                Assert.Equal(new[] { "GARDEN LOUNGE", "READING NOOK" }, headers);
+                var designs = Enumerable.Range(0, screen.topDesignsGrid.Count).Select(i => ((EntryData)screen.topDesignsGrid[i]).challenge.id);
+                Assert.Equal(new[] { 202, 202, 202, 201, 201 }, designs);
+
+                Assert.True(screen.GetLeaderScroll("TOP").gameObject.activeSelf);
+                Assert.True(screen.GetLeaderScroll("FOLLOWING").gameObject.activeSelf);
+                var friends = screen.GetLeaderScroll("FRIENDS");
+                Assert.True(friends.cover.activeSelf);
+                Assert.False(friends.signInButton.activeSelf);
+                Assert.Equal("SIGN IN WITH FACEBOOK TO SEE YOUR FRIENDS!", friends.bodyHeader.text);
+                Assert.Equal(1, PlayerPrefs.GetInt(GameConstants.PlayerPrefKeys.ShowLBFBCount));
+            }
+        }
+
+        [Fact]
+        public void TheFollowingBoardNeedsItsFeatureAndAGuestsVisitsBeyondTheConfigCountBringTheSignInButton()
+        {
+            using (var host = Load())
+            {
+                Engine.GameData.config["FEATURE_FOLLOWERS"] = false;
+                PlayerPrefs.SetInt(GameConstants.PlayerPrefKeys.ShowLBFBCount, 5);
+                var screen = OpenLeaderboards(host);
+
+                Assert.False(screen.GetLeaderScroll("FOLLOWING").gameObject.activeSelf);
+                var friends = screen.GetLeaderScroll("FRIENDS");
+                Assert.True(friends.signInButton.activeSelf);
+                Assert.False(friends.cover.activeSelf);
+                Assert.Equal(6, PlayerPrefs.GetInt(GameConstants.PlayerPrefKeys.ShowLBFBCount));
+
+                ScreenManager.Instance.OnBackPressed();
+                OpenLeaderboards(host);
+                Assert.Equal(6, PlayerPrefs.GetInt(GameConstants.PlayerPrefKeys.ShowLBFBCount));
+            }
+        }
     }
 }
