@@ -10,8 +10,6 @@ namespace Space.Tests
     /// <summary>Submitting a design, a challenge closing while designing, and borrowing a friend's item.</summary>
     public class DesignJobsTests
     {
-        static readonly (string, int)[] OwnDesign = { ("sofa_01", 1002), ("chair_01", 1004), ("lamp_01", 1008) };
-
         static GameHost Load()
         {
             var host = new GameHost();
@@ -22,22 +20,15 @@ namespace Space.Tests
 
         static PopupBase Popup { get { return PopupManager.Instance.CurrentPopup; } }
 
-        /// <summary>The design screen's ENTER opens the challenge's info popup, whose footer submits.</summary>
-        static void PressEnter(RoomDesignScreen screen)
-        {
-            screen.OnSubmitButtonPressed();
-            ((ChallengeInfoPopup)Popup).OnFooterButtonPressed();
-        }
-
         [Fact]
         public void SubmittingFromTheInfoPopupEntersTheDesignWithItsCapture()
         {
             using (var host = Load())
             {
                 var screen = JobAssets.Enter(host, 204);
-                JobAssets.Furnish(host, OwnDesign);
+                JobAssets.Furnish(host, JobAssets.OwnDesign);
 
-                PressEnter(screen);
+                JobAssets.PressEnter(screen);
                 host.RunUntil(() => Popup is SubmitPopup, "the submit popup");
 
                 var challenge = ChallengeManager.Instance.GetChallengeByID(204);
@@ -46,6 +37,7 @@ namespace Space.Tests
                 Assert.Equal(1000 - 600 + 100, UserManager.GetWalletValue(CurrencyCode.Cash));
                 Assert.Equal(600, UserManager.MyProfile.designValue);
                 Assert.Equal("You have earned \uE020100", ((SubmitPopup)Popup).rewardLabel.text);
+                Assert.Contains(UTNotifications.Manager.Instance.ScheduledNotifications, n => n.id == 204 && n.title == "Voting Complete");
 
                 WebResponseData top = null;
                 LeaderboardServices.FetchTopDesigns(204, r => top = r);
@@ -218,7 +210,7 @@ namespace Space.Tests
                 Borrow(host, screen, maple, "sofa_01", 1001);
                 JobAssets.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
 
-                PressEnter(screen);
+                JobAssets.PressEnter(screen);
                 host.RunUntil(() => UserManager.ChallengeIsEntered(ChallengeManager.Instance.GetChallengeByID(204)), "the entry");
 
                 Assert.Equal(2, UserManager.MyProfile.userLevel);

@@ -34,9 +34,9 @@ namespace Space.Tests
         }
 
         /// <summary>The component of a prefab built as Build does, for fields that hold a prefab by its component.</summary>
-        public static T Of<T>(Action<T> set = null) where T : Component
+        public static T Of<T>() where T : Component
         {
-            return Build(typeof(T).Name, set).GetComponent<T>();
+            return Build<T>(typeof(T).Name).GetComponent<T>();
         }
 
         /// <summary>Registers Build&lt;T&gt; as the asset at path; the asset's name is the path's last part.</summary>
@@ -46,7 +46,7 @@ namespace Space.Tests
         }
 
         /// <summary>A vertical ScrollRect on the object, with its viewport and content.</summary>
-        public static ScrollRect Scroll(GameObject go)
+        static ScrollRect Scroll(GameObject go)
         {
             var scroll = go.GetComponent<ScrollRect>() ?? go.AddComponent<ScrollRect>();
             scroll.horizontal = false;
@@ -164,13 +164,22 @@ namespace Space.Tests
             JobPrefabs.Add<OOCPopup>("UI/Prefabs/Popups/OOCPopup", p => p.storeItemPrefab = JobPrefabs.Build<StoreButton>("StoreButton"));
         }
 
-        /// <summary>Enters challenge 204, furnishes it with bought items and submits it from the info popup, ending on the feed.</summary>
+        /// <summary>A design for challenge 204 that meets its rules with items a new player can buy.</summary>
+        public static readonly (string, int)[] OwnDesign = { ("sofa_01", 1002), ("chair_01", 1004), ("lamp_01", 1008) };
+
+        /// <summary>The design screen's ENTER opens the challenge's info popup, whose footer submits.</summary>
+        public static void PressEnter(RoomDesignScreen screen)
+        {
+            screen.OnSubmitButtonPressed();
+            ((ChallengeInfoPopup)PopupManager.Instance.CurrentPopup).OnFooterButtonPressed();
+        }
+
+        /// <summary>Enters challenge 204, furnishes it with OwnDesign and submits it, ending on the feed.</summary>
         public static void SubmitDesign(GameHost host)
         {
             var screen = Enter(host, 204);
-            Furnish(host, ("sofa_01", 1002), ("chair_01", 1004), ("lamp_01", 1008));
-            screen.OnSubmitButtonPressed();
-            ((ChallengeInfoPopup)PopupManager.Instance.CurrentPopup).OnFooterButtonPressed();
+            Furnish(host, OwnDesign);
+            PressEnter(screen);
             host.RunUntil(() => PopupManager.Instance.CurrentPopup is SubmitPopup, "the submit popup");
             PopupManager.Instance.DismissPopup();
         }

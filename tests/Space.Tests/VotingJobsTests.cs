@@ -78,32 +78,36 @@ namespace Space.Tests
         {
             using (var host = Load())
             {
-                BatchVoting(true);
-                var voting = VotingManager.Instance;
-                voting.FetchVotingData();
-                host.RunUntil(() => voting.CurrentVotingData != null, "the batch to judge");
-                voting.SubmitVote(voting.CurrentPair[0]);
-                host.RunUntil(() => voting.PairIndex == 1, "the first vote, kept here");
-                Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Scores(host, 202));
-                voting.SubmitVote(voting.CurrentPair[0]);
-                host.RunUntil(() => voting.IsCompleted, "the batch");
-                Assert.Equal(new[] { 5f, 5f, 0f, 0f }, Scores(host, 202));
-                Assert.Equal(11, UserManager.MyUserData.Keys);
-
-                voting.FinishVoting();
-                voting.FetchVotingData();
-                host.RunUntil(() => voting.CurrentVotingData != null, "the next batch");
-                bool again = false;
-                VotingServices.PrepForJudging(json => again = true);
-                host.RunUntil(() => again, "a newer batch for the same player");
-                UserManager.MyUserData.SetCurrency(CurrencyCode.Keys, 0);
-                foreach (var pair in voting.CurrentVotingData.voting_pairs)
+                try
                 {
-                    voting.SubmitVote(pair[0]);
-                    host.RunUntil(() => !voting.VotePending, "the vote");
+                    BatchVoting(true);
+                    var voting = VotingManager.Instance;
+                    voting.FetchVotingData();
+                    host.RunUntil(() => voting.CurrentVotingData != null, "the batch to judge");
+                    voting.SubmitVote(voting.CurrentPair[0]);
+                    host.RunUntil(() => voting.PairIndex == 1, "the first vote, kept here");
+                    Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Scores(host, 202));
+                    voting.SubmitVote(voting.CurrentPair[0]);
+                    host.RunUntil(() => voting.IsCompleted, "the batch");
+                    Assert.Equal(new[] { 5f, 5f, 0f, 0f }, Scores(host, 202));
+                    Assert.Equal(11, UserManager.MyUserData.Keys);
+
+                    voting.FinishVoting();
+                    voting.FetchVotingData();
+                    host.RunUntil(() => voting.CurrentVotingData != null, "the next batch");
+                    bool again = false;
+                    VotingServices.PrepForJudging(json => again = true);
+                    host.RunUntil(() => again, "a newer batch for the same player");
+                    UserManager.MyUserData.SetCurrency(CurrencyCode.Keys, 0);
+                    foreach (var pair in voting.CurrentVotingData.voting_pairs)
+                    {
+                        voting.SubmitVote(pair[0]);
+                        host.RunUntil(() => !voting.VotePending, "the vote");
+                    }
+                    Assert.Null(voting.CurrentVotingData);
+                    host.RunUntil(() => UserManager.MyUserData.Keys == 11, "the keys from user");
                 }
-                Assert.Null(voting.CurrentVotingData);
-                host.RunUntil(() => UserManager.MyUserData.Keys == 11, "the keys from user");
+                finally { BatchVoting(false); }
             }
         }
 
