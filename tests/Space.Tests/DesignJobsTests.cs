@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using com.dalvalin.space;
-using Space.Server;
 using UnityEngine;
 using Xunit;
 
@@ -85,7 +84,7 @@ namespace Space.Tests
                 PopupManager.Instance.CloseAll();
 
                 manager.CurrentChallenge.Cost = 2;
-                GameServer.ClockOffset = manager.CurrentChallenge.EndTime - CSTime.Now;
+                JobAssets.ServerTimeAfter(manager.CurrentChallenge.EndTime);
                 manager.SubmitRoomDesign();
                 host.RunUntil(() => !manager.SubmissionPending, "the refusal");
                 Assert.False(UserManager.ChallengeIsEntered(manager.CurrentChallenge));

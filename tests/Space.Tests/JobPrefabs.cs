@@ -199,6 +199,12 @@ namespace Space.Tests
             }
         }
 
+        /// <summary>Moves the stand-in server's clock just past the time.</summary>
+        public static void ServerTimeAfter(long time)
+        {
+            Space.Server.GameServer.ClockOffset = time + 1 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
         /// <summary>Enters the challenge as the feed's popup does, until the design screen is open.</summary>
         public static RoomDesignScreen Enter(GameHost host, int challengeId)
         {

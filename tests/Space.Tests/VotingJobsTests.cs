@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using com.dalvalin.space;
-using Space.Server;
 using UnityEngine;
 using Xunit;
 
@@ -118,7 +117,7 @@ namespace Space.Tests
             {
                 JobAssets.SubmitDesign(host);
                 var challenge = ChallengeManager.Instance.GetChallengeByID(204);
-                GameServer.ClockOffset = challenge.VoteEndTime - CSTime.Now + 1;
+                JobAssets.ServerTimeAfter(challenge.VoteEndTime);
                 var mail = MailManager.Instance;
                 mail.FetchMail();
                 host.RunUntil(() => mail.inbox.Any(m => m.MessageType == MailData.Type.event_results), "the results mail");
@@ -227,7 +226,7 @@ namespace Space.Tests
         {
             using (var host = Load())
             {
-                GameServer.ClockOffset = ChallengeManager.Instance.GetChallengeByID(202).VoteEndTime - CSTime.Now + 1;
+                JobAssets.ServerTimeAfter(ChallengeManager.Instance.GetChallengeByID(202).VoteEndTime);
                 var screen = OpenLeaderboards(host);
 
                 var headers = screen.topDesignsGrid.scroll.GetComponentsInChildren<UIScrollHeader>().Select(h => h.label.text).OrderBy(t => t);
