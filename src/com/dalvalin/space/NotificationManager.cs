@@ -183,7 +183,7 @@ namespace com.dalvalin.space
                 return;
             }
             
-            if (mail.MessageType == MailData.Type.daily_allowance)
+            if (mail != null && mail.MessageType == MailData.Type.daily_allowance)
             {
                 ScheduleNotification(NotificationType.ALLOWANCE);
             }

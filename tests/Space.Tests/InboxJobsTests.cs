@@ -1,0 +1,182 @@
+using System.Collections.Generic;
+using System.Linq;
+using com.dalvalin.space;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class InboxJobsTests
+    {
+        /// <summary>The profile screen on its mail tab, as the footer and the tab open it, once the inbox has arrived.</summary>
+        internal static ProfileScreen OpenInbox(GameHost host)
+        {
+            ScreenManager.Instance.Transition(GameConstants.Screens.MyProfileScreen);
+            var screen = (ProfileScreen)ScreenManager.Instance.OpenScreen;
+            Header(screen).OnMailButtonPressed();
+            host.RunUntil(() => !MailManager.Instance.FetchPending && Rows(screen).Length == MailManager.Instance.inbox.Count, "the inbox rows");
+            return screen;
+        }
+
+        internal static ProfileTabHeaderLayout Header(UIScreen screen)
+        {
+            return screen.GetComponentInChildren<ProfileTabHeaderLayout>();
+        }
+
+        internal static InboxItem[] Rows(ProfileScreen screen)
+        {
+            return screen.uiScroll.Scroll.content.GetComponentsInChildren<InboxItem>();
+        }
+
+        static InboxItem Row(ProfileScreen screen, string messageType)
+        {
+            return Rows(screen).Single(row => ((MailData)row.Data).message_type == messageType);
+        }
+
+        /// <summary>Takes the survey as the store's survey button does; the server mails its reward and the inbox is fetched again.</summary>
+        static void TakeSurvey(GameHost host)
+        {
+            SurveyManager.ShowSurvey(SurveyManager.Instance.CurrentSurvey);
+            host.RunUntil(() => UserManager.MyUserData.completedSurveys.Count == 1 && !MailManager.Instance.FetchPending, "the survey's reward mail");
+        }
+
+        [Fact]
+        public void ReadingTheDailyAllowanceClaimsItOnceAndDeletingItEmptiesTheInbox()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                var screen = OpenInbox(host);
+                var row = Row(screen, "daily_allowance");
+                Assert.Equal(1, MailManager.Instance.UnreadCount);
+
+                row.OnMessagePressed();
+                host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the message to open");
+                var content = screen.inboxPanel.contentHolder.GetComponentInChildren<InboxContentLayout>();
+                Assert.Equal("Daily allowance", content.subjectLabel.text);
+                Assert.Equal(TextFormat.Currency(5, CurrencyCode.Keys), content.rewardLabels[0].text);
+                Assert.Equal(15, UserManager.GetWalletValue(CurrencyCode.Keys));
+                Assert.Equal(0, MailManager.Instance.UnreadCount);
+                Assert.Contains(Engine.notification.utManager.ScheduledNotifications, n => n.id == (int)NotificationType.ALLOWANCE);
+
+                screen.inboxPanel.StartDismiss();
+                screen.inboxPanel.OnDismissEnded();
+                row.OnMessagePressed();
+                EngineLoop.RunFrames(5);
+                Assert.True(screen.inboxPanel.gameObject.activeSelf);
+                Assert.False(MailManager.Instance.ClaimMailPending);
+                Assert.Equal(15, UserManager.GetWalletValue(CurrencyCode.Keys));
+
+                row.ConfirmDelete();
+                host.RunUntil(() => MailManager.Instance.inbox.Count == 0, "the deletion");
+                EngineLoop.RunFrames(2);
+                Assert.Empty(Rows(screen));
+                Assert.True(screen.noMessagesLabel.gameObject.activeSelf);
+                MailManager.Instance.FetchMail(true);
+                host.RunUntil(() => !MailManager.Instance.FetchPending, "the inbox");
+                Assert.Empty(MailManager.Instance.inbox);
+            }
+        }
+
+        [Fact]
+        public void ScrollingToTheEndOfTheInboxFetchesTheNextPageOfFetchAmountMails()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                TakeSurvey(host);
+                Engine.GameData.config["CLIENT_FETCH_AMOUNT"] = 2;
+
+                var screen = OpenInbox(host);
+                // A full page may have more behind it: its last mail waits for the next page.
+                Assert.Equal(new[] { "gift" }, MailManager.Instance.inbox.Select(m => m.message_type));
+                Assert.False(MailManager.Instance.RetrievedAllMessages);
+
+                screen.uiScroll.Scroll.verticalNormalizedPosition = 0f;
+                host.RunUntil(() => MailManager.Instance.RetrievedAllMessages && Rows(screen).Length == 2, "the next page");
+                Assert.Equal(new[] { "gift", "daily_allowance" }, MailManager.Instance.inbox.Select(m => m.message_type));
+                Assert.Equal(2, MailManager.Instance.UnreadCount);
+
+                MailManager.Instance.FetchMail(false);
+                host.RunUntil(() => !MailManager.Instance.FetchPending, "a fetch past the end");
+                Assert.Equal(2, MailManager.Instance.inbox.Count);
+            }
+        }
+
+        [Fact]
+        public void AGiftRewardsItsItemsTimesTheMultiplierAndAFailedClaimRewardsNothing()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                TakeSurvey(host);
+                var screen = OpenInbox(host);
+                int diamonds = UserManager.GetWalletValue(CurrencyCode.Diamonds);
+
+                Row(screen, "gift").OnMessagePressed();
+                host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the gift to open");
+                Assert.Equal(diamonds + 10, UserManager.GetWalletValue(CurrencyCode.Diamonds));
+                Assert.Equal(5, UserManager.GetItemCount(1009));
+                string user = null;
+                UserServices.User(json => user = json);
+                host.RunUntil(() => user != null, "the player's data");
+                Assert.Equal(5, Util.GetInt(Util.GetDict((Dictionary<string, object>)MiniJSON.Json.Deserialize(user), "inventory"), "1009"));
+                screen.inboxPanel.OnDismissEnded();
+
+                // The allowance is gone from the server when it is read: the claim fails.
+                var allowance = Row(screen, "daily_allowance");
+                var mail = (MailData)allowance.Data;
+                bool deleted = false;
+                MailServices.DeleteMessage(mail.id, response => deleted = response.success);
+                host.RunUntil(() => deleted, "the server-side deletion");
+                var claimed = new List<MailData>();
+                MailManager.OnMailClaimed += claimed.Add;
+                int keys = UserManager.GetWalletValue(CurrencyCode.Keys);
+                using (var log = new GameLog())
+                {
+                    allowance.OnMessagePressed();
+                    host.RunUntil(() => claimed.Count == 1, "the failed claim");
+                    EngineLoop.RunFrames(2);
+                    Assert.DoesNotContain(log.Errors, e => e.Contains("Exception"));
+                }
+                Assert.Null(claimed[0]);
+                Assert.False(MailManager.Instance.ClaimMailPending);
+                Assert.False(mail.is_read);
+                Assert.Equal(1, MailManager.Instance.UnreadCount);
+                Assert.Equal(keys, UserManager.GetWalletValue(CurrencyCode.Keys));
+                Assert.False(screen.inboxPanel.gameObject.activeSelf);
+                Assert.False(Row(screen, "daily_allowance").loadWheel.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void AMailLinkGoesToItsScreenOrWebPage()
+        {
+            using (var host = ProfilePrefabs.Host())
+            using (var log = new GameLog())
+            {
+                host.LoadToGame();
+                var screen = OpenInbox(host);
+                var mail = new MailData(new Dictionary<string, object>
+                {
+                    ["id"] = "1", ["message_type"] = "message", ["subject"] = "New", ["content"] = "Look",
+                    ["link"] = new Dictionary<string, object> { ["type"] = "Screen", ["text"] = "GO", ["destination"] = "ChallengeFeedScreen#tab#1" }
+                });
+                screen.OpenMessage(mail);
+                Assert.True(screen.inboxPanel.linkGroup.activeSelf);
+                Assert.Equal("GO", screen.inboxPanel.linkLabel.text);
+                screen.inboxPanel.OnLinkPressed();
+                Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
+
+                mail.link = new LinkData { type = "web", destination = "https://example.com/news" };
+                screen.inboxPanel.SetData(mail);
+                screen.inboxPanel.OnLinkPressed();
+                Assert.Contains(log.Messages, m => m.Contains("OpenURL https://example.com/news"));
+
+                mail.link = null;
+                screen.inboxPanel.SetData(mail);
+                Assert.False(screen.inboxPanel.linkGroup.activeSelf);
+            }
+        }
+    }
+}
