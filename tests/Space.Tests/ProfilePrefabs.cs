@@ -36,6 +36,32 @@ namespace Space.Tests
             return host;
         }
 
+        /// <summary>The next start: the engine resets, boots again and loads as the loading screen does, until GAME.</summary>
+        public static void Restart(GameHost host)
+        {
+            Engine.Reset();
+            host.RunUntil(() => LoadingManager.Instance != null && Engine.CurrentProcessingMode == Engine.ProcessingMode.LOADING, "the reboot");
+            EngineLoop.RunFrames(2);
+            LoadingManager.Instance.StartLoading();
+            host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>
+        /// Enters a design as the tutorial's submission sends it (SubmitNUFDesign): the items fill
+        /// the room, the server credits their design value and answers the new profile.
+        /// </summary>
+        public static Transaction SubmitDesign(GameHost host, int challengeId, params int[] items)
+        {
+            var room = new RoomData(new SceneData { spawners = new List<ObjectSpawnerBehavior>() });
+            var transaction = new Transaction();
+            bool finished = false;
+            transaction.OnFinished = t => finished = true;
+            TransactionUtilities.Validation.SubmitNUFDesign(ChallengeManager.Instance.GetChallengeByID(challengeId), room, new List<int>(items), transaction)();
+            host.RunUntil(() => finished, "the design's submission");
+            return transaction;
+        }
+
         // ---- building blocks ----------------------------------------------------------------
 
         public static T Root<T>(string name) where T : Component
@@ -104,9 +130,10 @@ namespace Space.Tests
             return group;
         }
 
-        static UserDataGroup UserGroup(Component parent)
+        /// <summary>The screen's user data group, on the screen itself: its rows read the user from there.</summary>
+        static UserDataGroup UserGroup(Component screen)
         {
-            var group = Add<UserDataGroup>(parent, "UserDataGroup");
+            var group = screen.gameObject.AddComponent<UserDataGroup>();
             group.userName = Add<Text>(group, "Name");
             group.designValueLabel = Add<Text>(group, "DesignValue");
             group.userLevelLabel = Add<Text>(group, "Level");
@@ -358,8 +385,20 @@ namespace Space.Tests
             header.mailSubMenu = Tabs(header, "MailMenu");
             header.designValueLabel = Add<Text>(header, "DesignValue");
             header.spinner = Child(header, "Spinner");
+            header.designLayout = DesignRow();
             if (mine) header.inboxLayout = InboxRow();
             return header;
+        }
+
+        static DesignButton DesignRow()
+        {
+            var row = Root<DesignButton>("DesignButton");
+            ((RectTransform)row.transform).sizeDelta = new Vector2(250, 300);
+            row.imageLoader = Loader(row, "Image");
+            row.scoreLabel = Add<Text>(row, "Score");
+            row.sponsorLogo = Add<SponsorLogo>(row, "Sponsor");
+            row.sponsorLogo.imageLoader = Loader(row.sponsorLogo, "Logo");
+            return row;
         }
 
         static InboxItem InboxRow()

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using com.dalvalin.space;
+using Space.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class ProfileJobsTests
+    {
+        static Dictionary<string, object> ServerUser(GameHost host)
+        {
+            string json = null;
+            UserServices.User(reply => json = reply);
+            host.RunUntil(() => json != null, "the player's data");
+            return (Dictionary<string, object>)MiniJSON.Json.Deserialize(json);
+        }
+
+        static ProfileScreen OpenProfile()
+        {
+            ScreenManager.Instance.Transition(GameConstants.Screens.MyProfileScreen);
+            return (ProfileScreen)ScreenManager.Instance.OpenScreen;
+        }
+
+        /// <summary>Types a name into the profile's name field and ends the edit, as the field's events do.</summary>
+        static void TypeName(ProfileScreen screen, string name)
+        {
+            screen.userNameInput.text = name;
+            screen.OnInputFieldChanged(name);
+            screen.OnSubmitName(screen.userNameInput.text);
+        }
+
+        [Fact]
+        public void MyProfileShowsTheDesignsIEnteredAndRenamesMe()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                ProfilePrefabs.SubmitDesign(host, 204, 1008);
+                ProfilePrefabs.Restart(host);
+                host.RunUntil(() => UserManager.myEntries.TryGetValue(204, out var e) && e != null, "my entries");
+                var entry = UserManager.GetMyEntryData(204);
+                Assert.Equal(new[] { 1008 }, entry.items);
+                Assert.Same(UserManager.MyProfile, entry.profile);
+
+                var screen = OpenProfile();
+                InboxJobsTests.Header(screen).OnMyDesignsPressed();
+                EngineLoop.RunFrames(2);
+                var design = screen.uiScroll.Scroll.content.GetComponentInChildren<DesignButton>();
+                Assert.Same(entry, design.Data);
+                Assert.StartsWith("https://cdn.assets.example/renders/" + entry.challengeEntryId + "_", design.imageLoader.textureWrapper.key);
+
+                TypeName(screen, "Ada Lovelace");
+                host.RunUntil(() => Util.GetString(Util.GetDict(ServerUser(host), "profile"), "name") == "Ada Lovelace", "the new name on the server");
+                Assert.Equal("Ada Lovelace", UserManager.UserName);
+                Assert.Null(PopupManager.Instance.CurrentPopup);
+            }
+        }
+
+        [Fact]
+        public void ANameTheServerRefusesShowsItsMessageAndTheOldNameComesBack()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                var screen = OpenProfile();
+                const string oldName = "Ada";
+                TypeName(screen, oldName);
+                host.RunUntil(() => Util.GetString(Util.GetDict(ServerUser(host), "profile"), "name") == oldName, "the first name on the server");
+
+                // Only letters, digits and spaces stay in the field; Maple is another designer's name.
+                TypeName(screen, "Ma-ple!");
+                Assert.Equal("Maple", UserManager.UserName);
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup, "the refusal");
+                var popup = (GenericPopup)PopupManager.Instance.CurrentPopup;
+                Assert.Equal("NAME UNAVAILABLE", popup.headerLabel.text);
+                Assert.Equal("Another designer already uses the name Maple.", popup.bodyLabel.text);
+                Assert.Equal(oldName, UserManager.UserName);
+                Assert.Equal(oldName, screen.userNameInput.text);
+                popup.buttons[0].button.onClick.Invoke();
+                Assert.Null(PopupManager.Instance.CurrentPopup);
+
+                // A blank entry puts the name back and sends nothing.
+                TypeName(screen, "   ");
+                Assert.Equal(oldName, screen.userNameInput.text);
+
+                // Without the server the name comes back with the default message.
+                GameServer.Stop();
+                TypeName(screen, "Bea");
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup, "the failure");
+                Assert.Equal("UNABLE TO CHANGE NAME", ((GenericPopup)PopupManager.Instance.CurrentPopup).headerLabel.text);
+                Assert.Equal(oldName, UserManager.UserName);
+            }
+        }
+
+        [Fact]
+        public void AProfileImageThatFailedToUploadIsKeptAndUploadedAtTheNextStart()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                GameServer.Stop();
+                var square = UserManager.ProcessImage(new Texture2D(64, 32));
+                Assert.Equal(new[] { 32, 32 }, new[] { square.width, square.height });
+                Assert.True(UserManager.Instance.ProfilePicPending);
+                host.RunUntil(() => !UserManager.Instance.ProfilePicPending, "the failed upload");
+                string saved = Path.Combine(Application.persistentDataPath, "profileImages", UserManager.UserId + ".jpg");
+                Assert.True(File.Exists(saved));
+                Assert.Equal(0, PlayerPrefs.GetInt("UserImageUploaded"));
+                Assert.Equal(string.Empty, UserManager.MyProfile.image);
+
+                GameServer.Start(new Uri(host.ServerUrl).Port);
+                ProfilePrefabs.Restart(host);
+                host.RunUntil(() => PlayerPrefs.GetInt("UserImageUploaded") == 1, "the upload at the next start");
+                Assert.StartsWith("https://cdn.assets.example/profiles/" + UserManager.UserId, UserManager.MyProfile.image);
+                Assert.Equal(UserManager.MyProfile.image, Util.GetString(Util.GetDict(ServerUser(host), "profile"), "image"));
+            }
+        }
+    }
+}
