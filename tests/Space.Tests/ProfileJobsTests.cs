@@ -119,5 +119,57 @@ namespace Space.Tests
                 Assert.Equal(UserManager.MyProfile.image, Util.GetString(Util.GetDict(ServerUser(host), "profile"), "image"));
             }
         }
+
+        /// <summary>Waits until every web request sent so far has been answered.</summary>
+        static void Settle(GameHost host)
+        {
+            host.RunUntil(() => Engine.networkTask.GetNumActiveTasks() == 0, "the requests");
+        }
+
+        [Fact]
+        public void AnotherDesignersProfileIsLookedUpFollowedUnfollowedAndReported()
+        {
+            using (var host = ProfilePrefabs.Host())
+            using (var log = new GameLog())
+            {
+                host.LoadToGame();
+                var maple = UserManager.GetUser(500);
+                ScreenManager.Instance.Transition(GameConstants.Screens.ForeignProfileScreen, maple);
+                var screen = (ForeignProfileScreen)ScreenManager.Instance.OpenScreen;
+                Assert.True(maple.LookupPending);
+                host.RunUntil(() => !maple.LookupPending, "the lookup");
+                EngineLoop.RunFrames(2);
+                Assert.Equal("Maple", screen.profileGroup.userName.text);
+                Assert.Equal("FOLLOW", screen.followButtonLabel.text);
+                Assert.Equal(0, maple.social.followers);
+                Assert.Contains(201, maple.entries.Select(c => c.id));
+
+                screen.OnFollowPressed();
+                Assert.Equal("FOLLOWING", screen.followButtonLabel.text);
+                host.RunUntil(() => !maple.FollowPending, "the follow");
+                UserManager.Instance.FetchUserDetails(maple);
+                host.RunUntil(() => !maple.LookupPending, "the lookup");
+                Assert.True(maple.social.followed);
+                Assert.Equal(1, maple.social.followers);
+
+                screen.OnFollowPressed();
+                host.RunUntil(() => !maple.FollowPending, "the unfollow");
+                UserManager.Instance.FetchUserDetails(maple);
+                host.RunUntil(() => !maple.LookupPending, "the lookup");
+                Assert.False(maple.social.followed);
+                Assert.Equal("FOLLOW", screen.followButtonLabel.text);
+
+                screen.OnReportPressed();
+                var report = (ReportUserPopup)PopupManager.Instance.CurrentPopup;
+                report.OnUsernamePressed();
+                report.OnProfilePicturePressed();
+                Assert.Equal(GameConstants.Icons.SquareCheck, report.nameIcon.text);
+                report.OnSubmitPressed();
+                Settle(host);
+                var message = (GenericPopup)PopupManager.Instance.CurrentPopup;
+                Assert.Equal("REPORT SUBMITTED", message.headerLabel.text);
+                Assert.DoesNotContain(log.Errors, e => e.Contains("api.backend.example"));
+            }
+        }
     }
 }
