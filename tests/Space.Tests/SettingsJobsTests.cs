@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using com.dalvalin.space;
+using Space.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class SettingsJobsTests
+    {
+        /// <summary>The account settings, as the profile's settings button opens them.</summary>
+        static AccountSettingsPopup OpenSettings()
+        {
+            ScreenManager.Instance.Transition(GameConstants.Screens.MyProfileScreen);
+            ((ProfileScreen)ScreenManager.Instance.OpenScreen).OnSettingsPressed();
+            EngineLoop.RunFrames(1);
+            return (AccountSettingsPopup)PopupManager.Instance.CurrentPopup;
+        }
+
+        static AdvancedSettingsPopup OpenAdvancedSettings()
+        {
+            OpenSettings().OnAdvancedSettingsButtonPressed();
+            EngineLoop.RunFrames(1);
+            return (AdvancedSettingsPopup)PopupManager.Instance.CurrentPopup;
+        }
+
+        [Fact]
+        public void NotificationsTurnedOffInTheSettingsStayOffAtTheNextStartAndSupportMailCarriesTheDevice()
+        {
+            using (var host = ProfilePrefabs.Host())
+            using (var log = new GameLog())
+            {
+                host.LoadToGame();
+                var settings = OpenSettings();
+                Assert.Equal("Version " + Application.version, settings.versionLabel.text);
+                Assert.Equal("Designer ID - " + UserManager.UserId, settings.designerIDLabel.text);
+                Assert.Equal("Not Linked", settings.facebookStatusText.text);
+                Assert.Equal("On", settings.notificationStatusText.text);
+                Assert.NotEmpty(Engine.notification.utManager.ScheduledNotifications);
+
+                settings.ToggleNotification();
+                Assert.Equal("Off", settings.notificationStatusText.text);
+                Assert.Equal(0, PlayerPrefs.GetInt("Notification"));
+                Assert.Empty(Engine.notification.utManager.ScheduledNotifications);
+
+                settings.OnContactSupportToggled();
+                string mail = log.Messages.Find(m => m.StartsWith("EtceteraAndroid e-mail to " + GameConstants.Strings.SupportFeedbackEmail));
+                Assert.Contains(VersionManager.GetVersionLabel(), mail);
+                Assert.Contains(UserManager.UserId.ToString(), mail);
+                Assert.Contains(SystemInfo.deviceModel, mail);
+                Assert.Contains(SystemInfo.operatingSystem, mail);
+
+                ProfilePrefabs.Restart(host);
+                Assert.False(Engine.notification.NotificationEnabled());
+                Assert.Empty(Engine.notification.utManager.ScheduledNotifications);
+                settings = OpenSettings();
+                Assert.Equal("Off", settings.notificationStatusText.text);
+                settings.ToggleNotification();
+                Assert.Equal("On", settings.notificationStatusText.text);
+                Assert.True(Engine.notification.NotificationEnabled());
+            }
+        }
+
+        [Fact]
+        public void ClearingTheCachesDeletesTheCachedFolders()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                string gamedata = Application.persistentDataPath + "/gamedata/";
+                Assert.True(Directory.Exists(gamedata));
+                OpenSettings().OnClearCachePressed();
+                Assert.False(Directory.Exists(gamedata));
+
+                Directory.CreateDirectory(gamedata);
+                PopupManager.Instance.DismissPopup();
+                var advanced = OpenAdvancedSettings();
+                advanced.OnClearCachePressed();
+                EngineLoop.RunFrames(1);
+                Assert.False(advanced.cleanCacheButton.interactable);
+                host.RunUntil(() => advanced.cacheText.text == "DONE", "the clearing", 5);
+                Assert.False(Directory.Exists(gamedata));
+                Assert.False(GameCache.ShouldClear());
+                host.RunUntil(() => advanced.cacheText.text == "CLEAR CACHE", "the button back", 5);
+                Assert.True(advanced.cleanCacheButton.interactable);
+            }
+        }
+
+        [Fact]
+        public void UnlinkingFacebookResetsTheGameSignedOutOrSaysItCouldNot()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                // Linked on an earlier run.
+                PlayerPrefs.SetString("FacebookID", "10001");
+                PlayerPrefs.SetString("FirstName", "Ada");
+                host.LoadToGame();
+                var settings = OpenSettings();
+                Assert.Equal("Linked: Ada", settings.facebookStatusText.text);
+                Assert.Equal("SIGN OUT", settings.facebookEditButtonText.text);
+                PopupManager.Instance.DismissPopup();
+
+                GameServer.Stop();
+                var advanced = OpenAdvancedSettings();
+                Assert.True(advanced.breakFacebookButton.interactable);
+                PressUnlink(advanced);
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup message && message.headerLabel.text == "OOPS", "the failure message");
+                Assert.True(FacebookManager.Instance.IsLoggedIn);
+
+                GameServer.Start(new Uri(host.ServerUrl).Port);
+                ProfilePrefabs.Restart(host);
+                var loader = LoadingManager.Instance;
+                PressUnlink(OpenAdvancedSettings());
+                host.RunUntil(() => LoadingManager.Instance != null && LoadingManager.Instance != loader, "the reset");
+                Assert.False(PlayerPrefs.HasKey("FacebookID"));
+                Assert.False(PlayerPrefs.HasKey("FirstName"));
+                Assert.Equal(Engine.ProcessingMode.LOADING, Engine.CurrentProcessingMode);
+            }
+        }
+
+        /// <summary>Unlink, then UNLINK in the confirmation.</summary>
+        static void PressUnlink(AdvancedSettingsPopup advanced)
+        {
+            advanced.OnUnlinkFacebookPressed();
+            EngineLoop.RunFrames(1);
+            var confirm = (GenericPopup)PopupManager.Instance.CurrentPopup;
+            Assert.Equal("ARE YOU SURE?", confirm.headerLabel.text);
+            confirm.buttons[1].button.onClick.Invoke();
+        }
+    }
+}
