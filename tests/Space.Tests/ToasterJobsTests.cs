@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using com.dalvalin.space;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class ToasterJobsTests
+    {
+        /// <summary>The toaster showing now, or null.</summary>
+        internal static Toaster Active()
+        {
+            foreach (var toaster in CanvasLayers.Instance.effects.GetComponentsInChildren<Toaster>())
+                return toaster;
+            return null;
+        }
+
+        /// <summary>Plays the showing toaster's Close clip to its end, whose event removes it and shows the next.</summary>
+        internal static void CloseActive()
+        {
+            var toaster = Active();
+            toaster.OnClosePressed();
+            toaster.OnClosedFinished();
+        }
+
+        [Fact]
+        public void TheLoginActionsToasterShowsFirstAndTheLoggedOutToasterWaitsItsTurn()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                PlayerPrefs.SetString("FacebookID", "10001");
+                PlayerPrefs.SetString("FirstName", "Ada");
+                host.LoadToGame();
+                var login = Assert.IsType<GenericToaster>(Active());
+                Assert.Equal("You have a new message", login.text.text);
+                Assert.Equal("https://cdn.assets.example/images/storedata/2016/keys_toaster.png", login.imageLoader.textureWrapper.key);
+
+                ScreenManager.Instance.Transition(GameConstants.Screens.MyProfileScreen);
+                ((ProfileScreen)ScreenManager.Instance.OpenScreen).OnSettingsPressed();
+                ((AccountSettingsPopup)PopupManager.Instance.CurrentPopup).OnFacebookButtonPressed();
+                var confirm = (GenericPopup)PopupManager.Instance.CurrentPopup;
+                Assert.Equal("SIGN OUT OF FACEBOOK", confirm.headerLabel.text);
+                confirm.buttons[1].button.onClick.Invoke();
+                Assert.False(FacebookManager.Instance.IsLoggedIn);
+                EngineLoop.RunFrames(90);
+
+                // Still the first one: the others queue until it closes.
+                Assert.Same(login, Active());
+                // The new login's message toaster may come before or after it.
+                for (int i = 0; i < 2 && !(Active() is WelcomeToaster); i++)
+                    CloseActive();
+                var welcome = Assert.IsType<WelcomeToaster>(Active());
+                Assert.Equal("You have logged out,", welcome.textLine1.text);
+                Assert.Equal(UserManager.UserName, welcome.textLine2.text);
+                Assert.True(welcome.profileImageContainer.activeSelf);
+                Assert.False(welcome.appIconContainer.activeSelf);
+                Assert.Equal("1", welcome.levelLabel.text);
+                CloseActive();
+                Assert.False(Toaster.IsActive);
+            }
+        }
+
+        [Theory]
+        [InlineData(true, "Ada", "Facebook account linked!", "Welcome Ada.")]
+        [InlineData(true, null, "Facebook account linked!", "")]
+        [InlineData(false, "Ada", "Welcome back,", "Ada!")]
+        [InlineData(false, null, null, null)]
+        public void TheLogInToasterWaitsForTheLoadingAndGreetsByTheStoredFirstName(bool newlyLinked, string firstName, string line1, string line2)
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                if (firstName != null) PlayerPrefs.SetString("FirstName", firstName);
+                host.Boot();
+                ToasterManager.DisplayLogInToaster(0f, newlyLinked);
+                EngineLoop.RunFrames(30);
+                Assert.False(Toaster.IsActive);
+                LoadingManager.Instance.StartLoading();
+                host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
+                EngineLoop.RunFrames(30);
+                // The login's message toaster was pushed first.
+                CloseActive();
+                if (line1 == null)
+                {
+                    Assert.False(Toaster.IsActive);
+                    return;
+                }
+                var welcome = Assert.IsType<WelcomeToaster>(Active());
+                Assert.Equal(new[] { line1, line2 }, new[] { welcome.textLine1.text, welcome.textLine2.text });
+                Assert.Equal(newlyLinked, welcome.appIconContainer.activeSelf);
+                Assert.Equal(!newlyLinked, welcome.profileImageContainer.activeSelf);
+            }
+        }
+    }
+}
