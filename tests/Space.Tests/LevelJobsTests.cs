@@ -1,0 +1,63 @@
+using System.Linq;
+using com.dalvalin.space;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class LevelJobsTests
+    {
+        [Fact]
+        public void ADesignRaisingTheDesignValueIsToastedAndOneRaisingTheLevelShowsTheLevelUp()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                ToasterJobsTests.CloseActive();
+
+                ProfilePrefabs.SubmitDesign(host, 203, 1001);
+                Assert.Equal(1, UserManager.MyProfile.userLevel);
+                var toaster = Assert.IsType<DesignValueToaster>(ToasterJobsTests.Active());
+                Assert.Equal("was " + TextFormat.DesignValue(0), toaster.previousLabel.text);
+                Assert.Equal("1", toaster.levelLabel.text);
+                toaster.OnOpenFinished();
+                EngineLoop.RunFrames(60);
+                Assert.Equal(TextFormat.DesignValue(900), toaster.newLabel.text);
+                Assert.Equal(0.9f, toaster.progressBar.fill.fillAmount, 3);
+                ToasterJobsTests.CloseActive();
+
+                int oldLevel = UserManager.MyProfile.userLevel;
+                int[] everyItem = ItemManager.availableItems.Select(item => item.id).ToArray();
+                ProfilePrefabs.SubmitDesign(host, 204, everyItem);
+                Assert.Equal(3, UserManager.MyProfile.userLevel);
+                Assert.IsNotType<DesignValueToaster>(ToasterJobsTests.Active());
+                // As a submission queues it when the level has changed.
+                Assert.NotEqual(oldLevel, UserManager.MyProfile.userLevel);
+                PopupManager.Instance.QueuePopup("UserLevelUpPopup");
+                var popup = (UserLevelUpPopup)PopupManager.Instance.CurrentPopup;
+                Assert.Equal("3", popup.levelLabel.text);
+                Assert.Equal("2", popup.previousLevelLabel.text);
+                Assert.Equal("LEVEL UP!", popup.titleLabel.text);
+                Assert.Equal("You have achieved Level 3 with a Design Value of over " + TextFormat.DesignValue(3000) + ".  You have earned the following rewards:", popup.descriptionLabel.text);
+            }
+        }
+
+        [Fact]
+        public void TheLevelAndItsProgressComeFromTheDesignValueThresholds()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                var levels = UserLevelManager.Instance;
+                var cases = new[] { (0, 1, 0f), (999, 1, 0.999f), (1000, 2, 0f), (2000, 2, 0.5f), (10000, 5, 1f), (250000, 5, 1f) };
+                foreach (var (designValue, level, progress) in cases)
+                {
+                    int index = levels.GetLevelIndex(designValue);
+                    Assert.Equal(level, levels.GetLevelFromIndex(index).level);
+                    Assert.Equal(level, levels.GetLevelFromDesignValue(designValue).level);
+                    Assert.Equal(progress, levels.GetProgress(designValue, levels.GetLevelFromIndex(index), levels.GetLevelFromIndex(index + 1)), 3);
+                }
+            }
+        }
+    }
+}
