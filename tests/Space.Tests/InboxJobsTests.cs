@@ -150,7 +150,7 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void AMailLinkGoesToItsScreenOrWebPage()
+        public void AMailLinkGoesToItsScreenWebPageOrStoreKey()
         {
             using (var host = ProfilePrefabs.Host())
             using (var log = new GameLog())
@@ -172,6 +172,12 @@ namespace Space.Tests
                 screen.inboxPanel.SetData(mail);
                 screen.inboxPanel.OnLinkPressed();
                 Assert.Contains(log.Messages, m => m.Contains("OpenURL https://example.com/news"));
+
+                // The store popup (the store job's prefab, not built here) is asked for with the key to scroll to.
+                mail.link = new LinkData { type = "IAP", destination = "diamonds_100" };
+                screen.inboxPanel.SetData(mail);
+                screen.inboxPanel.OnLinkPressed();
+                Assert.Contains("[PopupManager] Could not load popup 'StorePopup'", log.Errors);
 
                 mail.link = null;
                 screen.inboxPanel.SetData(mail);
