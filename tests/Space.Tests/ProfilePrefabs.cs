@@ -24,15 +24,19 @@ namespace Space.Tests
             EngineLoop.AddAsset("UI/Prefabs/Screens/ForeignProfileScreen", ForeignProfileScreen);
             EngineLoop.AddAsset("UI/Prefabs/Layouts/MessageLayout", MessageLayout);
             EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", GenericPopup);
-            EngineLoop.AddAsset("UI/Prefabs/Popups/ReportUserPopup", ReportUserPopup);
-            EngineLoop.AddAsset("UI/Prefabs/Popups/AccountSettingsPopup", AccountSettingsPopup);
-            EngineLoop.AddAsset("UI/Prefabs/Popups/AdvancedSettingsPopup", AdvancedSettingsPopup);
+            EngineLoop.AddAsset("UI/Prefabs/Popups/ReportUserPopup", () => With(Root<ReportUserPopup>("ReportUserPopup"), "nameIcon", "nameLabel", "pictureIcon", "pictureLabel").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Popups/AccountSettingsPopup", () => With(Root<AccountSettingsPopup>("AccountSettingsPopup"), "versionLabel", "designerIDLabel",
+                "facebookStatusText", "facebookEditButtonText", "notificationStatusText", "notificationIcon").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Popups/AdvancedSettingsPopup", () => With(Root<AdvancedSettingsPopup>("AdvancedSettingsPopup"), "breakFacebookButton", "breakFacebookText",
+                "footerText", "cleanCacheButton", "cacheText").gameObject);
             EngineLoop.AddAsset("UI/Prefabs/Popups/UserLevelUpPopup", UserLevelUpPopup);
             EngineLoop.AddAsset("UI/Prefabs/Popups/RateAppPopup", () => Root<RateAppPopup>("RateAppPopup").gameObject);
-            EngineLoop.AddAsset("UI/Prefabs/Toasters/GenericToaster", GenericToaster);
-            EngineLoop.AddAsset("UI/Prefabs/Toasters/WelcomeToaster", WelcomeToaster);
-            EngineLoop.AddAsset("UI/Prefabs/Toasters/DesignValueToaster", DesignValueToaster);
-            EngineLoop.AddAsset("UI/Prefabs/Toasters/RewardToaster", RewardToaster);
+            EngineLoop.AddAsset("UI/Prefabs/Toasters/GenericToaster", () => With(Toaster<GenericToaster>("GenericToaster"), "imageLoader", "text").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Toasters/WelcomeToaster", () => With(Toaster<WelcomeToaster>("WelcomeToaster"), "textLine1", "textLine2", "levelLabel",
+                "appIconContainer", "profileImageContainer", "profileImage", "progressBar").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Toasters/DesignValueToaster", () => With(Toaster<DesignValueToaster>("DesignValueToaster"), "levelLabel", "previousLabel",
+                "newLabel", "progressBar").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Toasters/RewardToaster", () => With(Toaster<RewardToaster>("RewardToaster"), "descriptionLabel", "addLabel", "totalLabel", "image").gameObject);
             return host;
         }
 
@@ -69,23 +73,6 @@ namespace Space.Tests
             return new GameObject(name, typeof(RectTransform)).AddComponent<T>();
         }
 
-        /// <summary>A root that fills its parent, as screens and scroll views do.</summary>
-        static T Stretched<T>(T component) where T : Component
-        {
-            var rt = (RectTransform)component.transform;
-            rt.anchorMin = Vector2.zero;
-            rt.anchorMax = Vector2.one;
-            rt.sizeDelta = Vector2.zero;
-            return component;
-        }
-
-        /// <summary>A row or header of the given height.</summary>
-        static T Sized<T>(T component, float height) where T : Component
-        {
-            ((RectTransform)component.transform).sizeDelta = new Vector2(750, height);
-            return component;
-        }
-
         public static T Add<T>(Component parent, string name) where T : Component
         {
             var go = new GameObject(name, typeof(RectTransform));
@@ -98,7 +85,39 @@ namespace Space.Tests
             return Add<RectTransform>(parent, name).gameObject;
         }
 
-        public static ImageLoader Loader(Component parent, string name)
+        /// <summary>Gives each named field its own child object: the object itself, an image loader, or a component of the field's type.</summary>
+        static T With<T>(T component, params string[] fields) where T : Component
+        {
+            foreach (var name in fields)
+            {
+                var field = component.GetType().GetField(name);
+                var type = field.FieldType;
+                field.SetValue(component, type == typeof(GameObject) ? Child(component, name)
+                    : type == typeof(ImageLoader) ? Loader(component, name)
+                    : type == typeof(UIProgressBar) ? Bar(component)
+                    : (object)Add<RectTransform>(component, name).gameObject.AddComponent(type));
+            }
+            return component;
+        }
+
+        /// <summary>A root that fills its parent, as screens and scroll views do.</summary>
+        static T Stretched<T>(T component) where T : Component
+        {
+            var rt = (RectTransform)component.transform;
+            rt.anchorMin = Vector2.zero;
+            rt.anchorMax = Vector2.one;
+            rt.sizeDelta = Vector2.zero;
+            return component;
+        }
+
+        /// <summary>A row or header of the given size.</summary>
+        static T Sized<T>(T component, float height, float width = 750) where T : Component
+        {
+            ((RectTransform)component.transform).sizeDelta = new Vector2(width, height);
+            return component;
+        }
+
+        static ImageLoader Loader(Component parent, string name)
         {
             var loader = Add<ImageLoader>(parent, name);
             loader.image = Add<RawImage>(loader, "Image");
@@ -106,7 +125,14 @@ namespace Space.Tests
             return loader;
         }
 
-        public static ScrollRect ScrollView(Component parent, string name)
+        static UIProgressBar Bar(Component parent)
+        {
+            var bar = Add<UIProgressBar>(parent, "ProgressBar");
+            bar.fill = Add<Image>(bar, "Fill");
+            return bar;
+        }
+
+        static ScrollRect ScrollView(Component parent, string name)
         {
             var scroll = Stretched(Add<ScrollRect>(parent, name));
             scroll.horizontal = false;
@@ -133,32 +159,12 @@ namespace Space.Tests
         /// <summary>The screen's user data group, on the screen itself: its rows read the user from there.</summary>
         static UserDataGroup UserGroup(Component screen)
         {
-            var group = screen.gameObject.AddComponent<UserDataGroup>();
-            group.userName = Add<Text>(group, "Name");
-            group.designValueLabel = Add<Text>(group, "DesignValue");
-            group.userLevelLabel = Add<Text>(group, "Level");
-            group.starScoreLabel = Add<Text>(group, "Stars");
-            group.followersLabel = Add<Text>(group, "Followers");
-            group.profileImage = Loader(group, "ProfileImage");
-            return group;
-        }
-
-        static UIProgressBar Bar(Component parent)
-        {
-            var bar = Add<UIProgressBar>(parent, "ProgressBar");
-            bar.fill = Add<Image>(bar, "Fill");
-            return bar;
-        }
-
-        static T Popup<T>(string name) where T : PopupBase
-        {
-            return Root<T>(name);
+            return With(screen.gameObject.AddComponent<UserDataGroup>(), "userName", "designValueLabel", "userLevelLabel", "starScoreLabel", "followersLabel", "profileImage");
         }
 
         static T Toaster<T>(string name) where T : Toaster
         {
-            var go = new GameObject(name, typeof(RectTransform), typeof(Animator));
-            return go.AddComponent<T>();
+            return new GameObject(name, typeof(RectTransform), typeof(Animator)).AddComponent<T>();
         }
 
         // ---- canvas, footer and home screen ---------------------------------------------------
@@ -169,14 +175,8 @@ namespace Space.Tests
             var canvas = GameHost.CanvasPrefab();
             var footer = Root<Footer>("Footer");
             footer.screenNames = new[] { "ChallengeFeedScreen", "ProfileScreen" };
-            footer.buttons = new FooterButton[2];
-            for (int i = 0; i < 2; i++)
-            {
-                var button = footer.buttons[i] = Add<FooterButton>(footer, "Button" + i);
-                button.footerController = footer;
-                button.activeImage = Add<Text>(button, "Active").gameObject;
-                button.inactiveImage = Add<Text>(button, "Inactive").gameObject;
-            }
+            footer.buttons = new[] { With(Add<FooterButton>(footer, "Feed"), "activeImage", "inactiveImage"), With(Add<FooterButton>(footer, "Profile"), "activeImage", "inactiveImage") };
+            foreach (var button in footer.buttons) button.footerController = footer;
             canvas.GetComponent<CanvasLayers>().overlayList.list.Add(footer.gameObject);
             return canvas;
         }
@@ -187,40 +187,24 @@ namespace Space.Tests
             screen.headerStrings = new[] { "LIVE", "VOTING", "RESULTS" };
             screen.headerColors = new[] { Color.white, Color.white, Color.white };
             screen.challengeScroll = Scroll(screen);
-            screen.challengeScroll.defaultHeader = screen.feedFirstHeader = FeedHeader();
+            screen.challengeScroll.defaultHeader = screen.feedFirstHeader = With(Sized(Root<ChallengeFeedHeader>("ChallengeFeedHeader"), 80), "label", "background");
             screen.challengeScroll.defaultLayout = ChallengeRow();
             return screen.gameObject;
         }
 
-        static ChallengeFeedHeader FeedHeader()
-        {
-            var header = Sized(Root<ChallengeFeedHeader>("ChallengeFeedHeader"), 80);
-            header.label = Add<Text>(header, "Label");
-            header.background = Add<Image>(header, "Background");
-            return header;
-        }
-
         static ChallengeLayout ChallengeRow()
         {
-            var row = Root<ChallengeLayout>("ChallengeLayout");
-            row.challengeImage = Loader(row, "ChallengeImage");
-            row.sponsorGroup = Add<SponsorGroup>(row, "Sponsor");
-            row.sponsorGroup.nameLabel = Add<Text>(row.sponsorGroup, "Name");
-            row.sponsorGroup.tagLogo = Add<SponsorLogo>(row.sponsorGroup, "Tag");
-            row.sponsorGroup.tagLogo.imageLoader = Loader(row.sponsorGroup.tagLogo, "Logo");
-            row.seriesTimeline = Add<SeriesTimeline>(row, "Timeline");
+            var row = With(Root<ChallengeLayout>("ChallengeLayout"), "challengeImage", "sponsorGroup", "seriesTimeline", "enterButtonLabel", "titleLabel",
+                "subtitleLabel", "endLabel", "costValue", "earnValue", "descriptionLabel", "enteredStatusLabel", "statusIcon", "roomTypeLabel", "seriesTitle",
+                "seriesPrizeLabel", "categoryLabel", "category", "lowerLeftShadow", "timeGroup", "costEntryGroup", "enterButtonImage", "inProgressGroup",
+                "categoryLogo", "detailsBG");
+            With(row.sponsorGroup, "nameLabel", "tagLogo");
+            With(row.sponsorGroup.tagLogo, "imageLoader");
             row.seriesTimeline.markerPrefab = Root<Image>("Marker");
-            foreach (var name in new[] { "enterButtonLabel", "titleLabel", "subtitleLabel", "endLabel", "costValue", "earnValue", "descriptionLabel",
-                "enteredStatusLabel", "statusIcon", "roomTypeLabel", "seriesTitle", "seriesPrizeLabel", "categoryLabel" })
-                typeof(ChallengeLayout).GetField(name).SetValue(row, Add<Text>(row, name));
-            foreach (var name in new[] { "category", "lowerLeftShadow", "timeGroup", "costEntryGroup", "enterButtonImage", "inProgressGroup" })
-                typeof(ChallengeLayout).GetField(name).SetValue(row, Child(row, name));
-            row.categoryLogo = Add<RawImage>(row, "CategoryLogo");
             row.colorBGs = new[] { Add<Image>(row, "ColorBG") };
             row.roomTypeGraphics = new[] { Child(row, "RoomType") };
             row.seriesGroups = new[] { Child(row, "Series") };
             row.imageLayout = Add<LayoutElement>(row, "ImageLayout").gameObject.AddComponent<ImageLayoutElement>();
-            row.detailsBG = Add<LayoutElement>(row, "Details");
             return row;
         }
 
@@ -228,149 +212,52 @@ namespace Space.Tests
 
         static GameObject GenericPopup()
         {
-            var popup = Popup<GenericPopup>("GenericPopup");
-            popup.closeButton = Child(popup, "Close");
-            popup.headerLabel = Add<Text>(popup, "Header");
-            popup.boldBodyLabel = Add<Text>(popup, "Bold");
-            popup.bodyLabel = Add<Text>(popup, "Body");
-            popup.buttons = new GenericButton[2];
-            for (int i = 0; i < 2; i++)
+            var popup = With(Root<GenericPopup>("GenericPopup"), "closeButton", "headerLabel", "boldBodyLabel", "bodyLabel");
+            popup.buttons = new[] { Add<GenericButton>(popup, "Button0"), Add<GenericButton>(popup, "Button1") };
+            foreach (var button in popup.buttons)
             {
-                var button = popup.buttons[i] = Add<GenericButton>(popup, "Button" + i);
                 button.button = button.gameObject.AddComponent<Button>();
                 button.button.image = button.gameObject.AddComponent<Image>();
-                button.buttonLabel = Add<Text>(button, "Label");
-                button.divider = Child(button, "Divider");
+                With(button, "buttonLabel", "divider");
             }
-            return popup.gameObject;
-        }
-
-        static GameObject ReportUserPopup()
-        {
-            var popup = Popup<ReportUserPopup>("ReportUserPopup");
-            popup.nameIcon = Add<Text>(popup, "NameIcon");
-            popup.nameLabel = Add<Text>(popup, "NameLabel");
-            popup.pictureIcon = Add<Text>(popup, "PictureIcon");
-            popup.pictureLabel = Add<Text>(popup, "PictureLabel");
-            return popup.gameObject;
-        }
-
-        static GameObject AccountSettingsPopup()
-        {
-            var popup = Popup<AccountSettingsPopup>("AccountSettingsPopup");
-            popup.versionLabel = Add<Text>(popup, "Version");
-            popup.designerIDLabel = Add<Text>(popup, "DesignerID");
-            popup.facebookStatusText = Add<Text>(popup, "FacebookStatus");
-            popup.facebookEditButtonText = Add<Text>(popup, "FacebookEdit");
-            popup.notificationStatusText = Add<Text>(popup, "NotificationStatus");
-            popup.notificationIcon = Add<Text>(popup, "NotificationIcon");
-            return popup.gameObject;
-        }
-
-        static GameObject AdvancedSettingsPopup()
-        {
-            var popup = Popup<AdvancedSettingsPopup>("AdvancedSettingsPopup");
-            popup.breakFacebookButton = Add<Button>(popup, "BreakFacebook");
-            popup.breakFacebookText = Add<Text>(popup.breakFacebookButton, "Label");
-            popup.footerText = Add<Text>(popup, "Footer");
-            popup.cleanCacheButton = Add<Button>(popup, "CleanCache");
-            popup.cacheText = Add<Text>(popup.cleanCacheButton, "Label");
             return popup.gameObject;
         }
 
         static GameObject UserLevelUpPopup()
         {
-            var popup = Popup<UserLevelUpPopup>("UserLevelUpPopup");
-            popup.effectsAnimator = Add<Animator>(popup, "Effects");
-            popup.profileImage = Loader(popup, "ProfileImage");
-            popup.rewardImage = Loader(popup, "RewardImage");
-            popup.profileBGImage = Add<RawImage>(popup, "ProfileBG");
+            var popup = With(Root<UserLevelUpPopup>("UserLevelUpPopup"), "effectsAnimator", "profileImage", "rewardImage", "profileBGImage",
+                "descriptionLabel", "titleLabel", "previousLevelLabel", "levelLabel");
             popup.profileBGGroup = popup.profileBGImage.gameObject;
-            popup.descriptionLabel = Add<Text>(popup, "Description");
-            popup.titleLabel = Add<Text>(popup, "Title");
-            popup.previousLevelLabel = Add<Text>(popup, "PreviousLevel");
-            popup.levelLabel = Add<Text>(popup, "Level");
             popup.unlocksLabels = new[] { Add<Text>(popup, "Unlock0"), Add<Text>(popup, "Unlock1") };
             return popup.gameObject;
-        }
-
-        // ---- toasters ------------------------------------------------------------------------
-
-        static GameObject GenericToaster()
-        {
-            var toaster = Toaster<GenericToaster>("GenericToaster");
-            toaster.imageLoader = Loader(toaster, "Image");
-            toaster.text = Add<Text>(toaster, "Text");
-            return toaster.gameObject;
-        }
-
-        static GameObject WelcomeToaster()
-        {
-            var toaster = Toaster<WelcomeToaster>("WelcomeToaster");
-            toaster.textLine1 = Add<Text>(toaster, "Line1");
-            toaster.textLine2 = Add<Text>(toaster, "Line2");
-            toaster.levelLabel = Add<Text>(toaster, "Level");
-            toaster.appIconContainer = Child(toaster, "AppIcon");
-            toaster.profileImageContainer = Child(toaster, "Profile");
-            toaster.profileImage = Loader(toaster.profileImageContainer.transform, "ProfileImage");
-            toaster.progressBar = Bar(toaster);
-            return toaster.gameObject;
-        }
-
-        static GameObject DesignValueToaster()
-        {
-            var toaster = Toaster<DesignValueToaster>("DesignValueToaster");
-            toaster.levelLabel = Add<Text>(toaster, "Level");
-            toaster.previousLabel = Add<Text>(toaster, "Previous");
-            toaster.newLabel = Add<Text>(toaster, "New");
-            toaster.progressBar = Bar(toaster);
-            return toaster.gameObject;
-        }
-
-        static GameObject RewardToaster()
-        {
-            var toaster = Toaster<RewardToaster>("RewardToaster");
-            toaster.descriptionLabel = Add<Text>(toaster, "Description");
-            toaster.addLabel = Add<Text>(toaster, "Add");
-            toaster.totalLabel = Add<Text>(toaster, "Total");
-            toaster.image = Loader(toaster, "Image");
-            return toaster.gameObject;
         }
 
         // ---- profile screens -----------------------------------------------------------------
 
         static GameObject ProfileScreen()
         {
-            var screen = Stretched(Root<ProfileScreen>("ProfileScreen"));
+            var screen = With(Stretched(Root<ProfileScreen>("ProfileScreen")), "lvlBar", "userNameInput", "profileImage", "backgroundGroup",
+                "textRect", "noMessagesLabel", "spinner");
             screen.uiScroll = Scroll(screen);
-            screen.lvlBar = Bar(screen);
-            screen.userNameInput = Add<InputField>(screen, "NameInput");
-            screen.profileImage = Loader(screen, "ProfileImage");
-            screen.backgroundGroup = Child(screen, "Background");
             screen.backgroundImage = Add<RawImage>(screen.backgroundGroup.transform, "Image");
-            screen.textRect = (RectTransform)Child(screen, "TextRect").transform;
             screen.nameLabel = Add<Text>(screen.textRect, "Name");
             screen.pencilIconTransform = (RectTransform)Child(screen.textRect, "Pencil").transform;
-            screen.noMessagesLabel = Add<Text>(screen, "NoMessages");
             screen.tabLayout = TabHeader(true);
-            screen.inboxPanel = InboxPanel(screen);
+            screen.inboxPanel = With(Add<Animator>(screen, "InboxPanel").gameObject.AddComponent<InboxPanel>(), "icon", "senderLabel", "subjectLabel",
+                "contentHolder", "linkGroup");
+            screen.inboxPanel.linkLabel = Add<Text>(screen.inboxPanel.linkGroup.transform, "Label");
             screen.profileGroup = UserGroup(screen);
-            screen.spinner = Child(screen, "Spinner");
             screen.followerToggles = new[] { Child(screen, "Followers") };
             return screen.gameObject;
         }
 
         static GameObject ForeignProfileScreen()
         {
-            var screen = Stretched(Root<ForeignProfileScreen>("ForeignProfileScreen"));
+            var screen = With(Stretched(Root<ForeignProfileScreen>("ForeignProfileScreen")), "profileImage", "backgroundGroup", "spinner", "followButtonBG");
             screen.uiScroll = Scroll(screen);
-            screen.profileImage = Loader(screen, "ProfileImage");
-            screen.backgroundGroup = Child(screen, "Background");
             screen.backgroundImage = Add<RawImage>(screen.backgroundGroup.transform, "Image");
-            screen.spinner = Child(screen, "Spinner");
             screen.tabLayout = TabHeader(false);
             screen.profileGroup = UserGroup(screen);
-            screen.followButtonBG = Add<Image>(screen, "Follow");
             screen.followButtonLabel = Add<Text>(screen.followButtonBG, "Label");
             screen.followerToggles = new[] { Child(screen, "Followers") };
             return screen.gameObject;
@@ -378,54 +265,24 @@ namespace Space.Tests
 
         static ProfileTabHeaderLayout TabHeader(bool mine)
         {
-            var header = Sized(Root<ProfileTabHeaderLayout>("ProfileTabHeaderLayout"), 500);
-            header.label = Add<Text>(header, "Label");
+            var header = With(Sized(Root<ProfileTabHeaderLayout>("ProfileTabHeaderLayout"), 500), "label", "designValueLabel", "spinner");
             header.menuTabGroup = Tabs(header, "Menu");
             header.profileSubMenu = Tabs(header, "ProfileMenu");
             header.mailSubMenu = Tabs(header, "MailMenu");
-            header.designValueLabel = Add<Text>(header, "DesignValue");
-            header.spinner = Child(header, "Spinner");
-            header.designLayout = DesignRow();
+            header.designLayout = With(Sized(Root<DesignButton>("DesignButton"), 300, 250), "imageLoader", "scoreLabel", "sponsorLogo");
+            With(((DesignButton)header.designLayout).sponsorLogo, "imageLoader");
             if (mine) header.inboxLayout = InboxRow();
             return header;
         }
 
-        static DesignButton DesignRow()
-        {
-            var row = Root<DesignButton>("DesignButton");
-            ((RectTransform)row.transform).sizeDelta = new Vector2(250, 300);
-            row.imageLoader = Loader(row, "Image");
-            row.scoreLabel = Add<Text>(row, "Score");
-            row.sponsorLogo = Add<SponsorLogo>(row, "Sponsor");
-            row.sponsorLogo.imageLoader = Loader(row.sponsorLogo, "Logo");
-            return row;
-        }
-
         static InboxItem InboxRow()
         {
-            var row = Sized(Root<InboxItem>("InboxItem"), 150);
+            var row = With(Sized(Root<InboxItem>("InboxItem"), 150), "sliderBG", "loadWheel");
             row.controller = row.gameObject.AddComponent<InputController>();
             row.swipeInput = row.gameObject.AddComponent<SwipeInput>();
             row.button = row.gameObject.AddComponent<ButtonBase>();
-            row.sliderBG = Add<Image>(row, "Slider");
-            row.rightArrow = Add<Text>(row.sliderBG, "Arrow");
-            row.senderLabel = Add<Text>(row.sliderBG, "Sender");
-            row.subjectLabel = Add<Text>(row.sliderBG, "Subject");
-            row.image = Loader(row.sliderBG, "Icon");
-            row.loadWheel = Child(row, "LoadWheel");
+            With(row, "rightArrow", "senderLabel", "subjectLabel", "image");
             return row;
-        }
-
-        static InboxPanel InboxPanel(Component screen)
-        {
-            var panel = Add<Animator>(screen, "InboxPanel").gameObject.AddComponent<InboxPanel>();
-            panel.icon = Loader(panel, "Icon");
-            panel.senderLabel = Add<Text>(panel, "Sender");
-            panel.subjectLabel = Add<Text>(panel, "Subject");
-            panel.contentHolder = (RectTransform)Child(panel, "Content").transform;
-            panel.linkGroup = Child(panel, "Link");
-            panel.linkLabel = Add<Text>(panel.linkGroup.transform, "Label");
-            return panel;
         }
 
         static GameObject MessageLayout()
