@@ -44,7 +44,7 @@ namespace com.dalvalin.space
             key = Util.GetString(data, "key");
             type = Util.GetEnum<Type>(data, "type");
             productID = Util.GetString(data, "product_id");
-            discountedKey = Util.GetString(data, "discounted_key");
+            discountedKey = Util.GetString(data, "discounted_key", string.Empty);
             title = Util.GetString(data, "title", string.Empty);
             imageUrl = Util.GetString(data, "image_url");
             bonus = Util.GetString(data, "bonus");

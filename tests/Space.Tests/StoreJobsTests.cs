@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using com.dalvalin.space;
+using Prime31;
+using Space.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    /// <summary>
+    /// Buying, out of currency, the store, video ads, the offerwall and surveys, through the game's
+    /// own code against the stand-ins. The stand-in server starts a player with 1000 cash, 10 keys
+    /// and 10 diamonds.
+    /// </summary>
+    public class StoreJobsTests
+    {
+        /// <summary>Loaded to GAME with the store's prefabs; the ad manager's process-wide list is cleared as a new process has it.</summary>
+        static GameHost Game()
+        {
+            ZenmetorAdsManager.debugAdNetworksDict.Clear();
+            ZenmetorAdsManager.UncollectedRewards.Clear();
+            var host = new GameHost();
+            StorePrefabs.Register();
+            return host.LoadToGame();
+        }
+
+        /// <summary>The buy FurnitureInfoScreen makes, run until it finishes or a popup opens; [0] holds the finished transaction.</summary>
+        static Transaction[] Buy(GameHost host, int itemId)
+        {
+            var done = new Transaction[1];
+            ChallengeManager.Instance.TryPurchaseItem(ItemManager.GetByItemID(itemId), t => done[0] = t);
+            host.RunUntil(() => done[0] != null || PopupManager.Instance.CurrentPopup != null, "the purchase");
+            return done;
+        }
+
+        /// <summary>The player as the stand-in server holds it.</summary>
+        static Dictionary<string, object> ServerUser(GameHost host)
+        {
+            string json = null;
+            UserServices.User(s => json = s);
+            host.RunUntil(() => json != null, "the user from the server");
+            return (Dictionary<string, object>)MiniJSON.Json.Deserialize(json);
+        }
+
+        /// <summary>Cash, diamonds and the ids owned (ascending), on the client and on the server.</summary>
+        static void AssertWallet(GameHost host, int cash, int diamonds, params int[] items)
+        {
+            var user = ServerUser(host);
+            Assert.Equal(new[] { cash, diamonds }, new[] { UserManager.GetWalletValue(CurrencyCode.Cash), UserManager.GetWalletValue(CurrencyCode.Diamonds) });
+            Assert.Equal(new[] { cash, diamonds }, new[] { Util.GetInt(Util.GetDict(user, "currency"), "cash"), Util.GetInt(Util.GetDict(user, "currency"), "diamonds") });
+            Assert.Equal(items, UserManager.InventoryList.OrderBy(i => i));
+            Assert.Equal(items, Util.GetDict(user, "inventory").Keys.Select(int.Parse).OrderBy(i => i));
+        }
+
+        static StoreButton StoreButton(StorePopup popup, string key)
+        {
+            return popup.GetComponentsInChildren<StoreButton>().First(b => b.GetData().key == key);
+        }
+
+        static StorePopup OpenStore(GameHost host)
+        {
+            PopupManager.Instance.QueuePopup("StorePopup");
+            EngineLoop.RunFrames(3);
+            return (StorePopup)PopupManager.Instance.CurrentPopup;
+        }
+
+        [Fact]
+        public void BuyingAnItemDebitsTheWalletAndTooLittleCurrencyTakesTheOutOfCurrencyPath()
+        {
+            using (var host = Game())
+            {
+                Assert.True(Buy(host, 1001)[0].IsSuccess);
+                AssertWallet(host, 100, 10, 1001);
+
+                var purchase = Buy(host, 1003);
+                Assert.Null(purchase[0]);
+                var ooc = Assert.IsType<OOCPopup>(PopupManager.Instance.CurrentPopup);
+                AssertWallet(host, 100, 10, 1001);
+
+                // 300 cash short is 290 diamonds more than held: only the 550 pack covers it, and the player leaves it unpaid.
+                var pack = ooc.GetComponentsInChildren<StoreButton>().Single();
+                Assert.Equal("diamonds_550", pack.GetData().key);
+                ooc.OnStoreButtonPressed(pack);
+                host.RunUntil(() => purchase[0] != null, "the purchase ending");
+                Assert.True(purchase[0].IsCancelled);
+                Assert.Null(PopupManager.Instance.CurrentPopup);
+                AssertWallet(host, 100, 10, 1001);
+            }
+        }
+
+        [Fact]
+        public void ConvertingDiamondsCoversTheShortfallAndThePurchaseGoesThrough()
+        {
+            using (var host = Game())
+            {
+                foreach (int id in new[] { 1003, 1007, 1011, 1011 })
+                    Assert.True(Buy(host, id)[0].IsSuccess);
+                var purchase = Buy(host, 1008);
+                var ooc = Assert.IsType<OOCPopup>(PopupManager.Instance.CurrentPopup);
+                // 10 cash short at the config's rate of 1 diamond each, with 10 diamonds held: the conversion is offered.
+                Assert.True(ooc.conversionGroup.gameObject.activeSelf);
+                Assert.False(ooc.IAPGroup.gameObject.activeSelf);
+                Assert.Equal(TextFormat.Currency(10, CurrencyCode.Diamonds), ooc.remainingAmountLabel.text);
+
+                ooc.OnConversionButtonPressed();
+                host.RunUntil(() => purchase[0] != null, "the purchase");
+
+                Assert.True(purchase[0].IsSuccess);
+                Assert.Null(PopupManager.Instance.CurrentPopup);
+                AssertWallet(host, 0, 0, 1003, 1007, 1008, 1011);
+            }
+        }
+
+        [Theory]
+        [InlineData(new[] { 1010 }, true, new string[0])]
+        [InlineData(new[] { 600, 600 }, false, new[] { "diamonds_550" })]
+        [InlineData(new[] { 1100 }, false, new[] { "diamonds_100", "diamonds_550" })]
+        [InlineData(new[] { 2000 }, false, new[] { "diamonds_550" })]
+        public void OutOfCurrencyOffersTheConversionOrThePacksCoveringTheShortfallAndExitCancels(int[] cashCosts, bool conversion, string[] packs)
+        {
+            using (var host = Game())
+            {
+                bool sent = false;
+                var transaction = new Transaction { ServerValidation = () => sent = true };
+                transaction.costs.AddRange(cashCosts.Select(c => new TransactionItem(CurrencyCode.Cash, (int)CurrencyCode.Cash, c)));
+                UserManager.TryPurchase(transaction);
+                EngineLoop.RunFrames(2);
+
+                var ooc = Assert.IsType<OOCPopup>(PopupManager.Instance.CurrentPopup);
+                Assert.Equal(conversion, ooc.conversionGroup.gameObject.activeSelf);
+                Assert.Equal(packs, ooc.GetComponentsInChildren<StoreButton>().Select(b => b.GetData().key));
+                ooc.OnExitPressed();
+                EngineLoop.RunFrames(2);
+                Assert.True(transaction.IsCancelled);
+                Assert.False(sent);
+                Assert.Null(PopupManager.Instance.CurrentPopup);
+            }
+        }
+
+        [Fact]
+        public void TheStoreListsItsOffersSellsASoftCurrencyPackAndCancelsAnUnpaidInAppPack()
+        {
+            using (var host = Game())
+            {
+                var store = OpenStore(host);
+                Func<RectTransform, string[]> keys = grid => grid.GetComponentsInChildren<StoreButton>().Select(b => b.GetData().key).ToArray();
+                Assert.Equal(new[] { "starter_pack" }, keys(store.bundleGrid));
+                Assert.Equal(new[] { "diamonds_100", "diamonds_550" }, keys(store.diamondGrid));
+                Assert.Equal(new[] { "cash_1000" }, keys(store.cashGrid));
+                Assert.Equal(new[] { "keys_10" }, keys(store.keyGrid));
+                Assert.Equal(3, store.rewardGrid.GetComponentsInChildren<RewardButton>().Length);
+
+                StoreButton(store, "cash_1000").OnButtonPressed();
+                host.RunUntil(() => UserManager.GetPurchaseCount("cash_1000") == 1, "the pack");
+                AssertWallet(host, 2000, 0);
+                Assert.Equal(1, Util.GetInt(Util.GetDict(ServerUser(host), "buyRecord"), "cash_1000"));
+
+                StoreButton(store, "diamonds_100").OnButtonPressed();
+                host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("iap_event_cancel")), "the billing's answer");
+                StoreButton(store, "diamonds_100").OnButtonPressed();
+                host.RunUntil(() => GameServer.PixelLog.Count(q => q.Contains("iap_event_cancel")) == 2, "the second answer");
+                Assert.Equal(0, UserManager.GetPurchaseCount("diamonds_100"));
+                AssertWallet(host, 2000, 0);
+            }
+        }
+
+        [Fact]
+        public void APaidInAppPackGrantsItsRewardsWithTheItemMultiplierAndEndsAtItsLimit()
+        {
+            using (var host = Game())
+            {
+                var store = OpenStore(host);
+                GoogleIAB.AnswerPaid = true;
+                try
+                {
+                    StoreButton(store, "starter_pack").OnButtonPressed();
+                    host.RunUntil(() => UserManager.GetPurchaseCount("starter_pack") == 1, "the purchase");
+                }
+                finally
+                {
+                    GoogleIAB.AnswerPaid = false;
+                }
+                EngineLoop.RunFrames(2);
+                Assert.Equal(new[] { 3000, 20, 60, 5 }, new[] { CurrencyCode.Cash, CurrencyCode.Keys, CurrencyCode.Diamonds }
+                    .Select(UserManager.GetWalletValue).Append(UserManager.GetItemCount(1001)));
+                Assert.Empty(store.bundleGrid.GetComponentsInChildren<StoreButton>());
+            }
+        }
+
+        [Fact]
+        public void TheStoreOffersWhatIsInItsWindowAndUnderItsLimitButNotWhatADiscountReplaces()
+        {
+            using (var host = Game())
+            {
+                long now = CSTime.Now;
+                Func<string, long, long, int, string, StoreData> offer = (key, start, end, limit, discounted) => new StoreData
+                {
+                    key = key, type = StoreData.Type.Currency, startTime = start, endTime = end, limit = limit, discountedKey = discounted,
+                    cost = new TransactionItem(CurrencyCode.Diamonds, 2, 1), rewards = new[] { new TransactionItem(CurrencyCode.Cash, 0, 1) }
+                };
+                Engine.GameData.storeDatas.AddRange(new[]
+                {
+                    offer("open", now - 10, now + 10, 0, ""), offer("future", now + 100, long.MaxValue, 0, ""), offer("ended", 0, now - 1, 0, ""),
+                    offer("limited", 0, long.MaxValue, 1, ""), offer("twice", 0, long.MaxValue, 2, ""), offer("full", 0, long.MaxValue, 0, ""),
+                    offer("sale", 0, long.MaxValue, 0, "full")
+                });
+                UserManager.IncrementPurchaseCount(Engine.GameData.storeDatas.Find(d => d.key == "limited"));
+                UserManager.IncrementPurchaseCount(Engine.GameData.storeDatas.Find(d => d.key == "twice"));
+                Assert.Equal(new[] { "starter_pack", "diamonds_100", "diamonds_550", "cash_1000", "keys_10", "open", "twice", "sale" },
+                    StoreManager.Instance.GetAvailable().Select(d => d.key));
+
+                // The starter pack's week runs from the player's creation.
+                UserManager.MyUserData.info["created"] = now - 8 * CSTime.Day;
+                UnityEngine.Object.DestroyImmediate(StoreManager.Instance);
+                host.EngineObject.AddComponent<StoreManager>();
+                Assert.DoesNotContain("starter_pack", StoreManager.Instance.GetAvailable().Select(d => d.key));
+            }
+        }
+    }
+}

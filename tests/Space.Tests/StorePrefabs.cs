@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using com.dalvalin.space;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Space.Tests
+{
+    /// <summary>
+    /// The store's popups and buttons as the engine builds them from their prefabs: the serialized
+    /// fields the prefabs set. No Animator, so popups open and close at once.
+    /// </summary>
+    public static class StorePrefabs
+    {
+        public static void Register()
+        {
+            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", GenericPopup);
+            EngineLoop.AddAsset("UI/Prefabs/Popups/OOCPopup", OOCPopup);
+            EngineLoop.AddAsset("UI/Prefabs/Popups/StorePopup", StorePopup);
+            EngineLoop.AddAsset("UI/Prefabs/Instances/StoreButton", () => StoreButton<StoreButton>("StoreButton").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Instances/RewardButton", RewardButton);
+        }
+
+        static T Add<T>(Component parent, string name) where T : Component
+        {
+            return Child(parent, name).AddComponent<T>();
+        }
+
+        static GameObject Child(Component parent, string name)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static RectTransform Rect(Component parent, string name)
+        {
+            return (RectTransform)Child(parent, name).transform;
+        }
+
+        static T Root<T>(string name) where T : Component
+        {
+            return new GameObject(name, typeof(RectTransform)).AddComponent<T>();
+        }
+
+        static Button Button(Component parent, string name)
+        {
+            var button = Add<Button>(parent, name);
+            button.targetGraphic = button.gameObject.AddComponent<Image>();
+            return button;
+        }
+
+        static CanvasGroupFade Spinner(Component parent)
+        {
+            var spinner = Child(parent, "Spinner");
+            spinner.AddComponent<CanvasGroup>();
+            return spinner.AddComponent<CanvasGroupFade>();
+        }
+
+        static ImageLoader Image(Component parent)
+        {
+            var loader = Add<ImageLoader>(parent, "Image");
+            loader.image = loader.gameObject.AddComponent<RawImage>();
+            return loader;
+        }
+
+        public static GameObject GenericPopup()
+        {
+            var popup = Root<GenericPopup>("GenericPopup");
+            popup.closeButton = Child(popup, "Close");
+            popup.headerLabel = Add<Text>(popup, "Header");
+            popup.boldBodyLabel = Add<Text>(popup, "Bold");
+            popup.bodyLabel = Add<Text>(popup, "Body");
+            popup.buttons = new GenericButton[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var button = Add<GenericButton>(popup, "Button" + i);
+                button.button = Button(button, "Button");
+                button.buttonLabel = Add<Text>(button, "Label");
+                button.divider = Child(button, "Divider");
+                popup.buttons[i] = button;
+            }
+            return popup.gameObject;
+        }
+
+        public static GameObject OOCPopup()
+        {
+            var popup = Root<OOCPopup>("OOCPopup");
+            popup.header = Add<Text>(popup, "Header");
+            popup.buyMoreLabel = Add<Text>(popup, "BuyMore");
+            popup.missingLabel = Add<Text>(popup, "Missing");
+            popup.remainingLabel = Add<Text>(popup, "Remaining");
+            popup.missingAmountLabel = Add<Text>(popup, "MissingAmount");
+            popup.remainingAmountLabel = Add<Text>(popup, "RemainingAmount");
+            popup.footnoteLabel = Child(popup, "Footnote");
+            popup.currencyImage = Image(popup);
+            popup.storeItemPrefab = StoreButton<StoreButton>("StoreButton").gameObject;
+            popup.buyButton = Button(popup, "Buy");
+            popup.toVotingButton = Button(popup, "ToVoting");
+            popup.conversionGroup = Rect(popup, "Conversion");
+            popup.IAPGroup = Rect(popup, "IAP");
+            popup.itemGrid = Rect(popup.IAPGroup, "Grid");
+            popup.endBlock = Child(popup.itemGrid, "End");
+            popup.conversionSpinner = Spinner(popup.conversionGroup);
+            return popup.gameObject;
+        }
+
+        static T StoreButton<T>(string name) where T : StoreButton
+        {
+            var button = Root<T>(name);
+            button.titleLabel = Add<Text>(button, "Title");
+            button.bonusLabel = Add<Text>(button, "Bonus");
+            button.priceLabel = Add<Text>(button, "Price");
+            button.bannerLabel = Add<Text>(button, "Banner");
+            button.valueLabel = Add<Text>(button, "Value");
+            button.discountedItemPriceLabel = Add<Text>(button, "DiscountedPrice");
+            button.rewardLabels = new List<Text> { Add<Text>(button, "Reward0"), Add<Text>(button, "Reward1") };
+            button.bannerBG = Add<Image>(button, "BannerBG");
+            button.bannerGroup = Child(button, "BannerGroup");
+            button.discountGroup = Child(button, "DiscountGroup");
+            button.image = Image(button);
+            button.spinner = Spinner(button);
+            return button;
+        }
+
+        public static GameObject RewardButton()
+        {
+            var button = StoreButton<RewardButton>("RewardButton");
+            button.rewardButton = Button(button, "Reward");
+            button.notAvailableOverlay = Add<Image>(button, "Overlay");
+            button.notAvailableText = Add<Text>(button, "OverlayText");
+            button.overlayButton = Button(button, "OverlayButton");
+            return button.gameObject;
+        }
+
+        public static GameObject StorePopup()
+        {
+            var popup = Root<StorePopup>("StorePopup");
+            popup.header = Add<Text>(popup, "Header");
+            popup.scrollRect = Add<ScrollRect>(popup, "Scroll");
+            popup.verticalLayout = Rect(popup.scrollRect, "Content");
+            popup.scrollRect.content = popup.verticalLayout;
+            popup.scrollRect.viewport = (RectTransform)popup.scrollRect.transform;
+            popup.bundleGrid = Rect(popup.verticalLayout, "Bundles");
+            popup.diamondGrid = Rect(popup.verticalLayout, "Diamonds");
+            popup.cashGrid = Rect(popup.verticalLayout, "Cash");
+            popup.keyGrid = Rect(popup.verticalLayout, "Keys");
+            popup.rewardGrid = Rect(popup.verticalLayout, "Free");
+            popup.headers = new List<RectTransform> { popup.diamondGrid, popup.cashGrid, popup.keyGrid, popup.rewardGrid };
+            popup.scrollTracking = Add<ScrollTracking>(popup, "Tracking");
+            popup.scrollTracking.scrollRect = popup.scrollRect;
+            popup.scrollTracking.verticalLayout = popup.verticalLayout;
+            popup.scrollTracking.headers = popup.headers;
+            return popup.gameObject;
+        }
+    }
+}
