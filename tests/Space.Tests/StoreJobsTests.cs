@@ -4,6 +4,7 @@ using System.Linq;
 using com.dalvalin.space;
 using Prime31;
 using Space.Server;
+using TapjoyUnity;
 using UnityEngine;
 using Xunit;
 
@@ -59,7 +60,7 @@ namespace Space.Tests
             return popup.GetComponentsInChildren<StoreButton>().First(b => b.GetData().key == key);
         }
 
-        static StorePopup OpenStore(GameHost host)
+        static StorePopup OpenStore()
         {
             PopupManager.Instance.QueuePopup("StorePopup");
             EngineLoop.RunFrames(3);
@@ -144,10 +145,11 @@ namespace Space.Tests
         {
             using (var host = Game())
             {
-                var store = OpenStore(host);
+                var store = OpenStore();
                 Func<RectTransform, string[]> keys = grid => grid.GetComponentsInChildren<StoreButton>().Select(b => b.GetData().key).ToArray();
                 Assert.Equal(new[] { "starter_pack" }, keys(store.bundleGrid));
                 Assert.Equal(new[] { "diamonds_100", "diamonds_550" }, keys(store.diamondGrid));
+                Assert.Equal(GoogleIAB.ListPrice, StoreButton(store, "diamonds_100").priceLabel.text);
                 Assert.Equal(new[] { "cash_1000" }, keys(store.cashGrid));
                 Assert.Equal(new[] { "keys_10" }, keys(store.keyGrid));
                 Assert.Equal(3, store.rewardGrid.GetComponentsInChildren<RewardButton>().Length);
@@ -171,7 +173,7 @@ namespace Space.Tests
         {
             using (var host = Game())
             {
-                var store = OpenStore(host);
+                var store = OpenStore();
                 GoogleIAB.AnswerPaid = true;
                 try
                 {
@@ -216,6 +218,136 @@ namespace Space.Tests
                 UnityEngine.Object.DestroyImmediate(StoreManager.Instance);
                 host.EngineObject.AddComponent<StoreManager>();
                 Assert.DoesNotContain("starter_pack", StoreManager.Instance.GetAvailable().Select(d => d.key));
+            }
+        }
+
+        static RewardButton FreeButton(StorePopup store, int index)
+        {
+            return store.rewardGrid.GetComponentsInChildren<RewardButton>()[index];
+        }
+
+        [Fact]
+        public void AWatchedVideoIsRewardedWithDiamondsCollectedOnce()
+        {
+            using (var host = Game())
+            {
+                UserManager.Instance.AdsCount = 3;
+                var store = OpenStore();
+                host.RunUntil(() => UserManager.Instance.AdsCount == 0, "the day's count");
+                Assert.True(store.videoAdsButton.rewardButton.enabled);
+
+                store.videoAdsButton.rewardButton.onClick.Invoke();
+                host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 1, "the ad's reward");
+                host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 0, "the reward collected");
+
+                Assert.Equal(1, UserManager.Instance.AdsCount);
+                AssertWallet(host, 1000, 11);
+                Assert.Equal(1, Util.GetInt(ServerUser(host), "adsCount"));
+            }
+        }
+
+        [Fact]
+        public void AUsedAdTokenIsRefusedAndTheDailyLimitClosesTheVideoButton()
+        {
+            using (var host = Game())
+            {
+                Engine.GameData.config["ZENMETOR_ADS_MAX_VIDEOS_PER_DAY"] = 1;
+                var store = OpenStore();
+                store.videoAdsButton.rewardButton.onClick.Invoke();
+                host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 1, "the ad's reward");
+                var reward = ZenmetorAdsManager.UncollectedRewards[0];
+                host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 0, "the reward collected");
+                Assert.False(store.videoAdsButton.rewardButton.enabled);
+                Assert.Equal("NO VIDEOS\nAVAILABLE", store.videoAdsButton.notAvailableText.text);
+
+                // Kept as uncollected, the reward is claimed again when the store opens: its used token is refused and it is dropped.
+                PopupManager.Instance.CloseAll();
+                ZenmetorAdsManager.UncollectedRewards.Add(reward);
+                store = OpenStore();
+                host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 0, "the refusal");
+                Assert.False(store.videoAdsButton.rewardButton.enabled);
+
+                // A first claim with it fails: the store closes on an error message.
+                ZenmetorAdsManager.RewardPlayer(reward);
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup, "the error message");
+                AssertWallet(host, 1000, 11);
+            }
+        }
+
+        [Fact]
+        public void TheOfferwallIsActivatedShownAndDismissedThenTheInboxIsFetched()
+        {
+            using (var host = Game())
+            {
+                var store = OpenStore();
+                int shows = 0, fetches = 0;
+                Action<TJPlacement> shown = p => shows++;
+                TJPlacement.OnContentShow += shown;
+                MailManager.OnMailReceived += () => fetches++;
+                var offers = FreeButton(store, 1);
+                Assert.True(offers.rewardButton.enabled);
+                try
+                {
+                    offers.rewardButton.onClick.Invoke();
+                    offers.rewardButton.onClick.Invoke();
+                    host.RunUntil(() => fetches == 1, "the inbox");
+                    Assert.Equal(1, shows);
+
+                    offers.rewardButton.onClick.Invoke();
+                    host.RunUntil(() => fetches == 2, "the inbox again");
+                    Assert.Equal(2, shows);
+                }
+                finally
+                {
+                    TJPlacement.OnContentShow -= shown;
+                }
+            }
+        }
+
+        [Fact]
+        public void ATakenSurveyIsActivatedRecordedAsDoneAndItsRewardArrivesInTheInbox()
+        {
+            using (var host = Game())
+            {
+                var store = OpenStore();
+                var survey = SurveyManager.Instance.CurrentSurvey;
+                Assert.Equal(1, survey.surveyData.id);
+                FreeButton(store, 2).rewardButton.onClick.Invoke();
+                host.RunUntil(() => MailManager.Instance.inbox.Any(m => m.subject == "Thanks for taking our survey"), "the survey's reward");
+
+                Assert.Null(PopupManager.Instance.CurrentPopup);
+                Assert.Null(SurveyManager.Instance.CurrentSurvey);
+                Assert.Equal(new[] { 1 }, UserManager.MyUserData.completedSurveys);
+                Assert.Equal(new object[] { 1L }, Util.GetList(ServerUser(host), "surveys"));
+
+                // Offered again, the done survey is refused: an error message, no web view.
+                SurveyManager.ShowSurvey(survey);
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup, "the error message");
+            }
+        }
+
+        [Theory]
+        [InlineData("id", 1)]
+        [InlineData("timestamp_soonest", 2)]
+        [InlineData("timestamp_latest", 3)]
+        public void TheSurveyOfferedIsTheOpenOneForThePlayerThatThePriorityChooses(string priority, int expected)
+        {
+            using (var host = Game())
+            {
+                long now = CSTime.Now;
+                Func<int, long, long, int, SurveyData> survey = (id, start, end, minLevel) => new SurveyData(new Dictionary<string, object>
+                {
+                    { "id", id }, { "start_date", start }, { "end_date", end },
+                    { "criteria", new List<object> { new Dictionary<string, object> { { "link", "https://survey.example/s/" + id }, { "min_level", minLevel } } } }
+                });
+                // 6 wants a higher level, 5 has not started, 4 is done; 3 is always open, 1 and 2 end in turn.
+                Engine.GameData.surveyDatas = new List<SurveyData> { survey(6, 0, 0, 2), survey(5, now + 100, 0, 0), survey(4, 0, 0, 0), survey(3, 0, 0, 0), survey(1, 0, now + 200, 0), survey(2, 0, now + 100, 0) };
+                UserManager.MyUserData.completedSurveys.Add(4);
+                Engine.GameData.config["CLIENT_SURVEY_PRIORITY"] = priority;
+                UnityEngine.Object.DestroyImmediate(SurveyManager.Instance);
+                host.EngineObject.AddComponent<SurveyManager>();
+
+                Assert.Equal(expected, SurveyManager.Instance.CurrentSurvey.surveyData.id);
             }
         }
     }
