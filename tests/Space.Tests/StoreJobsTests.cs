@@ -60,6 +60,12 @@ namespace Space.Tests
             return popup.GetComponentsInChildren<StoreButton>().First(b => b.GetData().key == key);
         }
 
+        /// <summary>The store's free rewards: 0 video, 1 offers, 2 survey.</summary>
+        static RewardButton FreeButton(StorePopup store, int index)
+        {
+            return store.rewardGrid.GetComponentsInChildren<RewardButton>()[index];
+        }
+
         static StorePopup OpenStore()
         {
             PopupManager.Instance.QueuePopup("StorePopup");
@@ -184,7 +190,6 @@ namespace Space.Tests
                 {
                     GoogleIAB.AnswerPaid = false;
                 }
-                EngineLoop.RunFrames(2);
                 Assert.Equal(new[] { 3000, 20, 60, 5 }, new[] { CurrencyCode.Cash, CurrencyCode.Keys, CurrencyCode.Diamonds }
                     .Select(UserManager.GetWalletValue).Append(UserManager.GetItemCount(1001)));
                 Assert.Empty(store.bundleGrid.GetComponentsInChildren<StoreButton>());
@@ -221,16 +226,12 @@ namespace Space.Tests
             }
         }
 
-        static RewardButton FreeButton(StorePopup store, int index)
-        {
-            return store.rewardGrid.GetComponentsInChildren<RewardButton>()[index];
-        }
-
         [Fact]
         public void AWatchedVideoIsRewardedWithDiamondsCollectedOnce()
         {
             using (var host = Game())
             {
+                // The store takes the day's count from the server.
                 UserManager.Instance.AdsCount = 3;
                 var store = OpenStore();
                 host.RunUntil(() => UserManager.Instance.AdsCount == 0, "the day's count");
@@ -292,6 +293,7 @@ namespace Space.Tests
                     offers.rewardButton.onClick.Invoke();
                     host.RunUntil(() => fetches == 1, "the inbox");
                     Assert.Equal(1, shows);
+                    Assert.Contains("claimed in your inbox", CanvasLayers.Instance.effects.GetComponentInChildren<TapjoyToaster>().text.text);
 
                     offers.rewardButton.onClick.Invoke();
                     host.RunUntil(() => fetches == 2, "the inbox again");

@@ -18,6 +18,7 @@ namespace Space.Tests
             EngineLoop.AddAsset("UI/Prefabs/Popups/StorePopup", StorePopup);
             EngineLoop.AddAsset("UI/Prefabs/Instances/StoreButton", () => StoreButton<StoreButton>("StoreButton").gameObject);
             EngineLoop.AddAsset("UI/Prefabs/Instances/RewardButton", RewardButton);
+            EngineLoop.AddAsset("UI/Prefabs/Toasters/TapjoyToaster", TapjoyToaster);
         }
 
         static T Add<T>(Component parent, string name) where T : Component
@@ -151,6 +152,14 @@ namespace Space.Tests
             popup.scrollTracking.verticalLayout = popup.verticalLayout;
             popup.scrollTracking.headers = popup.headers;
             return popup.gameObject;
+        }
+
+        public static GameObject TapjoyToaster()
+        {
+            var toaster = Root<TapjoyToaster>("TapjoyToaster");
+            toaster.imageLoader = Image(toaster);
+            toaster.text = Add<Text>(toaster, "Text");
+            return toaster.gameObject;
         }
     }
 }
