@@ -1,4 +1,3 @@
-using Automation;
 using UnityEngine;
 
 /// <summary>
