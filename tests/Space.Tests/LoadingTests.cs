@@ -1,4 +1,5 @@
 using com.dalvalin.space;
+using UnityEngine;
 using Xunit;
 
 namespace Space.Tests
@@ -13,10 +14,35 @@ namespace Space.Tests
                 host.LoadToGame();
 
                 Assert.Null(LoadingManager.Instance);
+                Assert.True(IAPManager.Instance.IsLoaded);
+                Assert.True(UserManager.Instance.IsLoaded);
                 Assert.Equal(4, Engine.GameData.challenges.Count);
                 Assert.NotNull(ChallengeManager.Instance.GetChallengeByID(203));
                 Assert.Equal(1000, UserManager.MyUserData.GetWalletValue(CurrencyCode.Cash));
                 Assert.True(WebServiceManager.UserId > 0);
+            }
+        }
+
+        [Fact]
+        public void GameDataThatIsNotJsonAsksToRestartAndTheEngineReboots()
+        {
+            using (var host = new GameHost())
+            {
+                EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", CorePrefabs.GenericPopup);
+                host.Boot();
+                var loader = LoadingManager.Instance;
+                var blob = new GameDataBlob();
+                Engine.GameData = blob;
+
+                blob.DeserializeBlob("<html>502 Bad Gateway</html>");
+
+                var popup = Assert.IsType<GenericPopup>(PopupManager.Instance.CurrentPopup);
+                Assert.Equal("FATAL ERROR", popup.headerLabel.text);
+                Assert.Null(blob.storeDatas);
+                popup.buttons[0].button.onClick.Invoke();
+                host.RunUntil(() => LoadingManager.Instance != null && LoadingManager.Instance != loader, "the reboot");
+                Assert.True(loader == null);
+                Assert.Equal(Engine.ProcessingMode.LOADING, Engine.CurrentProcessingMode);
             }
         }
     }

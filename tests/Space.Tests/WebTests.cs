@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using com.dalvalin.space;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class WebTests
+    {
+        static WebResponseData LogIn(GameHost host)
+        {
+            WebResponseData login = null;
+            EventManager.AddListener(GameEvent.OnLogin, o => login = (WebResponseData)o);
+            WebServiceManager.Login();
+            host.RunUntil(() => login != null, "the login");
+            return login;
+        }
+
+        [Fact]
+        public void LoginKeepsThePlayerAndTheSessionForLaterCalls()
+        {
+            using (var host = new GameHost())
+            {
+                host.Boot();
+
+                var login = LogIn(host);
+
+                Assert.True(login.success);
+                Assert.Equal(Util.GetInt(login.data, "user_id"), WebServiceManager.UserId);
+                string user = null;
+                UserServices.User(json => user = json, error => user = error);
+                host.RunUntil(() => user != null, "the user call");
+                var reply = MiniJSON.Json.Deserialize(user) as Dictionary<string, object>;
+                Assert.Equal(WebServiceManager.UserId, Util.GetInt(reply, "user_id"));
+            }
+        }
+
+        [Fact]
+        public void AFetchAnsweredNotFoundFailsAtOnceWithoutRetrying()
+        {
+            using (var host = new GameHost())
+            {
+                host.Boot();
+                LogIn(host);
+                var answers = new List<WebResponseData>();
+                float sent = Time.time;
+
+                UserServices.UserLookup(WebServiceManager.UserId + 1000, answers.Add);
+                host.RunUntil(() => answers.Count > 0, "the lookup");
+                EngineLoop.RunFrames(3 * 30);
+
+                var answer = Assert.Single(answers);
+                Assert.False(answer.success);
+                Assert.Equal("unknown_user", Util.GetString(answer.data, "error"));
+                Assert.True(Time.time - sent < NetworkTaskManager.NetworkTask.backOffTime[0]);
+                Assert.Equal(0, Engine.networkTask.GetNumActiveTasks());
+            }
+        }
+    }
+}
