@@ -155,8 +155,8 @@ public class UndoPanel : MonoBehaviour
         }
         
         if (selection.Spawner != ChallengeManager.Instance.CurrentSpawner)
-            ChallengeManager.Instance.SelectSpawner(selection.Spawner);
-        ChallengeManager.Instance.SelectItem(selection.Item);
+            ChallengeManager.Instance.SelectSpawner(selection.Spawner, true, false);
+        ChallengeManager.Instance.SelectItem(selection.Item, false, false);
 
         // A null BorrowedUser means an own item: clear the friend and close the borrow panel.
         // Otherwise open the panel, then select the friend and the borrowed item.
@@ -169,7 +169,7 @@ public class UndoPanel : MonoBehaviour
         {
             roomDesignScreen.mBorrowPanel.Open();
             ChallengeManager.Instance.SelectFriend(selection.BorrowedUser);
-            ChallengeManager.Instance.SelectBorrowedItem(selection.Item, selection.BorrowedUser);
+            ChallengeManager.Instance.SelectBorrowedItem(selection.Item, selection.BorrowedUser, false);
         }
 
         if (selection.Item != null && animateSelection)

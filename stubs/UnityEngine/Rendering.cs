@@ -231,7 +231,8 @@ namespace UnityEngine
 
     public static class RenderSettings
     {
-        public static Material skybox { get; set; }
+        /// <summary>The scene's skybox material; a scene starts with Unity's default one.</summary>
+        public static Material skybox { get; set; } = new Material(Shader.Find("Skybox/Procedural")) { name = "Default-Skybox" };
         public static float ambientIntensity { get; set; } = 1f;
         public static float reflectionIntensity { get; set; } = 1f;
         public static int reflectionBounces { get; set; } = 1;
