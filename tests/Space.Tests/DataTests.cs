@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using com.dalvalin.space;
 using Xunit;
 
@@ -16,14 +15,12 @@ namespace Space.Tests
             {
                 host.Boot();
                 string json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "gamedata.json"));
-                var file = JsonNode.Parse(json);
                 var blob = new GameDataBlob();
                 Engine.GameData = blob;
 
                 blob.DeserializeBlob(json);
 
-                var ids = file["challenges"].AsArray().Select(c => (int)c["id"]).ToArray();
-                Assert.Equal(ids.OrderBy(id => id), blob.challengeDict.Keys.OrderBy(id => id));
+                Assert.Equal(new[] { 201, 202, 203, 204 }, blob.challengeDict.Keys.OrderBy(id => id));
                 Assert.Equal(blob.challenges.OrderByDescending(c => c.VoteEndTime), blob.challenges);
                 var fresh = blob.challengeDict[204];
                 Assert.Equal(new[] { 1, 2, 3 }, fresh.Requirements);
@@ -46,6 +43,30 @@ namespace Space.Tests
                 Assert.Equal(10000, blob.userLevels[4].designValue);
                 Assert.Equal(new[] { CurrencyCode.Diamonds, CurrencyCode.Item }, blob.userLevels[4].rewards.Select(r => r.type));
             }
+        }
+
+        [Fact]
+        public void TheChallengesRulesJudgeTheRoomAsItIsFurnished()
+        {
+            using (var host = new GameHost())
+            {
+                var room = RoomTests.EnterChallenge(host, 204);
+                var manager = ChallengeManager.Instance;
+                var rules = manager.CurrentChallenge.Requirements.Select(manager.GetRuleByID).ToArray();
+                Func<bool[]> check = () => rules.Select(rule => RuleEvaluation.Check(room, rule, true)).ToArray();
+
+                Furnish(room, "sofa_01", 1001);
+                Assert.Equal(new[] { true, false, true }, check());
+                Furnish(room, "chair_01", 1003);
+                Assert.Equal(new[] { true, true, false }, check());
+            }
+        }
+
+        /// <summary>Puts the item in the spawner as the player does: the spawner, then the item from the furniture list.</summary>
+        static void Furnish(RoomData room, string spawner, int item)
+        {
+            ChallengeManager.Instance.SelectSpawner(room.Spawners.Single(s => s.name == spawner));
+            ChallengeManager.Instance.SelectItem(ItemManager.GetByItemID(item));
         }
     }
 }
