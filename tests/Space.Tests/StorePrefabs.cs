@@ -13,7 +13,7 @@ namespace Space.Tests
     {
         public static void Register()
         {
-            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", GenericPopup);
+            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", CorePrefabs.GenericPopup);
             EngineLoop.AddAsset("UI/Prefabs/Popups/OOCPopup", OOCPopup);
             EngineLoop.AddAsset("UI/Prefabs/Popups/StorePopup", StorePopup);
             EngineLoop.AddAsset("UI/Prefabs/Instances/StoreButton", () => StoreButton<StoreButton>("StoreButton").gameObject);
@@ -23,19 +23,12 @@ namespace Space.Tests
 
         static T Add<T>(Component parent, string name) where T : Component
         {
-            return Child(parent, name).AddComponent<T>();
+            return CorePrefabs.Child<T>(parent.gameObject, name);
         }
 
         static GameObject Child(Component parent, string name)
         {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        static RectTransform Rect(Component parent, string name)
-        {
-            return (RectTransform)Child(parent, name).transform;
+            return Add<RectTransform>(parent, name).gameObject;
         }
 
         static T Root<T>(string name) where T : Component
@@ -64,25 +57,6 @@ namespace Space.Tests
             return loader;
         }
 
-        public static GameObject GenericPopup()
-        {
-            var popup = Root<GenericPopup>("GenericPopup");
-            popup.closeButton = Child(popup, "Close");
-            popup.headerLabel = Add<Text>(popup, "Header");
-            popup.boldBodyLabel = Add<Text>(popup, "Bold");
-            popup.bodyLabel = Add<Text>(popup, "Body");
-            popup.buttons = new GenericButton[2];
-            for (int i = 0; i < 2; i++)
-            {
-                var button = Add<GenericButton>(popup, "Button" + i);
-                button.button = Button(button, "Button");
-                button.buttonLabel = Add<Text>(button, "Label");
-                button.divider = Child(button, "Divider");
-                popup.buttons[i] = button;
-            }
-            return popup.gameObject;
-        }
-
         public static GameObject OOCPopup()
         {
             var popup = Root<OOCPopup>("OOCPopup");
@@ -97,9 +71,9 @@ namespace Space.Tests
             popup.storeItemPrefab = StoreButton<StoreButton>("StoreButton").gameObject;
             popup.buyButton = Button(popup, "Buy");
             popup.toVotingButton = Button(popup, "ToVoting");
-            popup.conversionGroup = Rect(popup, "Conversion");
-            popup.IAPGroup = Rect(popup, "IAP");
-            popup.itemGrid = Rect(popup.IAPGroup, "Grid");
+            popup.conversionGroup = Add<RectTransform>(popup, "Conversion");
+            popup.IAPGroup = Add<RectTransform>(popup, "IAP");
+            popup.itemGrid = Add<RectTransform>(popup.IAPGroup, "Grid");
             popup.endBlock = Child(popup.itemGrid, "End");
             popup.conversionSpinner = Spinner(popup.conversionGroup);
             return popup.gameObject;
@@ -138,14 +112,14 @@ namespace Space.Tests
             var popup = Root<StorePopup>("StorePopup");
             popup.header = Add<Text>(popup, "Header");
             popup.scrollRect = Add<ScrollRect>(popup, "Scroll");
-            popup.verticalLayout = Rect(popup.scrollRect, "Content");
+            popup.verticalLayout = Add<RectTransform>(popup.scrollRect, "Content");
             popup.scrollRect.content = popup.verticalLayout;
             popup.scrollRect.viewport = (RectTransform)popup.scrollRect.transform;
-            popup.bundleGrid = Rect(popup.verticalLayout, "Bundles");
-            popup.diamondGrid = Rect(popup.verticalLayout, "Diamonds");
-            popup.cashGrid = Rect(popup.verticalLayout, "Cash");
-            popup.keyGrid = Rect(popup.verticalLayout, "Keys");
-            popup.rewardGrid = Rect(popup.verticalLayout, "Free");
+            popup.bundleGrid = Add<RectTransform>(popup.verticalLayout, "Bundles");
+            popup.diamondGrid = Add<RectTransform>(popup.verticalLayout, "Diamonds");
+            popup.cashGrid = Add<RectTransform>(popup.verticalLayout, "Cash");
+            popup.keyGrid = Add<RectTransform>(popup.verticalLayout, "Keys");
+            popup.rewardGrid = Add<RectTransform>(popup.verticalLayout, "Free");
             popup.headers = new List<RectTransform> { popup.diamondGrid, popup.cashGrid, popup.keyGrid, popup.rewardGrid };
             popup.scrollTracking = Add<ScrollTracking>(popup, "Tracking");
             popup.scrollTracking.scrollRect = popup.scrollRect;
