@@ -38,6 +38,7 @@ namespace com.dalvalin.space
         public void SetData(string url, DownloadType type)
         {
             Clear();
+            if (url == null) return;
             // Asset server keys are kept as local files, which AssetManager loads as File.
             textureWrapper = AssetManager.GetTexture(url, type == DownloadType.WWW ? DownloadType.File : type);
             textureWrapper.referenceCount++;

@@ -65,6 +65,7 @@ namespace com.dalvalin.space
 
         public void ClearItems(List<ObjectSpawnerBehavior> spawners)
         {
+            if (spawners.Count == 0) return;
             foreach (ObjectSpawnerBehavior spawner in spawners)
             {
                 Place(spawner, null);
