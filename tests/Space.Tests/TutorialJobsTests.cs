@@ -1,5 +1,6 @@
 using System.Linq;
 using com.dalvalin.space;
+using Space.Server;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -90,34 +91,41 @@ namespace Space.Tests
             return ItemManager.availableItems.Find(i => i.contentType == FurnitureData.ContentType.NUF && ItemManager.CompareCategory(i.categoryMask, spawner.category));
         }
 
+        /// <summary>Loads a new player to the tutorial room, reads the two dialogs, fills the required spots and opens the challenge's info to submit.</summary>
+        static RoomData DesignTheTutorialRoom(GameHost host)
+        {
+            host.LoadToGame();
+            host.RunUntil(() => Dialog.gameObject.activeSelf, "the welcome dialog");
+            Assert.True(TutorialManager.ShowNufDesign);
+            Assert.Equal("RoomDesignScreen", ScreenManager.Instance.OpenScreen.name);
+            Assert.Equal(203, ChallengeManager.Instance.CurrentChallenge.Id);
+            Assert.Equal("WELCOME", Dialog.titleLabel.text);
+            PressDialogButton();
+            Assert.Equal("DESIGN YOUR ROOM", Dialog.titleLabel.text);
+            PressDialogButton();
+
+            var room = ChallengeManager.Instance.RoomData;
+            foreach (var spawner in room.Spawners.Where(s => s.IsRequired))
+            {
+                ChallengeManager.Instance.SelectSpawner(spawner);
+                ChallengeManager.Instance.SelectItem(NufItemFor(spawner));
+            }
+            host.RunUntil(() => room.IsFull, "the required spots filled");
+            ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).OnSubmitButtonPressed();
+            EngineLoop.RunFrames(2);
+            Assert.Equal("SUBMIT YOUR DESIGN", Dialog.titleLabel.text);
+            return room;
+        }
+
         [Fact]
         public void NewPlayerDesignsTheTutorialRoomEntersItNamesThemselvesAndIsRewarded()
         {
             using (var host = new GameHost())
             {
                 TutorialUi();
-                host.LoadToGame();
-                host.RunUntil(() => Dialog.gameObject.activeSelf, "the welcome dialog");
-                Assert.True(TutorialManager.ShowNufDesign);
-                Assert.Equal("RoomDesignScreen", ScreenManager.Instance.OpenScreen.name);
+                var room = DesignTheTutorialRoom(host);
                 var challenge = ChallengeManager.Instance.CurrentChallenge;
-                Assert.Equal(203, challenge.Id);
-                Assert.Equal("WELCOME", Dialog.titleLabel.text);
-                PressDialogButton();
-                Assert.Equal("DESIGN YOUR ROOM", Dialog.titleLabel.text);
-                PressDialogButton();
-
-                var room = ChallengeManager.Instance.RoomData;
-                foreach (var spawner in room.Spawners.Where(s => s.IsRequired))
-                {
-                    ChallengeManager.Instance.SelectSpawner(spawner);
-                    ChallengeManager.Instance.SelectItem(NufItemFor(spawner));
-                }
-                host.RunUntil(() => room.IsFull, "the required spots filled");
                 int cash = UserManager.GetWalletValue(CurrencyCode.Cash);
-                ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).OnSubmitButtonPressed();
-                EngineLoop.RunFrames(2);
-                Assert.Equal("SUBMIT YOUR DESIGN", Dialog.titleLabel.text);
                 Dialog.cutoutButton.OnButtonPressed();
 
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup is TutorialNameEntry, "the name entry");
@@ -138,6 +146,76 @@ namespace Space.Tests
                 Assert.True(ScreenManager.Instance.GetOverlay("Header").GetComponent<Header>().content.activeSelf);
                 Assert.False(TutorialManager.ShowNufDesign);
                 Assert.Equal("Tutorial.EnterVoting", TutorialManager.CurrentStep.key);
+            }
+        }
+
+        static void Restart(GameHost host)
+        {
+            Engine.Reset();
+            host.RunUntil(() => LoadingManager.Instance != null, "the reboot");
+            LoadingManager.Instance.StartLoading();
+            host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the game again");
+            EngineLoop.RunFrames(2);
+        }
+
+        [Fact]
+        public void StepsSavedAsQuestsAreSkippedOnTheNextStartAndTheHelpStepSavesItsOwn()
+        {
+            using (var host = new GameHost())
+            {
+                TutorialUi();
+                host.LoadToGame();
+                var done = new[] { "Tutorial.Welcome", "Tutorial.EnterVoting", "Tutorial.EnterChallengeFromFeed", "Tutorial.PurchaseButton" };
+                UserManager.Instance.SaveQuests(done.Select(key => new QuestData { key = key, progress = 1 }).ToList());
+                host.RunUntil(() => UserManager.MyUserData.GetQuest("Tutorial.PurchaseButton").progress == 1, "the quests saved");
+                Restart(host);
+
+                host.RunUntil(() => Dialog.gameObject.activeSelf, "the help dialog");
+                Assert.False(TutorialManager.ShowNufDesign);
+                Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
+                Assert.Equal("NEED HELP?", Dialog.titleLabel.text);
+                Assert.False(TutorialManager.Instance.IsCompleted);
+                PressDialogButton();
+                host.RunUntil(() => UserManager.MyUserData.GetQuest("Tutorial.HelpButton").progress == 1, "the help step saved");
+                Assert.True(TutorialManager.Instance.IsCompleted);
+                Assert.Null(TutorialManager.CurrentStep);
+            }
+        }
+
+        [Fact]
+        public void APlayerOfTheOldTutorialHasEveryStepSavedAndGoesToTheFeed()
+        {
+            using (var host = new GameHost())
+            {
+                TutorialUi();
+                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
+                host.LoadToGame();
+                host.RunUntil(() => !PlayerPrefs.HasKey(TutorialManager.kLegacyTutorial), "the old flag dropped");
+
+                Assert.True(TutorialManager.Instance.IsCompleted);
+                Assert.False(TutorialManager.ShowNufDesign);
+                Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
+                Assert.Null(TutorialManager.CurrentStep);
+                Assert.Equal(6, UserManager.MyUserData.quests.Count(q => q.key.StartsWith("Tutorial.") && q.progress == 1));
+            }
+        }
+
+        [Fact]
+        public void ATutorialDesignTheServerNeverGetsLeavesTheStepOpen()
+        {
+            using (var host = new GameHost())
+            {
+                TutorialUi();
+                DesignTheTutorialRoom(host);
+                GameServer.Stop();
+                Dialog.cutoutButton.OnButtonPressed();
+                Assert.True(ChallengeManager.Instance.SubmissionPending);
+                host.RunUntil(() => !ChallengeManager.Instance.SubmissionPending, "the failed submission");
+
+                Assert.False(UserManager.ChallengeIsEntered(ChallengeManager.Instance.CurrentChallenge));
+                Assert.Equal("Tutorial.Welcome", TutorialManager.CurrentStep.key);
+                Assert.True(TutorialManager.ShowNufDesign);
+                Assert.False(PopupManager.Instance.CurrentPopup is TutorialNameEntry);
             }
         }
     }
