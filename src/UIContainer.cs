@@ -395,7 +395,7 @@ public abstract class UIContainer : MonoBehaviour
         row.Index = index;
 
         // Fires for every spawn, including reuse of a pooled object.
-        OnSetRow.Invoke(row);
+        if (OnSetRow != null) OnSetRow(row);
 
         return row;
     }

@@ -9,79 +9,6 @@ namespace Space.Tests
 {
     public class TutorialJobsTests
     {
-        public static GameObject Canvas()
-        {
-            var canvas = GameHost.CanvasPrefab();
-            var layers = canvas.GetComponent<CanvasLayers>();
-            layers.tutorial.gameObject.AddComponent<CanvasGroup>();
-            var footer = WiredPrefab.Build<Footer>("Footer");
-            var buttons = GameHost.Layer(footer.gameObject, "Buttons");
-            footer.screenNames = new[] { "ChallengeFeedScreen", "ShoppingScreen", "ProfileScreen" };
-            footer.buttons = new[] { "HomeButton", "ShopButton", "ProfileButton" }.Select(n => WiredPrefab.Child<FooterButton>(buttons, n)).ToArray();
-            layers.overlayList.list.Add(footer.gameObject);
-            layers.overlayList.list.Add(WiredPrefab.Build<Header>("Header").gameObject);
-            return canvas;
-        }
-
-        static void TutorialUi()
-        {
-            EngineLoop.AddAsset("UI/Prefabs/Canvas", Canvas);
-            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialCutout", () =>
-            {
-                var cutout = WiredPrefab.Build<TutorialCutout>("TutorialCutout");
-                cutout.shadowOnly.gameObject.AddComponent<Image>();
-                return cutout.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialPopup", () =>
-            {
-                return WiredPrefab.Build<TutorialPopup>("TutorialPopup").gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialSpinner", () => WiredPrefab.Build<CanvasGroupFade>("TutorialSpinner").gameObject);
-            EngineLoop.AddAsset("World/Prefabs/Main Camera", () =>
-            {
-                var camera = GameHost.MainCameraPrefab();
-                camera.transform.Find("BackgroundPlane").GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-                new GameObject("BlindCamera", typeof(Camera)).transform.SetParent(camera.transform, false);
-                return camera;
-            });
-            RenderSettings.skybox = new Material(Shader.Find("Skybox/Cubemap")) { name = "skyBox" };
-            EngineLoop.AddAsset("World/Materials/Shadow/Transparent", new Material(Shader.Find("Transparent")));
-            EngineLoop.AddAsset("World/Prefabs/Environment/CubeSpawner", () => new GameObject("CubeSpawner", typeof(ObjectSpawnerBehavior), typeof(SpawnerAlignment)));
-            EngineLoop.AddAsset("UI/Prefabs/Screens/RoomDesignScreen", () =>
-            {
-                var screen = WiredPrefab.Build<RoomDesignScreen>("RoomDesignScreen");
-                Object.DestroyImmediate(screen.lightTweakPanel.gameObject);
-                screen.iconPrefab = WiredPrefab.Build<DecorIcon>("DecorIcon").gameObject;
-                screen.searchBar.gameObject.AddComponent<Button>();
-                screen.furnitureGrid.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60);
-                screen.furnitureItemPrefab = WiredPrefab.Build<FurnitureItemButton>("FurnitureItemButton");
-                screen.noItemsOwnedPrefab = WiredPrefab.Row<FullCanvasWidthLayout>("NoItemsOwned", 750, 200);
-                screen.mBorrowPanel.uiScroll.gameObject.AddComponent<UIScrollHeaderController>();
-                WiredPrefab.Wire(screen.requirementsPanel.AddComponent<RequirementsPanel>(), 1);
-                return screen.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Screens/ChallengeFeedScreen", () =>
-            {
-                var feed = WiredPrefab.Build<ChallengeFeedScreen>("ChallengeFeedScreen");
-                feed.headerStrings = new[] { "LIVE", "VOTING", "RESULTS" };
-                feed.headerColors = new[] { Color.white, Color.white, Color.white };
-                feed.challengeScroll.defaultHeader = feed.feedFirstHeader = WiredPrefab.Row<ChallengeFeedHeader>("ChallengeFeedHeader", 750, 60);
-                feed.challengeScroll.defaultLayout = WiredPrefab.Build<ChallengeLayout>("ChallengeLayout");
-                return feed.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Popups/ChallengeInfoPopup", () =>
-            {
-                var popup = WiredPrefab.Build<ChallengeInfoPopup>("ChallengeInfoPopup");
-                popup.prizePrefab = WiredPrefab.Build<PrizeButton>("PrizeButton").gameObject;
-                popup.topDesignPrefab = WiredPrefab.Build<InfoDesignLayout>("InfoDesignLayout").gameObject;
-                popup.seriesPrizePrefab = WiredPrefab.Build<SeriesPrizeScroll>("SeriesPrizeScroll").gameObject;
-                popup.topDesignsGrid.AddComponent<GridLayoutGroup>();
-                return popup.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialNameEntryPopup", () => WiredPrefab.Build<TutorialNameEntry>("TutorialNameEntryPopup").gameObject);
-            EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialRewardPopup", () => WiredPrefab.Build<TutorialReward>("TutorialRewardPopup").gameObject);
-        }
-
         static TutorialPopup Dialog { get { return CanvasLayers.Instance.tutorial.GetComponentInChildren<TutorialPopup>(true); } }
 
         static void PressDialogButton() { Dialog.buttons[0].button.onClick.Invoke(); }
@@ -122,7 +49,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                TutorialUi();
+                WiredPrefab.RegisterGameUi();
                 var room = DesignTheTutorialRoom(host);
                 var challenge = ChallengeManager.Instance.CurrentChallenge;
                 int cash = UserManager.GetWalletValue(CurrencyCode.Cash);
@@ -163,7 +90,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                TutorialUi();
+                WiredPrefab.RegisterGameUi();
                 host.LoadToGame();
                 var done = new[] { "Tutorial.Welcome", "Tutorial.EnterVoting", "Tutorial.EnterChallengeFromFeed", "Tutorial.PurchaseButton" };
                 UserManager.Instance.SaveQuests(done.Select(key => new QuestData { key = key, progress = 1 }).ToList());
@@ -187,7 +114,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                TutorialUi();
+                WiredPrefab.RegisterGameUi();
                 PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
                 host.LoadToGame();
                 host.RunUntil(() => !PlayerPrefs.HasKey(TutorialManager.kLegacyTutorial), "the old flag dropped");
@@ -205,7 +132,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                TutorialUi();
+                WiredPrefab.RegisterGameUi();
                 DesignTheTutorialRoom(host);
                 GameServer.Stop();
                 Dialog.cutoutButton.OnButtonPressed();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using com.dalvalin.space;
 using UnityEngine;
@@ -19,6 +20,81 @@ namespace Space.Tests
         public static T Build<T>(string name, int depth = 3) where T : Component
         {
             return Child<T>(null, name, depth);
+        }
+
+        /// <summary>The Canvas prefab with the footer (HomeButton, ShopButton, ProfileButton) and header overlays.</summary>
+        public static GameObject Canvas()
+        {
+            var canvas = GameHost.CanvasPrefab();
+            var layers = canvas.GetComponent<CanvasLayers>();
+            layers.tutorial.gameObject.AddComponent<CanvasGroup>();
+            var footer = Build<Footer>("Footer");
+            var buttons = GameHost.Layer(footer.gameObject, "Buttons");
+            footer.screenNames = new[] { "ChallengeFeedScreen", "ShoppingScreen", "ProfileScreen" };
+            footer.buttons = new[] { "HomeButton", "ShopButton", "ProfileButton" }.Select(n => Child<FooterButton>(buttons, n)).ToArray();
+            layers.overlayList.list.Add(footer.gameObject);
+            layers.overlayList.list.Add(Build<Header>("Header").gameObject);
+            return canvas;
+        }
+
+        /// <summary>The canvas, the camera and the scene's objects, and the prefabs the tutorial goes through.</summary>
+        public static void RegisterGameUi()
+        {
+            EngineLoop.AddAsset("UI/Prefabs/Canvas", Canvas);
+            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialCutout", () =>
+            {
+                var cutout = Build<TutorialCutout>("TutorialCutout");
+                cutout.shadowOnly.gameObject.AddComponent<Image>();
+                return cutout.gameObject;
+            });
+            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialPopup", () =>
+            {
+                return Build<TutorialPopup>("TutorialPopup").gameObject;
+            });
+            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialSpinner", () => Build<CanvasGroupFade>("TutorialSpinner").gameObject);
+            EngineLoop.AddAsset("World/Prefabs/Main Camera", () =>
+            {
+                var camera = GameHost.MainCameraPrefab();
+                camera.transform.Find("BackgroundPlane").GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+                new GameObject("BlindCamera", typeof(Camera)).transform.SetParent(camera.transform, false);
+                return camera;
+            });
+            RenderSettings.skybox = new Material(Shader.Find("Skybox/Cubemap")) { name = "skyBox" };
+            EngineLoop.AddAsset("World/Materials/Shadow/Transparent", new Material(Shader.Find("Transparent")));
+            EngineLoop.AddAsset("World/Prefabs/Environment/CubeSpawner", () => new GameObject("CubeSpawner", typeof(ObjectSpawnerBehavior), typeof(SpawnerAlignment)));
+            EngineLoop.AddAsset("UI/Prefabs/Screens/RoomDesignScreen", () =>
+            {
+                var screen = Build<RoomDesignScreen>("RoomDesignScreen");
+                UnityEngine.Object.DestroyImmediate(screen.lightTweakPanel.gameObject);
+                screen.iconPrefab = Build<DecorIcon>("DecorIcon").gameObject;
+                screen.searchBar.gameObject.AddComponent<Button>();
+                screen.furnitureGrid.defaultHeader = Row<UIScrollHeader>("Header", 750, 60);
+                screen.furnitureItemPrefab = Build<FurnitureItemButton>("FurnitureItemButton");
+                screen.noItemsOwnedPrefab = Row<FullCanvasWidthLayout>("NoItemsOwned", 750, 200);
+                screen.mBorrowPanel.uiScroll.gameObject.AddComponent<UIScrollHeaderController>();
+                Wire(screen.requirementsPanel.AddComponent<RequirementsPanel>(), 1);
+                return screen.gameObject;
+            });
+            EngineLoop.AddAsset("UI/Prefabs/Screens/ChallengeFeedScreen", () =>
+            {
+                var feed = Build<ChallengeFeedScreen>("ChallengeFeedScreen");
+                feed.headerStrings = new[] { "LIVE", "VOTING", "RESULTS" };
+                feed.headerColors = new[] { Color.white, Color.white, Color.white };
+                feed.challengeScroll.defaultHeader = feed.feedFirstHeader = Row<ChallengeFeedHeader>("ChallengeFeedHeader", 750, 60);
+                feed.challengeScroll.defaultLayout = Build<ChallengeLayout>("ChallengeLayout");
+                return feed.gameObject;
+            });
+            EngineLoop.AddAsset("UI/Prefabs/Popups/ChallengeInfoPopup", () =>
+            {
+                var popup = Build<ChallengeInfoPopup>("ChallengeInfoPopup");
+                popup.prizePrefab = Build<PrizeButton>("PrizeButton").gameObject;
+                popup.topDesignPrefab = Build<InfoDesignLayout>("InfoDesignLayout").gameObject;
+                popup.seriesPrizePrefab = Build<SeriesPrizeScroll>("SeriesPrizeScroll").gameObject;
+                popup.topDesignsGrid.AddComponent<GridLayoutGroup>();
+                return popup.gameObject;
+            });
+            EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialNameEntryPopup", () => Build<TutorialNameEntry>("TutorialNameEntryPopup").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialRewardPopup", () => Build<TutorialReward>("TutorialRewardPopup").gameObject);
         }
 
         /// <summary>A scroll row prefab of the given size.</summary>
@@ -81,11 +157,25 @@ namespace Space.Tests
             return component;
         }
 
+        /// <summary>The filter menu's item templates (a button with its labels) and its scrolling lists.</summary>
+        public static void FilterMenu(FilterPanel panel)
+        {
+            foreach (var template in new[] { panel.primaryItemTemplate, panel.secondaryItemTemplate })
+            {
+                Wire(template.gameObject.AddComponent<FilterPanelButton>(), 0);
+                template.gameObject.AddComponent<Button>().targetGraphic = template.gameObject.AddComponent<Image>();
+                template.gameObject.SetActive(false);
+            }
+            ScrollView(panel.primaryDropdown.gameObject);
+            ScrollView(panel.secondaryDropdown.gameObject);
+        }
+
         /// <summary>A ScrollRect with its viewport and content, as a scroll view is made.</summary>
         public static ScrollRect ScrollView(GameObject go)
         {
             var scroll = go.GetComponent<ScrollRect>() ?? go.AddComponent<ScrollRect>();
             scroll.horizontal = false;
+            ((RectTransform)go.transform).sizeDelta = new Vector2(750, 1334);
             scroll.viewport = GameHost.Layer(go, "Viewport");
             scroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
             scroll.content.SetParent(scroll.viewport, false);

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using com.dalvalin.space;
+using Space.Server;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class ShoppingJobsTests
+    {
+        internal static void RegisterShopUi()
+        {
+            WiredPrefab.RegisterGameUi();
+            EngineLoop.AddAsset("UI/Prefabs/Screens/ShoppingScreen", () =>
+            {
+                var shop = WiredPrefab.Build<ShoppingScreen>("ShoppingScreen");
+                shop.tapController = null;
+                shop.arrivalsGrid.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60);
+                shop.arrivalsGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300);
+                shop.brandsGrid.defaultLayout = WiredPrefab.Row<ShopBrandButton>("ShopBrandButton", 250, 250).gameObject;
+                shop.categoryGrid.defaultLayout = WiredPrefab.Row<ShopCategoryButton>("ShopCategoryButton", 250, 250).gameObject;
+                shop.brandsGrid.gridCount = shop.categoryGrid.gridCount = 3;
+                return shop.gameObject;
+            });
+            EngineLoop.AddAsset("UI/Prefabs/Screens/ShoppingGridScreen", () =>
+            {
+                var grid = WiredPrefab.Build<ShoppingGridScreen>("ShoppingGridScreen");
+                grid.filteredGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300).gameObject;
+                grid.filteredGrid.gridCount = 3;
+                grid.searchBar.termPrefab = WiredPrefab.Build<FilterButton>("FilterButton");
+                WiredPrefab.FilterMenu(grid.searchBar.dropdown);
+                return grid.gameObject;
+            });
+            EngineLoop.AddAsset("UI/Prefabs/Screens/BrandInfoScreen", () => WiredPrefab.Build<BrandInfoScreen>("BrandInfoScreen").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Screens/FurnitureInfoScreen", () =>
+            {
+                var info = WiredPrefab.Build<FurnitureInfoScreen>("FurnitureInfoScreen");
+                info.infoGroup.gameObject.AddComponent<VerticalLayoutGroup>();
+                info.topLooksGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300).gameObject;
+                return info.gameObject;
+            });
+        }
+
+        /// <summary>Moves the game's clock (its debug time offset) to a Unix time.</summary>
+        internal static void SetClock(long unixTime)
+        {
+            CSTime.TimeOffset += (int)(unixTime - CSTime.Now);
+        }
+
+        /// <summary>The URLs the web view stand-in is asked to show while the action runs.</summary>
+        internal static List<string> WebViews(Action action)
+        {
+            var urls = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("EtceteraAndroid web view: ")) urls.Add(text.Substring(26).Replace(" (closed)", "")); };
+            Application.logMessageReceived += log;
+            try { action(); } finally { Application.logMessageReceived -= log; }
+            return urls;
+        }
+
+        static T Open<T>() where T : UIScreen { return (T)ScreenManager.Instance.OpenScreen; }
+
+        static UIRowBase Row(UIContainer grid, object data)
+        {
+            return grid.Instances.First(row => row.Data == data);
+        }
+
+        [Fact]
+        public void ThePlayerBrowsesNewArrivalsABrandsItemsAndOpensTheItemAndBrandSites()
+        {
+            using (var host = new GameHost())
+            {
+                RegisterShopUi();
+                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
+                host.LoadToGame();
+                try
+                {
+                    SetClock(1577959200);
+                    Footer.Instance.buttons[1].OnFooterButtonPressed();
+                    EngineLoop.RunFrames(2);
+                    var shop = Open<ShoppingScreen>();
+                    Assert.Equal(3, shop.arrivalsGrid.Count);
+                    Assert.Equal(0, shop.arrivalsGrid.FindCell("JANUARY 02, 2020").index);
+                    Assert.Equal(1, shop.arrivalsGrid.FindCell(ItemManager.GetByItemID(1007)).index);
+                    Assert.Equal(2, shop.arrivalsGrid.FindCell(ItemManager.GetByItemID(1009)).index);
+                    Assert.Equal(new[] { "Chairs", "Coffee Tables", "Floor Lamps", "Plants", "Rugs", "Sofas" }, Enumerable.Range(0, shop.categoryGrid.Count).Select(i => ((FilterValue)shop.categoryGrid[i]).name));
+                    Assert.Equal(new[] { "Greenroom", "Lumen Works", "Oak & Thread" }, Enumerable.Range(0, shop.brandsGrid.Count).Select(i => ((FilterValue)shop.brandsGrid[i]).name));
+
+                    var oakAndThread = Engine.GameData.brandDict[1];
+                    Row(shop.brandsGrid, oakAndThread).OnPressed();
+                    EngineLoop.RunFrames(2);
+                    var grid = Open<ShoppingGridScreen>();
+                    Assert.Equal(new[] { 1001, 1002, 1003, 1004, 1005, 1006 }, Enumerable.Range(0, grid.filteredGrid.Count).Select(i => ((FurnitureData)grid.filteredGrid[i]).id));
+
+                    ((InventoryItemButton)Row(grid.filteredGrid, ItemManager.GetByItemID(1001))).OnInventoryItemPressed();
+                    var info = Open<FurnitureInfoScreen>();
+                    Assert.Equal("Oak & Thread", info.furnitureGroup.brandLabel.text);
+                    Assert.Equal(new[] { "https://brand.example/oak-thread/harbor-sofa?ref=game" }, WebViews(info.OnWebsitePressed));
+                    host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=item_clicked") && q.Contains("item_id=1001")), "the item click logged");
+
+                    info.OnBrandPressed();
+                    var brand = Open<BrandInfoScreen>();
+                    Assert.Equal("OAK & THREAD", brand.headerText.text);
+                    Assert.Equal(new[] { "https://brand.example/oak-thread?ref=game" }, WebViews(brand.OnWebsitePressed));
+                    host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=brand_clicked") && q.Contains("brand_id=1")), "the brand click logged");
+                }
+                finally
+                {
+                    CSTime.TimeOffset = 0;
+                }
+            }
+        }
+
+        static void OpenTheShop(GameHost host)
+        {
+            RegisterShopUi();
+            PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
+            host.LoadToGame();
+            Footer.Instance.buttons[1].OnFooterButtonPressed();
+            EngineLoop.RunFrames(2);
+        }
+
+        [Theory]
+        [InlineData(1577959200, new[] { 1007, 1009 })]
+        [InlineData(1577966400, new[] { 1011, 1007, 1009 })]
+        [InlineData(1578049200, new int[0])]
+        public void NewArrivalsAreTodaysItemsAlreadyInTheStoreNewestFirst(long now, int[] arrivals)
+        {
+            using (var host = new GameHost())
+            {
+                try
+                {
+                    SetClock(now);
+                    OpenTheShop(host);
+                    var shop = Open<ShoppingScreen>();
+                    Assert.Equal(arrivals.Length == 0 ? 0 : arrivals.Length + 1, shop.arrivalsGrid.Count);
+                    for (int i = 0; i < arrivals.Length; i++)
+                        Assert.Equal(i + 1, shop.arrivalsGrid.FindCell(ItemManager.GetByItemID(arrivals[i])).index);
+                }
+                finally
+                {
+                    CSTime.TimeOffset = 0;
+                }
+            }
+        }
+
+        [Fact]
+        public void ACategorysGridListsItsItemsNewestFirstAndRemovingItsFilterGoesBack()
+        {
+            using (var host = new GameHost())
+            {
+                OpenTheShop(host);
+                var shop = Open<ShoppingScreen>();
+                var lamps = Enumerable.Range(0, shop.categoryGrid.Count).Select(i => (ItemCategory)shop.categoryGrid[i]).First(c => c.name == "Floor Lamps");
+                Row(shop.categoryGrid, lamps).OnPressed();
+                EngineLoop.RunFrames(2);
+                var grid = Open<ShoppingGridScreen>();
+                Assert.Equal(new[] { 1007, 1008 }, Enumerable.Range(0, grid.filteredGrid.Count).Select(i => ((FurnitureData)grid.filteredGrid[i]).id));
+
+                grid.searchBar.termContainer.GetComponentInChildren<FilterButton>().button.onClick.Invoke();
+                EngineLoop.RunFrames(2);
+                Assert.Same(shop, ScreenManager.Instance.OpenScreen);
+            }
+        }
+
+        [Fact]
+        public void AnItemsSiteOpensWithoutATrackingLinkItsBrandLacksAndNotAtAllWithoutAnAddress()
+        {
+            using (var host = new GameHost())
+            {
+                OpenTheShop(host);
+                ScreenManager.Instance.Transition("FurnitureInfoScreen", ItemManager.GetByItemID(1007));
+                Assert.Equal(new[] { "https://brand.example/lumen-works/arc-lamp" }, WebViews(Open<FurnitureInfoScreen>().OnWebsitePressed));
+                ScreenManager.Instance.OnBackPressed();
+                ScreenManager.Instance.Transition("FurnitureInfoScreen", ItemManager.GetByItemID(1003));
+                Assert.Empty(WebViews(Open<FurnitureInfoScreen>().OnWebsitePressed));
+                host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=item_clicked")), "the item click logged");
+                Assert.Single(GameServer.PixelLog, q => q.Contains("action_item=item_clicked"));
+            }
+        }
+    }
+}
