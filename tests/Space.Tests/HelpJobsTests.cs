@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+using com.dalvalin.space;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class HelpJobsTests
+    {
+        static void RegisterHelpUi()
+        {
+            ShoppingJobsTests.RegisterShopUi();
+            EngineLoop.AddAsset("UI/Prefabs/Popups/HelpPopup", () =>
+            {
+                var popup = WiredPrefab.Build<HelpPopup>("HelpPopup");
+                ((RectTransform)popup.helpScroll.transform).sizeDelta = new Vector2(750, 200);
+                popup.helpScroll.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60);
+                popup.helpScroll.defaultLayout = WiredPrefab.Build<HelpLayout>("HelpLayout");
+                return popup.gameObject;
+            });
+        }
+
+        static HelpPopup PressHelp()
+        {
+            ScreenManager.Instance.GetOverlay("Header").GetComponent<Header>().helpButton.onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            return (HelpPopup)PopupManager.Instance.CurrentPopup;
+        }
+
+        static float ScrolledTo(HelpPopup popup) { return popup.helpScroll.Scroll.content.anchoredPosition.y; }
+
+        [Fact]
+        public void HelpFromTheShopOpensAtTheShoppingSectionAndContactsSupport()
+        {
+            using (var host = new GameHost())
+            {
+                RegisterHelpUi();
+                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
+                host.LoadToGame();
+                Footer.Instance.buttons[1].OnFooterButtonPressed();
+
+                var help = PressHelp();
+                Assert.Equal(TutorialManager.Instance.helpList.Count, help.helpScroll.Count);
+                Assert.Equal(4, help.helpScroll.HeaderCount);
+                Assert.True(help.helpScroll.FindCell("SHOPPING").position.y > 0);
+                Assert.Equal(help.helpScroll.FindCell("SHOPPING").position.y, ScrolledTo(help));
+
+                var mails = new List<string>();
+                Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("EtceteraAndroid e-mail to ")) mails.Add(text); };
+                Application.logMessageReceived += log;
+                help.OnContactSupportPressed();
+                Application.logMessageReceived -= log;
+                Assert.StartsWith("EtceteraAndroid e-mail to " + GameConstants.Strings.SupportFeedbackEmail + ": Support & Feedback", Assert.Single(mails));
+                Assert.Contains(UserManager.CollectUserDeviceInfo(), mails[0]);
+            }
+        }
+
+        [Fact]
+        public void HelpInTheRoomOpensAtTheRoomsSectionAndAnOpenedEntryShowsItsBody()
+        {
+            using (var host = new GameHost())
+            {
+                RegisterHelpUi();
+                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
+                host.LoadToGame();
+                ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(202));
+                host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the room");
+
+                var help = PressHelp();
+                Assert.Equal(help.helpScroll.FindCell("DESIGNING A ROOM").position.y, ScrolledTo(help));
+
+                var entry = TutorialManager.Instance.helpList.Find(h => h.section == "RoomDesignScreen" && !h.isHeader);
+                float closed = help.helpScroll.FindCell(entry).size.y;
+                help.helpScroll.Scroll.content.GetComponentsInChildren<HelpLayout>().First(layout => layout.Data == entry).ToggleIsOpen();
+                Assert.True(entry.isOpen);
+                Assert.True(help.helpScroll.FindCell(entry).size.y > closed);
+            }
+        }
+    }
+}
