@@ -89,7 +89,10 @@ namespace Space.Tests
                 var popup = Build<ChallengeInfoPopup>("ChallengeInfoPopup");
                 popup.prizePrefab = Build<PrizeButton>("PrizeButton").gameObject;
                 popup.topDesignPrefab = Build<InfoDesignLayout>("InfoDesignLayout").gameObject;
-                popup.seriesPrizePrefab = Build<SeriesPrizeScroll>("SeriesPrizeScroll").gameObject;
+                var series = Build<SeriesPrizeScroll>("SeriesPrizeScroll");
+                Child<Text>(series.dotGrid, "Dot");
+                series.prizeGrid.defaultLayout = Row<PrizeButton>("PrizeButton", 150, 150).gameObject;
+                popup.seriesPrizePrefab = series.gameObject;
                 popup.topDesignsGrid.AddComponent<GridLayoutGroup>();
                 return popup.gameObject;
             });

@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using com.dalvalin.space;
+using Space.Server;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class SharingJobsTests
+    {
+        static readonly Color32 WatermarkRed = new Color32(255, 0, 0, 255);
+
+        /// <summary>
+        /// A returning player's game, with what the scene holds for sharing: the watermark on the
+        /// Engine object's EngineConfig and the object of the native bridge.
+        /// </summary>
+        static void LoadWithSharing(GameHost host)
+        {
+            ShoppingJobsTests.RegisterShopUi();
+            EngineLoop.AddAsset("UI/Prefabs/Screens/DesignInfoScreen", () =>
+            {
+                var screen = WiredPrefab.Build<DesignInfoScreen>("DesignInfoScreen");
+                screen.shareDesignButton.gameObject.AddComponent<Button>();
+                screen.itemGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300).gameObject;
+                screen.itemGrid.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60).gameObject;
+                return screen.gameObject;
+            });
+            PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
+            host.Boot();
+            var watermark = new Texture2D(2, 2);
+            watermark.SetPixels32(Enumerable.Repeat(WatermarkRed, 4).ToArray());
+            watermark.Apply();
+            host.EngineObject.GetComponent<EngineConfig>().watermarkImage = watermark;
+            new GameObject("NanigansAPI", typeof(NanigansAPI));
+            LoadingManager.Instance.StartLoading();
+            host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>The native calls the bridge stand-in is asked to make while the action runs.</summary>
+        static List<string> NativeCalls(System.Action action)
+        {
+            var calls = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("[AndroidJava] ")) calls.Add(text.Split('(', ')')[1]); };
+            Application.logMessageReceived += log;
+            try { action(); } finally { Application.logMessageReceived -= log; }
+            return calls;
+        }
+
+        /// <summary>From the feed, a past challenge's info, then its best design's info screen with its image loaded.</summary>
+        static DesignInfoScreen OpenAWinningDesign(GameHost host)
+        {
+            LoadWithSharing(host);
+            ChallengeManager.Instance.ShowChallengeInfo(ChallengeManager.Instance.GetChallengeByID(201), true);
+            var info = (ChallengeInfoPopup)PopupManager.Instance.CurrentPopup;
+            host.RunUntil(() => info.topDesignsGroup.activeSelf, "the top designs");
+            info.topDesignsGrid.GetComponentInChildren<InfoDesignLayout>().OnPressed();
+            var screen = (DesignInfoScreen)ScreenManager.Instance.OpenScreen;
+            host.RunUntil(() => !screen.roomImage.spinner.activeSelf, "the design image");
+            return screen;
+        }
+
+        [Fact]
+        public void AWinningDesignIsSharedCroppedAndWatermarkedFromItsInfoScreen()
+        {
+            using (var host = new GameHost())
+            {
+                var screen = OpenAWinningDesign(host);
+                var calls = NativeCalls(() =>
+                {
+                    screen.shareDesignButton.ShareDesign();
+                    host.RunUntil(() => !screen.shareDesignButton.GetComponent<Button>().interactable && File.Exists(Application.persistentDataPath + "/images/shareimage.jpg"), "the share image");
+                    EngineLoop.RunFrames(2);
+                });
+                Assert.Contains("showShareOptions", calls);
+                host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=share")), "the share logged");
+
+                var shared = new Texture2D(2, 2);
+                Assert.True(shared.LoadImage(File.ReadAllBytes(Application.persistentDataPath + "/images/shareimage.jpg")));
+                Assert.Equal(8, shared.width);
+                Assert.Equal(8 - 2, shared.height);
+                Color corner = shared.GetPixel(7, 5), rest = shared.GetPixel(1, 1);
+                Assert.True(corner.r > 0.8f && corner.g < 0.3f, "watermark " + corner);
+                Assert.True(rest.g > 0.8f, "design " + rest);
+            }
+        }
+
+        [Fact]
+        public void ADesignIsSharedOnlyOnceItsImageIsOnTheDeviceAndItsButtonWaitsForTheShareToEnd()
+        {
+            using (var host = new GameHost())
+            {
+                var screen = OpenAWinningDesign(host);
+                var button = screen.shareDesignButton.GetComponent<Button>();
+                string local = Application.persistentDataPath + "/" + AssetManager.ConvertHTTPToLocal(screen.roomImage.textureWrapper.key);
+                byte[] image = File.ReadAllBytes(local);
+                File.Delete(local);
+                Assert.Empty(NativeCalls(screen.shareDesignButton.ShareDesign));
+                Assert.True(button.interactable);
+
+                File.WriteAllBytes(local, image);
+                screen.shareDesignButton.ShareDesign();
+                host.RunUntil(() => File.Exists(Application.persistentDataPath + "/images/shareimage.jpg"), "the share image");
+                Assert.False(button.interactable);
+                SharingManager.Instance.ShareCompleted("pinterest");
+                Assert.True(button.interactable);
+                host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=shareCompleted") && q.Contains("platform=pinterest")), "the completed share logged");
+            }
+        }
+
+        [Fact]
+        public void WithItsObjectPinterestOffersTheBoardsAndPinsTheDesignToTheOneChosen()
+        {
+            using (var host = new GameHost())
+            {
+                EngineLoop.AddAsset("World/Prefabs/PinterestObject", () => new GameObject("PinterestObject", typeof(PinterestManager)));
+                EngineLoop.AddAsset("UI/Prefabs/Popups/LoadingPopup", () => WiredPrefab.Build<LoadingPopup>("LoadingPopup").gameObject);
+                EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", () => WiredPrefab.Build<GenericPopup>("GenericPopup").gameObject);
+                EngineLoop.AddAsset("UI/Prefabs/Popups/PinterestBoardsPopup", () =>
+                {
+                    var popup = WiredPrefab.Build<PinterestBoardsPopup>("PinterestBoardsPopup");
+                    popup.boardLayout = WiredPrefab.Build<BoardCell>("BoardCell");
+                    return popup.gameObject;
+                });
+                LoadWithSharing(host);
+                var withoutPinterest = WiredPrefab.Child<PinterestShare>(CanvasLayers.Instance.overlay, "PinterestShare");
+                EngineLoop.RunFrames(1);
+                PinterestManager.CreatePinterestObject();
+                var withPinterest = WiredPrefab.Child<PinterestShare>(CanvasLayers.Instance.overlay, "PinterestShare");
+                EngineLoop.RunFrames(1);
+                Assert.False(withoutPinterest.gameObject.activeSelf);
+                Assert.True(withPinterest.gameObject.activeSelf);
+
+                PlayerPrefs.SetString("PinterestUserId", "pinner");
+                var design = new Texture2D(8, 8);
+                Assert.Equal(new[] { "GetBoardList" }, NativeCalls(() => PinterestManager.PinItButton("A room", design.EncodeToJPG(100), "https://pin.example/room", design)));
+                GameObject.Find("PinterestObject").SendMessage("OnGetMyBoardsCallback", "[{\"id\":\"b2\",\"name\":\"Rooms\"},{\"id\":\"b1\",\"name\":\"Kitchens\"}]");
+                var boards = (PinterestBoardsPopup)PopupManager.Instance.CurrentPopup;
+                Assert.Equal("A room", boards.imageText.text);
+                host.RunUntil(() => boards.GetComponentsInChildren<BoardCell>().Length == 2, "the boards listed");
+                EngineLoop.RunFrames(1);
+                var rooms = boards.GetComponentsInChildren<BoardCell>().First(cell => cell.nameText.text == "Rooms");
+                Assert.Equal(1, ((PinterestBoard)rooms.Data).order);
+
+                Assert.Equal(new[] { "CreatePinterestPin" }, NativeCalls(rooms.button.onClick.Invoke));
+                GameObject.Find("PinterestObject").SendMessage("OnCreatePinCallback", "{}");
+                EngineLoop.RunFrames(2);
+                Assert.Equal("Image has been pinned to board \"Rooms\"", ((GenericPopup.Message)PopupManager.Instance.CurrentPopup.Data).text);
+            }
+        }
+    }
+}
