@@ -64,7 +64,7 @@ namespace Space.Tests
                 RegisterHelpUi();
                 PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
                 host.LoadToGame();
-                ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(202));
+                ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(204));
                 host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the room");
 
                 var help = PressHelp();

@@ -118,7 +118,6 @@ namespace Space.Tests
             {
                 EngineLoop.AddAsset("World/Prefabs/PinterestObject", () => new GameObject("PinterestObject", typeof(PinterestManager)));
                 EngineLoop.AddAsset("UI/Prefabs/Popups/LoadingPopup", () => WiredPrefab.Build<LoadingPopup>("LoadingPopup").gameObject);
-                EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", () => WiredPrefab.Build<GenericPopup>("GenericPopup").gameObject);
                 EngineLoop.AddAsset("UI/Prefabs/Popups/PinterestBoardsPopup", () =>
                 {
                     var popup = WiredPrefab.Build<PinterestBoardsPopup>("PinterestBoardsPopup");

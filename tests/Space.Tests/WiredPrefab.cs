@@ -72,6 +72,7 @@ namespace Space.Tests
                 screen.furnitureItemPrefab = Build<FurnitureItemButton>("FurnitureItemButton");
                 screen.noItemsOwnedPrefab = Row<FullCanvasWidthLayout>("NoItemsOwned", 750, 200);
                 screen.mBorrowPanel.uiScroll.gameObject.AddComponent<UIScrollHeaderController>();
+                screen.mBorrowPanel.moreFriendsPrefab = Build<InviteFriendsButton>("InviteFriendsButton");
                 Wire(screen.requirementsPanel.AddComponent<RequirementsPanel>(), 1);
                 return screen.gameObject;
             });
@@ -96,6 +97,7 @@ namespace Space.Tests
                 popup.topDesignsGrid.AddComponent<GridLayoutGroup>();
                 return popup.gameObject;
             });
+            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", () => Build<GenericPopup>("GenericPopup").gameObject);
             EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialNameEntryPopup", () => Build<TutorialNameEntry>("TutorialNameEntryPopup").gameObject);
             EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialRewardPopup", () => Build<TutorialReward>("TutorialRewardPopup").gameObject);
         }

@@ -1,0 +1,58 @@
+using System.Linq;
+using com.dalvalin.space;
+using Space.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class InviteJobsTests
+    {
+        static RoomDesignScreen EnterARoom(GameHost host)
+        {
+            WiredPrefab.RegisterGameUi();
+            PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
+            host.LoadToGame();
+            ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(204));
+            host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the room");
+            return (RoomDesignScreen)ScreenManager.Instance.OpenScreen;
+        }
+
+        static bool Logged(string action, string source, int recipients)
+        {
+            return GameServer.PixelLog.Any(q => q.Contains("action_item=" + action) && q.Contains("source=" + source) && q.Contains("recipients=" + recipients));
+        }
+
+        [Fact]
+        public void InvitingFriendsFromTheRoomReachesNobodyWithoutAFacebookSignIn()
+        {
+            using (var host = new GameHost())
+            {
+                var screen = EnterARoom(host);
+                var friends = screen.mBorrowPanel.uiScroll;
+                friends.AddLayout(null, screen.mBorrowPanel.moreFriendsPrefab);
+                friends.Refresh();
+                friends.Scroll.content.GetComponentInChildren<InviteFriendsButton>().OnInvitePressed();
+
+                host.RunUntil(() => Logged("invite_opened", "RoomDesignScreen", 0) && Logged("invite_sent", "RoomDesignScreen", 0), "the invite logged");
+            }
+        }
+
+        [Fact]
+        public void WithoutASignInTheBorrowPanelAsksToSignInAndItsInviteNamesTheLeaderboard()
+        {
+            using (var host = new GameHost())
+            {
+                var screen = EnterARoom(host);
+                var panel = screen.mBorrowPanel;
+                Assert.False(FacebookManager.Instance.IsLoggedIn);
+                Assert.Equal(BorrowState.NotConnected, panel.GetBorrowState());
+                panel.Open();
+                Assert.Equal("SIGN IN TO FACEBOOK TO START BORROWING!", panel.noBorrowLayout.label.text);
+
+                panel.noBorrowLayout.OnInvitePressed();
+                host.RunUntil(() => Logged("invite_sent", "LeaderboardScreen", 0), "the invite logged");
+            }
+        }
+    }
+}
