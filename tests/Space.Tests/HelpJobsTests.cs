@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using com.dalvalin.space;
 using UnityEngine;
@@ -36,8 +35,7 @@ namespace Space.Tests
             using (var host = new GameHost())
             {
                 RegisterHelpUi();
-                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
-                host.LoadToGame();
+                PlayerFlows.LoadReturningPlayer(host);
                 Footer.Instance.buttons[1].OnFooterButtonPressed();
 
                 var help = PressHelp();
@@ -46,13 +44,9 @@ namespace Space.Tests
                 Assert.True(help.helpScroll.FindCell("SHOPPING").position.y > 0);
                 Assert.Equal(help.helpScroll.FindCell("SHOPPING").position.y, ScrolledTo(help));
 
-                var mails = new List<string>();
-                Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("EtceteraAndroid e-mail to ")) mails.Add(text); };
-                Application.logMessageReceived += log;
-                help.OnContactSupportPressed();
-                Application.logMessageReceived -= log;
-                Assert.StartsWith("EtceteraAndroid e-mail to " + GameConstants.Strings.SupportFeedbackEmail + ": Support & Feedback", Assert.Single(mails));
-                Assert.Contains(UserManager.CollectUserDeviceInfo(), mails[0]);
+                var mail = Assert.Single(PlayerFlows.Logged("EtceteraAndroid e-mail to ", help.OnContactSupportPressed));
+                Assert.StartsWith(GameConstants.Strings.SupportFeedbackEmail + ": Support & Feedback", mail);
+                Assert.Contains(UserManager.CollectUserDeviceInfo(), mail);
             }
         }
 
@@ -62,10 +56,7 @@ namespace Space.Tests
             using (var host = new GameHost())
             {
                 RegisterHelpUi();
-                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
-                host.LoadToGame();
-                ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(204));
-                host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the room");
+                PlayerFlows.EnterALiveRoom(host);
 
                 var help = PressHelp();
                 Assert.Equal(help.helpScroll.FindCell("DESIGNING A ROOM").position.y, ScrolledTo(help));

@@ -8,16 +8,6 @@ namespace Space.Tests
 {
     public class InviteJobsTests
     {
-        static RoomDesignScreen EnterARoom(GameHost host)
-        {
-            WiredPrefab.RegisterGameUi();
-            PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
-            host.LoadToGame();
-            ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(204));
-            host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the room");
-            return (RoomDesignScreen)ScreenManager.Instance.OpenScreen;
-        }
-
         static bool Logged(string action, string source, int recipients)
         {
             return GameServer.PixelLog.Any(q => q.Contains("action_item=" + action) && q.Contains("source=" + source) && q.Contains("recipients=" + recipients));
@@ -28,7 +18,8 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                var screen = EnterARoom(host);
+                PlayerFlows.RegisterGameUi();
+                var screen = PlayerFlows.EnterALiveRoom(host);
                 var friends = screen.mBorrowPanel.uiScroll;
                 friends.AddLayout(null, screen.mBorrowPanel.moreFriendsPrefab);
                 friends.Refresh();
@@ -43,7 +34,8 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                var screen = EnterARoom(host);
+                PlayerFlows.RegisterGameUi();
+                var screen = PlayerFlows.EnterALiveRoom(host);
                 var panel = screen.mBorrowPanel;
                 Assert.False(FacebookManager.Instance.IsLoggedIn);
                 Assert.Equal(BorrowState.NotConnected, panel.GetBorrowState());

@@ -43,11 +43,7 @@ namespace Space.Tests
         /// <summary>The native calls the bridge stand-in is asked to make while the action runs.</summary>
         static List<string> NativeCalls(System.Action action)
         {
-            var calls = new List<string>();
-            Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("[AndroidJava] ")) calls.Add(text.Split('(', ')')[1]); };
-            Application.logMessageReceived += log;
-            try { action(); } finally { Application.logMessageReceived -= log; }
-            return calls;
+            return PlayerFlows.Logged("[AndroidJava] ", action).Select(line => line.Split('(', ')')[1]).ToList();
         }
 
         /// <summary>From the feed, a past challenge's info, then its best design's info screen with its image loaded.</summary>

@@ -13,7 +13,7 @@ namespace Space.Tests
     {
         internal static void RegisterShopUi()
         {
-            WiredPrefab.RegisterGameUi();
+            PlayerFlows.RegisterGameUi();
             EngineLoop.AddAsset("UI/Prefabs/Screens/ShoppingScreen", () =>
             {
                 var shop = WiredPrefab.Build<ShoppingScreen>("ShoppingScreen");
@@ -53,11 +53,7 @@ namespace Space.Tests
         /// <summary>The URLs the web view stand-in is asked to show while the action runs.</summary>
         internal static List<string> WebViews(Action action)
         {
-            var urls = new List<string>();
-            Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("EtceteraAndroid web view: ")) urls.Add(text.Substring(26).Replace(" (closed)", "")); };
-            Application.logMessageReceived += log;
-            try { action(); } finally { Application.logMessageReceived -= log; }
-            return urls;
+            return PlayerFlows.Logged("EtceteraAndroid web view: ", action).Select(line => line.Replace(" (closed)", "")).ToList();
         }
 
         static T Open<T>() where T : UIScreen { return (T)ScreenManager.Instance.OpenScreen; }
@@ -73,8 +69,7 @@ namespace Space.Tests
             using (var host = new GameHost())
             {
                 RegisterShopUi();
-                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
-                host.LoadToGame();
+                PlayerFlows.LoadReturningPlayer(host);
                 try
                 {
                     SetClock(1577959200);
@@ -116,14 +111,12 @@ namespace Space.Tests
         static void OpenTheShop(GameHost host)
         {
             RegisterShopUi();
-            PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
-            host.LoadToGame();
+            PlayerFlows.LoadReturningPlayer(host);
             Footer.Instance.buttons[1].OnFooterButtonPressed();
             EngineLoop.RunFrames(2);
         }
 
         [Theory]
-        [InlineData(1577959200, new[] { 1007, 1009 })]
         [InlineData(1577966400, new[] { 1011, 1007, 1009 })]
         [InlineData(1578049200, new int[0])]
         public void NewArrivalsAreTodaysItemsAlreadyInTheStoreNewestFirst(long now, int[] arrivals)

@@ -49,7 +49,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                WiredPrefab.RegisterGameUi();
+                PlayerFlows.RegisterGameUi();
                 var room = DesignTheTutorialRoom(host);
                 var challenge = ChallengeManager.Instance.CurrentChallenge;
                 int cash = UserManager.GetWalletValue(CurrencyCode.Cash);
@@ -90,7 +90,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                WiredPrefab.RegisterGameUi();
+                PlayerFlows.RegisterGameUi();
                 host.LoadToGame();
                 var done = new[] { "Tutorial.Welcome", "Tutorial.EnterVoting", "Tutorial.EnterChallengeFromFeed", "Tutorial.PurchaseButton" };
                 UserManager.Instance.SaveQuests(done.Select(key => new QuestData { key = key, progress = 1 }).ToList());
@@ -114,9 +114,8 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                WiredPrefab.RegisterGameUi();
-                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
-                host.LoadToGame();
+                PlayerFlows.RegisterGameUi();
+                PlayerFlows.LoadReturningPlayer(host);
                 host.RunUntil(() => !PlayerPrefs.HasKey(TutorialManager.kLegacyTutorial), "the old flag dropped");
 
                 Assert.True(TutorialManager.Instance.IsCompleted);
@@ -132,7 +131,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                WiredPrefab.RegisterGameUi();
+                PlayerFlows.RegisterGameUi();
                 DesignTheTutorialRoom(host);
                 GameServer.Stop();
                 Dialog.cutoutButton.OnButtonPressed();

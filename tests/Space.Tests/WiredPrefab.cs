@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using com.dalvalin.space;
 using UnityEngine;
@@ -12,8 +11,7 @@ namespace Space.Tests
     /// <summary>
     /// Builds a prefab as the editor would have wired it: every serialized object reference (and
     /// array or list of them, with one element) of the game's components points at a child object
-    /// carrying that component (a game-code component
-    /// already above it is reused), down to a depth.
+    /// carrying that component, or at a game component already above it, down to a depth.
     /// </summary>
     public static class WiredPrefab
     {
@@ -22,90 +20,10 @@ namespace Space.Tests
             return Child<T>(null, name, depth);
         }
 
-        /// <summary>The Canvas prefab with the footer (HomeButton, ShopButton, ProfileButton) and header overlays.</summary>
-        public static GameObject Canvas()
-        {
-            var canvas = GameHost.CanvasPrefab();
-            var layers = canvas.GetComponent<CanvasLayers>();
-            layers.tutorial.gameObject.AddComponent<CanvasGroup>();
-            var footer = Build<Footer>("Footer");
-            var buttons = GameHost.Layer(footer.gameObject, "Buttons");
-            footer.screenNames = new[] { "ChallengeFeedScreen", "ShoppingScreen", "ProfileScreen" };
-            footer.buttons = new[] { "HomeButton", "ShopButton", "ProfileButton" }.Select(n => Child<FooterButton>(buttons, n)).ToArray();
-            layers.overlayList.list.Add(footer.gameObject);
-            layers.overlayList.list.Add(Build<Header>("Header").gameObject);
-            return canvas;
-        }
-
-        /// <summary>The canvas, the camera and the scene's objects, and the prefabs the tutorial goes through.</summary>
-        public static void RegisterGameUi()
-        {
-            EngineLoop.AddAsset("UI/Prefabs/Canvas", Canvas);
-            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialCutout", () =>
-            {
-                var cutout = Build<TutorialCutout>("TutorialCutout");
-                cutout.shadowOnly.gameObject.AddComponent<Image>();
-                return cutout.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialPopup", () =>
-            {
-                return Build<TutorialPopup>("TutorialPopup").gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Tutorial/TutorialSpinner", () => Build<CanvasGroupFade>("TutorialSpinner").gameObject);
-            EngineLoop.AddAsset("World/Prefabs/Main Camera", () =>
-            {
-                var camera = GameHost.MainCameraPrefab();
-                camera.transform.Find("BackgroundPlane").GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-                new GameObject("BlindCamera", typeof(Camera)).transform.SetParent(camera.transform, false);
-                return camera;
-            });
-            RenderSettings.skybox = new Material(Shader.Find("Skybox/Cubemap")) { name = "skyBox" };
-            EngineLoop.AddAsset("World/Materials/Shadow/Transparent", new Material(Shader.Find("Transparent")));
-            EngineLoop.AddAsset("World/Prefabs/Environment/CubeSpawner", () => new GameObject("CubeSpawner", typeof(ObjectSpawnerBehavior), typeof(SpawnerAlignment)));
-            EngineLoop.AddAsset("UI/Prefabs/Screens/RoomDesignScreen", () =>
-            {
-                var screen = Build<RoomDesignScreen>("RoomDesignScreen");
-                UnityEngine.Object.DestroyImmediate(screen.lightTweakPanel.gameObject);
-                screen.iconPrefab = Build<DecorIcon>("DecorIcon").gameObject;
-                screen.searchBar.gameObject.AddComponent<Button>();
-                screen.furnitureGrid.defaultHeader = Row<UIScrollHeader>("Header", 750, 60);
-                screen.furnitureItemPrefab = Build<FurnitureItemButton>("FurnitureItemButton");
-                screen.noItemsOwnedPrefab = Row<FullCanvasWidthLayout>("NoItemsOwned", 750, 200);
-                screen.mBorrowPanel.uiScroll.gameObject.AddComponent<UIScrollHeaderController>();
-                screen.mBorrowPanel.moreFriendsPrefab = Build<InviteFriendsButton>("InviteFriendsButton");
-                Wire(screen.requirementsPanel.AddComponent<RequirementsPanel>(), 1);
-                return screen.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Screens/ChallengeFeedScreen", () =>
-            {
-                var feed = Build<ChallengeFeedScreen>("ChallengeFeedScreen");
-                feed.headerStrings = new[] { "LIVE", "VOTING", "RESULTS" };
-                feed.headerColors = new[] { Color.white, Color.white, Color.white };
-                feed.challengeScroll.defaultHeader = feed.feedFirstHeader = Row<ChallengeFeedHeader>("ChallengeFeedHeader", 750, 60);
-                feed.challengeScroll.defaultLayout = Build<ChallengeLayout>("ChallengeLayout");
-                return feed.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Popups/ChallengeInfoPopup", () =>
-            {
-                var popup = Build<ChallengeInfoPopup>("ChallengeInfoPopup");
-                popup.prizePrefab = Build<PrizeButton>("PrizeButton").gameObject;
-                popup.topDesignPrefab = Build<InfoDesignLayout>("InfoDesignLayout").gameObject;
-                var series = Build<SeriesPrizeScroll>("SeriesPrizeScroll");
-                Child<Text>(series.dotGrid, "Dot");
-                series.prizeGrid.defaultLayout = Row<PrizeButton>("PrizeButton", 150, 150).gameObject;
-                popup.seriesPrizePrefab = series.gameObject;
-                popup.topDesignsGrid.AddComponent<GridLayoutGroup>();
-                return popup.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", () => Build<GenericPopup>("GenericPopup").gameObject);
-            EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialNameEntryPopup", () => Build<TutorialNameEntry>("TutorialNameEntryPopup").gameObject);
-            EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialRewardPopup", () => Build<TutorialReward>("TutorialRewardPopup").gameObject);
-        }
-
         /// <summary>A scroll row prefab of the given size.</summary>
-        public static T Row<T>(string name, float width, float height, int depth = 3) where T : Component
+        public static T Row<T>(string name, float width, float height) where T : Component
         {
-            var row = Build<T>(name, depth);
+            var row = Build<T>(name);
             ((RectTransform)row.transform).sizeDelta = new Vector2(width, height);
             return row;
         }
