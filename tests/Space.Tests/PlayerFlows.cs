@@ -27,8 +27,8 @@ namespace Space.Tests
 
         /// <summary>
         /// The canvas, the camera (with the background plane's material and the blind camera the
-        /// room's icons are placed by), the scene's skybox, the room's prefabs and the screens and
-        /// popups the tutorial goes through.
+        /// room's icons are placed by), the room's prefabs and the screens and popups the tutorial
+        /// goes through.
         /// </summary>
         public static void RegisterGameUi()
         {
@@ -48,7 +48,6 @@ namespace Space.Tests
                 new GameObject("BlindCamera", typeof(Camera)).transform.SetParent(camera.transform, false);
                 return camera;
             });
-            RenderSettings.skybox = new Material(Shader.Find("Skybox/Cubemap")) { name = "skyBox" };
             EngineLoop.AddAsset("World/Materials/Shadow/Transparent", new Material(Shader.Find("Transparent")));
             EngineLoop.AddAsset("World/Prefabs/Environment/CubeSpawner", () => new GameObject("CubeSpawner", typeof(ObjectSpawnerBehavior), typeof(SpawnerAlignment)));
             EngineLoop.AddAsset("UI/Prefabs/Screens/RoomDesignScreen", () =>
@@ -86,7 +85,7 @@ namespace Space.Tests
                 popup.topDesignsGrid.AddComponent<GridLayoutGroup>();
                 return popup.gameObject;
             });
-            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", () => WiredPrefab.Build<GenericPopup>("GenericPopup").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", CorePrefabs.GenericPopup);
             EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialNameEntryPopup", () => WiredPrefab.Build<TutorialNameEntry>("TutorialNameEntryPopup").gameObject);
             EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialRewardPopup", () => WiredPrefab.Build<TutorialReward>("TutorialRewardPopup").gameObject);
         }
