@@ -132,13 +132,12 @@ namespace Space.Tests
                 var claimed = new List<MailData>();
                 MailManager.OnMailClaimed += claimed.Add;
                 int keys = UserManager.GetWalletValue(CurrencyCode.Keys);
-                using (var log = new GameLog())
+                Assert.Empty(PlayerFlows.Logged("System.", () =>
                 {
                     allowance.OnMessagePressed();
                     host.RunUntil(() => claimed.Count == 1, "the failed claim");
                     EngineLoop.RunFrames(2);
-                    Assert.DoesNotContain(log.Errors, e => e.Contains("Exception"));
-                }
+                }));
                 Assert.Null(claimed[0]);
                 Assert.False(MailManager.Instance.ClaimMailPending);
                 Assert.False(mail.is_read);
@@ -153,8 +152,8 @@ namespace Space.Tests
         public void AMailLinkGoesToItsScreenWebPageOrStoreKey()
         {
             using (var host = ProfilePrefabs.Host())
-            using (var log = new GameLog())
             {
+                StorePrefabs.Register();
                 host.LoadToGame();
                 var screen = OpenInbox(host);
                 var mail = new MailData(new Dictionary<string, object>
@@ -170,14 +169,12 @@ namespace Space.Tests
 
                 mail.link = new LinkData { type = "web", destination = "https://example.com/news" };
                 screen.inboxPanel.SetData(mail);
-                screen.inboxPanel.OnLinkPressed();
-                Assert.Contains(log.Messages, m => m.Contains("OpenURL https://example.com/news"));
+                Assert.Equal(new[] { "https://example.com/news" }, PlayerFlows.Logged("[Application] OpenURL ", screen.inboxPanel.OnLinkPressed));
 
-                // The store popup (the store job's prefab, not built here) is asked for with the key to scroll to.
                 mail.link = new LinkData { type = "IAP", destination = "diamonds_100" };
                 screen.inboxPanel.SetData(mail);
                 screen.inboxPanel.OnLinkPressed();
-                Assert.Contains("[PopupManager] Could not load popup 'StorePopup'", log.Errors);
+                Assert.IsType<StorePopup>(PopupManager.Instance.CurrentPopup);
 
                 mail.link = null;
                 screen.inboxPanel.SetData(mail);

@@ -112,7 +112,9 @@ namespace Space.Tests
                 Assert.Equal(0, PlayerPrefs.GetInt("UserImageUploaded"));
                 Assert.Equal(string.Empty, UserManager.MyProfile.image);
 
+                // A fresh server: the player it makes has finished the old tutorial on this device.
                 GameServer.Start(new Uri(host.ServerUrl).Port);
+                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
                 ProfilePrefabs.Restart(host);
                 host.RunUntil(() => PlayerPrefs.GetInt("UserImageUploaded") == 1, "the upload at the next start");
                 Assert.StartsWith("https://cdn.assets.example/profiles/" + UserManager.UserId, UserManager.MyProfile.image);
@@ -130,7 +132,6 @@ namespace Space.Tests
         public void AnotherDesignersProfileIsLookedUpFollowedUnfollowedAndReported()
         {
             using (var host = ProfilePrefabs.Host())
-            using (var log = new GameLog())
             {
                 host.LoadToGame();
                 var maple = UserManager.GetUser(500);
@@ -164,11 +165,13 @@ namespace Space.Tests
                 report.OnUsernamePressed();
                 report.OnProfilePicturePressed();
                 Assert.Equal(GameConstants.Icons.SquareCheck, report.nameIcon.text);
-                report.OnSubmitPressed();
-                Settle(host);
+                Assert.Empty(PlayerFlows.Logged("<color=orange>ENGINE : Error", () =>
+                {
+                    report.OnSubmitPressed();
+                    Settle(host);
+                }));
                 var message = (GenericPopup)PopupManager.Instance.CurrentPopup;
                 Assert.Equal("REPORT SUBMITTED", message.headerLabel.text);
-                Assert.DoesNotContain(log.Errors, e => e.Contains("api.backend.example"));
             }
         }
     }

@@ -19,7 +19,6 @@ namespace Space.Tests
         public void AskedToRateThePlayerIsNotAskedAgainForTwoDaysNorAfterAnswering()
         {
             using (var host = ProfilePrefabs.Host())
-            using (var log = new GameLog())
             {
                 host.LoadToGame();
                 AskToRate().OnRemindMeLaterPressed();
@@ -31,8 +30,7 @@ namespace Space.Tests
                 Assert.False(RateAppManager.Instance.ShouldRateApp());
                 PlayerPrefs.SetString(Keys.LastRateUsPromptTime, (CSTime.Now - 172801L).ToString());
                 ProfilePrefabs.Restart(host);
-                AskToRate().OnYesPressed();
-                Assert.Contains("EtceteraAndroid: store review page", log.Messages);
+                Assert.Single(PlayerFlows.Logged("EtceteraAndroid: store review page", AskToRate().OnYesPressed));
                 Assert.Equal(1, PlayerPrefs.GetInt(Keys.RateUs));
                 Assert.False(RateAppManager.Instance.ShouldRateApp());
             }

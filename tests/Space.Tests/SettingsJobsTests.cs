@@ -29,7 +29,6 @@ namespace Space.Tests
         public void NotificationsTurnedOffInTheSettingsStayOffAtTheNextStartAndSupportMailCarriesTheDevice()
         {
             using (var host = ProfilePrefabs.Host())
-            using (var log = new GameLog())
             {
                 host.LoadToGame();
                 var settings = OpenSettings();
@@ -44,8 +43,7 @@ namespace Space.Tests
                 Assert.Equal(0, PlayerPrefs.GetInt("Notification"));
                 Assert.Empty(Engine.notification.utManager.ScheduledNotifications);
 
-                settings.OnContactSupportToggled();
-                string mail = log.Messages.Find(m => m.StartsWith("EtceteraAndroid e-mail to " + GameConstants.Strings.SupportFeedbackEmail));
+                string mail = Assert.Single(PlayerFlows.Logged("EtceteraAndroid e-mail to " + GameConstants.Strings.SupportFeedbackEmail, settings.OnContactSupportToggled));
                 Assert.Contains(VersionManager.GetVersionLabel(), mail);
                 Assert.Contains(UserManager.UserId.ToString(), mail);
                 Assert.Contains(SystemInfo.deviceModel, mail);
@@ -108,7 +106,9 @@ namespace Space.Tests
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup message && message.headerLabel.text == "OOPS", "the failure message");
                 Assert.True(FacebookManager.Instance.IsLoggedIn);
 
+                // A fresh server: the player it makes has finished the old tutorial on this device.
                 GameServer.Start(new Uri(host.ServerUrl).Port);
+                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
                 ProfilePrefabs.Restart(host);
                 var loader = LoadingManager.Instance;
                 PressUnlink(OpenAdvancedSettings());
