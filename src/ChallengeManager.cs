@@ -968,6 +968,8 @@ public class ChallengeManager : MonoBehaviour
 
     void CheckToScheduleNotification()
     {
+        // A room cleared after its challenge was let go (left empty, or rr) has no notification.
+        if (mCurrentChallenge == null) return;
         if(!mRoomData.InProgress)
             Engine.notification.CancelNotification(mCurrentChallenge.Id);
         else if(mRoomData.FurntitureCount + mRoomData.previewSpawners.Count == 1)

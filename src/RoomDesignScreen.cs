@@ -162,6 +162,7 @@ public class RoomDesignScreen : UIScreen
         // the player can return.
         if (!mRoomData.InProgress)
         {
+            mRoomData.OnDataChanged -= HandleOnRoomDataChanged;
             mRoomData = null;
             ChallengeManager.Instance.ClearChallenge();
         }

@@ -38,6 +38,8 @@ namespace com.dalvalin.space
         public void SetData(string url, DownloadType type)
         {
             Clear();
+            // No url (as DecorIcon passes for a spawner without a borrowed item) leaves the default image.
+            if (string.IsNullOrEmpty(url)) return;
             // Asset server keys are kept as local files, which AssetManager loads as File.
             textureWrapper = AssetManager.GetTexture(url, type == DownloadType.WWW ? DownloadType.File : type);
             textureWrapper.referenceCount++;
