@@ -222,7 +222,12 @@ namespace Space.Tests
 
         public static void AddProfilerOverlay()
         {
-            EngineLoop.AddAsset("UI/Prefabs/Overlays/ProfilerScreen", () => Wired<ProfilerScreen>("ProfilerScreen").gameObject);
+            EngineLoop.AddAsset("UI/Prefabs/Overlays/ProfilerScreen", () =>
+            {
+                var profiler = Wired<ProfilerScreen>("ProfilerScreen").gameObject;
+                profiler.SetActive(false);
+                return profiler;
+            });
         }
 
         /// <summary>Types a line into the debug overlay's prompt and presses Return.</summary>

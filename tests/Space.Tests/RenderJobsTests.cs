@@ -1,0 +1,165 @@
+using System.Linq;
+using com.dalvalin.space;
+using Space.Server;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class RenderJobsTests
+    {
+        static RoomDesignScreen LoadIntoRoom(GameHost host)
+        {
+            JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
+            JobsPrefabs.AddFeedScreen();
+            JobsPrefabs.AddRoomAssets();
+            JobsPrefabs.AddGenericPopup();
+            JobsPrefabs.AddProfilerOverlay();
+            host.LoadToGame();
+            return JobsPrefabs.EnterRoom(host, 204);
+        }
+
+        /// <summary>Opens the light tweak panel as its overlay button does.</summary>
+        static LightTweakPanel OpenLightTweak()
+        {
+            var overlay = DebugOverlay.Instance;
+            while (overlay.categoryLabel.text != "Rendering") overlay.NextCategory();
+            EngineLoop.RunFrame();
+            overlay.container.GetComponentsInChildren<DebugButton>().First(row => row.nameLabel.text == "Light Tweak!").button.onClick.Invoke();
+            return ((RoomDesignScreen)Engine.screen.OpenScreen).lightTweakPanel;
+        }
+
+        [Fact]
+        public void LightTweakPanelChangesALightUndoesItRedoesItAndSendsItToTheCms()
+        {
+            using (var host = new GameHost())
+            {
+                LoadIntoRoom(host);
+                LightTweakPanel panel = OpenLightTweak();
+                Assert.True(panel.gameObject.activeSelf);
+                Light key = Engine.world.SceneData.lights[0];
+                var lightList = panel.lightList.GetComponentInChildren<Dropdown>();
+                var value = panel.attribute.GetComponentInChildren<Slider>();
+                var info = panel.lightInfo.GetComponent<Text>();
+                Assert.Equal(new[] { "None", "key_light", "lamp_light" }, lightList.options.Select(option => option.text));
+
+                float original = key.intensity;
+                lightList.value = 1;
+                Assert.Equal(original, value.value);
+                value.value = 3f;
+                Assert.Equal(3f, key.intensity);
+
+                panel.resetLights.onClick.Invoke();
+                Assert.Equal(original, key.intensity);
+                Assert.False(panel.sendToCMS.interactable);
+                panel.resetLights.onClick.Invoke();
+                Assert.Equal(3f, key.intensity);
+                Assert.True(panel.sendToCMS.interactable);
+
+                panel.sendToCMS.onClick.Invoke();
+                host.RunUntil(() => info.text == "Update CMS Done!", "the CMS answer");
+                var sent = GameServer.CmsSettings["UpdateLightSettings/204"];
+                Assert.Equal("android", sent["platform"].ToString());
+                Assert.Equal(RenderSettings.ambientIntensity.ToString("0.000"), sent["AI"].ToString());
+                Assert.Contains("\"intensity\":3,", LightSettingData.JsonUnescapeURL(sent["lights"].ToString()));
+            }
+        }
+
+        [Fact]
+        public void LightingResetTogglesTheEnvironmentAndAFailedSendOpensTheRequestInstead()
+        {
+            using (var host = new GameHost())
+            using (var log = new JobsPrefabs.Log())
+            {
+                LoadIntoRoom(host);
+                LightTweakPanel panel = OpenLightTweak();
+                var environment = panel.envirionment.GetComponentInChildren<Slider>();
+                float original = RenderSettings.ambientIntensity;
+                environment.value = 1.5f;
+                Assert.Equal(1.5f, RenderSettings.ambientIntensity);
+                panel.resetLighting.onClick.Invoke();
+                Assert.Equal(original, RenderSettings.ambientIntensity);
+                Assert.False(environment.interactable);
+                panel.resetLighting.onClick.Invoke();
+                Assert.Equal(1.5f, RenderSettings.ambientIntensity);
+
+                GameServer.Stop();
+                panel.sendToCMS.onClick.Invoke();
+                var info = panel.lightInfo.GetComponent<Text>();
+                host.RunUntil(() => info.text.StartsWith("send to CMS failed"), "the failed send");
+                Assert.True(log.Has("OpenURL http://cms.example:8888/index.php/UpdateLightSettings?challengeId=204"));
+            }
+        }
+
+        [Fact]
+        public void RenderCommandsMoveLightsSpawnersAndTheCameraAndPickColorEffects()
+        {
+            using (var host = new GameHost())
+            using (var log = new JobsPrefabs.Log())
+            {
+                LoadIntoRoom(host);
+                var lights = Engine.world.SceneData.lights;
+                try
+                {
+                    JobsPrefabs.Type("light 0,intensity,3");
+                    JobsPrefabs.Type("light 0,intensity,+");
+                    JobsPrefabs.Type("light 1,shadow,hard");
+                    JobsPrefabs.Type("light x,shadowstrength,-");
+                    JobsPrefabs.Type("light 1,setpos,1,2,3");
+                    Assert.Equal(4f, lights[0].intensity);
+                    Assert.Equal(LightShadows.Hard, lights[1].shadows);
+                    Assert.Equal(0.55f, lights[0].shadowStrength, 3);
+                    Assert.Equal(new Vector3(1, 2, 3), lights[1].transform.position);
+
+                    JobsPrefabs.Type("spawner sofa_01,setpos,1,0.5,2");
+                    JobsPrefabs.Type("camera setrot,0,90,0");
+                    Assert.Equal(new Vector3(1, 0.5f, 2), GameObject.Find("sofa_01").transform.position);
+                    Assert.Equal(90f, Engine.game.GetMainCamera().transform.eulerAngles.y, 3);
+
+                    JobsPrefabs.Type("fx warm");
+                    JobsPrefabs.Type("fx nope");
+                    Assert.Equal("warm", RenderDebugger.ForceColorFx);
+                    Assert.True(log.Has("Key not found : nope. options"));
+                }
+                finally
+                {
+                    RenderDebugger.ForceColorFx = string.Empty;
+                }
+            }
+        }
+
+        [Fact]
+        public void ProfilerOverlayCountsTheRoomFromTheCommandLine()
+        {
+            using (var host = new GameHost())
+            {
+                LoadIntoRoom(host);
+                JobsPrefabs.Type("ScreenManager.ToggleOverlay(\"ProfilerScreen\")");
+                var profiler = Engine.screen.GetOverlay("ProfilerScreen").GetComponent<ProfilerScreen>();
+                Assert.True(SpaceGameManager.profilerIsActive);
+                host.RunUntil(() => profiler.profileText.text.Contains("Spawner Count: 5"), "the profiler's counts");
+                string text = profiler.profileText.text;
+                Assert.Contains("Light Count: 2", text);
+                Assert.Contains("Ram Quality:VeryHigh Ram: 3072", text);
+                Assert.Contains("Screen Quality:Medium ScreenRes: 1920x1080", text);
+                Assert.Contains("Standard Item Texture Size:512", text);
+                Assert.Contains("Challenge BG Size:1024", text);
+
+                JobsPrefabs.Type("ScreenManager.ToggleOverlay(\"ProfilerScreen\")");
+                Assert.False(profiler.gameObject.activeSelf);
+                Assert.False(SpaceGameManager.profilerIsActive);
+            }
+        }
+
+        [Fact]
+        public void ProfileTextStaysEmptyWhileTheGameIsLoading()
+        {
+            using (var host = new GameHost())
+            {
+                host.Boot();
+                Assert.Equal(string.Empty, Engine.game.mSpaceProfiler.ConstructProfileText());
+            }
+        }
+    }
+}
