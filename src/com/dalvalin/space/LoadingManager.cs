@@ -21,6 +21,7 @@ namespace com.dalvalin.space
         void Awake()
         {
             Instance = this;
+            CSTime.Initialize();
         }
 
         void OnDestroy()

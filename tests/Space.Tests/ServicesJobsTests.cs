@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Web;
+using com.dalvalin.space;
+using Space.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Space.Tests
+{
+    public class ServicesJobsTests
+    {
+        /// <summary>The pixel host's recorded events with that parameter value.</summary>
+        static NameValueCollection[] Pixels(string key, string value)
+        {
+            lock (GameServer.PixelLog)
+            {
+                return GameServer.PixelLog.Select(query => HttpUtility.ParseQueryString(query)).Where(pixel => pixel[key] == value).ToArray();
+            }
+        }
+
+        static NameValueCollection WaitForPixel(GameHost host, string key, string value)
+        {
+            host.RunUntil(() => Pixels(key, value).Length > 0, "the pixel " + value);
+            return Pixels(key, value)[0];
+        }
+
+        [Fact]
+        public void ADesignSessionIsSentToThePixelHostWithThePlayersIds()
+        {
+            using (var host = new GameHost())
+            {
+                JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
+                JobsPrefabs.AddFeedScreen();
+                JobsPrefabs.AddRoomAssets();
+                host.LoadToGame();
+                JobsPrefabs.EnterRoom(host, 204);
+                var start = WaitForPixel(host, "action_item", "design_session_start");
+                Assert.Equal("204", start["challenge_id"]);
+                Assert.Equal(WebServiceManager.UserId.ToString(), start["user_id"]);
+                Assert.Equal(SystemInfo.deviceUniqueIdentifier, start["unity_id"]);
+
+                Input.PressKey(KeyCode.Escape);
+                var end = WaitForPixel(host, "action_item", "design_session_end");
+                Assert.Equal("204", end["challenge_id"]);
+                Assert.True(int.Parse(end["seconds"]) >= 0);
+            }
+        }
+
+        [Fact]
+        public void KochavaSendsThePartnerIdLinksThePlayerOnceAndFiresItsEvents()
+        {
+            using (var host = new GameHost())
+            using (var log = new JobsPrefabs.Log())
+            {
+                host.LoadToGame();
+                var kochava = new GameObject("Kochava").AddComponent<KochavaManager>();
+                string deviceId = Kochava.GetKochavaDeviceId();
+                var partner = WaitForPixel(host, "action_item", "getPartnerID");
+                Assert.Equal(deviceId, partner["deviceid"]);
+                Assert.Equal(deviceId, partner["kochava_id"]);
+                Assert.True(log.Has("Kochava identity link: {\"covetId\":\"" + WebServiceManager.UserId + "\"}"));
+
+                kochava.LinkEvent("42", "facebook");
+                kochava.PurchaseEvent("pack", "USD", 1.99m);
+                kochava.TutorialComplete("nuf");
+                Assert.Single(log.Lines, line => line.StartsWith("Kochava identity link"));
+                Assert.True(log.Has("Kochava event Purchase: {\"id\":\"pack\",\"currency\":\"USD\",\"sum\":1.99}"));
+                Assert.True(log.Has("Kochava event Tutorial Complete: {\"name\":\"nuf\"}"));
+
+                new GameObject("Kochava 2").AddComponent<KochavaManager>();
+                Assert.True(log.Has("DUPLICATE MANAGER ERROR"));
+                Assert.Same(kochava, KochavaManager.Instance);
+            }
+        }
+
+        [Fact]
+        public void CrashReporterGetsTheBreadcrumbsOfScreensAndCommands()
+        {
+            using (var host = new GameHost())
+            using (var log = new JobsPrefabs.Log())
+            {
+                JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
+                JobsPrefabs.AddFeedScreen();
+                JobsPrefabs.AddRoomAssets();
+                host.LoadToGame();
+                JobsPrefabs.EnterRoom(host, 204);
+                Assert.True(log.Has("Crashlytics: [ChallengeManager] - GotoChallenge() Uptime:"));
+                Assert.True(log.Has("Crashlytics: [RoomDesignScreen] - open() Uptime:"));
+                Assert.True(log.Has("Crashlytics: [ScreenManager] RaiseOnScreenChanged - RoomDesignScreen"));
+            }
+        }
+
+        [Fact]
+        public void ResumingTakesTheServersTimeAndTheDebugOffsetShiftsTheClock()
+        {
+            using (var host = new GameHost())
+            {
+                host.LoadToGame();
+                try
+                {
+                    CSTime.ClockError = 5000;
+                    EngineLoop.Pause(true);
+                    EngineLoop.Pause(false);
+                    host.RunUntil(() => CSTime.ClockError != 5000, "the server's time");
+                    Assert.InRange(CSTime.ClockError, -2, 2);
+                    Assert.InRange(CSTime.Now - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), -2, 2);
+
+                    CSTime.DaysOffset = 2;
+                    Assert.Equal(172800, CSTime.TimeOffset);
+                    Assert.InRange(CSTime.Now - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 172798, 172802);
+                    CSTime.TimeOffset = -90000;
+                    Assert.Equal(-1, CSTime.DaysOffset);
+                }
+                finally
+                {
+                    CSTime.TimeOffset = 0;
+                    CSTime.ClockError = 0;
+                }
+            }
+        }
+
+        [Fact]
+        public void AClockMoreThanADayOffIsReportedOnce()
+        {
+            using (var host = new GameHost())
+            {
+                host.LoadToGame();
+                try
+                {
+                    long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                    CSTime.ServerTimeRecieved(now - 3600);
+                    Assert.InRange(CSTime.ClockError, 3598, 3602);
+                    CSTime.ServerTimeRecieved(now - 2 * 86400);
+                    CSTime.ServerTimeRecieved(now + 3 * 86400);
+                    var report = WaitForPixel(host, "error", "UserTimeIsOff");
+                    Assert.Equal("seconds", report["error_type"]);
+                    Assert.InRange(int.Parse(report["value"]), 172798, 172802);
+                    EngineLoop.RunFrames(10);
+                    Assert.Single(Pixels("error", "UserTimeIsOff"));
+                    Assert.InRange(CSTime.ClockError, -259202, -259198);
+                }
+                finally
+                {
+                    CSTime.ClockError = 0;
+                }
+            }
+        }
+    }
+}
