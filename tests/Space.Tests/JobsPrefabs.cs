@@ -146,16 +146,11 @@ namespace Space.Tests
 
         public static void AddGenericPopup()
         {
-            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", () =>
-            {
-                var popup = Wired<GenericPopup>("GenericPopup");
-                popup.buttons = new[] { Wired<GenericButton>("Button0", popup.transform), Wired<GenericButton>("Button1", popup.transform) };
-                return popup.gameObject;
-            });
+            EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", CorePrefabs.GenericPopup);
         }
 
         /// <summary>
-        /// The room's scene and assets: the light probe group and skybox of the scene, the camera
+        /// The room's scene and assets: the light probe group of the scene, the camera
         /// with its background material and blind camera, the cube spawner, the shadow material and
         /// the design screen with its icon, item rows, requirement row and light tweak panel.
         /// </summary>
@@ -171,7 +166,6 @@ namespace Space.Tests
             });
             EngineLoop.AddAsset("World/Prefabs/Environment/CubeSpawner", () => new GameObject("CubeSpawner", typeof(MeshFilter), typeof(MeshRenderer), typeof(ObjectSpawnerBehavior), typeof(SpawnerAlignment)));
             EngineLoop.AddAsset("World/Materials/Shadow/Transparent", new Material(Shader.Find("Custom/Space/Transparent")));
-            RenderSettings.skybox = new Material(Shader.Find("Skybox/Cubemap")) { name = "skyBox" };
             EngineLoop.AddAsset("UI/Prefabs/Screens/RoomDesignScreen", () =>
             {
                 var screen = Wired<RoomDesignScreen>("RoomDesignScreen");
