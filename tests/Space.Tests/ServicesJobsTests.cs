@@ -45,6 +45,10 @@ namespace Space.Tests
                 var end = WaitForPixel(host, "action_item", "design_session_end");
                 Assert.Equal("204", end["challenge_id"]);
                 Assert.True(int.Parse(end["seconds"]) >= 0);
+
+                // The room was left empty; the next one starts its own session.
+                JobsPrefabs.EnterRoom(host, 201);
+                WaitForPixel(host, "challenge_id", "201");
             }
         }
 
