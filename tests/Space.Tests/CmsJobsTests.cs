@@ -14,12 +14,8 @@ namespace Space.Tests
         /// </summary>
         static RoomDesignScreen LoadIntoRoomWithTweaker(GameHost host)
         {
-            JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
-            JobsPrefabs.AddFeedScreen();
-            JobsPrefabs.AddRoomAssets();
             JobsPrefabs.AddSpawnerTool();
-            JobsPrefabs.AddGenericPopup();
-            host.LoadToGame();
+            JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
             ChallengeManager.Instance.enableSpawnerTweakerTool = true;
             return JobsPrefabs.EnterRoom(host, 204);
         }

@@ -13,35 +13,12 @@ namespace Space.Tests
     {
         static GameHost LoadWithOverlay(GameHost host)
         {
-            JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
-            JobsPrefabs.AddFeedScreen();
-            JobsPrefabs.AddRoomAssets();
-            JobsPrefabs.AddGenericPopup();
-            return host.LoadToGame();
+            return JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
         }
 
         static ObjectSpawnerBehavior Spawner(string name)
         {
             return ChallengeManager.Instance.RoomData.Spawners.First(spawner => spawner.name == name);
-        }
-
-        /// <summary>The overlay's row of that name, after turning the category pages to its category.</summary>
-        static T Row<T>(string category, string name) where T : Component
-        {
-            var overlay = DebugOverlay.Instance;
-            for (int i = 0; overlay.categoryLabel.text != category && i < 20; i++)
-            {
-                overlay.NextCategory();
-            }
-            EngineLoop.RunFrame();
-            var row = overlay.container.GetComponentsInChildren<T>().First(r => ((UnityEngine.UI.Text)r.GetType().GetField("nameLabel").GetValue(r)).text == name);
-            EngineLoop.RunFrame();
-            return row;
-        }
-
-        static void Press(string category, string name)
-        {
-            Row<DebugButton>(category, name).button.onClick.Invoke();
         }
 
         static byte[] FromBase64Url(string s)
@@ -139,34 +116,34 @@ namespace Space.Tests
             {
                 try
                 {
-                    Press("\0", "Toggle Showing All Items");
+                    JobsPrefabs.Press("\0", "Toggle Showing All Items");
                     Assert.False(Engine.FilterItems);
                     Assert.Equal(0, PlayerPrefs.GetInt("FilterItems" + (int)WebServiceManager.Backend, 1));
-                    Assert.Equal("True", Row<DebugLabel>("\0", "Showing All Items:").valueLabel.text);
+                    Assert.Equal("True", JobsPrefabs.Row<DebugLabel>("\0", "Showing All Items:").valueLabel.text);
 
                     // Only the production backend exists, so the index wraps back to it.
-                    Press("\0", "Toggle Backend Pref");
+                    JobsPrefabs.Press("\0", "Toggle Backend Pref");
                     Assert.Equal(0, PlayerPrefs.GetInt("backend", -1));
-                    Assert.Equal("Production", Row<DebugLabel>("\0", "Backend").valueLabel.text);
+                    Assert.Equal("Production", JobsPrefabs.Row<DebugLabel>("\0", "Backend").valueLabel.text);
 
                     long before = CSTime.Now;
-                    Press("Challenges", "Offset Day +");
-                    Press("Challenges", "Offset Minute -");
+                    JobsPrefabs.Press("Challenges", "Offset Day +");
+                    JobsPrefabs.Press("Challenges", "Offset Minute -");
                     Assert.Equal(86340, PlayerPrefs.GetInt("TimeOffset"));
                     Assert.InRange(CSTime.Now - before, 86340, 86342);
 
-                    var animation = Row<DebugToggle>("Challenges", "Spawner Animation").toggle;
+                    var animation = JobsPrefabs.Row<DebugToggle>("Challenges", "Spawner Animation").toggle;
                     Assert.True(animation.isOn);
                     animation.isOn = false;
                     Assert.Equal(0, PlayerPrefs.GetInt("SpawnerAnimation", 1));
 
-                    var undo = Row<DebugToggle>("Debug", "Show Undo").toggle;
+                    var undo = JobsPrefabs.Row<DebugToggle>("Debug", "Show Undo").toggle;
                     Assert.True(undo.isOn);
                     undo.isOn = false;
                     Assert.Equal(0, PlayerPrefs.GetInt("OverrideUndo", 1));
                     DebugOverlay.Instance.NextCategory();
-                    Assert.False(Row<DebugToggle>("Debug", "Show Undo").toggle.isOn);
-                    Press("Debug", "Clear Override");
+                    Assert.False(JobsPrefabs.Row<DebugToggle>("Debug", "Show Undo").toggle.isOn);
+                    JobsPrefabs.Press("Debug", "Clear Override");
                     Assert.False(PlayerPrefs.HasKey("OverrideUndo"));
                 }
                 finally
@@ -184,7 +161,7 @@ namespace Space.Tests
             {
                 var overlay = DebugOverlay.Instance;
                 var challenges = ChallengeManager.Instance;
-                Press("\0", "Restart Game");
+                JobsPrefabs.Press("\0", "Restart Game");
                 host.RunUntil(() => LoadingManager.Instance != null, "the reboot");
                 Assert.Equal(Engine.ProcessingMode.LOADING, Engine.CurrentProcessingMode);
                 Assert.Equal(string.Empty, PixlogManager.Instance.GetUserID());

@@ -130,10 +130,8 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
-                JobsPrefabs.AddFeedScreen();
                 JobsPrefabs.AddScreen<BrandInfoScreen>();
-                host.LoadToGame();
+                JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
                 BrandData brand = Engine.GameData.brands.First();
                 Engine.screen.Transition("BrandInfoScreen", brand);
                 string key = ((BrandInfoScreen)Engine.screen.OpenScreen).brandImageLoader.textureWrapper.key;
@@ -150,10 +148,7 @@ namespace Space.Tests
                 host.RunUntil(() => !wrapper.isPending, "the image from the disk");
                 Assert.NotNull(loaded);
 
-                var overlay = DebugOverlay.Instance;
-                while (overlay.categoryLabel.text != "Asset Bundles") overlay.NextCategory();
-                EngineLoop.RunFrame();
-                overlay.container.GetComponentsInChildren<DebugButton>().First(row => row.nameLabel.text == "Clear Local Image Cache").button.onClick.Invoke();
+                JobsPrefabs.Press("Asset Bundles", "Clear Local Image Cache");
                 Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "images")));
             }
         }
@@ -193,11 +188,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
-                JobsPrefabs.AddFeedScreen();
-                JobsPrefabs.AddRoomAssets();
-                JobsPrefabs.AddGenericPopup();
-                host.LoadToGame();
+                JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
                 RoomDesignScreen screen = JobsPrefabs.EnterRoom(host, 204);
                 var sofa = ChallengeManager.Instance.RoomData.Spawners.First(spawner => spawner.name == "sofa_01");
                 screen.Icons.First(icon => icon.Spawner == sofa).OnTapped();

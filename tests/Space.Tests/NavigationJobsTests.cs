@@ -10,16 +10,13 @@ namespace Space.Tests
         /// <summary>The canvas with its footer, the home feed, the item and brand info screens and the message popup.</summary>
         static GameHost LoadWithScreens(GameHost host)
         {
-            JobsPrefabs.AddCanvas();
-            JobsPrefabs.AddFeedScreen();
             JobsPrefabs.AddScreen<FurnitureInfoScreen>(screen =>
             {
                 screen.cacheSetting = CacheSetting.AlwaysCache;
                 screen.infoGroup.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
             });
             JobsPrefabs.AddScreen<BrandInfoScreen>();
-            JobsPrefabs.AddGenericPopup();
-            return host.LoadToGame();
+            return JobsPrefabs.Load(host);
         }
 
         static void Back()

@@ -53,7 +53,8 @@ namespace Space.Tests
             EngineLoop.AddAsset("UI/Prefabs/Screens/RoomDesignScreen", () =>
             {
                 var screen = WiredPrefab.Build<RoomDesignScreen>("RoomDesignScreen");
-                UnityEngine.Object.DestroyImmediate(screen.lightTweakPanel.gameObject);
+                screen.cacheSetting = CacheSetting.AlwaysCache;
+                LightTweakPanel(screen.lightTweakPanel);
                 screen.iconPrefab = WiredPrefab.Build<DecorIcon>("DecorIcon").gameObject;
                 screen.searchBar.gameObject.AddComponent<Button>();
                 screen.furnitureGrid.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60);
@@ -67,6 +68,7 @@ namespace Space.Tests
             EngineLoop.AddAsset("UI/Prefabs/Screens/ChallengeFeedScreen", () =>
             {
                 var feed = WiredPrefab.Build<ChallengeFeedScreen>("ChallengeFeedScreen");
+                feed.cacheSetting = CacheSetting.AlwaysCache;
                 feed.headerStrings = new[] { "LIVE", "VOTING", "RESULTS" };
                 feed.headerColors = new[] { Color.white, Color.white, Color.white };
                 feed.challengeScroll.defaultHeader = feed.feedFirstHeader = WiredPrefab.Row<ChallengeFeedHeader>("ChallengeFeedHeader", 750, 60);
@@ -88,6 +90,20 @@ namespace Space.Tests
             EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", CorePrefabs.GenericPopup);
             EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialNameEntryPopup", () => WiredPrefab.Build<TutorialNameEntry>("TutorialNameEntryPopup").gameObject);
             EngineLoop.AddAsset("UI/Prefabs/Popups/TutorialRewardPopup", () => WiredPrefab.Build<TutorialReward>("TutorialRewardPopup").gameObject);
+        }
+
+        /// <summary>The design screen's light tweak panel, closed, with the controls it finds under its parts.</summary>
+        static void LightTweakPanel(LightTweakPanel panel)
+        {
+            WiredPrefab.Child<Dropdown>(panel.platform, "Dropdown");
+            WiredPrefab.Child<Dropdown>(panel.lightList, "Dropdown");
+            WiredPrefab.Child<Slider>(panel.envirionment, "Slider");
+            WiredPrefab.Child<Text>(panel.envirionment, "Label");
+            WiredPrefab.Child<Slider>(panel.attribute, "Slider");
+            panel.attribute.gameObject.AddComponent<Text>();
+            panel.lightInfo.gameObject.AddComponent<Text>();
+            foreach (var dropdown in panel.GetComponentsInChildren<Dropdown>(true)) dropdown.captionText = WiredPrefab.Child<Text>(dropdown.transform, "Caption");
+            panel.gameObject.SetActive(false);
         }
 
         /// <summary>Loads a player who finished the old tutorial (every step saved), so the feed opens.</summary>

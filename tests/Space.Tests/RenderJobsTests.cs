@@ -11,22 +11,15 @@ namespace Space.Tests
     {
         static RoomDesignScreen LoadIntoRoom(GameHost host)
         {
-            JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
-            JobsPrefabs.AddFeedScreen();
-            JobsPrefabs.AddRoomAssets();
-            JobsPrefabs.AddGenericPopup();
             JobsPrefabs.AddProfilerOverlay();
-            host.LoadToGame();
+            JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
             return JobsPrefabs.EnterRoom(host, 204);
         }
 
         /// <summary>Opens the light tweak panel as its overlay button does.</summary>
         static LightTweakPanel OpenLightTweak()
         {
-            var overlay = DebugOverlay.Instance;
-            while (overlay.categoryLabel.text != "Rendering") overlay.NextCategory();
-            EngineLoop.RunFrame();
-            overlay.container.GetComponentsInChildren<DebugButton>().First(row => row.nameLabel.text == "Light Tweak!").button.onClick.Invoke();
+            JobsPrefabs.Press("Rendering", "Light Tweak!");
             return ((RoomDesignScreen)Engine.screen.OpenScreen).lightTweakPanel;
         }
 

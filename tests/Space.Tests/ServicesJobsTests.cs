@@ -31,10 +31,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
-                JobsPrefabs.AddFeedScreen();
-                JobsPrefabs.AddRoomAssets();
-                host.LoadToGame();
+                JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
                 JobsPrefabs.EnterRoom(host, 204);
                 var start = WaitForPixel(host, "action_item", "design_session_start");
                 Assert.Equal("204", start["challenge_id"]);
@@ -85,10 +82,7 @@ namespace Space.Tests
             using (var host = new GameHost())
             using (var log = new JobsPrefabs.Log())
             {
-                JobsPrefabs.AddCanvas(JobsPrefabs.DebugOverlay);
-                JobsPrefabs.AddFeedScreen();
-                JobsPrefabs.AddRoomAssets();
-                host.LoadToGame();
+                JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
                 JobsPrefabs.EnterRoom(host, 204);
                 Assert.True(log.Has("Crashlytics: [ChallengeManager] - GotoChallenge() Uptime:"));
                 Assert.True(log.Has("Crashlytics: [RoomDesignScreen] - open() Uptime:"));
