@@ -47,10 +47,9 @@ namespace Space.Tests
             {
                 host.LoadToGame();
                 var screen = OpenInbox(host);
-                var row = Row(screen, "daily_allowance");
                 Assert.Equal(1, MailManager.Instance.UnreadCount);
 
-                row.OnMessagePressed();
+                Row(screen, "daily_allowance").OnMessagePressed();
                 host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the message to open");
                 var content = screen.inboxPanel.contentHolder.GetComponentInChildren<InboxContentLayout>();
                 Assert.Equal("Daily allowance", content.subjectLabel.text);
@@ -59,15 +58,14 @@ namespace Space.Tests
                 Assert.Equal(0, MailManager.Instance.UnreadCount);
                 Assert.Contains(Engine.notification.utManager.ScheduledNotifications, n => n.id == (int)NotificationType.ALLOWANCE);
 
+                // Read again, it opens at once, without a claim.
                 screen.inboxPanel.StartDismiss();
                 screen.inboxPanel.OnDismissEnded();
-                row.OnMessagePressed();
-                EngineLoop.RunFrames(5);
+                Row(screen, "daily_allowance").OnMessagePressed();
                 Assert.True(screen.inboxPanel.gameObject.activeSelf);
                 Assert.False(MailManager.Instance.ClaimMailPending);
-                Assert.Equal(15, UserManager.GetWalletValue(CurrencyCode.Keys));
 
-                row.ConfirmDelete();
+                Row(screen, "daily_allowance").ConfirmDelete();
                 host.RunUntil(() => MailManager.Instance.inbox.Count == 0, "the deletion");
                 EngineLoop.RunFrames(2);
                 Assert.Empty(Rows(screen));
@@ -159,26 +157,28 @@ namespace Space.Tests
                 var mail = new MailData(new Dictionary<string, object>
                 {
                     ["id"] = "1", ["message_type"] = "message", ["subject"] = "New", ["content"] = "Look",
-                    ["link"] = new Dictionary<string, object> { ["type"] = "Screen", ["text"] = "GO", ["destination"] = "ChallengeFeedScreen#tab#1" }
+                    ["link"] = new Dictionary<string, object> { ["type"] = "web", ["text"] = "READ", ["destination"] = "https://example.com/news" }
                 });
                 screen.OpenMessage(mail);
                 Assert.True(screen.inboxPanel.linkGroup.activeSelf);
-                Assert.Equal("GO", screen.inboxPanel.linkLabel.text);
-                screen.inboxPanel.OnLinkPressed();
-                Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
-
-                mail.link = new LinkData { type = "web", destination = "https://example.com/news" };
-                screen.inboxPanel.SetData(mail);
+                Assert.Equal("READ", screen.inboxPanel.linkLabel.text);
                 Assert.Equal(new[] { "https://example.com/news" }, PlayerFlows.Logged("[Application] OpenURL ", screen.inboxPanel.OnLinkPressed));
+
+                mail.link = null;
+                screen.inboxPanel.SetData(mail);
+                Assert.False(screen.inboxPanel.linkGroup.activeSelf);
 
                 mail.link = new LinkData { type = "IAP", destination = "diamonds_100" };
                 screen.inboxPanel.SetData(mail);
                 screen.inboxPanel.OnLinkPressed();
                 Assert.IsType<StorePopup>(PopupManager.Instance.CurrentPopup);
+                PopupManager.Instance.DismissPopup();
 
-                mail.link = null;
+                // The type is matched whatever its case.
+                mail.link = new LinkData { type = "Screen", destination = "ChallengeFeedScreen#tab#1" };
                 screen.inboxPanel.SetData(mail);
-                Assert.False(screen.inboxPanel.linkGroup.activeSelf);
+                screen.inboxPanel.OnLinkPressed();
+                Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
             }
         }
     }

@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Linq;
 using com.dalvalin.space;
 using UnityEngine;
 using Xunit;
@@ -10,9 +10,7 @@ namespace Space.Tests
         /// <summary>The toaster showing now, or null.</summary>
         internal static Toaster Active()
         {
-            foreach (var toaster in CanvasLayers.Instance.effects.GetComponentsInChildren<Toaster>())
-                return toaster;
-            return null;
+            return CanvasLayers.Instance.effects.GetComponentsInChildren<Toaster>().FirstOrDefault();
         }
 
         /// <summary>Plays the showing toaster's Close clip to its end, whose event removes it and shows the next.</summary>
