@@ -11,10 +11,7 @@ namespace Space.Tests
     {
         static GameHost Load()
         {
-            var host = new GameHost();
-            JobAssets.Add();
-            host.LoadToGame();
-            return host;
+            return JobAssets.Load(new GameHost());
         }
 
         static PopupBase Popup { get { return PopupManager.Instance.CurrentPopup; } }
@@ -71,13 +68,12 @@ namespace Space.Tests
                 Assert.False(manager.SubmissionPending);
                 PopupManager.Instance.CloseAll();
 
-                manager.RoomData.ClearItem(manager.RoomData.Spawners.First(s => s.name == "chair_01"));
-                manager.SelectSpawner(null);
+                JobAssets.Furnish(host, ("chair_01", 1004));
                 manager.SubmitRoomDesign();
-                Assert.Equal("chair_01", manager.CurrentSpawner.name);
+                Assert.Equal("lamp_01", manager.CurrentSpawner.name);
                 Assert.Null(Popup);
 
-                JobAssets.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
+                JobAssets.Furnish(host, ("lamp_01", 1008));
                 manager.CurrentChallenge.Cost = 11;
                 manager.SubmitRoomDesign();
                 Assert.IsType<OOCPopup>(Popup);
@@ -199,11 +195,8 @@ namespace Space.Tests
         [Fact]
         public void ADesignWithABorrowedItemStartsTheCooldownsLevelsUpAndRemindsToVote()
         {
-            using (var host = new GameHost())
+            using (var host = JobAssets.Load(new GameHost(), () => PlayerPrefs.SetInt(GameConstants.PlayerPrefKeys.ChallengesWithoutVoting, 34)))
             {
-                JobAssets.Add();
-                PlayerPrefs.SetInt(GameConstants.PlayerPrefKeys.ChallengesWithoutVoting, 34);
-                host.LoadToGame();
                 var maple = Follow(host, 500);
                 var screen = JobAssets.Enter(host, 204);
                 Borrow(host, screen, maple, "sofa_01", 1001);

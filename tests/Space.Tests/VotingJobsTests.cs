@@ -12,10 +12,7 @@ namespace Space.Tests
     {
         static GameHost Load()
         {
-            var host = new GameHost();
-            JobAssets.Add();
-            host.LoadToGame();
-            return host;
+            return JobAssets.Load(new GameHost());
         }
 
         /// <summary>The config flag as the game data would set it; VotingServices reads it again at the next vote.</summary>
