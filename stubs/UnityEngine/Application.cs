@@ -160,6 +160,9 @@ namespace UnityEngine
             Save();
         }
 
+        /// <summary>Drops the values read so far; the next read loads the file again (a new player run).</summary>
+        internal static void Reload() { values = null; }
+
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Store)); }
 
         public static bool HasKey(string key) { return Store.ContainsKey(key); }

@@ -55,7 +55,7 @@ namespace UnityEngine
         internal void DestroyComponent(bool detach)
         {
             if (destroyed) return;
-            if (go != null && go.activeInHierarchy) OnBecameInactive();
+            if (detach && go != null && go.activeInHierarchy) OnBecameInactive();
             OnDestroying();
             destroyed = true;
             if (detach && go != null && !(this is Transform)) go.RemoveComponent(this);

@@ -166,6 +166,7 @@ namespace UnityEngine
             assets.Clear();
             MovementEffects.Timing.KillCoroutines();
             QuitRequested = false;
+            PlayerPrefs.Reload();
             Input.EndFrame();
             Input.SetTouches();
             Time.Restart();

@@ -27,7 +27,10 @@ namespace Space.Tests
         {
             EngineLoop.Reset();
             EventManager.ClearEvents();
-            DataDir = Path.Combine(Path.GetTempPath(), "space-tests", Guid.NewGuid().ToString("N"));
+            // One folder for the test run, emptied for each game: the game keeps persistentDataPath in
+            // statics, as a device's path never changes.
+            DataDir = Path.Combine(Path.GetTempPath(), "space-tests-" + Environment.ProcessId);
+            if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
             Environment.SetEnvironmentVariable("SPACE_DATA_DIR", DataDir);
             ServerUrl = GameServer.Start();
             Environment.SetEnvironmentVariable("SPACE_SERVER", ServerUrl);

@@ -27,7 +27,7 @@ namespace com.dalvalin.space
 
         public int downResolution;
 
-        public static string LOCAL_PATH { get { return Application.persistentDataPath + "/"; } }
+        public static readonly string LOCAL_PATH = Application.persistentDataPath + "/";
 
         private static int wwwTextureTimeout = 15;
         private static int textureMemory = 0;
