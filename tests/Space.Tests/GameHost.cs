@@ -27,6 +27,8 @@ namespace Space.Tests
         {
             EngineLoop.Reset();
             EventManager.ClearEvents();
+            CSTime.TimeOffset = 0;
+            CSTime.ClockError = 0;
             // One folder for the test run, emptied for each game: the game keeps persistentDataPath in
             // statics, as a device's path never changes.
             DataDir = Path.Combine(Path.GetTempPath(), "space-tests-" + Environment.ProcessId);

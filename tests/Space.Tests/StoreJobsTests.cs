@@ -24,7 +24,10 @@ namespace Space.Tests
             ZenmetorAdsManager.UncollectedRewards.Clear();
             var host = new GameHost();
             StorePrefabs.Register();
-            return host.LoadToGame();
+            host.LoadToGame();
+            // The store is opened a minute after the account was made, not within its first second.
+            CSTime.TimeOffset = 60;
+            return host;
         }
 
         /// <summary>The buy FurnitureInfoScreen makes, run until it finishes or a popup opens; [0] holds the finished transaction.</summary>
