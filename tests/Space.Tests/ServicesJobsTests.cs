@@ -120,7 +120,7 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void AClockMoreThanADayOffIsReportedOnce()
+        public void AClockMoreThanADayOffIsReportedOnceUntilTheGameIsPaused()
         {
             using (var host = new GameHost())
             {
@@ -138,6 +138,10 @@ namespace Space.Tests
                     EngineLoop.RunFrames(10);
                     Assert.Single(Pixels("error", "UserTimeIsOff"));
                     Assert.InRange(CSTime.ClockError, -259202, -259198);
+                    EngineLoop.Pause(true);
+                    EngineLoop.Pause(false);
+                    CSTime.ServerTimeRecieved(now - 2 * 86400);
+                    host.RunUntil(() => Pixels("error", "UserTimeIsOff").Count() == 2, "the report after the pause");
                 }
                 finally
                 {

@@ -108,6 +108,7 @@ namespace com.dalvalin.space
             for (int i = 0; i < mActiveManagerList.Count; i++ ) {
                 mActiveManagerList[i].OnApplicationPause(pauseStatus);
             }
+            EventManager.Invoke(GameEvent.OnGamePaused, pauseStatus);
         }
 
         /// <summary>
