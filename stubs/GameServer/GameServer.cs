@@ -29,7 +29,8 @@ namespace Space.Server
         static Backend backend;
 
         /// <summary>The analytics pixel's recorded query strings, oldest first.</summary>
-        public static readonly List<string> PixelLog = new List<string>();
+        public static List<string> PixelLog { get { lock (pixels) return new List<string>(pixels); } }
+        static readonly List<string> pixels = new List<string>();
         /// <summary>What the CMS received, by action name then challenge id.</summary>
         public static readonly Dictionary<string, JsonObject> CmsSettings = new Dictionary<string, JsonObject>();
         /// <summary>Seconds added to the server's clock, so that a test can move time on; Start resets it.</summary>
@@ -47,7 +48,7 @@ namespace Space.Server
             Stop();
             ClockOffset = 0;
             backend = new Backend(new GameData(AppContext.BaseDirectory));
-            PixelLog.Clear();
+            lock (pixels) pixels.Clear();
             CmsSettings.Clear();
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
@@ -125,7 +126,7 @@ namespace Space.Server
 
         static Reply Pixel(string query)
         {
-            PixelLog.Add(query);
+            lock (pixels) pixels.Add(query);
             return new Reply(200, "image/gif", Convert.FromBase64String("R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7"));
         }
 

@@ -14,10 +14,7 @@ namespace Space.Tests
         /// <summary>The pixel host's recorded events with that parameter value.</summary>
         static NameValueCollection[] Pixels(string key, string value)
         {
-            lock (GameServer.PixelLog)
-            {
-                return GameServer.PixelLog.Select(query => HttpUtility.ParseQueryString(query)).Where(pixel => pixel[key] == value).ToArray();
-            }
+            return GameServer.PixelLog.Select(query => HttpUtility.ParseQueryString(query)).Where(pixel => pixel[key] == value).ToArray();
         }
 
         static NameValueCollection WaitForPixel(GameHost host, string key, string value)
