@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Resources, serving what the project ships under src/Resources/
-// (copied beside the program): a text file loads as a TextAsset, an image as a Texture2D.
-// Prefabs and scenes are engine assets that are not shipped, so they load as null, as a missing
-// asset does in Unity, unless the host registered one with EngineLoop.AddAsset.
+// (copied beside the program): a text file loads as a TextAsset, an image as a Texture2D, a
+// prefab (.prefab) as its GameObject and a material (.mat) as a Material, each of these two built
+// once per path (Prefab.cs). A missing asset loads as null, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +35,13 @@ namespace UnityEngine
             if (file == null) return null;
             string ext = Path.GetExtension(file).ToLowerInvariant();
             Object asset = null;
+            if (ext == ".prefab" || ext == ".mat")
+            {
+                asset = ext == ".prefab" ? Prefab.LoadPrefab(file) : Prefab.LoadMaterial(file);
+                asset.name = Path.GetFileName(path);
+                EngineLoop.AddAsset(path, asset);
+                return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
+            }
             if (TextExtensions.Contains(ext) && systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
                 asset = new TextAsset(File.ReadAllBytes(file));
             else if (ImageExtensions.Contains(ext) && systemTypeInstance.IsAssignableFrom(typeof(Texture2D)))
