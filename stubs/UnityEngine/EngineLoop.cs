@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: the player loop, which Unity runs and this stand-in exposes so
 // that the start program and the tests can drive it. Each frame runs Start for new components,
-// FixedUpdate, Update, the coroutines and Invokes, LateUpdate, the end-of-frame coroutines and the
-// destructions queued with Object.Destroy, over the live objects of the scene.
+// FixedUpdate, Update, the coroutines and Invokes, the animators, LateUpdate, the end-of-frame
+// coroutines and the destructions queued with Object.Destroy, over the live objects of the scene.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -86,6 +86,12 @@ namespace UnityEngine
                 mb.RunInvokes();
             }
             OnUpdate?.Invoke();
+            foreach (var go in live)
+            {
+                if (go.destroyed || !go.registered) continue;
+                foreach (var c in go.ComponentList.ToArray())
+                    if (c is Animator animator && animator.isActiveAndEnabled) animator.Advance(Time.deltaTime);
+            }
             foreach (var mb in Behaviours(live)) if (mb.isActiveAndEnabled && mb.started) Messages.Send(mb, "LateUpdate", null);
             OnLateUpdate?.Invoke();
             foreach (var mb in Behaviours(Objects()))

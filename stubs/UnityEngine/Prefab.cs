@@ -45,7 +45,18 @@ namespace UnityEngine
         }
 
         /// <summary>The type of a component or call target by its name or full name, among the loaded assemblies.</summary>
+        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+
         internal static Type FindType(string name)
+        {
+            lock (types)
+            {
+                if (!types.TryGetValue(name, out var type)) types[name] = type = Search(name);
+                return type;
+            }
+        }
+
+        static Type Search(string name)
         {
             var found = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })

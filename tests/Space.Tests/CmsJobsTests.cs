@@ -14,8 +14,7 @@ namespace Space.Tests
         /// </summary>
         static RoomDesignScreen LoadIntoRoomWithTweaker(GameHost host)
         {
-            JobsPrefabs.AddSpawnerTool();
-            JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
+            JobsPrefabs.Load(host);
             ChallengeManager.Instance.enableSpawnerTweakerTool = true;
             return JobsPrefabs.EnterRoom(host, 204);
         }

@@ -13,7 +13,7 @@ namespace Space.Tests
     {
         static GameHost LoadWithOverlay(GameHost host)
         {
-            return JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
+            return JobsPrefabs.Load(host);
         }
 
         static ObjectSpawnerBehavior Spawner(string name)

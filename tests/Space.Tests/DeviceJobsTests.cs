@@ -130,8 +130,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                JobsPrefabs.AddScreen<BrandInfoScreen>();
-                JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
+                JobsPrefabs.Load(host);
                 BrandData brand = Engine.GameData.brands.First();
                 Engine.screen.Transition("BrandInfoScreen", brand);
                 string key = ((BrandInfoScreen)Engine.screen.OpenScreen).brandImageLoader.textureWrapper.key;
@@ -188,7 +187,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
+                JobsPrefabs.Load(host);
                 RoomDesignScreen screen = JobsPrefabs.EnterRoom(host, 204);
                 var sofa = ChallengeManager.Instance.RoomData.Spawners.First(spawner => spawner.name == "sofa_01");
                 screen.Icons.First(icon => icon.Spawner == sofa).OnTapped();

@@ -3,8 +3,6 @@ using System.IO;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
-using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,9 +11,7 @@ namespace Space.Tests
 {
     /// <summary>
     /// Runs the game as the start program does: a fresh data folder, the stand-in server on a free
-    /// loopback port, and the scene's Engine object. Prefabs are engine assets that are not written,
-    /// so the ones a test needs are built here as the engine would build them and registered as
-    /// assets.
+    /// loopback port, and the scene's Engine object; the game loads its shipped views.
     /// </summary>
     public sealed class GameHost : IDisposable
     {
@@ -23,7 +19,7 @@ namespace Space.Tests
         public readonly string ServerUrl;
         public GameObject EngineObject;
 
-        public GameHost(bool withPrefabs = true)
+        public GameHost()
         {
             EngineLoop.Reset();
             EventManager.ClearEvents();
@@ -36,13 +32,6 @@ namespace Space.Tests
             Environment.SetEnvironmentVariable("SPACE_DATA_DIR", DataDir);
             ServerUrl = GameServer.Start();
             Environment.SetEnvironmentVariable("SPACE_SERVER", ServerUrl);
-            if (withPrefabs)
-            {
-                EngineLoop.AddAsset("World/Prefabs/Main Camera", MainCameraPrefab);
-                EngineLoop.AddAsset("UI/Prefabs/Canvas", CanvasPrefab);
-                EngineLoop.AddAsset("World/Prefabs/TapjoyUnity", () => new GameObject("TapjoyUnity", typeof(TapjoyManager)));
-                EngineLoop.AddAsset("World/Prefabs/ZenmetorAdsObject", () => new GameObject("ZenmetorAdsObject", typeof(ZenmetorAdsManager)));
-            }
         }
 
         /// <summary>The scene's Engine object with its EngineConfig, as the start creates it; Awake boots the game.</summary>
@@ -87,51 +76,6 @@ namespace Space.Tests
             GameServer.Stop();
             Environment.SetEnvironmentVariable("SPACE_SERVER", null);
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
-        }
-
-        // ---- Prefabs, as the engine builds them -------------------------------------------------
-
-        public static GameObject MainCameraPrefab()
-        {
-            var camera = new GameObject("Main Camera", typeof(Camera), typeof(ImageEffectExporter), typeof(Bloom));
-            camera.tag = "MainCamera";
-            var plane = new GameObject("BackgroundPlane", typeof(MeshRenderer));
-            plane.transform.SetParent(camera.transform);
-            return camera;
-        }
-
-        public static GameObject CanvasPrefab()
-        {
-            var canvas = new GameObject("Canvas");
-            canvas.AddComponent<RectTransform>();
-            canvas.AddComponent<Canvas>();
-            canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(750, 1334);
-            var layers = canvas.AddComponent<CanvasLayers>();
-            layers.canvas = canvas.GetComponent<Canvas>();
-            layers.canvasTransform = canvas.GetComponent<RectTransform>();
-            layers.root = Layer(canvas, "Root");
-            layers.screens = Layer(layers.root.gameObject, "Screens");
-            layers.overlay = Layer(layers.root.gameObject, "Overlay");
-            layers.scrim = Layer(layers.root.gameObject, "Scrim").gameObject;
-            layers.scrim.AddComponent<Image>();
-            layers.scrim.SetActive(false);
-            layers.popups = Layer(layers.root.gameObject, "Popups");
-            layers.effects = Layer(layers.root.gameObject, "Effects");
-            layers.tutorial = Layer(layers.root.gameObject, "Tutorial");
-            layers.inputBlocker = Layer(layers.root.gameObject, "InputBlocker").gameObject;
-            layers.inputBlocker.SetActive(false);
-            return canvas;
-        }
-
-        public static RectTransform Layer(GameObject parent, string name)
-        {
-            var layer = new GameObject(name, typeof(RectTransform));
-            layer.transform.SetParent(parent.transform, false);
-            var rt = (RectTransform)layer.transform;
-            rt.anchorMin = Vector2.zero;
-            rt.anchorMax = Vector2.one;
-            rt.sizeDelta = Vector2.zero;
-            return rt;
         }
     }
 }

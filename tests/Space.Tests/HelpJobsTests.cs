@@ -7,19 +7,6 @@ namespace Space.Tests
 {
     public class HelpJobsTests
     {
-        static void RegisterHelpUi()
-        {
-            ShoppingJobsTests.RegisterShopUi();
-            EngineLoop.AddAsset("UI/Prefabs/Popups/HelpPopup", () =>
-            {
-                var popup = WiredPrefab.Build<HelpPopup>("HelpPopup");
-                ((RectTransform)popup.helpScroll.transform).sizeDelta = new Vector2(750, 200);
-                popup.helpScroll.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60);
-                popup.helpScroll.defaultLayout = WiredPrefab.Build<HelpLayout>("HelpLayout");
-                return popup.gameObject;
-            });
-        }
-
         static HelpPopup PressHelp()
         {
             ScreenManager.Instance.GetOverlay("Header").GetComponent<Header>().helpButton.onClick.Invoke();
@@ -34,7 +21,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                RegisterHelpUi();
                 PlayerFlows.LoadReturningPlayer(host);
                 Footer.Instance.buttons[1].OnFooterButtonPressed();
 
@@ -55,7 +41,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                RegisterHelpUi();
                 PlayerFlows.EnterALiveRoom(host);
 
                 var help = PressHelp();

@@ -151,7 +151,6 @@ namespace Space.Tests
         {
             using (var host = ProfilePrefabs.Host())
             {
-                StorePrefabs.Register();
                 host.LoadToGame();
                 var screen = OpenInbox(host);
                 var mail = new MailData(new Dictionary<string, object>

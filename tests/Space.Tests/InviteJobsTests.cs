@@ -18,7 +18,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                PlayerFlows.RegisterGameUi();
                 var screen = PlayerFlows.EnterALiveRoom(host);
                 var friends = screen.mBorrowPanel.uiScroll;
                 friends.AddLayout(null, screen.mBorrowPanel.moreFriendsPrefab);
@@ -34,7 +33,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                PlayerFlows.RegisterGameUi();
                 var screen = PlayerFlows.EnterALiveRoom(host);
                 var panel = screen.mBorrowPanel;
                 Assert.False(FacebookManager.Instance.IsLoggedIn);

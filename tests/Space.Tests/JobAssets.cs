@@ -7,47 +7,17 @@ using UnityEngine.UI;
 namespace Space.Tests
 {
     /// <summary>
-    /// What the submitting, voting, results, leaderboard and design info jobs' tests add to the
-    /// game's UI of PlayerFlows: their screens and popups; entering, furnishing and submitting a
-    /// room, and the stand-in server's clock.
+    /// What the submitting, voting, results, leaderboard and design info jobs' tests share:
+    /// entering, furnishing and submitting a room, and the stand-in server's clock.
     /// </summary>
     public static class JobAssets
     {
         /// <summary>A design for challenge 204 that meets its rules with items a new player can buy.</summary>
         public static readonly (string, int)[] OwnDesign = { ("sofa_01", 1002), ("chair_01", 1004), ("lamp_01", 1008) };
 
-        /// <summary>The game's UI with these jobs' screens and popups, loaded for a returning player.</summary>
+        /// <summary>A returning player's game, loaded after the action (the server's data changed, say).</summary>
         public static GameHost Load(GameHost host, Action beforeLoading = null)
         {
-            PlayerFlows.RegisterGameUi();
-            EngineLoop.AddAsset("UI/Prefabs/Popups/SubmitPopup", () => WiredPrefab.Build<SubmitPopup>("SubmitPopup").gameObject);
-            EngineLoop.AddAsset("UI/Prefabs/Popups/UserLevelUpPopup", () => WiredPrefab.Build<UserLevelUpPopup>("UserLevelUpPopup").gameObject);
-            EngineLoop.AddAsset("UI/Prefabs/Popups/OOCPopup", StorePrefabs.OOCPopup);
-            JobsPrefabs.AddScreen<VoteStartScreen>();
-            JobsPrefabs.AddScreen<VoteScreen>(s => s.panelPrefab = WiredPrefab.Build<VotePanel>("VotePanel").gameObject);
-            JobsPrefabs.AddScreen<ResultsScreen>(s =>
-            {
-                s.prizePrefab = WiredPrefab.Build<PrizeButton>("PrizeButton").gameObject;
-                s.topDesignPrefab = WiredPrefab.Build<InfoDesignLayout>("InfoDesignLayout").gameObject;
-                s.prizeGrid.gameObject.AddComponent<GridLayoutGroup>();
-                s.topDesignGrid.gameObject.AddComponent<GridLayoutGroup>();
-                s.shareButton.gameObject.AddComponent<Button>();
-            });
-            JobsPrefabs.AddScreen<DesignInfoScreen>(s =>
-            {
-                s.itemGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300).gameObject;
-                s.itemGrid.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60).gameObject;
-                s.shareDesignButton.gameObject.AddComponent<Button>();
-            });
-            JobsPrefabs.AddScreen<LeaderboardScreen>(s =>
-            {
-                var board = WiredPrefab.Build<LeaderboardScroll>("LeaderboardScroll");
-                board.grid.defaultLayout = WiredPrefab.Row<LeaderboardLayout>("LeaderboardLayout", 250, 300).gameObject;
-                s.scrollPrefab = board.gameObject;
-                s.topDesignsGrid.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60).gameObject;
-                s.topDesignsGrid.defaultLayout = WiredPrefab.Build<TopDesignLayout>("TopDesignLayout").gameObject;
-                s.selector.tabPrefab = WiredPrefab.Build<SelectorTab>("SelectorTab").gameObject;
-            });
             beforeLoading?.Invoke();
             PlayerFlows.LoadReturningPlayer(host);
             return host;

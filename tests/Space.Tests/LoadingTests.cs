@@ -28,7 +28,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                EngineLoop.AddAsset("UI/Prefabs/Popups/GenericPopup", CorePrefabs.GenericPopup);
                 host.Boot();
                 var loader = LoadingManager.Instance;
                 var blob = new GameDataBlob();

@@ -7,17 +7,6 @@ namespace Space.Tests
 {
     public class NavigationJobsTests
     {
-        /// <summary>The canvas with its footer, the home feed, the item and brand info screens and the message popup.</summary>
-        static GameHost LoadWithScreens(GameHost host)
-        {
-            JobsPrefabs.AddScreen<FurnitureInfoScreen>(screen =>
-            {
-                screen.cacheSetting = CacheSetting.AlwaysCache;
-                screen.infoGroup.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
-            });
-            JobsPrefabs.AddScreen<BrandInfoScreen>();
-            return JobsPrefabs.Load(host);
-        }
 
         static void Back()
         {
@@ -33,7 +22,7 @@ namespace Space.Tests
         [Fact]
         public void ScreensStackWithTheirDataBackReturnsAndFooterScreensAreRoots()
         {
-            using (var host = LoadWithScreens(new GameHost()))
+            using (var host = JobsPrefabs.Load(new GameHost()))
             {
                 UIScreen home = Engine.screen.OpenScreen;
                 Assert.Equal(ScreenManager.HOME_SCREEN_NAME, home.name);
@@ -76,7 +65,7 @@ namespace Space.Tests
         [Fact]
         public void BackGoesToTheOverrideThenThePopupThenTheScreenAndTheOpenScreenIsNotStackedTwice()
         {
-            using (var host = LoadWithScreens(new GameHost()))
+            using (var host = JobsPrefabs.Load(new GameHost()))
             using (var log = new JobsPrefabs.Log())
             {
                 UIScreen home = Engine.screen.OpenScreen;

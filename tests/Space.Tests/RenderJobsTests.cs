@@ -11,8 +11,7 @@ namespace Space.Tests
     {
         static RoomDesignScreen LoadIntoRoom(GameHost host)
         {
-            JobsPrefabs.AddProfilerOverlay();
-            JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
+            JobsPrefabs.Load(host);
             return JobsPrefabs.EnterRoom(host, 204);
         }
 

@@ -11,15 +11,12 @@ namespace Space.Tests
 {
     public class RoomTests
     {
-        /// <summary>Loads to GAME with the room's engine assets and enters the challenge as the feed's popup does.</summary>
+        /// <summary>Loads a returning player to GAME and enters the challenge as the feed's popup does.</summary>
         internal static RoomData EnterChallenge(GameHost host, int id)
         {
-            EngineLoop.AddAsset("World/Prefabs/Main Camera", MainCamera);
-            EngineLoop.AddAsset("World/Prefabs/Environment/CubeSpawner", () => new GameObject("CubeSpawner", typeof(ObjectSpawnerBehavior), typeof(SpawnerAlignment)));
-            EngineLoop.AddAsset("World/Materials/Shadow/Transparent", new Material(Shader.Find("Custom/Transparent")));
-            host.LoadToGame();
+            PlayerFlows.LoadReturningPlayer(host);
             ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(id));
-            host.RunUntil(() => ChallengeManager.Instance.RoomData != null, "the room");
+            host.RunUntil(() => ChallengeManager.Instance.RoomData != null && ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the room");
             return ChallengeManager.Instance.RoomData;
         }
 
@@ -46,8 +43,7 @@ namespace Space.Tests
             {
                 var room = EnterChallenge(host, 204);
                 var manager = ChallengeManager.Instance;
-                var undo = UndoPanel();
-                undo.ConfigureUIElements();
+                var undo = ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).undoPanel;
                 var sofa = room.Spawners.Single(s => s.name == "sofa_01");
                 var chair = room.Spawners.Single(s => s.name == "chair_01");
                 FurnitureData owned = ItemManager.GetByItemID(1002), unowned = ItemManager.GetByItemID(1003);
@@ -72,46 +68,6 @@ namespace Space.Tests
                 undo.OnUndoPressed();
                 Assert.True(room.IsEmpty);
             }
-        }
-
-        static GameObject MainCamera()
-        {
-            var camera = GameHost.MainCameraPrefab();
-            camera.transform.Find("BackgroundPlane").GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-            return camera;
-        }
-
-        /// <summary>
-        /// The design screen's undo panel as its prefab holds it, with the parts of the screen it
-        /// reaches (borrow panel, furniture grid); the screen itself stays closed.
-        /// </summary>
-        static UndoPanel UndoPanel()
-        {
-            var screenObject = new GameObject("RoomDesignScreen", typeof(RectTransform));
-            screenObject.SetActive(false);
-            var screen = screenObject.AddComponent<RoomDesignScreen>();
-            screen.mBorrowPanel = CorePrefabs.Child<BorrowPanel>(screenObject, "BorrowPanel");
-            var grid = new GameObject("FurnitureGrid", typeof(RectTransform));
-            var scrollRect = grid.AddComponent<ScrollRect>();
-            scrollRect.viewport = GameHost.Layer(grid, "Viewport");
-            scrollRect.content = GameHost.Layer(scrollRect.viewport.gameObject, "Content");
-            screen.furnitureGrid = grid.AddComponent<UIScroll>();
-            var panel = CorePrefabs.Child<UndoPanel>(screenObject, "UndoPanel");
-            panel.roomDesignScreen = screen;
-            panel.undoButton = UndoButton(panel.gameObject, "Undo", out panel.undoButtonText, out panel.undoButtonText2, out panel.undoButtonShadow);
-            panel.redoButton = UndoButton(panel.gameObject, "Redo", out panel.redoButtonText, out panel.redoButtonText2, out panel.redoButtonShadow);
-            return panel;
-        }
-
-        static MultiImageButton UndoButton(GameObject panel, string name, out Text text, out Text text2, out GameObject shadow)
-        {
-            var button = CorePrefabs.Child<MultiImageButton>(panel, name);
-            button.targetGraphic = button.gameObject.AddComponent<Image>();
-            button.graphics = new Graphic[0];
-            text = CorePrefabs.Child<Text>(button.gameObject, "Label");
-            text2 = CorePrefabs.Child<Text>(button.gameObject, "Label2");
-            shadow = CorePrefabs.Child<RectTransform>(button.gameObject, "Shadow").gameObject;
-            return button;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
+                JobsPrefabs.Load(host);
                 JobsPrefabs.EnterRoom(host, 204);
                 var start = WaitForPixel(host, "action_item", "design_session_start");
                 Assert.Equal("204", start["challenge_id"]);
@@ -79,7 +79,7 @@ namespace Space.Tests
             using (var host = new GameHost())
             using (var log = new JobsPrefabs.Log())
             {
-                JobsPrefabs.Load(host, JobsPrefabs.DebugOverlay);
+                JobsPrefabs.Load(host);
                 JobsPrefabs.EnterRoom(host, 204);
                 Assert.True(log.Has("Crashlytics: [ChallengeManager] - GotoChallenge() Uptime:"));
                 Assert.True(log.Has("Crashlytics: [RoomDesignScreen] - open() Uptime:"));

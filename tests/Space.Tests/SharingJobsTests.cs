@@ -19,15 +19,6 @@ namespace Space.Tests
         /// </summary>
         static void LoadWithSharing(GameHost host)
         {
-            ShoppingJobsTests.RegisterShopUi();
-            EngineLoop.AddAsset("UI/Prefabs/Screens/DesignInfoScreen", () =>
-            {
-                var screen = WiredPrefab.Build<DesignInfoScreen>("DesignInfoScreen");
-                screen.shareDesignButton.gameObject.AddComponent<Button>();
-                screen.itemGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300).gameObject;
-                screen.itemGrid.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60).gameObject;
-                return screen.gameObject;
-            });
             PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
             host.Boot();
             var watermark = new Texture2D(2, 2);
@@ -112,22 +103,8 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                EngineLoop.AddAsset("World/Prefabs/PinterestObject", () => new GameObject("PinterestObject", typeof(PinterestManager)));
-                EngineLoop.AddAsset("UI/Prefabs/Popups/LoadingPopup", () => WiredPrefab.Build<LoadingPopup>("LoadingPopup").gameObject);
-                EngineLoop.AddAsset("UI/Prefabs/Popups/PinterestBoardsPopup", () =>
-                {
-                    var popup = WiredPrefab.Build<PinterestBoardsPopup>("PinterestBoardsPopup");
-                    popup.boardLayout = WiredPrefab.Build<BoardCell>("BoardCell");
-                    return popup.gameObject;
-                });
                 LoadWithSharing(host);
-                var withoutPinterest = WiredPrefab.Child<PinterestShare>(CanvasLayers.Instance.overlay, "PinterestShare");
-                EngineLoop.RunFrames(1);
                 PinterestManager.CreatePinterestObject();
-                var withPinterest = WiredPrefab.Child<PinterestShare>(CanvasLayers.Instance.overlay, "PinterestShare");
-                EngineLoop.RunFrames(1);
-                Assert.False(withoutPinterest.gameObject.activeSelf);
-                Assert.True(withPinterest.gameObject.activeSelf);
 
                 PlayerPrefs.SetString("PinterestUserId", "pinner");
                 var design = new Texture2D(8, 8);

@@ -11,39 +11,6 @@ namespace Space.Tests
 {
     public class ShoppingJobsTests
     {
-        internal static void RegisterShopUi()
-        {
-            PlayerFlows.RegisterGameUi();
-            EngineLoop.AddAsset("UI/Prefabs/Screens/ShoppingScreen", () =>
-            {
-                var shop = WiredPrefab.Build<ShoppingScreen>("ShoppingScreen");
-                shop.tapController = null;
-                shop.arrivalsGrid.defaultHeader = WiredPrefab.Row<UIScrollHeader>("Header", 750, 60);
-                shop.arrivalsGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300);
-                shop.brandsGrid.defaultLayout = WiredPrefab.Row<ShopBrandButton>("ShopBrandButton", 250, 250).gameObject;
-                shop.categoryGrid.defaultLayout = WiredPrefab.Row<ShopCategoryButton>("ShopCategoryButton", 250, 250).gameObject;
-                shop.brandsGrid.gridCount = shop.categoryGrid.gridCount = 3;
-                return shop.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Screens/ShoppingGridScreen", () =>
-            {
-                var grid = WiredPrefab.Build<ShoppingGridScreen>("ShoppingGridScreen");
-                grid.filteredGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300).gameObject;
-                grid.filteredGrid.gridCount = 3;
-                grid.searchBar.termPrefab = WiredPrefab.Build<FilterButton>("FilterButton");
-                WiredPrefab.FilterMenu(grid.searchBar.dropdown);
-                return grid.gameObject;
-            });
-            EngineLoop.AddAsset("UI/Prefabs/Screens/BrandInfoScreen", () => WiredPrefab.Build<BrandInfoScreen>("BrandInfoScreen").gameObject);
-            EngineLoop.AddAsset("UI/Prefabs/Screens/FurnitureInfoScreen", () =>
-            {
-                var info = WiredPrefab.Build<FurnitureInfoScreen>("FurnitureInfoScreen");
-                info.infoGroup.gameObject.AddComponent<VerticalLayoutGroup>();
-                info.topLooksGrid.defaultLayout = WiredPrefab.Row<InventoryItemButton>("InventoryItemButton", 250, 300).gameObject;
-                return info.gameObject;
-            });
-        }
-
         /// <summary>Moves the game's clock (its debug time offset) to a Unix time.</summary>
         internal static void SetClock(long unixTime)
         {
@@ -68,7 +35,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                RegisterShopUi();
                 PlayerFlows.LoadReturningPlayer(host);
                 try
                 {
@@ -110,7 +76,6 @@ namespace Space.Tests
 
         static void OpenTheShop(GameHost host)
         {
-            RegisterShopUi();
             PlayerFlows.LoadReturningPlayer(host);
             Footer.Instance.buttons[1].OnFooterButtonPressed();
             EngineLoop.RunFrames(2);

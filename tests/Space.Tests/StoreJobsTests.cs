@@ -23,8 +23,7 @@ namespace Space.Tests
             ZenmetorAdsManager.debugAdNetworksDict.Clear();
             ZenmetorAdsManager.UncollectedRewards.Clear();
             var host = new GameHost();
-            StorePrefabs.Register();
-            host.LoadToGame();
+            PlayerFlows.LoadReturningPlayer(host);
             // The store is opened a minute after the account was made, not within its first second.
             CSTime.TimeOffset = 60;
             return host;
@@ -296,6 +295,7 @@ namespace Space.Tests
                     offers.rewardButton.onClick.Invoke();
                     host.RunUntil(() => fetches == 1, "the inbox");
                     Assert.Equal(1, shows);
+                    host.RunUntil(() => CanvasLayers.Instance.effects.GetComponentInChildren<TapjoyToaster>() != null, "the offerwall's toaster, after the welcome");
                     Assert.Contains("claimed in your inbox", CanvasLayers.Instance.effects.GetComponentInChildren<TapjoyToaster>().text.text);
 
                     offers.rewardButton.onClick.Invoke();

@@ -49,7 +49,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                PlayerFlows.RegisterGameUi();
                 var room = DesignTheTutorialRoom(host);
                 var challenge = ChallengeManager.Instance.CurrentChallenge;
                 int cash = UserManager.GetWalletValue(CurrencyCode.Cash);
@@ -90,7 +89,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                PlayerFlows.RegisterGameUi();
                 host.LoadToGame();
                 var done = new[] { "Tutorial.Welcome", "Tutorial.EnterVoting", "Tutorial.EnterChallengeFromFeed", "Tutorial.PurchaseButton" };
                 UserManager.Instance.SaveQuests(done.Select(key => new QuestData { key = key, progress = 1 }).ToList());
@@ -114,7 +112,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                PlayerFlows.RegisterGameUi();
                 PlayerFlows.LoadReturningPlayer(host);
                 host.RunUntil(() => !PlayerPrefs.HasKey(TutorialManager.kLegacyTutorial), "the old flag dropped");
 
@@ -131,7 +128,6 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                PlayerFlows.RegisterGameUi();
                 DesignTheTutorialRoom(host);
                 GameServer.Stop();
                 Dialog.cutoutButton.OnButtonPressed();
