@@ -1,9 +1,13 @@
 // Stand-in for Prime31's Etcetera plug-in for Android: a device where the user has granted the
 // permissions (a permission request is answered on the objects holding EtceteraAndroidEventListener).
 // Web views, the e-mail composer, toasts and the store page are only logged; the user closes the
-// web view and cancels the album picker.
+// web view. The album picker answers with the image file named by SPACE_ALBUM_PICTURE on the next
+// frame, as the plug-in's callback arrives (albumChooserSucceededEvent with its full path); when
+// that is not set, the user cancels the picker.
 using System;
+using System.IO;
 using System.Linq;
+using MovementEffects;
 using UnityEngine;
 
 namespace Prime31
@@ -36,7 +40,18 @@ namespace Prime31
 
         public static void openReviewPageInPlayStore(bool openedFromAppStore) { Debug.Log("EtceteraAndroid: store review page"); }
 
-        public static void promptForPictureFromAlbum(string name) { Debug.Log("EtceteraAndroid album picker: cancelled"); }
+        public static void promptForPictureFromAlbum(string name)
+        {
+            string picture = Environment.GetEnvironmentVariable("SPACE_ALBUM_PICTURE");
+            if (string.IsNullOrEmpty(picture))
+            {
+                Debug.Log("EtceteraAndroid album picker: cancelled");
+                return;
+            }
+            string path = Path.GetFullPath(picture);
+            Debug.Log("EtceteraAndroid album picker: " + path);
+            Timing.CallDelayed(0f, () => EtceteraAndroidManager.RaiseAlbumChooserSucceeded(path));
+        }
     }
 
     public static class EtceteraAndroidManager
@@ -52,6 +67,8 @@ namespace Prime31
         public static event Action<string> albumChooserSucceededEvent;
 
         internal static void RaiseWebViewCancelled() { webViewCancelledEvent?.Invoke(); }
+
+        internal static void RaiseAlbumChooserSucceeded(string path) { albumChooserSucceededEvent?.Invoke(path); }
     }
 
     public class EtceteraEventListener : MonoBehaviour { }
