@@ -147,7 +147,7 @@ namespace UnityEngine
                 if (type.IsEnum) return node is JsonValue v && v.TryGetValue(out string s) ? Enum.Parse(type, s) : Enum.ToObject(type, (int)node);
                 if (type.IsPrimitive) return Convert.ChangeType((double)node, type);
                 if (typeof(Object).IsAssignableFrom(type)) return Reference(node.AsObject(), type, member);
-                if (type == typeof(UnityEvent) || IsGenericEvent(type))
+                if (typeof(UnityEvent).IsAssignableFrom(type) || IsGenericEvent(type))
                 {
                     var ev = current ?? Activator.CreateInstance(type, true);
                     var calls = BaseField(ev);

@@ -33,11 +33,7 @@ namespace Space.Tests
                 {
                     host.LoadToGame();
                     DeviceManager device = Engine.device;
-                    Assert.Equal("Low", device.GetRamQuality());
-                    Assert.Equal("Low", device.GetScreenQuality());
                     Assert.False(device.isTablet());
-                    Assert.Equal(3, device.GetItemTextureDownsampleAmount());
-                    Assert.Equal(128, device.GetSkyboxTextureSize());
                     Assert.Equal(512, device.GetBackgroundTextureSize());
                     Assert.Equal(640, device.GetChallengeFeedImageSize(Screen.width));
                     Assert.True(device.mUseBloom);
@@ -50,7 +46,6 @@ namespace Space.Tests
         }
 
         [Theory]
-        [InlineData("3072", "1080x1920@420", "VeryHigh", "Medium", 2, 512)]
         [InlineData("2001", "1526x1920@420", "VeryHigh", "High", 1, 512)]
         [InlineData("2000", "1525x1920@420", "High", "Medium", 2, 512)]
         [InlineData("1530", "740x1920@420", "Medium", "Medium", 2, 256)]

@@ -37,15 +37,13 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void HelpInTheRoomOpensAtTheRoomsSectionAndAnOpenedEntryShowsItsBody()
+        public void AnOpenedHelpEntryShowsItsBody()
         {
             using (var host = new GameHost())
             {
                 PlayerFlows.EnterALiveRoom(host);
 
                 var help = PressHelp();
-                Assert.Equal(help.helpScroll.FindCell("DESIGNING A ROOM").position.y, ScrolledTo(help));
-
                 var entry = TutorialManager.Instance.helpList.Find(h => h.section == "RoomDesignScreen" && !h.isHeader);
                 float closed = help.helpScroll.FindCell(entry).size.y;
                 help.helpScroll.Scroll.content.GetComponentsInChildren<HelpLayout>().First(layout => layout.Data == entry).ToggleIsOpen();

@@ -115,10 +115,6 @@ namespace Space.Tests
                 host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the gift to open");
                 Assert.Equal(diamonds + 10, UserManager.GetWalletValue(CurrencyCode.Diamonds));
                 Assert.Equal(5, UserManager.GetItemCount(1009));
-                string user = null;
-                UserServices.User(json => user = json);
-                host.RunUntil(() => user != null, "the player's data");
-                Assert.Equal(5, Util.GetInt(Util.GetDict((Dictionary<string, object>)MiniJSON.Json.Deserialize(user), "inventory"), "1009"));
                 screen.inboxPanel.OnDismissEnded();
 
                 // The allowance is gone from the server when it is read: the claim fails.

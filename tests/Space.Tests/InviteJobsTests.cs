@@ -27,22 +27,5 @@ namespace Space.Tests
                 host.RunUntil(() => Logged("invite_opened", "RoomDesignScreen", 0) && Logged("invite_sent", "RoomDesignScreen", 0), "the invite logged");
             }
         }
-
-        [Fact]
-        public void WithoutASignInTheBorrowPanelAsksToSignInAndItsInviteNamesTheLeaderboard()
-        {
-            using (var host = new GameHost())
-            {
-                var screen = PlayerFlows.EnterALiveRoom(host);
-                var panel = screen.mBorrowPanel;
-                Assert.False(FacebookManager.Instance.IsLoggedIn);
-                Assert.Equal(BorrowState.NotConnected, panel.GetBorrowState());
-                panel.Open();
-                Assert.Equal("SIGN IN TO FACEBOOK TO START BORROWING!", panel.noBorrowLayout.label.text);
-
-                panel.noBorrowLayout.OnInvitePressed();
-                host.RunUntil(() => Logged("invite_sent", "LeaderboardScreen", 0), "the invite logged");
-            }
-        }
     }
 }

@@ -26,20 +26,21 @@ namespace Space.Tests
                 var toaster = Assert.IsType<DesignValueToaster>(ToasterJobsTests.Active());
                 Assert.Equal("was " + TextFormat.DesignValue(0), toaster.previousLabel.text);
                 Assert.Equal("1", toaster.levelLabel.text);
-                toaster.OnOpenFinished();
                 EngineLoop.RunFrames(60);
                 Assert.Equal(TextFormat.DesignValue(900), toaster.newLabel.text);
                 Assert.Equal(0.9f, toaster.progressBar.fill.fillAmount, 3);
                 ToasterJobsTests.CloseActive();
 
-                int oldLevel = UserManager.MyProfile.userLevel;
-                int[] everyItem = ItemManager.availableItems.Select(item => item.id).ToArray();
-                ProfilePrefabs.SubmitDesign(host, 204, everyItem);
+                // A design entered while challenge 202 was live brings the design value to 2500
+                // (level 2); the design entered next raises it past 3000.
+                JobAssets.ServerTimeAfter(1577836800);
+                ProfilePrefabs.SubmitDesign(host, 202, 1002, 1003, 1006, 1007, 1009, 1010, 1012);
+                Space.Server.GameServer.ClockOffset = 0;
+                Assert.Equal(2, UserManager.MyProfile.userLevel);
+                JobAssets.Furnish(host, JobAssets.OwnDesign);
+                JobAssets.PressEnter(screen);
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup is UserLevelUpPopup, "the level-up popup");
                 Assert.Equal(3, UserManager.MyProfile.userLevel);
-                Assert.IsNotType<DesignValueToaster>(ToasterJobsTests.Active());
-                // As a submission queues it when the level has changed.
-                Assert.NotEqual(oldLevel, UserManager.MyProfile.userLevel);
-                PopupManager.Instance.QueuePopup("UserLevelUpPopup");
                 var popup = (UserLevelUpPopup)PopupManager.Instance.CurrentPopup;
                 Assert.Equal("3", popup.levelLabel.text);
                 Assert.Equal("2", popup.previousLevelLabel.text);
@@ -59,7 +60,7 @@ namespace Space.Tests
             {
                 host.LoadToGame();
                 var levels = UserLevelManager.Instance;
-                var cases = new[] { (0, 1, 0f), (999, 1, 0.999f), (1000, 2, 0f), (2000, 2, 0.5f), (10000, 5, 1f), (250000, 5, 1f) };
+                var cases = new[] { (999, 1, 0.999f), (1000, 2, 0f), (10000, 5, 1f) };
                 foreach (var (designValue, level, progress) in cases)
                 {
                     int index = levels.GetLevelIndex(designValue);

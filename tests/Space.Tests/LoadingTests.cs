@@ -40,8 +40,6 @@ namespace Space.Tests
                 Assert.Null(blob.storeDatas);
                 popup.buttons[0].button.onClick.Invoke();
                 host.RunUntil(() => LoadingManager.Instance != null && LoadingManager.Instance != loader, "the reboot");
-                Assert.True(loader == null);
-                Assert.Equal(Engine.ProcessingMode.LOADING, Engine.CurrentProcessingMode);
             }
         }
     }

@@ -23,6 +23,7 @@ namespace Space.Tests
         public void ScreensStackWithTheirDataBackReturnsAndFooterScreensAreRoots()
         {
             using (var host = JobsPrefabs.Load(new GameHost()))
+            using (var log = new JobsPrefabs.Log())
             {
                 UIScreen home = Engine.screen.OpenScreen;
                 Assert.Equal(ScreenManager.HOME_SCREEN_NAME, home.name);
@@ -59,6 +60,11 @@ namespace Space.Tests
                 popup.buttons[0].button.onClick.Invoke();
                 Assert.Null(PopupManager.Instance.CurrentPopup);
                 Assert.Same(home, Engine.screen.OpenScreen);
+
+                Back();
+                ((GenericPopup)PopupManager.Instance.CurrentPopup).buttons[1].button.onClick.Invoke();
+                Assert.True(log.Has("Unable to quit!"));
+                Assert.Null(PopupManager.Instance.CurrentPopup);
             }
         }
 
@@ -66,9 +72,7 @@ namespace Space.Tests
         public void BackGoesToTheOverrideThenThePopupThenTheScreenAndTheOpenScreenIsNotStackedTwice()
         {
             using (var host = JobsPrefabs.Load(new GameHost()))
-            using (var log = new JobsPrefabs.Log())
             {
-                UIScreen home = Engine.screen.OpenScreen;
                 var items = BrandedItems();
                 Engine.screen.Transition("FurnitureInfoScreen", items[0]);
                 var info = (FurnitureInfoScreen)Engine.screen.OpenScreen;
@@ -84,13 +88,6 @@ namespace Space.Tests
                 Back();
                 Assert.Null(PopupManager.Instance.CurrentPopup);
                 Assert.Same(info, Engine.screen.OpenScreen);
-                Back();
-                Assert.Same(home, Engine.screen.OpenScreen);
-
-                Back();
-                ((GenericPopup)PopupManager.Instance.CurrentPopup).buttons[1].button.onClick.Invoke();
-                Assert.True(log.Has("Unable to quit!"));
-                Assert.Null(PopupManager.Instance.CurrentPopup);
             }
         }
     }

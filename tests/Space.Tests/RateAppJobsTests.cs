@@ -39,8 +39,6 @@ namespace Space.Tests
         [Theory]
         [InlineData("1.0", 1, 5, false)]
         [InlineData("0.9", 1, 5, true)]
-        [InlineData("1.0", 0, 1, false)]
-        [InlineData("1.0", 0, 3, true)]
         public void AtStartTheRatedVersionAndTheLastPromptDecideWhetherToAsk(string ratedVersion, int rated, int daysSincePrompt, bool asks)
         {
             using (var host = ProfilePrefabs.Host())

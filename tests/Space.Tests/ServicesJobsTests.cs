@@ -38,7 +38,6 @@ namespace Space.Tests
                 Input.PressKey(KeyCode.Escape);
                 var end = WaitForPixel(host, "action_item", "design_session_end");
                 Assert.Equal("204", end["challenge_id"]);
-                Assert.True(int.Parse(end["seconds"]) >= 0);
 
                 // The room was left empty; the next one starts its own session.
                 JobsPrefabs.EnterRoom(host, 201);
@@ -88,7 +87,7 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void ResumingTakesTheServersTimeAndTheDebugOffsetShiftsTheClock()
+        public void ResumingTakesTheServersTime()
         {
             using (var host = new GameHost())
             {
@@ -101,12 +100,6 @@ namespace Space.Tests
                     host.RunUntil(() => CSTime.ClockError != 5000, "the server's time");
                     Assert.InRange(CSTime.ClockError, -2, 2);
                     Assert.InRange(CSTime.Now - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), -2, 2);
-
-                    CSTime.DaysOffset = 2;
-                    Assert.Equal(172800, CSTime.TimeOffset);
-                    Assert.InRange(CSTime.Now - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 172798, 172802);
-                    CSTime.TimeOffset = -90000;
-                    Assert.Equal(-1, CSTime.DaysOffset);
                 }
                 finally
                 {

@@ -18,7 +18,7 @@ namespace Space.Tests
         {
             var toaster = Active();
             toaster.OnClosePressed();
-            toaster.OnClosedFinished();
+            EngineLoop.RunUntil(() => !toaster.gameObject.activeSelf);
         }
 
         [Fact]

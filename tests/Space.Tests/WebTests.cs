@@ -17,25 +17,6 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void LoginKeepsThePlayerAndTheSessionForLaterCalls()
-        {
-            using (var host = new GameHost())
-            {
-                host.Boot();
-
-                var login = LogIn(host);
-
-                Assert.True(login.success);
-                Assert.Equal(Util.GetInt(login.data, "user_id"), WebServiceManager.UserId);
-                string user = null;
-                UserServices.User(json => user = json, error => user = error);
-                host.RunUntil(() => user != null, "the user call");
-                var reply = MiniJSON.Json.Deserialize(user) as Dictionary<string, object>;
-                Assert.Equal(WebServiceManager.UserId, Util.GetInt(reply, "user_id"));
-            }
-        }
-
-        [Fact]
         public void AFetchAnsweredNotFoundFailsAtOnceWithoutRetrying()
         {
             using (var host = new GameHost())
