@@ -154,7 +154,7 @@ namespace Space.Tests
                 Assert.True(overlay == null && challenges == null);
                 Assert.NotNull(DebugOverlay.Instance);
 
-                LoadingManager.Instance.StartLoading();
+                host.Play();
                 host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the game after the restart");
                 Assert.False(log.Has("already exists"));
                 Assert.NotEqual(string.Empty, PixlogManager.Instance.GetUserID());

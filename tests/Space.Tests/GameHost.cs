@@ -48,14 +48,26 @@ namespace Space.Tests
             return this;
         }
 
-        /// <summary>Boots, then loads as LoadingScreen does once the player plays, until the engine is in GAME.</summary>
+        /// <summary>Boots, then plays from the loading screen, until the engine is in GAME.</summary>
         public GameHost LoadToGame()
         {
             Boot();
-            LoadingManager.Instance.StartLoading();
+            Play();
             RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
             EngineLoop.RunFrames(2);
             return this;
+        }
+
+        /// <summary>
+        /// Plays from the loading screen as the player does: a returning player's screen starts
+        /// loading by itself, a new player's waits for "play as guest".
+        /// </summary>
+        public void Play()
+        {
+            LoadingScreen screen = null;
+            RunUntil(() => (screen = CanvasLayers.Instance?.screens.GetComponentInChildren<LoadingScreen>()) != null, "the loading screen");
+            EngineLoop.RunFrames(1);
+            if (screen.guestButton.gameObject.activeInHierarchy) screen.guestButton.onClick.Invoke();
         }
 
         public void RunUntil(Func<bool> condition, string what, float seconds = 20f)

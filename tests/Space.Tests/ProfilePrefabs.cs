@@ -21,7 +21,7 @@ namespace Space.Tests
             Engine.Reset();
             host.RunUntil(() => LoadingManager.Instance != null && Engine.CurrentProcessingMode == Engine.ProcessingMode.LOADING, "the reboot");
             EngineLoop.RunFrames(2);
-            LoadingManager.Instance.StartLoading();
+            host.Play();
             host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
             EngineLoop.RunFrames(2);
         }

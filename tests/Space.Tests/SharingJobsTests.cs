@@ -26,7 +26,7 @@ namespace Space.Tests
             watermark.Apply();
             host.EngineObject.GetComponent<EngineConfig>().watermarkImage = watermark;
             new GameObject("NanigansAPI", typeof(NanigansAPI));
-            LoadingManager.Instance.StartLoading();
+            host.Play();
             host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
             EngineLoop.RunFrames(2);
         }

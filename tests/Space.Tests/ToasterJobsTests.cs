@@ -72,7 +72,7 @@ namespace Space.Tests
                 ToasterManager.DisplayLogInToaster(0f, newlyLinked);
                 EngineLoop.RunFrames(30);
                 Assert.False(Toaster.IsActive);
-                LoadingManager.Instance.StartLoading();
+                host.Play();
                 host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
                 EngineLoop.RunFrames(30);
                 // The login's message toaster was pushed first.

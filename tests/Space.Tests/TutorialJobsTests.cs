@@ -79,7 +79,7 @@ namespace Space.Tests
         {
             Engine.Reset();
             host.RunUntil(() => LoadingManager.Instance != null, "the reboot");
-            LoadingManager.Instance.StartLoading();
+            host.Play();
             host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the game again");
             EngineLoop.RunFrames(2);
         }
