@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Application, Time, Debug, PlayerPrefs, QualitySettings,
-// SystemInfo and Screen, as an Android player would report them. Settings (environment variables):
+// Stand-in for the Unity engine: Application, Time, Debug (the log goes to standard error, as the
+// player's log), PlayerPrefs, QualitySettings, SystemInfo and Screen, as an Android player would
+// report them. Settings (environment variables):
 //   SPACE_DATA_DIR  folder that holds persistentDataPath and temporaryCachePath
 //   SPACE_SCREEN    screen size and dpi, "widthxheight@dpi" (default 1080x1920@420)
 //   SPACE_MEMORY_MB system memory in MB (default 3072)
@@ -109,7 +110,7 @@ namespace UnityEngine
         {
             string text = message == null ? "Null" : message.ToString();
             string prefix = type == LogType.Log ? "" : type.ToString().ToUpperInvariant() + ": ";
-            Console.WriteLine(prefix + text);
+            Console.Error.WriteLine(prefix + text);
             Application.RaiseLog(text, "", type);
         }
 

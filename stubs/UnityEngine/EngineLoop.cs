@@ -154,6 +154,29 @@ namespace UnityEngine
                 var wait = 1.0 / fps - (watch.Elapsed.TotalSeconds - frameStart);
                 if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
             }
+            SendQuit();
+        }
+
+        /// <summary>
+        /// Runs frames for at least the given seconds of game time, then until no web request has
+        /// been in flight or started for half a second of game time, for at most maxRealSeconds.
+        /// </summary>
+        public static void RunSettled(float seconds, float maxRealSeconds)
+        {
+            var watch = Stopwatch.StartNew();
+            float start = Time.time, quietSince = Time.time;
+            int started = WWW.Started;
+            while (!QuitRequested && watch.Elapsed.TotalSeconds < maxRealSeconds)
+            {
+                RunFrame();
+                if (WWW.InFlight > 0 || WWW.Started != started) { quietSince = Time.time; started = WWW.Started; }
+                if (Time.time - start >= seconds && Time.time - quietSince >= 0.5f) break;
+            }
+        }
+
+        /// <summary>Sends OnApplicationQuit to every live behaviour, as the player does when it ends.</summary>
+        public static void SendQuit()
+        {
             foreach (var mb in Behaviours(Objects())) Messages.Send(mb, "OnApplicationQuit", null);
         }
 

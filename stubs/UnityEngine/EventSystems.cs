@@ -1,8 +1,12 @@
 // Stand-in for the Unity engine: UnityEngine.EventSystems. UIBehaviour is the MonoBehaviour base of
 // the UI components; EventSystem.current tells whether a pointer that Input reports lies over a
-// raycast-taking graphic on a canvas, and holds the selected object. Pointer events reach
-// handlers only through their callers (the game's own forwarding, or a test).
+// raycast-taking graphic on a canvas, and holds the selected object. The host (the start program
+// or a test) names the object a finger lands on, as the screen would report it, and the
+// EventSystem delivers the pointer events as Unity's does, each to the first object from there up
+// that handles it: a tap (down, up, and a click when the press and click handlers are the same
+// object), a drag (down, begin, drag, end, up), and typing into an InputField.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
@@ -47,6 +51,63 @@ namespace UnityEngine.EventSystems
                 if (g.raycastTarget && g.GetComponentInParent<Canvas>() != null && g.BlocksRaycasts() && g.ScreenRect().Contains(point)) return true;
             return false;
         }
+
+        /// <summary>A finger down and up on the object; false if it is inactive or nothing there takes a press or click.</summary>
+        public static bool Tap(GameObject target)
+        {
+            if (target == null || !target.activeInHierarchy) return false;
+            var data = new PointerEventData(current) { position = target.transform.position };
+            var press = Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
+            var click = Handler<IPointerClickHandler>(target);
+            if (press == null) press = click;
+            Send<IPointerUpHandler>(press, h => h.OnPointerUp(data));
+            if (press != null && press == click) Send<IPointerClickHandler>(click, h => h.OnPointerClick(data));
+            return press != null;
+        }
+
+        /// <summary>A finger down on the object, moved by delta (screen pixels) and lifted; false if nothing there takes a drag.</summary>
+        public static bool Drag(GameObject target, Vector2 delta)
+        {
+            if (target == null || !target.activeInHierarchy || Handler<IDragHandler>(target) == null) return false;
+            var data = new PointerEventData(current) { position = target.transform.position };
+            var press = Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
+            Send<IInitializePotentialDragHandler>(target, h => h.OnInitializePotentialDrag(data));
+            var dragged = Send<IBeginDragHandler>(target, h => h.OnBeginDrag(data));
+            data.delta = delta;
+            data.position += delta;
+            Send<IDragHandler>(target, h => h.OnDrag(data));
+            Send<IEndDragHandler>(dragged ?? target, h => h.OnEndDrag(data));
+            Send<IPointerUpHandler>(press, h => h.OnPointerUp(data));
+            return true;
+        }
+
+        /// <summary>A tap on the input field, the text typed into it (its value changes) and the keyboard's Done (its edit ends).</summary>
+        public static bool Type(GameObject target, string text)
+        {
+            var field = target == null ? null : target.GetComponentInParent<UI.InputField>();
+            if (field == null || !Tap(field.gameObject) || !field.IsInteractable()) return false;
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+            return true;
+        }
+
+        /// <summary>The first object from target up whose active, enabled components handle T.</summary>
+        static GameObject Handler<T>(GameObject target) where T : class, IEventSystemHandler
+        {
+            for (var t = target == null ? null : target.transform; t != null; t = t.parent)
+                foreach (var c in t.GetComponents<T>())
+                    if (!(c is Behaviour b) || b.isActiveAndEnabled) return t.gameObject;
+            return null;
+        }
+
+        static GameObject Send<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
+        {
+            var handler = Handler<T>(target);
+            if (handler == null) return null;
+            foreach (var c in handler.GetComponents<T>())
+                if (!(c is Behaviour b) || b.isActiveAndEnabled) call(c);
+            return handler;
+        }
     }
 
     public class BaseEventData
@@ -66,6 +127,7 @@ namespace UnityEngine.EventSystems
     public interface IEventSystemHandler { }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }

@@ -1,8 +1,10 @@
 // Stand-in for the Unity engine: the UI's controls (UnityEngine.UI Selectable, Button, Toggle,
 // ToggleGroup, Slider, InputField, Dropdown, ScrollRect, ColorBlock). They keep their state and
 // raise their events when a value changes, as Unity's do; a Selectable tints its target graphic
-// with the colour of its state (normal or disabled). There is no on-screen keyboard: an
-// InputField changes only through its text. A ScrollRect moves its content when dragged (kept
+// with the colour of its state (normal or disabled). A tap the EventSystem delivers clicks a
+// Button or Toggle that is active and interactable (its own flag and its parent CanvasGroups'),
+// selects an InputField, and a drag moves a Slider's value. There is no on-screen keyboard: an
+// InputField changes through its text (EventSystem.Type). A ScrollRect moves its content when dragged (kept
 // inside the viewport, as the Clamped movement type does), glides with its velocity afterwards,
 // and reports the new normalised position in LateUpdate.
 using System;
@@ -36,7 +38,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 
@@ -56,6 +58,21 @@ namespace UnityEngine.UI
 
         public virtual void Select() { if (EventSystem.current != null) EventSystem.current.currentSelectedGameObject = gameObject; }
 
+        /// <summary>Its own flag, and no CanvasGroup above it that is not interactable.</summary>
+        public virtual bool IsInteractable()
+        {
+            if (!mInteractable) return false;
+            for (var t = transform; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && group.enabled && !group.interactable) return false;
+            }
+            return true;
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData) { if (IsActive() && IsInteractable()) Select(); }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+
         protected override void OnEnable() { DoStateTransition(State, true); }
 
         /// <summary>Tints the target graphic with the state's colour.</summary>
@@ -68,14 +85,16 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) onClick.Invoke(); }
     }
 
-    public class Toggle : Selectable
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
@@ -122,6 +141,8 @@ namespace UnityEngine.UI
             if (mGroup != null) mGroup.RegisterToggle(this);
         }
         protected override void OnDisable() { if (mGroup != null) mGroup.UnregisterToggle(this); }
+
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
     }
 
     public class ToggleGroup : UIBehaviour
@@ -139,7 +160,7 @@ namespace UnityEngine.UI
         internal bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
@@ -162,9 +183,16 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
+
+        /// <summary>A horizontal drag across the slider's width moves the value from its minimum to its maximum.</summary>
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            float width = ((RectTransform)transform).rect.width * transform.lossyScale.x;
+            if (IsActive() && IsInteractable() && width > 0f) value += eventData.delta.x / width * (mMaxValue - mMinValue);
+        }
     }
 
-    public class InputField : Selectable
+    public class InputField : Selectable, IPointerClickHandler
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
@@ -190,6 +218,8 @@ namespace UnityEngine.UI
 
         /// <summary>Would open the device keyboard; there is none.</summary>
         public void ActivateInputField() { }
+
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) Select(); }
     }
 
     public class Dropdown : Selectable

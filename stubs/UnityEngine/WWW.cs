@@ -16,7 +16,11 @@ namespace UnityEngine
     public class WWW : IDisposable
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
-        static int inFlight;
+        static int inFlight, started;
+
+        /// <summary>Requests in flight now, and started since the process began.</summary>
+        internal static int InFlight { get { return Volatile.Read(ref inFlight); } }
+        internal static int Started { get { return Volatile.Read(ref started); } }
 
         readonly string mUrl;
         volatile bool mDone;
@@ -34,6 +38,7 @@ namespace UnityEngine
             mUrl = url;
             if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) { ReadFile(url.Substring(7)); return; }
             Interlocked.Increment(ref inFlight);
+            Interlocked.Increment(ref started);
             Task.Run(() => Send(url, postData, headers));
         }
 

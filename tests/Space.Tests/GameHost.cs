@@ -3,6 +3,7 @@ using System.IO;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -67,7 +68,7 @@ namespace Space.Tests
             LoadingScreen screen = null;
             RunUntil(() => (screen = CanvasLayers.Instance?.screens.GetComponentInChildren<LoadingScreen>()) != null, "the loading screen");
             EngineLoop.RunFrames(1);
-            if (screen.guestButton.gameObject.activeInHierarchy) screen.guestButton.onClick.Invoke();
+            if (screen.guestButton.gameObject.activeInHierarchy) EventSystem.Tap(screen.guestButton.gameObject);
         }
 
         public void RunUntil(Func<bool> condition, string what, float seconds = 20f)
