@@ -59,8 +59,8 @@ namespace Space.Tests
                 Assert.Contains(Engine.notification.utManager.ScheduledNotifications, n => n.id == (int)NotificationType.ALLOWANCE);
 
                 // Read again, it opens at once, without a claim.
-                screen.inboxPanel.StartDismiss();
-                screen.inboxPanel.OnDismissEnded();
+                Input.PressKey(KeyCode.Escape);
+                host.RunUntil(() => !screen.inboxPanel.gameObject.activeSelf, "the message to close");
                 Row(screen, "daily_allowance").OnMessagePressed();
                 Assert.True(screen.inboxPanel.gameObject.activeSelf);
                 Assert.False(MailManager.Instance.ClaimMailPending);
@@ -115,7 +115,8 @@ namespace Space.Tests
                 host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the gift to open");
                 Assert.Equal(diamonds + 10, UserManager.GetWalletValue(CurrencyCode.Diamonds));
                 Assert.Equal(5, UserManager.GetItemCount(1009));
-                screen.inboxPanel.OnDismissEnded();
+                Input.PressKey(KeyCode.Escape);
+                host.RunUntil(() => !screen.inboxPanel.gameObject.activeSelf, "the gift to close");
 
                 // The allowance is gone from the server when it is read: the claim fails.
                 var allowance = Row(screen, "daily_allowance");

@@ -1,6 +1,7 @@
 using System.Linq;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -13,11 +14,11 @@ namespace Space.Tests
             return CanvasLayers.Instance.effects.GetComponentsInChildren<Toaster>().FirstOrDefault();
         }
 
-        /// <summary>Plays the showing toaster's Close clip to its end, whose event removes it and shows the next.</summary>
+        /// <summary>Taps the showing toaster's close button; its Close clip ends by removing it and showing the next.</summary>
         internal static void CloseActive()
         {
             var toaster = Active();
-            toaster.OnClosePressed();
+            EventSystem.Tap(toaster.transform.Find("CloseButton").gameObject);
             EngineLoop.RunUntil(() => !toaster.gameObject.activeSelf);
         }
 
@@ -42,11 +43,9 @@ namespace Space.Tests
                 Assert.False(FacebookManager.Instance.IsLoggedIn);
                 EngineLoop.RunFrames(90);
 
-                // Still the first one: the others queue until it closes.
+                // Still the first one: the others queue until it closes by itself, after its time.
                 Assert.Same(login, Active());
-                // The new login's message toaster may come before or after it.
-                for (int i = 0; i < 2 && !(Active() is WelcomeToaster); i++)
-                    CloseActive();
+                host.RunUntil(() => Active() is WelcomeToaster, "the logged-out toaster");
                 var welcome = Assert.IsType<WelcomeToaster>(Active());
                 Assert.Equal("You have logged out,", welcome.textLine1.text);
                 Assert.Equal(UserManager.UserName, welcome.textLine2.text);

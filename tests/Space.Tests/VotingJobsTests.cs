@@ -59,7 +59,6 @@ namespace Space.Tests
                     host.RunUntil(() => top.Data == voting.CurrentPair?[0], "pair " + pair);
                     top.OnPanelPressed();
                     host.RunUntil(() => !voting.VotePending, "the vote");
-                    top.OnVoteAnimationFinished();
                 }
 
                 host.RunUntil(() => ScreenManager.Instance.OpenScreen is VoteStartScreen, "the vote start screen");
