@@ -2,9 +2,11 @@
 // the UI components; EventSystem.current tells whether a pointer that Input reports lies over a
 // raycast-taking graphic on a canvas, and holds the selected object. The host (the start program
 // or a test) names the object a finger lands on, as the screen would report it, and the
-// EventSystem delivers the pointer events as Unity's does, each to the first object from there up
-// that handles it: a tap (down, up, and a click when the press and click handlers are the same
-// object), a drag (down, begin, drag, end, up), and typing into an InputField.
+// EventSystem delivers the pointer events as Unity's does for a touch: enter and exit to the object
+// and those above it, the others to the first object from there up that handles them; a tap holds
+// the finger down for one frame (down, up, and a click when the press and click handlers are the
+// same object), a drag moves it over frames (down, begin, drag, end, up), and typing fills an
+// InputField.
 using System;
 using System.Collections.Generic;
 
@@ -52,33 +54,61 @@ namespace UnityEngine.EventSystems
             return false;
         }
 
-        /// <summary>A finger down and up on the object; false if it is inactive or nothing there takes a press or click.</summary>
+        /// <summary>
+        /// A finger down on the object, held for one frame, and lifted: enter and down, a frame,
+        /// then up, the click (when the press and click handlers are the same object) and exit.
+        /// False if the object is inactive or nothing there takes a press or click.
+        /// </summary>
         public static bool Tap(GameObject target)
         {
             if (target == null || !target.activeInHierarchy) return false;
             var data = new PointerEventData(current) { position = target.transform.position };
-            var press = Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
+            var press = Touch(target, data);
             var click = Handler<IPointerClickHandler>(target);
             if (press == null) press = click;
-            Send<IPointerUpHandler>(press, h => h.OnPointerUp(data));
+            EngineLoop.RunFrame();
+            Lift(target, press, data);
             if (press != null && press == click) Send<IPointerClickHandler>(click, h => h.OnPointerClick(data));
             return press != null;
         }
 
-        /// <summary>A finger down on the object, moved by delta (screen pixels) and lifted; false if nothing there takes a drag.</summary>
+        /// <summary>A finger down on the object, moved by delta (screen pixels) over a frame and lifted; false if nothing there takes a drag.</summary>
         public static bool Drag(GameObject target, Vector2 delta)
         {
             if (target == null || !target.activeInHierarchy || Handler<IDragHandler>(target) == null) return false;
             var data = new PointerEventData(current) { position = target.transform.position };
-            var press = Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
+            var press = Touch(target, data);
             Send<IInitializePotentialDragHandler>(target, h => h.OnInitializePotentialDrag(data));
+            EngineLoop.RunFrame();
             var dragged = Send<IBeginDragHandler>(target, h => h.OnBeginDrag(data));
             data.delta = delta;
             data.position += delta;
             Send<IDragHandler>(target, h => h.OnDrag(data));
+            EngineLoop.RunFrame();
             Send<IEndDragHandler>(dragged ?? target, h => h.OnEndDrag(data));
-            Send<IPointerUpHandler>(press, h => h.OnPointerUp(data));
+            Lift(target, press, data);
             return true;
+        }
+
+        /// <summary>The finger lands: enter on the object and each one above it, down to the first that takes it.</summary>
+        static GameObject Touch(GameObject target, PointerEventData data)
+        {
+            foreach (var t in Above(target)) foreach (var h in Handlers<IPointerEnterHandler>(t)) h.OnPointerEnter(data);
+            return Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
+        }
+
+        /// <summary>The finger lifts: up to the pressed object, then exit from the object and each one above it.</summary>
+        static void Lift(GameObject target, GameObject press, PointerEventData data)
+        {
+            Send<IPointerUpHandler>(press, h => h.OnPointerUp(data));
+            foreach (var t in Above(target)) foreach (var h in Handlers<IPointerExitHandler>(t)) h.OnPointerExit(data);
+        }
+
+        static List<GameObject> Above(GameObject target)
+        {
+            var list = new List<GameObject>();
+            for (var t = target.transform; t != null; t = t.parent) list.Add(t.gameObject);
+            return list;
         }
 
         /// <summary>A tap on the input field, the text typed into it (its value changes) and the keyboard's Done (its edit ends).</summary>
@@ -91,21 +121,27 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        /// <summary>The first object from target up whose active, enabled components handle T.</summary>
+        /// <summary>The active, enabled components of the object that handle T.</summary>
+        static List<T> Handlers<T>(GameObject go) where T : class, IEventSystemHandler
+        {
+            var list = new List<T>();
+            if (go != null && go.activeInHierarchy)
+                foreach (var c in go.GetComponents<T>()) if (!(c is Behaviour b) || b.isActiveAndEnabled) list.Add(c);
+            return list;
+        }
+
+        /// <summary>The first object from target up that handles T.</summary>
         static GameObject Handler<T>(GameObject target) where T : class, IEventSystemHandler
         {
             for (var t = target == null ? null : target.transform; t != null; t = t.parent)
-                foreach (var c in t.GetComponents<T>())
-                    if (!(c is Behaviour b) || b.isActiveAndEnabled) return t.gameObject;
+                if (Handlers<T>(t.gameObject).Count > 0) return t.gameObject;
             return null;
         }
 
         static GameObject Send<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
         {
             var handler = Handler<T>(target);
-            if (handler == null) return null;
-            foreach (var c in handler.GetComponents<T>())
-                if (!(c is Behaviour b) || b.isActiveAndEnabled) call(c);
+            if (handler != null) foreach (var h in Handlers<T>(handler)) call(h);
             return handler;
         }
     }
