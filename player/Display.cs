@@ -49,7 +49,8 @@ static class Display
     {
         var field = go.GetComponent<InputField>();
         if (field != null && field.isActiveAndEnabled) return " [type] \"" + Short(field.text) + "\"";
-        bool tap = Takes<IPointerClickHandler>(go) || Takes<IPointerDownHandler>(go), drag = Takes<IDragHandler>(go);
+        bool reached = EventSystem.Reaches(go);
+        bool tap = reached && (Takes<IPointerClickHandler>(go) || Takes<IPointerDownHandler>(go)), drag = reached && Takes<IDragHandler>(go);
         var text = go.GetComponent<Text>();
         string shows = text != null && text.isActiveAndEnabled && text.text.Length > 0 ? ": \"" + Short(text.text) + "\"" : "";
         if (!tap && !drag && shows.Length == 0) return null;

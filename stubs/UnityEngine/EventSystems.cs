@@ -61,7 +61,7 @@ namespace UnityEngine.EventSystems
         /// </summary>
         public static bool Tap(GameObject target)
         {
-            if (target == null || !target.activeInHierarchy) return false;
+            if (!Reaches(target)) return false;
             var data = new PointerEventData(current) { position = target.transform.position };
             var press = Touch(target, data);
             var click = Handler<IPointerClickHandler>(target);
@@ -75,7 +75,7 @@ namespace UnityEngine.EventSystems
         /// <summary>A finger down on the object, moved by delta (screen pixels) over a frame and lifted; false if nothing there takes a drag.</summary>
         public static bool Drag(GameObject target, Vector2 delta)
         {
-            if (target == null || !target.activeInHierarchy || Handler<IDragHandler>(target) == null) return false;
+            if (!Reaches(target) || Handler<IDragHandler>(target) == null) return false;
             var data = new PointerEventData(current) { position = target.transform.position };
             var press = Touch(target, data);
             Send<IInitializePotentialDragHandler>(target, h => h.OnInitializePotentialDrag(data));
@@ -87,6 +87,18 @@ namespace UnityEngine.EventSystems
             EngineLoop.RunFrame();
             Send<IEndDragHandler>(dragged ?? target, h => h.OnEndDrag(data));
             Lift(target, press, data);
+            return true;
+        }
+
+        /// <summary>Whether a finger can land on the object: it is active and no CanvasGroup from it up lets raycasts through.</summary>
+        public static bool Reaches(GameObject target)
+        {
+            if (target == null || !target.activeInHierarchy) return false;
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && group.enabled && !group.blocksRaycasts) return false;
+            }
             return true;
         }
 
