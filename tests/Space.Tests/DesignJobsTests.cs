@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -44,8 +45,7 @@ namespace Space.Tests
                 host.RunUntil(() => render.isDone, "the design's render");
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, render.bytes.Take(2));
 
-                PopupManager.Instance.DismissPopup();
-                EngineLoop.RunFrames(2);
+                PlayerFlows.Back();
                 Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
                 Assert.Null(ChallengeManager.Instance.CurrentChallenge);
                 Assert.False(ChallengeManager.Instance.SubmissionPending);
@@ -58,10 +58,10 @@ namespace Space.Tests
             using (var host = Load())
             {
                 var manager = ChallengeManager.Instance;
-                JobAssets.Enter(host, 204);
+                var screen = JobAssets.Enter(host, 204);
                 JobAssets.Furnish(host, ("sofa_01", 1002), ("chair_01", 1003));
 
-                manager.SubmitRoomDesign();
+                manager.SubmitRoomDesign(); // no control in the shipped view: with a rule unmet the info popup's footer is BACK
                 var message = (GenericPopup.Message)Popup.Data;
                 Assert.Equal("CANNOT ENTER CHALLENGE", message.title);
                 Assert.Equal("This event requires: \n\nUse no red items.", message.text);
@@ -69,19 +69,19 @@ namespace Space.Tests
                 PopupManager.Instance.CloseAll();
 
                 JobAssets.Furnish(host, ("chair_01", 1004));
-                manager.SubmitRoomDesign();
+                manager.SubmitRoomDesign(); // no control in the shipped view: with a spawner empty the footer is BACK
                 Assert.Equal("lamp_01", manager.CurrentSpawner.name);
                 Assert.Null(Popup);
 
                 JobAssets.Furnish(host, ("lamp_01", 1008));
                 manager.CurrentChallenge.Cost = 11;
-                manager.SubmitRoomDesign();
+                JobAssets.PressEnter(screen);
                 Assert.IsType<OOCPopup>(Popup);
                 PopupManager.Instance.CloseAll();
 
                 manager.CurrentChallenge.Cost = 2;
                 JobAssets.ServerTimeAfter(manager.CurrentChallenge.EndTime);
-                manager.SubmitRoomDesign();
+                manager.SubmitRoomDesign(); // no control in the shipped view: ENTER is ignored while the short-keys submission is pending
                 host.RunUntil(() => !manager.SubmissionPending, "the refusal");
                 Assert.False(UserManager.ChallengeIsEntered(manager.CurrentChallenge));
                 Assert.Equal(10, UserManager.MyUserData.Keys);
@@ -102,7 +102,7 @@ namespace Space.Tests
                     Assert.True(screen.timerGroup.activeSelf);
                     Assert.Equal("CHALLENGE CLOSED", ((GenericPopup.Message)Popup.Data).title);
 
-                    ((GenericPopup)Popup).buttons[0].button.onClick.Invoke();
+                    EventSystem.Tap(((GenericPopup)Popup).buttons[0].button.gameObject);
                     EngineLoop.RunFrames(2);
                     Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
                 }
@@ -121,7 +121,7 @@ namespace Space.Tests
                 int toClose = (int)(manager.CurrentChallenge.EndTime - CSTime.Now);
                 try
                 {
-                    screen.OnSubmitButtonPressed();
+                    EventSystem.Tap(screen.finishButton.gameObject);
                     CSTime.TimeOffset = toClose;
                     host.RunUntil(closed, "the closed message over the info popup");
                     Assert.Single(CanvasLayers.Instance.popups.GetComponentsInChildren<PopupBase>());
@@ -138,22 +138,22 @@ namespace Space.Tests
                     PopupManager.Instance.Message("NOTICE", "Another message");
                     EngineLoop.RunFrames(30);
                     Assert.Equal("NOTICE", ((GenericPopup.Message)Popup.Data).title);
-                    PopupManager.Instance.DismissPopup();
+                    EventSystem.Tap(((GenericPopup)Popup).buttons[0].button.gameObject);
                     host.RunUntil(closed, "the closed message");
                 }
                 finally { CSTime.TimeOffset = 0; }
             }
         }
 
-        /// <summary>Follows a designer as the foreign profile's button does, after looking the designer up.</summary>
+        /// <summary>Follows a designer through the follow button of the designer's profile, once looked up, then goes back.</summary>
         static UserData Follow(GameHost host, int userId)
         {
             var friend = UserManager.GetUser(userId);
-            bool found = false;
-            UserManager.Instance.FetchUserDetails(friend, () => found = true);
-            host.RunUntil(() => found, "the designer's profile");
-            UserManager.ToggleFollow(friend);
+            ScreenManager.Instance.Transition(GameConstants.Screens.ForeignProfileScreen, friend);
+            host.RunUntil(() => !friend.LookupPending, "the designer's profile");
+            EventSystem.Tap(((ForeignProfileScreen)ScreenManager.Instance.OpenScreen).followButtonBG.gameObject);
             host.RunUntil(() => !friend.FollowPending, "the follow");
+            PlayerFlows.Back();
             return friend;
         }
 
@@ -162,11 +162,11 @@ namespace Space.Tests
         {
             var manager = ChallengeManager.Instance;
             host.RunUntil(() => UserManager.Instance.FriendCount >= 0, "the friends to borrow from");
-            screen.mBorrowPanel.Open();
-            manager.SelectSpawner(manager.RoomData.Spawners.First(s => s.name == spawner), false);
-            manager.TrySelectFriend(friend);
+            EventSystem.Tap(screen.mBorrowPanel.openButton.gameObject);
+            manager.SelectSpawner(manager.RoomData.Spawners.First(s => s.name == spawner), false); // no control in the shipped view: a tap does not reach the icon's ButtonBase
+            manager.TrySelectFriend(friend); // no control in the shipped view
             host.RunUntil(() => !friend.InventoryPending, "the friend's inventory");
-            manager.SelectBorrowedItem(ItemManager.GetByItemID(itemId));
+            manager.SelectBorrowedItem(ItemManager.GetByItemID(itemId)); // no control in the shipped view
             host.RunUntil(() => manager.CurrentSpawner.SpawnedObject != null, "the borrowed item");
         }
 
@@ -211,9 +211,9 @@ namespace Space.Tests
                 Assert.True(UserManager.Instance.NextBorrow > day);
                 Assert.True(maple.borrowInfo.nextBorrow > day);
                 Assert.Equal(BorrowState.Cooldown, screen.mBorrowPanel.GetBorrowState());
-                PopupManager.Instance.DismissPopup();
+                PlayerFlows.Back();
                 Assert.IsType<SubmitPopup>(Popup);
-                PopupManager.Instance.DismissPopup();
+                PlayerFlows.Back();
                 Assert.Equal("YOUR VOTES MATTER!", ((GenericPopup.Message)Popup.Data).title);
             }
         }

@@ -1,6 +1,7 @@
 using System.Linq;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -9,7 +10,7 @@ namespace Space.Tests
     {
         static HelpPopup PressHelp()
         {
-            ScreenManager.Instance.GetOverlay("Header").GetComponent<Header>().helpButton.onClick.Invoke();
+            EventSystem.Tap(ScreenManager.Instance.GetOverlay("Header").GetComponent<Header>().helpButton.gameObject);
             EngineLoop.RunFrames(2);
             return (HelpPopup)PopupManager.Instance.CurrentPopup;
         }
@@ -22,7 +23,7 @@ namespace Space.Tests
             using (var host = new GameHost())
             {
                 PlayerFlows.LoadReturningPlayer(host);
-                Footer.Instance.buttons[1].OnFooterButtonPressed();
+                EventSystem.Tap(Footer.Instance.buttons[1].gameObject);
 
                 var help = PressHelp();
                 Assert.Equal(TutorialManager.Instance.helpList.Count, help.helpScroll.Count);
@@ -30,7 +31,7 @@ namespace Space.Tests
                 Assert.True(help.helpScroll.FindCell("SHOPPING").position.y > 0);
                 Assert.Equal(help.helpScroll.FindCell("SHOPPING").position.y, ScrolledTo(help));
 
-                var mail = Assert.Single(PlayerFlows.Logged("EtceteraAndroid e-mail to ", help.OnContactSupportPressed));
+                var mail = Assert.Single(PlayerFlows.Logged("EtceteraAndroid e-mail to ", () => EventSystem.Tap(help.transform.Find("ContactSupportButton").gameObject)));
                 Assert.StartsWith(GameConstants.Strings.SupportFeedbackEmail + ": Support & Feedback", mail);
                 Assert.Contains(UserManager.CollectUserDeviceInfo(), mail);
             }
@@ -46,7 +47,7 @@ namespace Space.Tests
                 var help = PressHelp();
                 var entry = TutorialManager.Instance.helpList.Find(h => h.section == "RoomDesignScreen" && !h.isHeader);
                 float closed = help.helpScroll.FindCell(entry).size.y;
-                help.helpScroll.Scroll.content.GetComponentsInChildren<HelpLayout>().First(layout => layout.Data == entry).ToggleIsOpen();
+                EventSystem.Tap(help.helpScroll.Scroll.content.GetComponentsInChildren<HelpLayout>().First(layout => layout.Data == entry).BG.gameObject);
                 Assert.True(entry.isOpen);
                 Assert.True(help.helpScroll.FindCell(entry).size.y > closed);
             }

@@ -2,6 +2,7 @@ using System.Linq;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -22,7 +23,7 @@ namespace Space.Tests
                 var friends = screen.mBorrowPanel.uiScroll;
                 friends.AddLayout(null, screen.mBorrowPanel.moreFriendsPrefab);
                 friends.Refresh();
-                friends.Scroll.content.GetComponentInChildren<InviteFriendsButton>().OnInvitePressed();
+                EventSystem.Tap(friends.Scroll.content.GetComponentInChildren<InviteFriendsButton>().gameObject);
 
                 host.RunUntil(() => Logged("invite_opened", "RoomDesignScreen", 0) && Logged("invite_sent", "RoomDesignScreen", 0), "the invite logged");
             }

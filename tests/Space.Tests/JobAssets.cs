@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Space.Tests
@@ -23,12 +24,48 @@ namespace Space.Tests
             return host;
         }
 
-        /// <summary>Enters the challenge as the feed's popup does, until the design screen is open.</summary>
+        /// <summary>The scroll's row showing the data, the scroll dragged to it first when it is out of view.</summary>
+        public static T Row<T>(UIScroll scroll, object data) where T : UIRowBase
+        {
+            var cell = scroll.FindCell(data);
+            if (cell.instances.Count == 0)
+            {
+                EventSystem.Drag(scroll.gameObject, new Vector2(0, cell.position.y - scroll.Scroll.content.anchoredPosition.y));
+                EngineLoop.RunFrame();
+            }
+            return (T)cell.instances.Single();
+        }
+
+        /// <summary>Taps the challenge's row in the open feed, until its info popup shows.</summary>
+        public static ChallengeInfoPopup OpenChallengeInfo(GameHost host, int challengeId)
+        {
+            var feed = (ChallengeFeedScreen)ScreenManager.Instance.OpenScreen;
+            var row = Row<ChallengeLayout>(feed.challengeScroll, ChallengeManager.Instance.GetChallengeByID(challengeId));
+            EventSystem.Tap(row.transform.Find("EnterButton").gameObject);
+            host.RunUntil(() => PopupManager.Instance.CurrentPopup is ChallengeInfoPopup, "the challenge's info");
+            return (ChallengeInfoPopup)PopupManager.Instance.CurrentPopup;
+        }
+
+        /// <summary>Enters the challenge from the open feed, its row then its popup's ENTER, until the design screen is open.</summary>
         public static RoomDesignScreen Enter(GameHost host, int challengeId)
         {
-            ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(challengeId));
+            EventSystem.Tap(OpenChallengeInfo(host, challengeId).footerButton.gameObject);
             host.RunUntil(() => ChallengeManager.ChallengeIsActive && !ChallengeManager.Instance.ChallengeLoading, "the design screen");
             return (RoomDesignScreen)ScreenManager.Instance.OpenScreen;
+        }
+
+        /// <summary>The open design screen's list of items for the selected spawner.</summary>
+        static UIScroll ItemList { get { return ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).furnitureGrid; } }
+
+        /// <summary>Selects the spawner as its icon does and taps the item's row in the design screen's list.</summary>
+        public static FurnitureData Pick(GameHost host, string spawner, int itemId)
+        {
+            var manager = ChallengeManager.Instance;
+            var item = ItemManager.GetByItemID(itemId);
+            manager.SelectSpawner(manager.RoomData.Spawners.First(s => s.name == spawner), false); // no control in the shipped view: a tap does not reach the icon's ButtonBase
+            host.RunUntil(() => !ItemList.IsAnimating, "the item list");
+            EventSystem.Tap(Row<FurnitureItemButton>(ItemList, item).selectButton.gameObject);
+            return item;
         }
 
         /// <summary>Puts each item in its spawner as the design screen does: the icon selects the spawner, the row the item, and an unowned item, previewed, is bought through its purchase button.</summary>
@@ -37,11 +74,9 @@ namespace Space.Tests
             var manager = ChallengeManager.Instance;
             foreach (var (name, id) in design)
             {
-                var item = ItemManager.GetByItemID(id);
-                manager.SelectSpawner(manager.RoomData.Spawners.First(s => s.name == name), false);
-                manager.SelectItem(item, true, true);
+                var item = Pick(host, name, id);
                 if (manager.RoomData.GetPreview(manager.CurrentSpawner) == item)
-                    manager.TryPurchaseItem(item, t => { });
+                    EventSystem.Tap(Row<FurnitureItemButton>(ItemList, item).purchaseButton.button.gameObject);
                 host.RunUntil(() => manager.CurrentSpawner.SpawnedObject != null && manager.RoomData.GetPreview(manager.CurrentSpawner) == null, "placing " + id);
             }
         }
@@ -49,8 +84,8 @@ namespace Space.Tests
         /// <summary>The design screen's ENTER opens the challenge's info popup, whose footer submits.</summary>
         public static void PressEnter(RoomDesignScreen screen)
         {
-            screen.OnSubmitButtonPressed();
-            ((ChallengeInfoPopup)PopupManager.Instance.CurrentPopup).OnFooterButtonPressed();
+            EventSystem.Tap(screen.finishButton.gameObject);
+            EventSystem.Tap(((ChallengeInfoPopup)PopupManager.Instance.CurrentPopup).footerButton.gameObject);
         }
 
         /// <summary>Enters challenge 204, furnishes it with OwnDesign and submits it, ending on the feed.</summary>
@@ -60,7 +95,7 @@ namespace Space.Tests
             Furnish(host, OwnDesign);
             PressEnter(screen);
             host.RunUntil(() => PopupManager.Instance.CurrentPopup is SubmitPopup, "the submit popup");
-            PopupManager.Instance.DismissPopup();
+            PlayerFlows.Back();
         }
 
         /// <summary>Moves the stand-in server's clock just past the time.</summary>

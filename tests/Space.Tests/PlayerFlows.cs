@@ -21,9 +21,14 @@ namespace Space.Tests
         public static RoomDesignScreen EnterALiveRoom(GameHost host)
         {
             LoadReturningPlayer(host);
-            ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(204));
-            host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the room");
-            return (RoomDesignScreen)ScreenManager.Instance.OpenScreen;
+            return JobAssets.Enter(host, 204);
+        }
+
+        /// <summary>The device's back key, and the frames that handle it.</summary>
+        public static void Back()
+        {
+            Input.PressKey(KeyCode.Escape);
+            EngineLoop.RunFrames(2);
         }
 
         /// <summary>The log lines starting with prefix while the action runs, without the prefix.</summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,12 +12,11 @@ namespace Space.Tests
 {
     public class RoomTests
     {
-        /// <summary>Loads a returning player to GAME and enters the challenge as the feed's popup does.</summary>
+        /// <summary>Loads a returning player to GAME and enters the challenge from the feed.</summary>
         internal static RoomData EnterChallenge(GameHost host, int id)
         {
             PlayerFlows.LoadReturningPlayer(host);
-            ChallengeManager.Instance.TryEnterChallenge(ChallengeManager.Instance.GetChallengeByID(id));
-            host.RunUntil(() => ChallengeManager.Instance.RoomData != null && ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the room");
+            JobAssets.Enter(host, id);
             return ChallengeManager.Instance.RoomData;
         }
 
@@ -51,21 +51,19 @@ namespace Space.Tests
                 manager.TryPurchaseItem(owned, t => purchase = t);
                 host.RunUntil(() => purchase != null, "the purchase");
 
-                manager.SelectSpawner(sofa);
-                manager.SelectItem(owned);
-                manager.SelectSpawner(chair);
-                manager.SelectItem(unowned);
+                JobAssets.Pick(host, "sofa_01", owned.id);
+                JobAssets.Pick(host, "chair_01", unowned.id);
                 host.RunUntil(() => sofa.HasSpawnedObject && chair.HasSpawnedObject, "the furniture");
 
                 Assert.Same(owned, room.Items[sofa]);
                 Assert.Null(room.Items[chair]);
                 Assert.Same(unowned, room.GetPreview(chair));
-                undo.OnUndoPressed();
+                EventSystem.Tap(undo.undoButton.gameObject);
                 Assert.False(chair.HasObject);
-                undo.OnUndoPressed();
+                EventSystem.Tap(undo.undoButton.gameObject);
                 Assert.Same(owned, room.Items[sofa]);
                 Assert.Same(sofa, manager.CurrentSpawner);
-                undo.OnUndoPressed();
+                EventSystem.Tap(undo.undoButton.gameObject);
                 Assert.True(room.IsEmpty);
             }
         }

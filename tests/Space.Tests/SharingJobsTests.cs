@@ -4,6 +4,7 @@ using System.Linq;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -41,10 +42,9 @@ namespace Space.Tests
         static DesignInfoScreen OpenAWinningDesign(GameHost host)
         {
             LoadWithSharing(host);
-            ChallengeManager.Instance.ShowChallengeInfo(ChallengeManager.Instance.GetChallengeByID(201), true);
-            var info = (ChallengeInfoPopup)PopupManager.Instance.CurrentPopup;
+            var info = JobAssets.OpenChallengeInfo(host, 201);
             host.RunUntil(() => info.topDesignsGroup.activeSelf, "the top designs");
-            info.topDesignsGrid.GetComponentInChildren<InfoDesignLayout>().OnPressed();
+            EventSystem.Tap(info.topDesignsGrid.GetComponentInChildren<InfoDesignLayout>().gameObject);
             var screen = (DesignInfoScreen)ScreenManager.Instance.OpenScreen;
             host.RunUntil(() => !screen.roomImage.spinner.activeSelf, "the design image");
             return screen;
@@ -58,7 +58,7 @@ namespace Space.Tests
                 var screen = OpenAWinningDesign(host);
                 var calls = NativeCalls(() =>
                 {
-                    screen.shareDesignButton.ShareDesign();
+                    EventSystem.Tap(screen.shareDesignButton.gameObject);
                     host.RunUntil(() => !screen.shareDesignButton.GetComponent<Button>().interactable && File.Exists(Application.persistentDataPath + "/images/shareimage.jpg"), "the share image");
                     EngineLoop.RunFrames(2);
                 });
@@ -85,11 +85,11 @@ namespace Space.Tests
                 string local = Application.persistentDataPath + "/" + AssetManager.ConvertHTTPToLocal(screen.roomImage.textureWrapper.key);
                 byte[] image = File.ReadAllBytes(local);
                 File.Delete(local);
-                Assert.Empty(NativeCalls(screen.shareDesignButton.ShareDesign));
+                Assert.Empty(NativeCalls(() => EventSystem.Tap(button.gameObject)));
                 Assert.True(button.interactable);
 
                 File.WriteAllBytes(local, image);
-                screen.shareDesignButton.ShareDesign();
+                EventSystem.Tap(button.gameObject);
                 host.RunUntil(() => File.Exists(Application.persistentDataPath + "/images/shareimage.jpg"), "the share image");
                 Assert.False(button.interactable);
                 SharingManager.Instance.ShareCompleted("pinterest");
@@ -108,7 +108,7 @@ namespace Space.Tests
 
                 PlayerPrefs.SetString("PinterestUserId", "pinner");
                 var design = new Texture2D(8, 8);
-                Assert.Equal(new[] { "GetBoardList" }, NativeCalls(() => PinterestManager.PinItButton("A room", design.EncodeToJPG(100), "https://pin.example/room", design)));
+                Assert.Equal(new[] { "GetBoardList" }, NativeCalls(() => PinterestManager.PinItButton("A room", design.EncodeToJPG(100), "https://pin.example/room", design))); // no control in the shipped view
                 GameObject.Find("PinterestObject").SendMessage("OnGetMyBoardsCallback", "[{\"id\":\"b2\",\"name\":\"Rooms\"},{\"id\":\"b1\",\"name\":\"Kitchens\"}]");
                 var boards = (PinterestBoardsPopup)PopupManager.Instance.CurrentPopup;
                 Assert.Equal("A room", boards.imageText.text);
@@ -117,7 +117,7 @@ namespace Space.Tests
                 var rooms = boards.GetComponentsInChildren<BoardCell>().First(cell => cell.nameText.text == "Rooms");
                 Assert.Equal(1, ((PinterestBoard)rooms.Data).order);
 
-                Assert.Equal(new[] { "CreatePinterestPin" }, NativeCalls(rooms.button.onClick.Invoke));
+                Assert.Equal(new[] { "CreatePinterestPin" }, NativeCalls(() => EventSystem.Tap(rooms.button.gameObject)));
                 GameObject.Find("PinterestObject").SendMessage("OnCreatePinCallback", "{}");
                 EngineLoop.RunFrames(2);
                 Assert.Equal("Image has been pinned to board \"Rooms\"", ((GenericPopup.Message)PopupManager.Instance.CurrentPopup.Data).text);

@@ -4,6 +4,7 @@ using System.Linq;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -30,6 +31,17 @@ namespace Space.Tests
             return grid.Instances.First(row => row.Data == data);
         }
 
+        /// <summary>Opens the item's info as the player does: the footer's shop (open, or not on the stack), the item's brand, then the item's row.</summary>
+        internal static FurnitureInfoScreen OpenItem(FurnitureData item)
+        {
+            EventSystem.Tap(Footer.Instance.buttons[1].gameObject);
+            EngineLoop.RunFrames(2);
+            EventSystem.Tap(Row(Open<ShoppingScreen>().brandsGrid, Engine.GameData.brandDict[item.brandID]).gameObject);
+            EngineLoop.RunFrames(2);
+            EventSystem.Tap(Row(Open<ShoppingGridScreen>().filteredGrid, item).gameObject);
+            return Open<FurnitureInfoScreen>();
+        }
+
         [Fact]
         public void ThePlayerBrowsesNewArrivalsABrandsItemsAndOpensTheItemAndBrandSites()
         {
@@ -39,7 +51,7 @@ namespace Space.Tests
                 try
                 {
                     SetClock(1577959200);
-                    Footer.Instance.buttons[1].OnFooterButtonPressed();
+                    EventSystem.Tap(Footer.Instance.buttons[1].gameObject);
                     EngineLoop.RunFrames(2);
                     var shop = Open<ShoppingScreen>();
                     Assert.Equal(3, shop.arrivalsGrid.Count);
@@ -50,21 +62,21 @@ namespace Space.Tests
                     Assert.Equal(new[] { "Greenroom", "Lumen Works", "Oak & Thread" }, Enumerable.Range(0, shop.brandsGrid.Count).Select(i => ((FilterValue)shop.brandsGrid[i]).name));
 
                     var oakAndThread = Engine.GameData.brandDict[1];
-                    Row(shop.brandsGrid, oakAndThread).OnPressed();
+                    EventSystem.Tap(Row(shop.brandsGrid, oakAndThread).gameObject);
                     EngineLoop.RunFrames(2);
                     var grid = Open<ShoppingGridScreen>();
                     Assert.Equal(new[] { 1001, 1002, 1003, 1004, 1005, 1006 }, Enumerable.Range(0, grid.filteredGrid.Count).Select(i => ((FurnitureData)grid.filteredGrid[i]).id));
 
-                    ((InventoryItemButton)Row(grid.filteredGrid, ItemManager.GetByItemID(1001))).OnInventoryItemPressed();
+                    EventSystem.Tap(Row(grid.filteredGrid, ItemManager.GetByItemID(1001)).gameObject);
                     var info = Open<FurnitureInfoScreen>();
                     Assert.Equal("Oak & Thread", info.furnitureGroup.brandLabel.text);
-                    Assert.Equal(new[] { "https://brand.example/oak-thread/harbor-sofa?ref=game" }, WebViews(info.OnWebsitePressed));
+                    Assert.Equal(new[] { "https://brand.example/oak-thread/harbor-sofa?ref=game" }, WebViews(info.OnWebsitePressed)); // no control in the shipped view
                     host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=item_clicked") && q.Contains("item_id=1001")), "the item click logged");
 
-                    info.OnBrandPressed();
+                    info.OnBrandPressed(); // no control in the shipped view
                     var brand = Open<BrandInfoScreen>();
                     Assert.Equal("OAK & THREAD", brand.headerText.text);
-                    Assert.Equal(new[] { "https://brand.example/oak-thread?ref=game" }, WebViews(brand.OnWebsitePressed));
+                    Assert.Equal(new[] { "https://brand.example/oak-thread?ref=game" }, WebViews(brand.OnWebsitePressed)); // no control in the shipped view
                     host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=brand_clicked") && q.Contains("brand_id=1")), "the brand click logged");
                 }
                 finally
@@ -77,7 +89,7 @@ namespace Space.Tests
         static void OpenTheShop(GameHost host)
         {
             PlayerFlows.LoadReturningPlayer(host);
-            Footer.Instance.buttons[1].OnFooterButtonPressed();
+            EventSystem.Tap(Footer.Instance.buttons[1].gameObject);
             EngineLoop.RunFrames(2);
         }
 
@@ -112,12 +124,12 @@ namespace Space.Tests
                 OpenTheShop(host);
                 var shop = Open<ShoppingScreen>();
                 var lamps = Enumerable.Range(0, shop.categoryGrid.Count).Select(i => (ItemCategory)shop.categoryGrid[i]).First(c => c.name == "Floor Lamps");
-                Row(shop.categoryGrid, lamps).OnPressed();
+                EventSystem.Tap(Row(shop.categoryGrid, lamps).gameObject);
                 EngineLoop.RunFrames(2);
                 var grid = Open<ShoppingGridScreen>();
                 Assert.Equal(new[] { 1007, 1008 }, Enumerable.Range(0, grid.filteredGrid.Count).Select(i => ((FurnitureData)grid.filteredGrid[i]).id));
 
-                grid.searchBar.termContainer.GetComponentInChildren<FilterButton>().button.onClick.Invoke();
+                EventSystem.Tap(grid.searchBar.termContainer.GetComponentInChildren<FilterButton>().button.gameObject);
                 EngineLoop.RunFrames(2);
                 Assert.Same(shop, ScreenManager.Instance.OpenScreen);
             }
@@ -128,12 +140,11 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                OpenTheShop(host);
-                ScreenManager.Instance.Transition("FurnitureInfoScreen", ItemManager.GetByItemID(1007));
-                Assert.Equal(new[] { "https://brand.example/lumen-works/arc-lamp" }, WebViews(Open<FurnitureInfoScreen>().OnWebsitePressed));
-                ScreenManager.Instance.OnBackPressed();
-                ScreenManager.Instance.Transition("FurnitureInfoScreen", ItemManager.GetByItemID(1003));
-                Assert.Empty(WebViews(Open<FurnitureInfoScreen>().OnWebsitePressed));
+                PlayerFlows.LoadReturningPlayer(host);
+                Assert.Equal(new[] { "https://brand.example/lumen-works/arc-lamp" }, WebViews(OpenItem(ItemManager.GetByItemID(1007)).OnWebsitePressed)); // no control in the shipped view
+                PlayerFlows.Back();
+                PlayerFlows.Back();
+                Assert.Empty(WebViews(OpenItem(ItemManager.GetByItemID(1003)).OnWebsitePressed)); // no control in the shipped view
                 host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=item_clicked")), "the item click logged");
                 Assert.Single(GameServer.PixelLog, q => q.Contains("action_item=item_clicked"));
             }

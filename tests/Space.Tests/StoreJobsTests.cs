@@ -6,6 +6,7 @@ using Prime31;
 using Space.Server;
 using TapjoyUnity;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -29,7 +30,10 @@ namespace Space.Tests
             return host;
         }
 
-        /// <summary>The buy FurnitureInfoScreen makes, run until it finishes or a popup opens; [0] holds the finished transaction.</summary>
+        /// <summary>
+        /// The buy FurnitureInfoScreen makes, run until it finishes or a popup opens; [0] holds the finished transaction
+        /// (called, not tapped: the screen's buy button keeps the transaction the tests read to itself).
+        /// </summary>
         static Transaction[] Buy(GameHost host, int itemId)
         {
             var done = new Transaction[1];
@@ -70,7 +74,7 @@ namespace Space.Tests
 
         static StorePopup OpenStore()
         {
-            PopupManager.Instance.QueuePopup("StorePopup");
+            PopupManager.Instance.QueuePopup("StorePopup"); // no control in the shipped view: no button opens the store
             EngineLoop.RunFrames(3);
             return (StorePopup)PopupManager.Instance.CurrentPopup;
         }
@@ -91,7 +95,7 @@ namespace Space.Tests
                 // 300 cash short is 290 diamonds more than held: only the 550 pack covers it, and the player leaves it unpaid.
                 var pack = ooc.GetComponentsInChildren<StoreButton>().Single();
                 Assert.Equal("diamonds_550", pack.GetData().key);
-                ooc.OnStoreButtonPressed(pack);
+                EventSystem.Tap(pack.gameObject);
                 host.RunUntil(() => purchase[0] != null, "the purchase ending");
                 Assert.True(purchase[0].IsCancelled);
                 Assert.Null(PopupManager.Instance.CurrentPopup);
@@ -113,7 +117,7 @@ namespace Space.Tests
                 Assert.False(ooc.IAPGroup.gameObject.activeSelf);
                 Assert.Equal(TextFormat.Currency(10, CurrencyCode.Diamonds), ooc.remainingAmountLabel.text);
 
-                ooc.OnConversionButtonPressed();
+                EventSystem.Tap(ooc.buyButton.gameObject);
                 host.RunUntil(() => purchase[0] != null, "the purchase");
 
                 Assert.True(purchase[0].IsSuccess);
@@ -140,8 +144,7 @@ namespace Space.Tests
                 var ooc = Assert.IsType<OOCPopup>(PopupManager.Instance.CurrentPopup);
                 Assert.Equal(conversion, ooc.conversionGroup.gameObject.activeSelf);
                 Assert.Equal(packs, ooc.GetComponentsInChildren<StoreButton>().Select(b => b.GetData().key));
-                ooc.OnExitPressed();
-                EngineLoop.RunFrames(2);
+                PlayerFlows.Back();
                 Assert.True(transaction.IsCancelled);
                 Assert.False(sent);
                 Assert.Null(PopupManager.Instance.CurrentPopup);
@@ -162,14 +165,14 @@ namespace Space.Tests
                 Assert.Equal(new[] { "keys_10" }, keys(store.keyGrid));
                 Assert.Equal(3, store.rewardGrid.GetComponentsInChildren<RewardButton>().Length);
 
-                StoreButton(store, "cash_1000").OnButtonPressed();
+                EventSystem.Tap(StoreButton(store, "cash_1000").gameObject);
                 host.RunUntil(() => UserManager.GetPurchaseCount("cash_1000") == 1, "the pack");
                 AssertWallet(host, 2000, 0);
                 Assert.Equal(1, Util.GetInt(Util.GetDict(ServerUser(host), "buyRecord"), "cash_1000"));
 
-                StoreButton(store, "diamonds_100").OnButtonPressed();
+                EventSystem.Tap(StoreButton(store, "diamonds_100").gameObject);
                 host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("iap_event_cancel")), "the billing's answer");
-                StoreButton(store, "diamonds_100").OnButtonPressed();
+                EventSystem.Tap(StoreButton(store, "diamonds_100").gameObject);
                 host.RunUntil(() => GameServer.PixelLog.Count(q => q.Contains("iap_event_cancel")) == 2, "the second answer");
                 Assert.Equal(0, UserManager.GetPurchaseCount("diamonds_100"));
                 AssertWallet(host, 2000, 0);
@@ -185,7 +188,7 @@ namespace Space.Tests
                 GoogleIAB.AnswerPaid = true;
                 try
                 {
-                    StoreButton(store, "starter_pack").OnButtonPressed();
+                    EventSystem.Tap(StoreButton(store, "starter_pack").gameObject);
                     host.RunUntil(() => UserManager.GetPurchaseCount("starter_pack") == 1, "the purchase");
                 }
                 finally
@@ -239,7 +242,7 @@ namespace Space.Tests
                 host.RunUntil(() => UserManager.Instance.AdsCount == 0, "the day's count");
                 Assert.True(store.videoAdsButton.rewardButton.enabled);
 
-                store.videoAdsButton.rewardButton.onClick.Invoke();
+                EventSystem.Tap(store.videoAdsButton.rewardButton.gameObject);
                 host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 1, "the ad's reward");
                 host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 0, "the reward collected");
 
@@ -256,7 +259,7 @@ namespace Space.Tests
             {
                 Engine.GameData.config["ZENMETOR_ADS_MAX_VIDEOS_PER_DAY"] = 1;
                 var store = OpenStore();
-                store.videoAdsButton.rewardButton.onClick.Invoke();
+                EventSystem.Tap(store.videoAdsButton.rewardButton.gameObject);
                 host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 1, "the ad's reward");
                 var reward = ZenmetorAdsManager.UncollectedRewards[0];
                 host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 0, "the reward collected");
@@ -291,14 +294,14 @@ namespace Space.Tests
                 Assert.True(offers.rewardButton.enabled);
                 try
                 {
-                    offers.rewardButton.onClick.Invoke();
-                    offers.rewardButton.onClick.Invoke();
+                    EventSystem.Tap(offers.rewardButton.gameObject);
+                    EventSystem.Tap(offers.rewardButton.gameObject);
                     host.RunUntil(() => fetches == 1, "the inbox");
                     Assert.Equal(1, shows);
                     host.RunUntil(() => CanvasLayers.Instance.effects.GetComponentInChildren<TapjoyToaster>() != null, "the offerwall's toaster, after the welcome");
                     Assert.Contains("claimed in your inbox", CanvasLayers.Instance.effects.GetComponentInChildren<TapjoyToaster>().text.text);
 
-                    offers.rewardButton.onClick.Invoke();
+                    EventSystem.Tap(offers.rewardButton.gameObject);
                     host.RunUntil(() => fetches == 2, "the inbox again");
                     Assert.Equal(2, shows);
                 }
@@ -317,7 +320,7 @@ namespace Space.Tests
                 var store = OpenStore();
                 var survey = SurveyManager.Instance.CurrentSurvey;
                 Assert.Equal(1, survey.surveyData.id);
-                FreeButton(store, 2).rewardButton.onClick.Invoke();
+                EventSystem.Tap(FreeButton(store, 2).rewardButton.gameObject);
                 host.RunUntil(() => MailManager.Instance.inbox.Any(m => m.subject == "Thanks for taking our survey"), "the survey's reward");
 
                 Assert.Null(PopupManager.Instance.CurrentPopup);
@@ -326,7 +329,7 @@ namespace Space.Tests
                 Assert.Equal(new object[] { 1L }, Util.GetList(ServerUser(host), "surveys"));
 
                 // Offered again, the done survey is refused: an error message, no web view.
-                SurveyManager.ShowSurvey(survey);
+                SurveyManager.ShowSurvey(survey); // no control in the shipped view: the store drops the survey button once it is done
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup, "the error message");
             }
         }
