@@ -295,7 +295,6 @@ namespace Space.Tests
                 try
                 {
                     EventSystem.Tap(offers.rewardButton.gameObject);
-                    EventSystem.Tap(offers.rewardButton.gameObject);
                     host.RunUntil(() => fetches == 1, "the inbox");
                     Assert.Equal(1, shows);
                     host.RunUntil(() => CanvasLayers.Instance.effects.GetComponentInChildren<TapjoyToaster>() != null, "the offerwall's toaster, after the welcome");
