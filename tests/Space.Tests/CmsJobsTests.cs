@@ -2,6 +2,7 @@ using System.Linq;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -24,6 +25,12 @@ namespace Space.Tests
             return screen.Icons.First(icon => icon.Spawner.name == spawner);
         }
 
+        /// <summary>Holds the spawner's icon, which opens the spawner tool.</summary>
+        static void Hold(RoomDesignScreen screen, string spawner)
+        {
+            Icon(screen, spawner).OnHeld(1f); // no control in the shipped view
+        }
+
         static T Option<T>(SpawnerTool tool) where T : SpawnerToolOption
         {
             return tool.listOfOptions.OfType<T>().Single();
@@ -33,7 +40,7 @@ namespace Space.Tests
         {
             var popup = (GenericPopup)PopupManager.Instance.CurrentPopup;
             string text = popup.headerLabel.text + ": " + popup.bodyLabel.text;
-            PopupManager.Instance.DismissPopup();
+            EventSystem.Tap(popup.buttons[0].button.gameObject);
             return text;
         }
 
@@ -46,22 +53,22 @@ namespace Space.Tests
                 SpawnerTool tool = screen.spawnerTool;
                 ChallengeData challenge = ChallengeManager.Instance.CurrentChallenge;
 
-                Icon(screen, "sofa_01").OnHeld(1f);
+                Hold(screen, "sofa_01");
                 Assert.True(tool.gameObject.activeSelf);
                 Assert.Equal("D", Option<DisableSpawnerOption>(tool).buttonText.text);
-                Option<DisableSpawnerOption>(tool).OnTapped();
-                Icon(screen, "rug_01").OnHeld(1f);
+                EventSystem.Tap(Option<DisableSpawnerOption>(tool).gameObject);
+                Hold(screen, "rug_01");
                 bool rugRequired = Icon(screen, "rug_01").Spawner.IsRequired;
-                Option<RequiredSpawnerState>(tool).OnTapped();
+                EventSystem.Tap(Option<RequiredSpawnerState>(tool).gameObject);
                 Assert.True(Icon(screen, "sofa_01").Spawner.IsDisabled);
                 Assert.NotEqual(rugRequired, Icon(screen, "rug_01").Spawner.IsRequired);
 
-                tool.saveLocallyButton.button.onClick.Invoke();
+                EventSystem.Tap(tool.saveLocallyButton.button.gameObject);
                 Assert.Equal("CMS SUCCESS: Saved locally!", PopupText());
                 Assert.Equal(new[] { "sofa_01", "rug_01" }, challenge.SpawnerData.Select(data => data.spawnerName));
                 Assert.Empty(challenge.OriginalSpawnerData);
 
-                tool.saveToCMSButton.button.onClick.Invoke();
+                EventSystem.Tap(tool.saveToCMSButton.button.gameObject);
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup != null, "the CMS answer");
                 Assert.StartsWith("CMS SUCCESS", PopupText());
                 var sent = GameServer.CmsSettings["UpdateSpawnerSettings/204"];
@@ -81,20 +88,20 @@ namespace Space.Tests
                 RoomDesignScreen screen = LoadIntoRoomWithTweaker(host);
                 SpawnerTool tool = screen.spawnerTool;
 
-                tool.SendDataToCMS();
+                EventSystem.Tap(tool.saveToCMSButton.button.gameObject);
                 Assert.Equal("CMS ERROR: Same as CMS data. Not pushing!!!", PopupText());
                 Assert.False(GameServer.CmsSettings.ContainsKey("UpdateSpawnerSettings/204"));
 
-                Icon(screen, "chair_01").OnHeld(1f);
-                Option<DisableSpawnerOption>(tool).OnTapped();
-                Icon(screen, "chair_01").OnHeld(1f);
+                Hold(screen, "chair_01");
+                EventSystem.Tap(Option<DisableSpawnerOption>(tool).gameObject);
+                Hold(screen, "chair_01");
                 Assert.Equal("E", Option<DisableSpawnerOption>(tool).buttonText.text);
-                Option<DisableSpawnerOption>(tool).OnTapped();
+                EventSystem.Tap(Option<DisableSpawnerOption>(tool).gameObject);
                 Assert.Empty(tool.spawnerDataList);
 
-                Icon(screen, "lamp_01").OnHeld(1f);
-                Option<DisableSpawnerOption>(tool).OnTapped();
-                tool.saveLocallyButton.button.onClick.Invoke();
+                Hold(screen, "lamp_01");
+                EventSystem.Tap(Option<DisableSpawnerOption>(tool).gameObject);
+                EventSystem.Tap(tool.saveLocallyButton.button.gameObject);
                 PopupText();
 
                 // Entered again, the room takes the saved states: a disabled spawner gets no icon.

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using com.dalvalin.space;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -49,8 +50,9 @@ namespace Space.Tests
         /// <summary>Puts the item in the spawner as the player does: the spawner, then the item from the furniture list.</summary>
         static void Furnish(RoomData room, string spawner, int item)
         {
-            ChallengeManager.Instance.SelectSpawner(room.Spawners.Single(s => s.name == spawner));
-            ChallengeManager.Instance.SelectItem(ItemManager.GetByItemID(item));
+            ChallengeManager.Instance.SelectSpawner(room.Spawners.Single(s => s.name == spawner)); // no control in the shipped view
+            var row = ScreenManager.Instance.OpenScreen.GetComponentsInChildren<FurnitureItemButton>().First(r => ((FurnitureData)r.Data).id == item);
+            EventSystem.Tap(row.selectButton.gameObject);
         }
     }
 }

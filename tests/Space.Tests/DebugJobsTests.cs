@@ -3,6 +3,7 @@ using System.Linq;
 using com.dalvalin.JWT;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -30,7 +31,7 @@ namespace Space.Tests
                 Assert.True(ChallengeManager.Instance.disableChallengeExpiration);
 
                 var sofa = Spawner("sofa_01");
-                screen.Icons.First(icon => icon.Spawner == sofa).OnTapped();
+                screen.Icons.First(icon => icon.Spawner == sofa).OnTapped(); // no control in the shipped view
                 JobsPrefabs.Type("i 1001");
                 host.RunUntil(() => sofa.SpawnedObject != null, "the item to spawn");
                 Assert.Equal(1001, ChallengeManager.Instance.RoomData.Items[sofa].id);
@@ -59,7 +60,7 @@ namespace Space.Tests
 
                 JobsPrefabs.Type("i 1001");
                 Assert.True(log.Has("No spawner selected!"));
-                ((RoomDesignScreen)Engine.screen.OpenScreen).Icons.First(icon => icon.Spawner.name == "sofa_01").OnTapped();
+                ((RoomDesignScreen)Engine.screen.OpenScreen).Icons.First(icon => icon.Spawner.name == "sofa_01").OnTapped(); // no control in the shipped view
                 JobsPrefabs.Type("i 99999");
                 Assert.True(log.Has("Item id not found : 99999"));
                 Assert.Null(Spawner("sofa_01").FurnitureData);
@@ -120,14 +121,14 @@ namespace Space.Tests
 
                     var animation = JobsPrefabs.Row<DebugToggle>("Challenges", "Spawner Animation").toggle;
                     Assert.True(animation.isOn);
-                    animation.isOn = false;
+                    EventSystem.Tap(animation.gameObject);
                     Assert.Equal(0, PlayerPrefs.GetInt("SpawnerAnimation", 1));
 
                     var undo = JobsPrefabs.Row<DebugToggle>("Debug", "Show Undo").toggle;
                     Assert.True(undo.isOn);
-                    undo.isOn = false;
+                    EventSystem.Tap(undo.gameObject);
                     Assert.Equal(0, PlayerPrefs.GetInt("OverrideUndo", 1));
-                    DebugOverlay.Instance.NextCategory();
+                    JobsPrefabs.Tap("NextCategoryButton");
                     Assert.False(JobsPrefabs.Row<DebugToggle>("Debug", "Show Undo").toggle.isOn);
                     JobsPrefabs.Press("Debug", "Clear Override");
                     Assert.False(PlayerPrefs.HasKey("OverrideUndo"));

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Space.Tests
 {
     /// <summary>
     /// What the navigation, debug, CMS, rendering, device and service jobs' tests share: the room's
-    /// light probes, the typed debug command line and a log recorder.
+    /// light probes, the typed debug command line, the overlay's buttons and a log recorder.
     /// </summary>
     public static class JobsPrefabs
     {
@@ -20,12 +21,18 @@ namespace Space.Tests
             return host;
         }
 
-        /// <summary>Types a line into the debug overlay's prompt and presses Return.</summary>
+        /// <summary>Types a line into the debug overlay's prompt and taps its enter button.</summary>
         public static void Type(string line)
         {
-            com.dalvalin.space.DebugOverlay.Instance.inputField.text = line;
-            Input.PressKey(KeyCode.Return);
+            EventSystem.Type(com.dalvalin.space.DebugOverlay.Instance.inputField.gameObject, line);
+            Tap("EnterButton");
             EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>Taps the debug overlay's button of that name (NextCategoryButton, EnterButton...).</summary>
+        public static void Tap(string button)
+        {
+            EventSystem.Tap(com.dalvalin.space.DebugOverlay.Instance.transform.Find(button).gameObject);
         }
 
         /// <summary>Enters a challenge as the debug command c does, until its room shows.</summary>
@@ -37,10 +44,17 @@ namespace Space.Tests
             return (RoomDesignScreen)Engine.screen.OpenScreen;
         }
 
-        /// <summary>Presses the debug overlay's button of that name, after turning the pages to its category.</summary>
+        /// <summary>Taps the debug overlay's button of that name, after turning the pages to its category.</summary>
         public static void Press(string category, string name)
         {
-            Row<DebugButton>(category, name).button.onClick.Invoke();
+            EventSystem.Tap(Row<DebugButton>(category, name).button.gameObject);
+        }
+
+        /// <summary>Drags the slider along its width as far as that value.</summary>
+        public static void Slide(Slider slider, float value)
+        {
+            float width = ((RectTransform)slider.transform).rect.width * slider.transform.lossyScale.x;
+            EventSystem.Drag(slider.gameObject, new Vector2((value - slider.value) / (slider.maxValue - slider.minValue) * width, 0f));
         }
 
         public static T Row<T>(string category, string name) where T : Component
@@ -48,7 +62,7 @@ namespace Space.Tests
             var overlay = com.dalvalin.space.DebugOverlay.Instance;
             for (int i = 0; overlay.categoryLabel.text != category && i < 20; i++)
             {
-                overlay.NextCategory();
+                Tap("NextCategoryButton");
             }
             EngineLoop.RunFrame();
             foreach (var row in overlay.container.GetComponentsInChildren<T>())

@@ -1,5 +1,6 @@
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -38,7 +39,7 @@ namespace Space.Tests
                 var popup = Assert.IsType<GenericPopup>(PopupManager.Instance.CurrentPopup);
                 Assert.Equal("FATAL ERROR", popup.headerLabel.text);
                 Assert.Null(blob.storeDatas);
-                popup.buttons[0].button.onClick.Invoke();
+                EventSystem.Tap(popup.buttons[0].button.gameObject);
                 host.RunUntil(() => LoadingManager.Instance != null && LoadingManager.Instance != loader, "the reboot");
             }
         }

@@ -2,6 +2,7 @@ using System.Linq;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -15,7 +16,7 @@ namespace Space.Tests
             return JobsPrefabs.EnterRoom(host, 204);
         }
 
-        /// <summary>Opens the light tweak panel as its overlay button does.</summary>
+        /// <summary>Opens the light tweak panel through its overlay button.</summary>
         static LightTweakPanel OpenLightTweak()
         {
             JobsPrefabs.Press("Rendering", "Light Tweak!");
@@ -37,19 +38,19 @@ namespace Space.Tests
                 Assert.Equal(new[] { "None", "key_light", "lamp_light" }, lightList.options.Select(option => option.text));
 
                 float original = key.intensity;
-                lightList.value = 1;
+                lightList.value = 1; // no control in the shipped view
                 Assert.Equal(original, value.value);
-                value.value = 3f;
+                JobsPrefabs.Slide(value, 3f);
                 Assert.Equal(3f, key.intensity);
 
-                panel.resetLights.onClick.Invoke();
+                EventSystem.Tap(panel.resetLights.gameObject);
                 Assert.Equal(original, key.intensity);
                 Assert.False(panel.sendToCMS.interactable);
-                panel.resetLights.onClick.Invoke();
+                EventSystem.Tap(panel.resetLights.gameObject);
                 Assert.Equal(3f, key.intensity);
                 Assert.True(panel.sendToCMS.interactable);
 
-                panel.sendToCMS.onClick.Invoke();
+                EventSystem.Tap(panel.sendToCMS.gameObject);
                 host.RunUntil(() => info.text == "Update CMS Done!", "the CMS answer");
                 var sent = GameServer.CmsSettings["UpdateLightSettings/204"];
                 Assert.Equal("android", sent["platform"].ToString());
@@ -68,16 +69,16 @@ namespace Space.Tests
                 LightTweakPanel panel = OpenLightTweak();
                 var environment = panel.envirionment.GetComponentInChildren<Slider>();
                 float original = RenderSettings.ambientIntensity;
-                environment.value = 1.5f;
+                JobsPrefabs.Slide(environment, 1.5f);
                 Assert.Equal(1.5f, RenderSettings.ambientIntensity);
-                panel.resetLighting.onClick.Invoke();
+                EventSystem.Tap(panel.resetLighting.gameObject);
                 Assert.Equal(original, RenderSettings.ambientIntensity);
                 Assert.False(environment.interactable);
-                panel.resetLighting.onClick.Invoke();
+                EventSystem.Tap(panel.resetLighting.gameObject);
                 Assert.Equal(1.5f, RenderSettings.ambientIntensity);
 
                 GameServer.Stop();
-                panel.sendToCMS.onClick.Invoke();
+                EventSystem.Tap(panel.sendToCMS.gameObject);
                 var info = panel.lightInfo.GetComponent<Text>();
                 host.RunUntil(() => info.text.StartsWith("send to CMS failed"), "the failed send");
                 Assert.True(log.Has("OpenURL http://cms.example:8888/index.php/UpdateLightSettings?challengeId=204"));

@@ -2,6 +2,7 @@ using System.Linq;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace Space.Tests
     {
         static TutorialPopup Dialog { get { return CanvasLayers.Instance.tutorial.GetComponentInChildren<TutorialPopup>(true); } }
 
-        static void PressDialogButton() { Dialog.buttons[0].button.onClick.Invoke(); }
+        static void PressDialogButton() { EventSystem.Tap(Dialog.buttons[0].button.gameObject); }
 
         static FurnitureData NufItemFor(ObjectSpawnerBehavior spawner)
         {
@@ -34,11 +35,11 @@ namespace Space.Tests
             var room = ChallengeManager.Instance.RoomData;
             foreach (var spawner in room.Spawners.Where(s => s.IsRequired))
             {
-                ChallengeManager.Instance.SelectSpawner(spawner);
-                ChallengeManager.Instance.SelectItem(NufItemFor(spawner));
+                ChallengeManager.Instance.SelectSpawner(spawner); // no control in the shipped view
+                EventSystem.Tap(ScreenManager.Instance.OpenScreen.GetComponentsInChildren<FurnitureItemButton>().First(row => row.Data == NufItemFor(spawner)).selectButton.gameObject);
             }
             host.RunUntil(() => room.IsFull, "the required spots filled");
-            ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).OnSubmitButtonPressed();
+            EventSystem.Tap(((RoomDesignScreen)ScreenManager.Instance.OpenScreen).mSubmitButton.gameObject);
             EngineLoop.RunFrames(2);
             Assert.Equal("SUBMIT YOUR DESIGN", Dialog.titleLabel.text);
             return room;
@@ -52,18 +53,17 @@ namespace Space.Tests
                 var room = DesignTheTutorialRoom(host);
                 var challenge = ChallengeManager.Instance.CurrentChallenge;
                 int cash = UserManager.GetWalletValue(CurrencyCode.Cash);
-                Dialog.cutoutButton.OnButtonPressed();
+                Dialog.cutoutButton.OnButtonPressed(); // no control in the shipped view
 
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup is TutorialNameEntry, "the name entry");
                 Assert.True(UserManager.ChallengeIsEntered(challenge));
                 Assert.Equal(room.Spawners.Sum(s => NufItemFor(s).costAmount), UserManager.MyUserData.profile.designValue);
                 Assert.Equal(cash + challenge.Rewards[0].count_i, UserManager.GetWalletValue(CurrencyCode.Cash));
                 var entry = (TutorialNameEntry)PopupManager.Instance.CurrentPopup;
-                entry.inputField.text = "Tutee";
-                entry.OnSubmitName(entry.inputField.text);
-                entry.OnExitPressed();
+                EventSystem.Type(entry.inputField.gameObject, "Tutee");
+                EventSystem.Tap(entry.transform.Find("ContinueButton").gameObject);
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup is TutorialReward, "the reward");
-                ((TutorialReward)PopupManager.Instance.CurrentPopup).closeButton.onClick.Invoke();
+                EventSystem.Tap(((TutorialReward)PopupManager.Instance.CurrentPopup).closeButton.gameObject);
                 EngineLoop.RunFrames(3);
 
                 Assert.Equal("Tutee", UserManager.UserName);
@@ -130,7 +130,7 @@ namespace Space.Tests
             {
                 DesignTheTutorialRoom(host);
                 GameServer.Stop();
-                Dialog.cutoutButton.OnButtonPressed();
+                Dialog.cutoutButton.OnButtonPressed(); // no control in the shipped view
                 Assert.True(ChallengeManager.Instance.SubmissionPending);
                 host.RunUntil(() => !ChallengeManager.Instance.SubmissionPending, "the failed submission");
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -39,6 +40,23 @@ namespace Space.Tests
             return agree.Value;
         }
 
+        /// <summary>Taps the vote start screen's vote button once it has pairs to judge.</summary>
+        static void StartVoting(GameHost host)
+        {
+            host.RunUntil(() => ScreenManager.Instance.OpenScreen is VoteStartScreen && VotingManager.Instance.CurrentVotingData != null, "the pairs to judge");
+            EventSystem.Tap(ScreenManager.Instance.OpenScreen.transform.Find("VoteButton").gameObject);
+        }
+
+        /// <summary>Taps the vote screen's top design once it shows the pair being judged, and waits for the vote.</summary>
+        static void VoteTop(GameHost host)
+        {
+            var voting = VotingManager.Instance;
+            var top = ScreenManager.Instance.OpenScreen.GetComponentsInChildren<VotePanel>()[0];
+            host.RunUntil(() => top.Data == voting.CurrentPair?[0], "the pair");
+            EventSystem.Tap(top.transform.Find("roomImage/VoteButton").gameObject);
+            host.RunUntil(() => !voting.VotePending, "the vote");
+        }
+
         [Fact]
         public void VotingOnEachPairFromTheVoteScreenEarnsAKey()
         {
@@ -51,15 +69,9 @@ namespace Space.Tests
                 Assert.Equal(202, voting.GetCurrentChallenge().Id);
                 Assert.Equal(2, voting.CurrentVotingData.voting_pairs.Length);
 
-                ((VoteStartScreen)ScreenManager.Instance.OpenScreen).OnVotePressed();
-                var screen = (VoteScreen)ScreenManager.Instance.OpenScreen;
-                var top = screen.GetComponentsInChildren<VotePanel>()[0];
-                for (int pair = 0; pair < 2; pair++)
-                {
-                    host.RunUntil(() => top.Data == voting.CurrentPair?[0], "pair " + pair);
-                    top.OnPanelPressed();
-                    host.RunUntil(() => !voting.VotePending, "the vote");
-                }
+                StartVoting(host);
+                VoteTop(host);
+                VoteTop(host);
 
                 host.RunUntil(() => ScreenManager.Instance.OpenScreen is VoteStartScreen, "the vote start screen");
                 Assert.Equal(11, UserManager.MyUserData.Keys);
@@ -77,12 +89,12 @@ namespace Space.Tests
                 {
                     BatchVoting(true);
                     var voting = VotingManager.Instance;
-                    voting.FetchVotingData();
-                    host.RunUntil(() => voting.CurrentVotingData != null, "the batch to judge");
-                    voting.SubmitVote(voting.CurrentPair[0]);
+                    ScreenManager.Instance.Transition("VoteStartScreen");
+                    StartVoting(host);
+                    VoteTop(host);
                     host.RunUntil(() => voting.PairIndex == 1, "the first vote, kept here");
                     Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Scores(host, 202));
-                    voting.SubmitVote(voting.CurrentPair[0]);
+                    VoteTop(host);
                     host.RunUntil(() => voting.IsCompleted, "the batch");
                     Assert.Equal(new[] { 5f, 5f, 0f, 0f }, Scores(host, 202));
                     Assert.Equal(11, UserManager.MyUserData.Keys);
@@ -94,11 +106,8 @@ namespace Space.Tests
                     VotingServices.PrepForJudging(json => again = true);
                     host.RunUntil(() => again, "a newer batch for the same player");
                     UserManager.MyUserData.SetCurrency(CurrencyCode.Keys, 0);
-                    foreach (var pair in voting.CurrentVotingData.voting_pairs)
-                    {
-                        voting.SubmitVote(pair[0]);
-                        host.RunUntil(() => !voting.VotePending, "the vote");
-                    }
+                    StartVoting(host);
+                    foreach (var _ in voting.CurrentVotingData.voting_pairs) VoteTop(host);
                     Assert.Null(voting.CurrentVotingData);
                     host.RunUntil(() => UserManager.MyUserData.Keys == 11, "the keys from user");
                 }
@@ -118,7 +127,7 @@ namespace Space.Tests
                 mail.FetchMail();
                 host.RunUntil(() => mail.inbox.Any(m => m.MessageType == MailData.Type.event_results), "the results mail");
 
-                mail.ReadMail(mail.inbox.First(m => m.MessageType == MailData.Type.event_results), m => ScreenManager.Instance.Transition("ResultsScreen", m.result));
+                mail.ReadMail(mail.inbox.First(m => m.MessageType == MailData.Type.event_results), m => ScreenManager.Instance.Transition("ResultsScreen", m.result)); // no control in the shipped view
                 host.RunUntil(() => ScreenManager.Instance.OpenScreen is ResultsScreen, "the results screen");
                 var results = (ResultsScreen)ScreenManager.Instance.OpenScreen;
                 Assert.Equal("FRESH START", results.challengeLabel.text);
@@ -158,6 +167,16 @@ namespace Space.Tests
             }
         }
 
+        /// <summary>Drags the feed to the challenge's row and taps the row, which opens the challenge's info.</summary>
+        static void ShowChallengeInfo(int challengeId)
+        {
+            var scroll = ((ChallengeFeedScreen)ScreenManager.Instance.OpenScreen).challengeScroll;
+            var cell = scroll.FindCell(ChallengeManager.Instance.GetChallengeByID(challengeId));
+            EventSystem.Drag(scroll.gameObject, new Vector2(0, (cell.position.y - scroll.Scroll.content.anchoredPosition.y) * scroll.transform.lossyScale.y));
+            EngineLoop.RunFrames(2);
+            EventSystem.Tap(cell.instances.Single().transform.Find("EnterButton").gameObject);
+        }
+
         [Fact]
         public void AnEntrysInfoShowsItsRenderItemsSponsorSeriesAndWhenItsResultsAreDue()
         {
@@ -166,8 +185,8 @@ namespace Space.Tests
                 JobAssets.SubmitDesign(host);
                 UserManager.FetchMyEntries(0, 20);
                 host.RunUntil(() => UserManager.myEntries[204] != null, "my designs");
-                ChallengeManager.Instance.ShowChallengeInfo(ChallengeManager.Instance.GetChallengeByID(204), true);
-                ((ChallengeInfoPopup)PopupManager.Instance.CurrentPopup).OnMyDesignButtonPressed();
+                ShowChallengeInfo(204);
+                EventSystem.Tap(PopupManager.Instance.CurrentPopup.transform.Find("myDesignGroup/MyDesignButton").gameObject);
 
                 var info = (DesignInfoScreen)ScreenManager.Instance.OpenScreen;
                 var entry = UserManager.myEntries[204];
@@ -187,10 +206,10 @@ namespace Space.Tests
         {
             using (var host = Load())
             {
-                ChallengeManager.Instance.ShowChallengeInfo(ChallengeManager.Instance.GetChallengeByID(201), true);
+                ShowChallengeInfo(201);
                 var popup = (ChallengeInfoPopup)PopupManager.Instance.CurrentPopup;
                 host.RunUntil(() => popup.topDesignsGroup.activeSelf, "the challenge's top designs");
-                popup.topDesignsGrid.GetComponentsInChildren<InfoDesignLayout>()[0].OnPressed();
+                EventSystem.Tap(popup.topDesignsGrid.GetComponentsInChildren<InfoDesignLayout>()[0].gameObject);
 
                 var info = (DesignInfoScreen)ScreenManager.Instance.OpenScreen;
                 Assert.Equal("3.8", info.scoreLabel.text);
@@ -198,11 +217,14 @@ namespace Space.Tests
                 Assert.True(info.userNameLabel.gameObject.activeSelf);
                 Assert.False(info.sponsorLabel.gameObject.activeSelf);
 
-                ScreenManager.Instance.OnBackPressed();
+                Input.PressKey(KeyCode.Escape);
+                EngineLoop.RunFrames(2);
                 var voting = VotingManager.Instance;
-                voting.FetchVotingData();
-                host.RunUntil(() => voting.CurrentPair != null, "the pairs to judge");
-                ScreenManager.Instance.Transition("DesignInfoScreen", voting.CurrentPair[1]);
+                ScreenManager.Instance.Transition("VoteStartScreen");
+                StartVoting(host);
+                var panel = ScreenManager.Instance.OpenScreen.GetComponentsInChildren<VotePanel>()[1];
+                host.RunUntil(() => panel.Data == voting.CurrentPair[1], "the pair");
+                EventSystem.Tap(panel.transform.Find("InfoButton").gameObject);
                 info = (DesignInfoScreen)ScreenManager.Instance.OpenScreen;
                 Assert.False(info.userNameLabel.gameObject.activeSelf);
                 Assert.Equal(voting.GetCurrentChallenge().ResultsTimeRemaining(), info.scoreLabel.text);
@@ -255,7 +277,8 @@ namespace Space.Tests
                 Assert.False(friends.cover.activeSelf);
                 Assert.Equal(6, PlayerPrefs.GetInt(GameConstants.PlayerPrefKeys.ShowLBFBCount));
 
-                ScreenManager.Instance.OnBackPressed();
+                Input.PressKey(KeyCode.Escape);
+                EngineLoop.RunFrames(2);
                 OpenLeaderboards(host);
                 Assert.Equal(6, PlayerPrefs.GetInt(GameConstants.PlayerPrefKeys.ShowLBFBCount));
             }
