@@ -50,7 +50,7 @@ namespace Space.Tests
         /// <summary>Puts the item in the spawner as the player does: the spawner, then the item from the furniture list.</summary>
         static void Furnish(RoomData room, string spawner, int item)
         {
-            ChallengeManager.Instance.SelectSpawner(room.Spawners.Single(s => s.name == spawner)); // no control in the shipped view
+            if (ChallengeManager.Instance.CurrentSpawner?.name != spawner) JobAssets.TapIcon(spawner);
             var row = ScreenManager.Instance.OpenScreen.GetComponentsInChildren<FurnitureItemButton>().First(r => ((FurnitureData)r.Data).id == item);
             EventSystem.Tap(row.selectButton.gameObject);
         }

@@ -31,7 +31,7 @@ namespace Space.Tests
                 Assert.True(ChallengeManager.Instance.disableChallengeExpiration);
 
                 var sofa = Spawner("sofa_01");
-                screen.Icons.First(icon => icon.Spawner == sofa).OnTapped(); // no control in the shipped view
+                JobAssets.TapIcon("sofa_01");
                 JobsPrefabs.Type("i 1001");
                 host.RunUntil(() => sofa.SpawnedObject != null, "the item to spawn");
                 Assert.Equal(1001, ChallengeManager.Instance.RoomData.Items[sofa].id);
@@ -60,7 +60,7 @@ namespace Space.Tests
 
                 JobsPrefabs.Type("i 1001");
                 Assert.True(log.Has("No spawner selected!"));
-                ((RoomDesignScreen)Engine.screen.OpenScreen).Icons.First(icon => icon.Spawner.name == "sofa_01").OnTapped(); // no control in the shipped view
+                JobAssets.TapIcon("sofa_01");
                 JobsPrefabs.Type("i 99999");
                 Assert.True(log.Has("Item id not found : 99999"));
                 Assert.Null(Spawner("sofa_01").FurnitureData);

@@ -157,16 +157,16 @@ namespace Space.Tests
             return friend;
         }
 
-        /// <summary>Opens the borrow panel, picks the friend as its friend row does and borrows the item as its item row does.</summary>
+        /// <summary>Opens the borrow panel and the spawner, picks the friend as a friend row does and borrows the item as an item row does.</summary>
         static void Borrow(GameHost host, RoomDesignScreen screen, UserData friend, string spawner, int itemId)
         {
             var manager = ChallengeManager.Instance;
             host.RunUntil(() => UserManager.Instance.FriendCount >= 0, "the friends to borrow from");
             EventSystem.Tap(screen.mBorrowPanel.openButton.gameObject);
-            manager.SelectSpawner(manager.RoomData.Spawners.First(s => s.name == spawner), false); // no control in the shipped view: a tap does not reach the icon's ButtonBase
-            manager.TrySelectFriend(friend); // no control in the shipped view
+            JobAssets.TapIcon(spawner);
+            manager.TrySelectFriend(friend); // no friend row in the panel while not signed in
             host.RunUntil(() => !friend.InventoryPending, "the friend's inventory");
-            manager.SelectBorrowedItem(ItemManager.GetByItemID(itemId)); // no control in the shipped view
+            manager.SelectBorrowedItem(ItemManager.GetByItemID(itemId)); // no item row either
             host.RunUntil(() => manager.CurrentSpawner.SpawnedObject != null, "the borrowed item");
         }
 

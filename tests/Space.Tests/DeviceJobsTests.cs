@@ -185,7 +185,7 @@ namespace Space.Tests
                 JobsPrefabs.Load(host);
                 RoomDesignScreen screen = JobsPrefabs.EnterRoom(host, 204);
                 var sofa = ChallengeManager.Instance.RoomData.Spawners.First(spawner => spawner.name == "sofa_01");
-                screen.Icons.First(icon => icon.Spawner == sofa).OnTapped(); // no control in the shipped view
+                JobAssets.TapIcon("sofa_01");
                 FurnitureData blue = ItemManager.GetByItemID(1001), sand = ItemManager.GetByItemID(1002);
                 GameCache cache = Engine.world.Cache;
 

@@ -57,12 +57,17 @@ namespace Space.Tests
         /// <summary>The open design screen's list of items for the selected spawner.</summary>
         static UIScroll ItemList { get { return ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).furnitureGrid; } }
 
-        /// <summary>Selects the spawner as its icon does and taps the item's row in the design screen's list.</summary>
+        /// <summary>Taps the spawner's icon in the open design screen.</summary>
+        public static void TapIcon(string spawner)
+        {
+            EventSystem.Tap(((RoomDesignScreen)ScreenManager.Instance.OpenScreen).Icons.First(icon => icon.Spawner.name == spawner).gameObject);
+        }
+
+        /// <summary>Taps the spawner's icon, unless the screen has it selected already, and the item's row in the design screen's list.</summary>
         public static FurnitureData Pick(GameHost host, string spawner, int itemId)
         {
-            var manager = ChallengeManager.Instance;
             var item = ItemManager.GetByItemID(itemId);
-            manager.SelectSpawner(manager.RoomData.Spawners.First(s => s.name == spawner), false); // no control in the shipped view: a tap does not reach the icon's ButtonBase
+            if (ChallengeManager.Instance.CurrentSpawner?.name != spawner) TapIcon(spawner);
             host.RunUntil(() => !ItemList.IsAnimating, "the item list");
             EventSystem.Tap(Row<FurnitureItemButton>(ItemList, item).selectButton.gameObject);
             return item;

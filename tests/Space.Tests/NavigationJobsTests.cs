@@ -26,7 +26,7 @@ namespace Space.Tests
                 var items = BrandedItems();
                 // An item's row in the shop, then the item's brand, then another item.
                 var info = ShoppingJobsTests.OpenItem(items[0]);
-                info.OnBrandPressed(); // no control in the shipped view
+                EventSystem.Tap(info.BrandText.gameObject);
                 var brand = (BrandInfoScreen)Engine.screen.OpenScreen;
                 Assert.Equal(Engine.GameData.brandDict[items[0].brandID].name.ToUpper(), brand.headerText.text);
                 Engine.screen.Transition("FurnitureInfoScreen", items[1]); // no control in the shipped view: the brand screen lists no items

@@ -70,13 +70,13 @@ namespace Space.Tests
                     EventSystem.Tap(Row(grid.filteredGrid, ItemManager.GetByItemID(1001)).gameObject);
                     var info = Open<FurnitureInfoScreen>();
                     Assert.Equal("Oak & Thread", info.furnitureGroup.brandLabel.text);
-                    Assert.Equal(new[] { "https://brand.example/oak-thread/harbor-sofa?ref=game" }, WebViews(info.OnWebsitePressed)); // no control in the shipped view
+                    Assert.Equal(new[] { "https://brand.example/oak-thread/harbor-sofa?ref=game" }, WebViews(() => EventSystem.Tap(info.WebsiteText.gameObject)));
                     host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=item_clicked") && q.Contains("item_id=1001")), "the item click logged");
 
-                    info.OnBrandPressed(); // no control in the shipped view
+                    EventSystem.Tap(info.BrandText.gameObject);
                     var brand = Open<BrandInfoScreen>();
                     Assert.Equal("OAK & THREAD", brand.headerText.text);
-                    Assert.Equal(new[] { "https://brand.example/oak-thread?ref=game" }, WebViews(brand.OnWebsitePressed)); // no control in the shipped view
+                    Assert.Equal(new[] { "https://brand.example/oak-thread?ref=game" }, WebViews(() => EventSystem.Tap(brand.transform.Find("WebsiteText").gameObject)));
                     host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=brand_clicked") && q.Contains("brand_id=1")), "the brand click logged");
                 }
                 finally
@@ -141,10 +141,10 @@ namespace Space.Tests
             using (var host = new GameHost())
             {
                 PlayerFlows.LoadReturningPlayer(host);
-                Assert.Equal(new[] { "https://brand.example/lumen-works/arc-lamp" }, WebViews(OpenItem(ItemManager.GetByItemID(1007)).OnWebsitePressed)); // no control in the shipped view
+                Assert.Equal(new[] { "https://brand.example/lumen-works/arc-lamp" }, WebViews(() => EventSystem.Tap(OpenItem(ItemManager.GetByItemID(1007)).WebsiteText.gameObject)));
                 PlayerFlows.Back();
                 PlayerFlows.Back();
-                Assert.Empty(WebViews(OpenItem(ItemManager.GetByItemID(1003)).OnWebsitePressed)); // no control in the shipped view
+                Assert.Empty(WebViews(() => EventSystem.Tap(OpenItem(ItemManager.GetByItemID(1003)).WebsiteText.gameObject)));
                 host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=item_clicked")), "the item click logged");
                 Assert.Single(GameServer.PixelLog, q => q.Contains("action_item=item_clicked"));
             }

@@ -35,7 +35,7 @@ namespace Space.Tests
             var room = ChallengeManager.Instance.RoomData;
             foreach (var spawner in room.Spawners.Where(s => s.IsRequired))
             {
-                ChallengeManager.Instance.SelectSpawner(spawner); // no control in the shipped view
+                if (ChallengeManager.Instance.CurrentSpawner != spawner) JobAssets.TapIcon(spawner.name);
                 EventSystem.Tap(ScreenManager.Instance.OpenScreen.GetComponentsInChildren<FurnitureItemButton>().First(row => row.Data == NufItemFor(spawner)).selectButton.gameObject);
             }
             host.RunUntil(() => room.IsFull, "the required spots filled");
@@ -53,7 +53,7 @@ namespace Space.Tests
                 var room = DesignTheTutorialRoom(host);
                 var challenge = ChallengeManager.Instance.CurrentChallenge;
                 int cash = UserManager.GetWalletValue(CurrencyCode.Cash);
-                Dialog.cutoutButton.OnButtonPressed(); // no control in the shipped view
+                EventSystem.Tap(Dialog.cutoutButton.center.Find("CutoutButton").gameObject);
 
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup is TutorialNameEntry, "the name entry");
                 Assert.True(UserManager.ChallengeIsEntered(challenge));
@@ -130,7 +130,7 @@ namespace Space.Tests
             {
                 DesignTheTutorialRoom(host);
                 GameServer.Stop();
-                Dialog.cutoutButton.OnButtonPressed(); // no control in the shipped view
+                EventSystem.Tap(Dialog.cutoutButton.center.Find("CutoutButton").gameObject);
                 Assert.True(ChallengeManager.Instance.SubmissionPending);
                 host.RunUntil(() => !ChallengeManager.Instance.SubmissionPending, "the failed submission");
 
