@@ -2,18 +2,18 @@ using System.Collections.Generic;
 using System.Linq;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
 {
     public class InboxJobsTests
     {
-        /// <summary>The profile screen on its mail tab, as the footer and the tab open it, once the inbox has arrived.</summary>
+        /// <summary>The profile screen on its mail tab, from the footer and the mail tab, once the inbox has arrived.</summary>
         internal static ProfileScreen OpenInbox(GameHost host)
         {
-            ScreenManager.Instance.Transition(GameConstants.Screens.MyProfileScreen);
-            var screen = (ProfileScreen)ScreenManager.Instance.OpenScreen;
-            Header(screen).OnMailButtonPressed();
+            var screen = ProfilePrefabs.OpenProfile();
+            ProfilePrefabs.Tap(Header(screen), "menuTabGroup/MailTab");
             host.RunUntil(() => !MailManager.Instance.FetchPending && Rows(screen).Length == MailManager.Instance.inbox.Count, "the inbox rows");
             return screen;
         }
@@ -33,10 +33,13 @@ namespace Space.Tests
             return Rows(screen).Single(row => ((MailData)row.Data).message_type == messageType);
         }
 
-        /// <summary>Takes the survey as the store's survey button does; the server mails its reward and the inbox is fetched again.</summary>
+        /// <summary>Takes the survey from the store's survey button; the server mails its reward and the inbox is fetched again.</summary>
         static void TakeSurvey(GameHost host)
         {
-            SurveyManager.ShowSurvey(SurveyManager.Instance.CurrentSurvey);
+            PopupManager.Instance.QueuePopup("StorePopup"); // no control in the shipped view
+            var store = (StorePopup)PopupManager.Instance.CurrentPopup;
+            // The survey's button comes last among the free rewards.
+            EventSystem.Tap(store.rewardGrid.GetComponentsInChildren<RewardButton>().Last().rewardButton.gameObject);
             host.RunUntil(() => UserManager.MyUserData.completedSurveys.Count == 1 && !MailManager.Instance.FetchPending, "the survey's reward mail");
         }
 
@@ -49,7 +52,7 @@ namespace Space.Tests
                 var screen = OpenInbox(host);
                 Assert.Equal(1, MailManager.Instance.UnreadCount);
 
-                Row(screen, "daily_allowance").OnMessagePressed();
+                Row(screen, "daily_allowance").OnMessagePressed(); // no control in the shipped view
                 host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the message to open");
                 var content = screen.inboxPanel.contentHolder.GetComponentInChildren<InboxContentLayout>();
                 Assert.Equal("Daily allowance", content.subjectLabel.text);
@@ -61,11 +64,11 @@ namespace Space.Tests
                 // Read again, it opens at once, without a claim.
                 Input.PressKey(KeyCode.Escape);
                 host.RunUntil(() => !screen.inboxPanel.gameObject.activeSelf, "the message to close");
-                Row(screen, "daily_allowance").OnMessagePressed();
+                Row(screen, "daily_allowance").OnMessagePressed(); // no control in the shipped view
                 Assert.True(screen.inboxPanel.gameObject.activeSelf);
                 Assert.False(MailManager.Instance.ClaimMailPending);
 
-                Row(screen, "daily_allowance").ConfirmDelete();
+                ProfilePrefabs.Tap(Row(screen, "daily_allowance"), "DeleteButton");
                 host.RunUntil(() => MailManager.Instance.inbox.Count == 0, "the deletion");
                 EngineLoop.RunFrames(2);
                 Assert.Empty(Rows(screen));
@@ -90,7 +93,7 @@ namespace Space.Tests
                 Assert.Equal(new[] { "gift" }, MailManager.Instance.inbox.Select(m => m.message_type));
                 Assert.False(MailManager.Instance.RetrievedAllMessages);
 
-                screen.uiScroll.Scroll.verticalNormalizedPosition = 0f;
+                EventSystem.Drag(screen.uiScroll.gameObject, new Vector2(0, 2000));
                 host.RunUntil(() => MailManager.Instance.RetrievedAllMessages && Rows(screen).Length == 2, "the next page");
                 Assert.Equal(new[] { "gift", "daily_allowance" }, MailManager.Instance.inbox.Select(m => m.message_type));
                 Assert.Equal(2, MailManager.Instance.UnreadCount);
@@ -111,7 +114,7 @@ namespace Space.Tests
                 var screen = OpenInbox(host);
                 int diamonds = UserManager.GetWalletValue(CurrencyCode.Diamonds);
 
-                Row(screen, "gift").OnMessagePressed();
+                Row(screen, "gift").OnMessagePressed(); // no control in the shipped view
                 host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the gift to open");
                 Assert.Equal(diamonds + 10, UserManager.GetWalletValue(CurrencyCode.Diamonds));
                 Assert.Equal(5, UserManager.GetItemCount(1009));
@@ -129,7 +132,7 @@ namespace Space.Tests
                 int keys = UserManager.GetWalletValue(CurrencyCode.Keys);
                 Assert.Empty(PlayerFlows.Logged("System.", () =>
                 {
-                    allowance.OnMessagePressed();
+                    allowance.OnMessagePressed(); // no control in the shipped view
                     host.RunUntil(() => claimed.Count == 1, "the failed claim");
                     EngineLoop.RunFrames(2);
                 }));
@@ -158,7 +161,7 @@ namespace Space.Tests
                 screen.OpenMessage(mail);
                 Assert.True(screen.inboxPanel.linkGroup.activeSelf);
                 Assert.Equal("READ", screen.inboxPanel.linkLabel.text);
-                Assert.Equal(new[] { "https://example.com/news" }, PlayerFlows.Logged("[Application] OpenURL ", screen.inboxPanel.OnLinkPressed));
+                Assert.Equal(new[] { "https://example.com/news" }, PlayerFlows.Logged("[Application] OpenURL ", () => EventSystem.Tap(screen.inboxPanel.linkGroup)));
 
                 mail.link = null;
                 screen.inboxPanel.SetData(mail);
@@ -166,14 +169,14 @@ namespace Space.Tests
 
                 mail.link = new LinkData { type = "IAP", destination = "diamonds_100" };
                 screen.inboxPanel.SetData(mail);
-                screen.inboxPanel.OnLinkPressed();
+                EventSystem.Tap(screen.inboxPanel.linkGroup);
                 Assert.IsType<StorePopup>(PopupManager.Instance.CurrentPopup);
-                PopupManager.Instance.DismissPopup();
+                ProfilePrefabs.Back();
 
                 // The type is matched whatever its case.
                 mail.link = new LinkData { type = "Screen", destination = "ChallengeFeedScreen#tab#1" };
                 screen.inboxPanel.SetData(mail);
-                screen.inboxPanel.OnLinkPressed();
+                EventSystem.Tap(screen.inboxPanel.linkGroup);
                 Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using com.dalvalin.space;
+using UnityEngine.EventSystems;
 using UTNotifications;
 using Xunit;
 
@@ -34,7 +35,7 @@ namespace Space.Tests
                 Assert.Null(Scheduled((int)NotificationType.ALLOWANCE));
 
                 // The debug overlay's badge number toggle.
-                Engine.notification.mEnableBadgeNumer = true;
+                EventSystem.Tap(JobsPrefabs.Row<DebugButton>("Notification", "_MatchBadgeNumber").button.gameObject);
                 MailManager.Instance.FetchMail();
                 host.RunUntil(() => !MailManager.Instance.FetchPending, "the inbox");
                 Assert.Equal(1, Engine.notification.utManager.Badge);

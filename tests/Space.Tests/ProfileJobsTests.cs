@@ -5,6 +5,7 @@ using System.Linq;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
@@ -19,18 +20,10 @@ namespace Space.Tests
             return (Dictionary<string, object>)MiniJSON.Json.Deserialize(json);
         }
 
-        static ProfileScreen OpenProfile()
-        {
-            ScreenManager.Instance.Transition(GameConstants.Screens.MyProfileScreen);
-            return (ProfileScreen)ScreenManager.Instance.OpenScreen;
-        }
-
-        /// <summary>Types a name into the profile's name field and ends the edit, as the field's events do.</summary>
+        /// <summary>Types a name into the profile's name field and ends the edit.</summary>
         static void TypeName(ProfileScreen screen, string name)
         {
-            screen.userNameInput.text = name;
-            screen.OnInputFieldChanged(name);
-            screen.OnSubmitName(screen.userNameInput.text);
+            EventSystem.Type(screen.userNameInput.gameObject, name);
         }
 
         [Fact]
@@ -46,8 +39,9 @@ namespace Space.Tests
                 Assert.Equal(new[] { 1008 }, entry.items);
                 Assert.Same(UserManager.MyProfile, entry.profile);
 
-                var screen = OpenProfile();
-                InboxJobsTests.Header(screen).OnMyDesignsPressed();
+                var screen = ProfilePrefabs.OpenProfile();
+                // The unread mail opened the mail tab; the profile tab opens on my designs.
+                ProfilePrefabs.Tap(InboxJobsTests.Header(screen), "menuTabGroup/ProfileTab");
                 EngineLoop.RunFrames(2);
                 var design = screen.uiScroll.Scroll.content.GetComponentInChildren<DesignButton>();
                 Assert.Same(entry, design.Data);
@@ -66,7 +60,7 @@ namespace Space.Tests
             using (var host = ProfilePrefabs.Host())
             {
                 host.LoadToGame();
-                var screen = OpenProfile();
+                var screen = ProfilePrefabs.OpenProfile();
                 const string oldName = "Ada";
                 TypeName(screen, oldName);
                 host.RunUntil(() => Util.GetString(Util.GetDict(ServerUser(host), "profile"), "name") == oldName, "the first name on the server");
@@ -80,7 +74,7 @@ namespace Space.Tests
                 Assert.Equal("Another designer already uses the name Maple.", popup.bodyLabel.text);
                 Assert.Equal(oldName, UserManager.UserName);
                 Assert.Equal(oldName, screen.userNameInput.text);
-                popup.buttons[0].button.onClick.Invoke();
+                EventSystem.Tap(popup.buttons[0].gameObject);
                 Assert.Null(PopupManager.Instance.CurrentPopup);
 
                 // A blank entry puts the name back and sends nothing.
@@ -100,14 +94,24 @@ namespace Space.Tests
         public void AProfileImageThatFailedToUploadIsKeptAndUploadedAtTheNextStart()
         {
             using (var host = ProfilePrefabs.Host())
+            try
             {
                 host.LoadToGame();
+                // The picture the player picks in the phone's album.
+                string picture = Path.Combine(host.DataDir, "album.png");
+                File.WriteAllBytes(picture, new Texture2D(64, 32).EncodeToPNG());
+                Environment.SetEnvironmentVariable("SPACE_ALBUM_PICTURE", picture);
+                var screen = ProfilePrefabs.OpenProfile();
+                Settle(host);
                 GameServer.Stop();
-                var square = UserManager.ProcessImage(new Texture2D(64, 32));
+                string saved = Path.Combine(Application.persistentDataPath, "profileImages", UserManager.UserId + ".jpg");
+                ProfilePrefabs.Tap(screen, "ProfileImageButton");
+                host.RunUntil(() => File.Exists(saved), "the picked picture");
+                var square = (Texture2D)UserManager.Instance.profileTexture.texture;
                 Assert.Equal(new[] { 32, 32 }, new[] { square.width, square.height });
+                Assert.Same(square, screen.profileImage.image.texture);
                 Assert.True(UserManager.Instance.ProfilePicPending);
                 host.RunUntil(() => !UserManager.Instance.ProfilePicPending, "the failed upload");
-                string saved = Path.Combine(Application.persistentDataPath, "profileImages", UserManager.UserId + ".jpg");
                 Assert.True(File.Exists(saved));
                 Assert.Equal(0, PlayerPrefs.GetInt("UserImageUploaded"));
                 Assert.Equal(string.Empty, UserManager.MyProfile.image);
@@ -119,6 +123,14 @@ namespace Space.Tests
                 host.RunUntil(() => PlayerPrefs.GetInt("UserImageUploaded") == 1, "the upload at the next start");
                 Assert.StartsWith("https://cdn.assets.example/profiles/" + UserManager.UserId, UserManager.MyProfile.image);
                 Assert.Equal(UserManager.MyProfile.image, Util.GetString(Util.GetDict(ServerUser(host), "profile"), "image"));
+                // The profile shows the uploaded picture.
+                screen = ProfilePrefabs.OpenProfile();
+                host.RunUntil(() => screen.profileImage.image.texture is Texture2D shown && shown.width == 32, "the uploaded picture");
+                Assert.Equal(UserManager.MyProfile.image, screen.profileImage.textureWrapper.key);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SPACE_ALBUM_PICTURE", null);
             }
         }
 
@@ -145,7 +157,7 @@ namespace Space.Tests
                 Assert.Equal(0, maple.social.followers);
                 Assert.Contains(201, maple.entries.Select(c => c.id));
 
-                screen.OnFollowPressed();
+                EventSystem.Tap(screen.followButtonBG.gameObject);
                 Assert.Equal("FOLLOWING", screen.followButtonLabel.text);
                 host.RunUntil(() => !maple.FollowPending, "the follow");
                 UserManager.Instance.FetchUserDetails(maple);
@@ -153,21 +165,21 @@ namespace Space.Tests
                 Assert.True(maple.social.followed);
                 Assert.Equal(1, maple.social.followers);
 
-                screen.OnFollowPressed();
+                EventSystem.Tap(screen.followButtonBG.gameObject);
                 host.RunUntil(() => !maple.FollowPending, "the unfollow");
                 UserManager.Instance.FetchUserDetails(maple);
                 host.RunUntil(() => !maple.LookupPending, "the lookup");
                 Assert.False(maple.social.followed);
                 Assert.Equal("FOLLOW", screen.followButtonLabel.text);
 
-                screen.OnReportPressed();
+                ProfilePrefabs.Tap(screen, "ReportButton");
                 var report = (ReportUserPopup)PopupManager.Instance.CurrentPopup;
-                report.OnUsernamePressed();
-                report.OnProfilePicturePressed();
+                ProfilePrefabs.Tap(report, "UsernameButton");
+                ProfilePrefabs.Tap(report, "ProfilePictureButton");
                 Assert.Equal(GameConstants.Icons.SquareCheck, report.nameIcon.text);
                 Assert.Empty(PlayerFlows.Logged("<color=orange>ENGINE : Error", () =>
                 {
-                    report.OnSubmitPressed();
+                    ProfilePrefabs.Tap(report, "SubmitButton");
                     Settle(host);
                 }));
                 var message = (GenericPopup)PopupManager.Instance.CurrentPopup;

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using com.dalvalin.space;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using Object = UnityEngine.Object;
 
 namespace Space.Tests
 {
@@ -15,6 +18,53 @@ namespace Space.Tests
             return host;
         }
 
+        /// <summary>A tap on the view's control at that path under it.</summary>
+        public static void Tap(Component view, string path)
+        {
+            EventSystem.Tap(view.transform.Find(path).gameObject);
+        }
+
+        /// <summary>The device's back key.</summary>
+        public static void Back()
+        {
+            Input.PressKey(KeyCode.Escape);
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>My profile, from the footer's profile button.</summary>
+        public static ProfileScreen OpenProfile()
+        {
+            Tap(Footer.Instance, "Buttons/ProfileButton");
+            return (ProfileScreen)ScreenManager.Instance.OpenScreen;
+        }
+
+        /// <summary>
+        /// Boots a new player's game and logs in from the loading screen's Facebook button, until
+        /// GAME; the test names the phone's Facebook user (SPACE_FACEBOOK_USER).
+        /// </summary>
+        public static void LogInWithFacebook(GameHost host)
+        {
+            host.Boot();
+            LoadingScreen screen = null;
+            host.RunUntil(() => (screen = Object.FindObjectOfType<LoadingScreen>()) != null, "the loading screen");
+            EngineLoop.RunFrames(1);
+            EventSystem.Tap(screen.facebookButton.gameObject);
+            ReachGame(host);
+        }
+
+        /// <summary>Nobody signed in to the phone's Facebook app, and no token kept in the game's statics, which outlive a game.</summary>
+        public static void SignOutOfThePhonesFacebook()
+        {
+            Environment.SetEnvironmentVariable("SPACE_FACEBOOK_USER", null);
+            WebServiceManager.facebookLoginToken = null;
+        }
+
+        static void ReachGame(GameHost host)
+        {
+            host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
+            EngineLoop.RunFrames(2);
+        }
+
         /// <summary>The next start: the engine resets, boots again and loads as the loading screen does, until GAME.</summary>
         public static void Restart(GameHost host)
         {
@@ -22,8 +72,7 @@ namespace Space.Tests
             host.RunUntil(() => LoadingManager.Instance != null && Engine.CurrentProcessingMode == Engine.ProcessingMode.LOADING, "the reboot");
             EngineLoop.RunFrames(2);
             host.Play();
-            host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
-            EngineLoop.RunFrames(2);
+            ReachGame(host);
         }
 
         /// <summary>

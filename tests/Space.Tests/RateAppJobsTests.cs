@@ -21,7 +21,7 @@ namespace Space.Tests
             using (var host = ProfilePrefabs.Host())
             {
                 host.LoadToGame();
-                AskToRate().OnRemindMeLaterPressed();
+                ProfilePrefabs.Tap(AskToRate(), "RemindMeLaterButton");
                 Assert.Null(PopupManager.Instance.CurrentPopup);
                 Assert.False(RateAppManager.Instance.ShouldRateApp());
                 Assert.InRange(long.Parse(PlayerPrefs.GetString(Keys.LastRateUsPromptTime)), CSTime.Now - 5, CSTime.Now);
@@ -30,7 +30,7 @@ namespace Space.Tests
                 Assert.False(RateAppManager.Instance.ShouldRateApp());
                 PlayerPrefs.SetString(Keys.LastRateUsPromptTime, (CSTime.Now - 172801L).ToString());
                 ProfilePrefabs.Restart(host);
-                Assert.Single(PlayerFlows.Logged("EtceteraAndroid: store review page", AskToRate().OnYesPressed));
+                Assert.Single(PlayerFlows.Logged("EtceteraAndroid: store review page", () => ProfilePrefabs.Tap(AskToRate(), "YesButton")));
                 Assert.Equal(1, PlayerPrefs.GetInt(Keys.RateUs));
                 Assert.False(RateAppManager.Instance.ShouldRateApp());
             }
@@ -50,7 +50,7 @@ namespace Space.Tests
                 Assert.Equal(asks, RateAppManager.Instance.ShouldRateApp());
                 Assert.Equal("1.0", PlayerPrefs.GetString(Keys.LastVersionRated));
                 if (!asks) return;
-                AskToRate().OnNoPressed();
+                ProfilePrefabs.Tap(AskToRate(), "NoButton");
                 Assert.False(RateAppManager.Instance.ShouldRateApp());
                 Assert.Equal(1, PlayerPrefs.GetInt(Keys.RateUs));
             }

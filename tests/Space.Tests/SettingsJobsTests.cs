@@ -3,24 +3,24 @@ using System.IO;
 using com.dalvalin.space;
 using Space.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Space.Tests
 {
     public class SettingsJobsTests
     {
-        /// <summary>The account settings, as the profile's settings button opens them.</summary>
-        static AccountSettingsPopup OpenSettings()
+        /// <summary>The account settings, from the footer's profile button and the profile's settings button.</summary>
+        internal static AccountSettingsPopup OpenSettings()
         {
-            ScreenManager.Instance.Transition(GameConstants.Screens.MyProfileScreen);
-            ((ProfileScreen)ScreenManager.Instance.OpenScreen).OnSettingsPressed();
+            ProfilePrefabs.Tap(ProfilePrefabs.OpenProfile(), "SettingsButton");
             EngineLoop.RunFrames(1);
             return (AccountSettingsPopup)PopupManager.Instance.CurrentPopup;
         }
 
         static AdvancedSettingsPopup OpenAdvancedSettings()
         {
-            OpenSettings().OnAdvancedSettingsButtonPressed();
+            ProfilePrefabs.Tap(OpenSettings(), "AdvancedSettingsButton");
             EngineLoop.RunFrames(1);
             return (AdvancedSettingsPopup)PopupManager.Instance.CurrentPopup;
         }
@@ -38,12 +38,12 @@ namespace Space.Tests
                 Assert.Equal("On", settings.notificationStatusText.text);
                 Assert.NotEmpty(Engine.notification.utManager.ScheduledNotifications);
 
-                settings.ToggleNotification();
+                EventSystem.Tap(settings.notificationButton.gameObject);
                 Assert.Equal("Off", settings.notificationStatusText.text);
                 Assert.Equal(0, PlayerPrefs.GetInt("Notification"));
                 Assert.Empty(Engine.notification.utManager.ScheduledNotifications);
 
-                string mail = Assert.Single(PlayerFlows.Logged("EtceteraAndroid e-mail to " + GameConstants.Strings.SupportFeedbackEmail, settings.OnContactSupportToggled));
+                string mail = Assert.Single(PlayerFlows.Logged("EtceteraAndroid e-mail to " + GameConstants.Strings.SupportFeedbackEmail, () => EventSystem.Tap(settings.contactSupportButton.gameObject)));
                 Assert.Contains(VersionManager.GetVersionLabel(), mail);
                 Assert.Contains(UserManager.UserId.ToString(), mail);
                 Assert.Contains(SystemInfo.deviceModel, mail);
@@ -54,7 +54,7 @@ namespace Space.Tests
                 Assert.Empty(Engine.notification.utManager.ScheduledNotifications);
                 settings = OpenSettings();
                 Assert.Equal("Off", settings.notificationStatusText.text);
-                settings.ToggleNotification();
+                EventSystem.Tap(settings.notificationButton.gameObject);
                 Assert.Equal("On", settings.notificationStatusText.text);
                 Assert.True(Engine.notification.NotificationEnabled());
             }
@@ -68,13 +68,13 @@ namespace Space.Tests
                 host.LoadToGame();
                 string gamedata = Application.persistentDataPath + "/gamedata/";
                 Assert.True(Directory.Exists(gamedata));
-                OpenSettings().OnClearCachePressed();
+                ProfilePrefabs.Tap(OpenSettings(), "ClearCacheButton");
                 Assert.False(Directory.Exists(gamedata));
 
                 Directory.CreateDirectory(gamedata);
-                PopupManager.Instance.DismissPopup();
+                ProfilePrefabs.Back();
                 var advanced = OpenAdvancedSettings();
-                advanced.OnClearCachePressed();
+                EventSystem.Tap(advanced.cleanCacheButton.gameObject);
                 EngineLoop.RunFrames(1);
                 Assert.False(advanced.cleanCacheButton.interactable);
                 host.RunUntil(() => advanced.cacheText.text == "DONE", "the clearing", 5);
@@ -89,15 +89,15 @@ namespace Space.Tests
         public void UnlinkingFacebookResetsTheGameSignedOutOrSaysItCouldNot()
         {
             using (var host = ProfilePrefabs.Host())
+            try
             {
-                // Linked on an earlier run.
-                PlayerPrefs.SetString("FacebookID", "10001");
-                PlayerPrefs.SetString("FirstName", "Ada");
-                host.LoadToGame();
+                // The phone's Facebook app is signed in: the new player logs in with it.
+                Environment.SetEnvironmentVariable("SPACE_FACEBOOK_USER", "10001:Ada");
+                ProfilePrefabs.LogInWithFacebook(host);
                 var settings = OpenSettings();
                 Assert.Equal("Linked: Ada", settings.facebookStatusText.text);
                 Assert.Equal("SIGN OUT", settings.facebookEditButtonText.text);
-                PopupManager.Instance.DismissPopup();
+                ProfilePrefabs.Back();
 
                 GameServer.Stop();
                 var advanced = OpenAdvancedSettings();
@@ -117,16 +117,20 @@ namespace Space.Tests
                 Assert.False(PlayerPrefs.HasKey("FirstName"));
                 Assert.Equal(Engine.ProcessingMode.LOADING, Engine.CurrentProcessingMode);
             }
+            finally
+            {
+                ProfilePrefabs.SignOutOfThePhonesFacebook();
+            }
         }
 
         /// <summary>Unlink, then UNLINK in the confirmation.</summary>
         static void PressUnlink(AdvancedSettingsPopup advanced)
         {
-            advanced.OnUnlinkFacebookPressed();
+            EventSystem.Tap(advanced.breakFacebookButton.gameObject);
             EngineLoop.RunFrames(1);
             var confirm = (GenericPopup)PopupManager.Instance.CurrentPopup;
             Assert.Equal("ARE YOU SURE?", confirm.headerLabel.text);
-            confirm.buttons[1].button.onClick.Invoke();
+            EventSystem.Tap(confirm.buttons[1].gameObject);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using com.dalvalin.space;
 using UnityEngine;
@@ -26,20 +27,18 @@ namespace Space.Tests
         public void TheLoginActionsToasterShowsFirstAndTheLoggedOutToasterWaitsItsTurn()
         {
             using (var host = ProfilePrefabs.Host())
+            try
             {
-                PlayerPrefs.SetString("FacebookID", "10001");
-                PlayerPrefs.SetString("FirstName", "Ada");
-                host.LoadToGame();
+                Environment.SetEnvironmentVariable("SPACE_FACEBOOK_USER", "10001:Ada");
+                ProfilePrefabs.LogInWithFacebook(host);
                 var login = Assert.IsType<GenericToaster>(Active());
                 Assert.Equal("You have a new message", login.text.text);
                 Assert.Equal("https://cdn.assets.example/images/storedata/2016/keys_toaster.png", login.imageLoader.textureWrapper.key);
 
-                ScreenManager.Instance.Transition(GameConstants.Screens.MyProfileScreen);
-                ((ProfileScreen)ScreenManager.Instance.OpenScreen).OnSettingsPressed();
-                ((AccountSettingsPopup)PopupManager.Instance.CurrentPopup).OnFacebookButtonPressed();
+                EventSystem.Tap(SettingsJobsTests.OpenSettings().facebookEditButton.gameObject);
                 var confirm = (GenericPopup)PopupManager.Instance.CurrentPopup;
                 Assert.Equal("SIGN OUT OF FACEBOOK", confirm.headerLabel.text);
-                confirm.buttons[1].button.onClick.Invoke();
+                EventSystem.Tap(confirm.buttons[1].gameObject);
                 Assert.False(FacebookManager.Instance.IsLoggedIn);
                 EngineLoop.RunFrames(90);
 
@@ -54,6 +53,10 @@ namespace Space.Tests
                 Assert.Equal("1", welcome.levelLabel.text);
                 CloseActive();
                 Assert.False(Toaster.IsActive);
+            }
+            finally
+            {
+                ProfilePrefabs.SignOutOfThePhonesFacebook();
             }
         }
 
