@@ -66,7 +66,7 @@ namespace Space.Tests
         public void Play()
         {
             LoadingScreen screen = null;
-            RunUntil(() => (screen = CanvasLayers.Instance?.screens.GetComponentInChildren<LoadingScreen>()) != null, "the loading screen");
+            RunUntil(() => (screen = UnityEngine.Object.FindObjectOfType<LoadingScreen>()) != null, "the loading screen");
             EngineLoop.RunFrames(1);
             if (screen.guestButton.gameObject.activeInHierarchy) EventSystem.Tap(screen.guestButton.gameObject);
         }

@@ -28,7 +28,7 @@ namespace Space.Tests
             return screen.uiScroll.Scroll.content.GetComponentsInChildren<InboxItem>();
         }
 
-        static InboxItem Row(ProfileScreen screen, string messageType)
+        internal static InboxItem Row(ProfileScreen screen, string messageType)
         {
             return Rows(screen).Single(row => ((MailData)row.Data).message_type == messageType);
         }
@@ -52,7 +52,7 @@ namespace Space.Tests
                 var screen = OpenInbox(host);
                 Assert.Equal(1, MailManager.Instance.UnreadCount);
 
-                Row(screen, "daily_allowance").OnMessagePressed(); // no control in the shipped view
+                EventSystem.Tap(Row(screen, "daily_allowance").button.gameObject);
                 host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the message to open");
                 var content = screen.inboxPanel.contentHolder.GetComponentInChildren<InboxContentLayout>();
                 Assert.Equal("Daily allowance", content.subjectLabel.text);
@@ -64,7 +64,8 @@ namespace Space.Tests
                 // Read again, it opens at once, without a claim.
                 Input.PressKey(KeyCode.Escape);
                 host.RunUntil(() => !screen.inboxPanel.gameObject.activeSelf, "the message to close");
-                Row(screen, "daily_allowance").OnMessagePressed(); // no control in the shipped view
+                EventSystem.Tap(Row(screen, "daily_allowance").button.gameObject);
+                EngineLoop.RunFrame();
                 Assert.True(screen.inboxPanel.gameObject.activeSelf);
                 Assert.False(MailManager.Instance.ClaimMailPending);
 
@@ -114,7 +115,7 @@ namespace Space.Tests
                 var screen = OpenInbox(host);
                 int diamonds = UserManager.GetWalletValue(CurrencyCode.Diamonds);
 
-                Row(screen, "gift").OnMessagePressed(); // no control in the shipped view
+                EventSystem.Tap(Row(screen, "gift").button.gameObject);
                 host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the gift to open");
                 Assert.Equal(diamonds + 10, UserManager.GetWalletValue(CurrencyCode.Diamonds));
                 Assert.Equal(5, UserManager.GetItemCount(1009));
@@ -132,7 +133,7 @@ namespace Space.Tests
                 int keys = UserManager.GetWalletValue(CurrencyCode.Keys);
                 Assert.Empty(PlayerFlows.Logged("System.", () =>
                 {
-                    allowance.OnMessagePressed(); // no control in the shipped view
+                    EventSystem.Tap(allowance.button.gameObject);
                     host.RunUntil(() => claimed.Count == 1, "the failed claim");
                     EngineLoop.RunFrames(2);
                 }));

@@ -15,7 +15,7 @@ namespace Space.Tests
                 // In a room the plant spot's tiles show the fern that unlocks at level 3.
                 var screen = PlayerFlows.EnterALiveRoom(host);
                 var plant = ChallengeManager.Instance.RoomData.Spawners.Single(s => s.name == "plant_01");
-                ChallengeManager.Instance.SelectSpawner(plant); // no control in the shipped view
+                JobAssets.TapIcon("plant_01");
                 FurnitureItemButton Fern() => screen.GetComponentsInChildren<FurnitureItemButton>().Single(t => ((FurnitureData)t.Data).id == 1011);
                 Assert.True(Fern().lockedOutOverlay.gameObject.activeSelf);
                 Assert.Equal("ITEM\nUNLOCKS AT\nLEVEL 3", Fern().lockedOutText.text);
@@ -47,7 +47,7 @@ namespace Space.Tests
                 Assert.Equal("LEVEL UP!", popup.titleLabel.text);
                 Assert.Equal("You have achieved Level 3 with a Design Value of over " + TextFormat.DesignValue(3000) + ".  You have earned the following rewards:", popup.descriptionLabel.text);
 
-                ChallengeManager.Instance.SelectSpawner(plant); // no control in the shipped view
+                JobAssets.TapIcon("plant_01");
                 Assert.False(Fern().lockedOutOverlay.gameObject.activeSelf);
                 Assert.False(Fern().lockedIcon.activeSelf);
             }

@@ -127,7 +127,8 @@ namespace Space.Tests
                 mail.FetchMail();
                 host.RunUntil(() => mail.inbox.Any(m => m.MessageType == MailData.Type.event_results), "the results mail");
 
-                mail.ReadMail(mail.inbox.First(m => m.MessageType == MailData.Type.event_results), m => ScreenManager.Instance.Transition("ResultsScreen", m.result)); // no control in the shipped view
+                var inbox = InboxJobsTests.OpenInbox(host);
+                EventSystem.Tap(InboxJobsTests.Row(inbox, mail.inbox.First(m => m.MessageType == MailData.Type.event_results).message_type).button.gameObject);
                 host.RunUntil(() => ScreenManager.Instance.OpenScreen is ResultsScreen, "the results screen");
                 var results = (ResultsScreen)ScreenManager.Instance.OpenScreen;
                 Assert.Equal("FRESH START", results.challengeLabel.text);
