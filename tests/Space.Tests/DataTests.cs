@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using com.dalvalin.space;
+using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
@@ -27,6 +28,18 @@ namespace Space.Tests
                 Assert.Equal(new[] { "starter_pack", "diamonds_100", "diamonds_550", "cash_1000", "keys_10" }, blob.storeDatas.Select(s => s.key));
                 Assert.Equal(4, blob.rules.Count);
                 Assert.Equal(new[] { 1, 2, 3, 4, 5 }, blob.userLevels.Select(l => l.level));
+            }
+        }
+
+        [Fact]
+        public void EveryShippedViewLoads()
+        {
+            EngineLoop.Reset();
+            string root = Path.Combine(AppContext.BaseDirectory, "Resources");
+            foreach (var file in Directory.GetFiles(root, "*.*", SearchOption.AllDirectories).Where(f => f.EndsWith(".prefab") || f.EndsWith(".mat")))
+            {
+                string path = Path.ChangeExtension(Path.GetRelativePath(root, file), null).Replace('\\', '/');
+                Assert.NotNull(Resources.Load(path));
             }
         }
 
