@@ -67,5 +67,20 @@ namespace Space.Tests
                 Assert.True(room.IsEmpty);
             }
         }
+
+        [Fact]
+        public void ARoomLeftByTheFooterAndEnteredAgainShowsItsItemRows()
+        {
+            using (var host = new GameHost())
+            {
+                EnterChallenge(host, 204);
+                var sofa = JobAssets.Pick(host, "sofa_01", 1002);
+                ProfilePrefabs.Tap(Footer.Instance, "Buttons/HomeButton");
+                Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
+
+                var screen = JobAssets.Enter(host, 204);
+                Assert.NotNull(screen.furnitureGrid.FindCell(sofa));
+            }
+        }
     }
 }

@@ -154,9 +154,15 @@ namespace com.dalvalin.space
             }
         }
 
+        /// <summary>
+        /// Sets the scroll up, once. Its cells stay: a screen opened again keeps its rows.
+        /// </summary>
         public void Init()
         {
-            Clear(true);
+            if (mScroll == null)
+            {
+                Setup();
+            }
         }
 
         /// <summary>
