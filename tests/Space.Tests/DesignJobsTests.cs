@@ -90,6 +90,25 @@ namespace Space.Tests
         }
 
         [Fact]
+        public void AnUnmetRuleIsListedInTheInfoPopupWhoseBackSelectsTheSpawnerPreviewingAgainstIt()
+        {
+            using (var host = Load())
+            {
+                var screen = JobAssets.Enter(host, 204);
+                JobAssets.Furnish(host, ("sofa_01", 1002));
+                JobAssets.Pick(host, "chair_01", 1003);
+                JobAssets.Pick(host, "lamp_01", 1008);
+                EventSystem.Tap(screen.mSubmitButton);
+                var info = (ChallengeInfoPopup)Popup;
+                Assert.Equal("Requirements listed above have not been met.", info.warningLabel.text);
+                Assert.Equal(new[] { "Use a sofa", "Use 2 or more wooden items", "Use no red items" }, info.requirementGrid.GetComponentsInChildren<RequirementButton>().Select(b => b.label.text));
+
+                EventSystem.Tap(info.footerButton.gameObject);
+                Assert.Equal("chair_01", ChallengeManager.Instance.CurrentSpawner.name);
+            }
+        }
+
+        [Fact]
         public void TheDesignScreensTimeCheckEndsTheDesignWhenTheChallengeCloses()
         {
             using (var host = Load())

@@ -167,6 +167,7 @@ namespace com.dalvalin.space
 
 			SetColors ();
 			SetPrizeButtons();
+			SetRequirementButtons();
 			SetSeries();
 			// CheckNUF runs after ShowWarning, so the isNUF test in ShowWarning sees the value
 			// from the previous Refresh.
@@ -305,6 +306,23 @@ namespace com.dalvalin.space
 				prizeButtons[i].Data = mData.Prizes[i].Transaction;
 				var details = string.Format("\uE028 {0} Prize", mData.Prizes[i].stars_f.ToString("0.0"));
 				prizeButtons[i].SetScoreLabel(details);
+			}
+		}
+
+		/// <summary>
+		/// One button per requirement, as RequirementsPanel does for the room: the list only grows
+		/// and buttons past the count are hidden. From the feed the grid is hidden and none show.
+		/// </summary>
+		private void SetRequirementButtons()
+		{
+			var count = mFromFeed || mData.Requirements == null ? 0 : mData.Requirements.Length;
+			while (requirementButtons.Count < count) {
+				requirementButtons.Add(Util.AddChild(requirementGrid, requirementPrefab).GetComponent<RequirementButton>());
+			}
+			for (int i = 0; i < requirementButtons.Count; ++i) {
+				requirementButtons[i].gameObject.SetActive(i < count);
+				if (i < count)
+					requirementButtons[i].SetData(mData.Requirements[i]);
 			}
 		}
 
