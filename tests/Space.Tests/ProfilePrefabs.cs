@@ -57,6 +57,7 @@ namespace Space.Tests
         {
             Environment.SetEnvironmentVariable("SPACE_FACEBOOK_USER", null);
             WebServiceManager.facebookLoginToken = null;
+            Facebook.Unity.FB.LogOut();
         }
 
         static void ReachGame(GameHost host)

@@ -44,7 +44,9 @@ namespace Space.Tests
 
                 // Still the first one: the others queue until it closes by itself, after its time.
                 Assert.Same(login, Active());
-                host.RunUntil(() => Active() is WelcomeToaster, "the logged-out toaster");
+                host.RunUntil(() => Active() is WelcomeToaster, "the log-in toaster");
+                Assert.Equal("Facebook account linked!", ((WelcomeToaster)Active()).textLine1.text);
+                host.RunUntil(() => (Active() as WelcomeToaster)?.textLine1.text == "You have logged out,", "the logged-out toaster");
                 var welcome = Assert.IsType<WelcomeToaster>(Active());
                 Assert.Equal("You have logged out,", welcome.textLine1.text);
                 Assert.Equal(UserManager.UserName, welcome.textLine2.text);
@@ -53,6 +55,26 @@ namespace Space.Tests
                 Assert.Equal("1", welcome.levelLabel.text);
                 CloseActive();
                 Assert.False(Toaster.IsActive);
+            }
+            finally
+            {
+                ProfilePrefabs.SignOutOfThePhonesFacebook();
+            }
+        }
+
+        [Fact]
+        public void SigningInFromTheSettingsWelcomesTheLinkedPlayerByFirstName()
+        {
+            using (var host = ProfilePrefabs.Host())
+            try
+            {
+                Environment.SetEnvironmentVariable("SPACE_FACEBOOK_USER", "10001:Ada");
+                host.LoadToGame();
+                EventSystem.Tap(SettingsJobsTests.OpenSettings().facebookEditButton.gameObject);
+                host.RunUntil(() => Active() is WelcomeToaster, "the log-in toaster");
+                var welcome = (WelcomeToaster)Active();
+                Assert.Equal(new[] { "Facebook account linked!", "Welcome Ada." }, new[] { welcome.textLine1.text, welcome.textLine2.text });
+                Assert.True(welcome.appIconContainer.activeSelf);
             }
             finally
             {

@@ -125,7 +125,7 @@ public class AccountSettingsPopup : PopupBase
         else 
         {
             PopupManager.Instance.DismissPopup();
-            FacebookManager.Instance.EnsureFullyLoggedIn(()=>{WebServiceManager.Login();});
+            FacebookManager.Instance.EnsureFullyLoggedIn(()=>{WebServiceManager.Login(); ToasterManager.DisplayLogInToaster(1, true);});
         }        
     }    
 

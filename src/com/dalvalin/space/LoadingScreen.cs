@@ -161,7 +161,7 @@ namespace com.dalvalin.space
 
         public void OnFacebookLoginPressed()
         {
-            FacebookManager.Instance.EnsureFullyLoggedIn(() => StartLoadingTransisition());
+            FacebookManager.Instance.EnsureFullyLoggedIn(() => { StartLoadingTransisition(); ToasterManager.DisplayLogInToaster(1, true); });
         }
 
         #endregion
