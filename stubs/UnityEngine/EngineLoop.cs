@@ -193,6 +193,7 @@ namespace UnityEngine
             lock (objects) objects.Clear();
             pendingDestroy.Clear();
             assets.Clear();
+            Object.UnloadAll();
             MovementEffects.Timing.KillCoroutines();
             QuitRequested = false;
             PlayerPrefs.Reload();

@@ -6,7 +6,8 @@
 // and those above it, the others to the first object from there up that handles them; a tap holds
 // the finger down for one frame (down, up, and a click when the press and click handlers are the
 // same object), a drag moves it over frames (down, begin, drag, end, up), and typing fills an
-// InputField.
+// InputField. An exception from a handler is logged (Debug.LogException) and the event goes on,
+// as Unity's ExecuteEvents does.
 using System;
 using System.Collections.Generic;
 
@@ -105,7 +106,7 @@ namespace UnityEngine.EventSystems
         /// <summary>The finger lands: enter on the object and each one above it, down to the first that takes it.</summary>
         static GameObject Touch(GameObject target, PointerEventData data)
         {
-            foreach (var t in Above(target)) foreach (var h in Handlers<IPointerEnterHandler>(t)) h.OnPointerEnter(data);
+            foreach (var t in Above(target)) foreach (var h in Handlers<IPointerEnterHandler>(t)) Execute(() => h.OnPointerEnter(data));
             return Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
         }
 
@@ -113,7 +114,7 @@ namespace UnityEngine.EventSystems
         static void Lift(GameObject target, GameObject press, PointerEventData data)
         {
             Send<IPointerUpHandler>(press, h => h.OnPointerUp(data));
-            foreach (var t in Above(target)) foreach (var h in Handlers<IPointerExitHandler>(t)) h.OnPointerExit(data);
+            foreach (var t in Above(target)) foreach (var h in Handlers<IPointerExitHandler>(t)) Execute(() => h.OnPointerExit(data));
         }
 
         static List<GameObject> Above(GameObject target)
@@ -128,8 +129,8 @@ namespace UnityEngine.EventSystems
         {
             var field = target == null ? null : target.GetComponentInParent<UI.InputField>();
             if (field == null || !Tap(field.gameObject) || !field.IsInteractable()) return false;
-            field.text = text;
-            field.onEndEdit.Invoke(field.text);
+            Execute(() => field.text = text);
+            Execute(() => field.onEndEdit.Invoke(field.text));
             return true;
         }
 
@@ -153,8 +154,19 @@ namespace UnityEngine.EventSystems
         static GameObject Send<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
         {
             var handler = Handler<T>(target);
-            if (handler != null) foreach (var h in Handlers<T>(handler)) call(h);
+            if (handler != null) foreach (var h in Handlers<T>(handler)) Execute(() => call(h));
             return handler;
+        }
+
+        /// <summary>Calls a handler; an exception is logged, as Unity logs it, and the event goes on.</summary>
+        static void Execute(Action call)
+        {
+            try { call(); }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                if (EngineLoop.RethrowExceptions) throw;
+            }
         }
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.Object, the base of every engine object.
 // Holds the name, tells destroyed objects from live ones (Unity's "== null"), copies GameObjects
-// with Instantiate and destroys objects at the end of the frame.
+// with Instantiate, destroys objects at the end of the frame and keeps the loaded objects (those
+// created and neither destroyed nor dropped) that Resources.FindObjectsOfTypeAll returns.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +15,11 @@ namespace UnityEngine
         int instanceId = nextInstanceId++;
         string objectName = "";
         internal bool destroyed;
+
+        static readonly List<WeakReference<Object>> loaded = new List<WeakReference<Object>>();
+        static int pruneAt = 4096;
+
+        public Object() { Load(this); }
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
@@ -78,6 +84,7 @@ namespace UnityEngine
             if (original is Component c) return CloneGameObject(c.gameObject, parent).GetComponent(c.GetType());
             var copy = (Object)original.MemberwiseClone();
             copy.instanceId = nextInstanceId++;
+            Load(copy);
             copy.name = original.name + "(Clone)";
             copy.OwnCopies();
             return copy;
@@ -119,6 +126,34 @@ namespace UnityEngine
             }
             return copy;
         }
+
+        // ---- Loaded objects -----------------------------------------------------------------
+
+        static void Load(Object o)
+        {
+            lock (loaded)
+            {
+                if (loaded.Count >= pruneAt)
+                {
+                    loaded.RemoveAll(r => !r.TryGetTarget(out var t) || t.destroyed);
+                    pruneAt = Math.Max(4096, 2 * loaded.Count);
+                }
+                loaded.Add(new WeakReference<Object>(o));
+            }
+        }
+
+        /// <summary>Every object created and neither destroyed nor dropped: the scene's, the assets' and those the code made.</summary>
+        internal static List<Object> Loaded()
+        {
+            var list = new List<Object>();
+            lock (loaded)
+                foreach (var r in loaded)
+                    if (r.TryGetTarget(out var o) && !o.destroyed) list.Add(o);
+            return list;
+        }
+
+        /// <summary>Forgets the loaded objects: a fresh player.</summary>
+        internal static void UnloadAll() { lock (loaded) loaded.Clear(); }
 
         // ---- Destroy ------------------------------------------------------------------------
 

@@ -68,18 +68,16 @@ namespace UnityEngine
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 
+        /// <summary>The loaded objects of the type (scene objects, assets and the objects the code created), in an array of that type.</summary>
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
-            var result = new List<Object>();
-            foreach (var go in EngineLoop.Objects())
-            {
-                if (type == typeof(GameObject)) result.Add(go);
-                else result.AddRange(go.ComponentList.Where(type.IsInstanceOfType));
-            }
-            return result.ToArray();
+            var found = Object.Loaded().FindAll(type.IsInstanceOfType);
+            var result = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(result);
+            return result;
         }
 
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray(); }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return (T[])FindObjectsOfTypeAll(typeof(T)); }
     }
 
     public class ResourceRequest : AsyncOperation

@@ -126,18 +126,21 @@ namespace Space.Tests
         public void ProfilerOverlayCountsTheRoomFromTheCommandLine()
         {
             using (var host = new GameHost())
+            using (var log = new JobsPrefabs.Log())
             {
                 LoadIntoRoom(host);
                 JobsPrefabs.Type("ScreenManager.ToggleOverlay(\"ProfilerScreen\")");
                 var profiler = Engine.screen.GetOverlay("ProfilerScreen").GetComponent<ProfilerScreen>();
                 Assert.True(SpaceGameManager.profilerIsActive);
-                host.RunUntil(() => profiler.profileText.text.Contains("Spawner Count: 5"), "the profiler's counts");
+                host.RunUntil(() => profiler.profileText.text.Contains("Spawner Count: 5") && !profiler.profileText.text.Contains("Texture Memory: 0" + System.Environment.NewLine), "the profiler's counts and texture memory");
                 string text = profiler.profileText.text;
                 Assert.Contains("Light Count: 2", text);
                 Assert.Contains("Ram Quality:VeryHigh Ram: 3072", text);
                 Assert.Contains("Screen Quality:Medium ScreenRes: 1920x1080", text);
                 Assert.Contains("Standard Item Texture Size:512", text);
                 Assert.Contains("Challenge BG Size:1024", text);
+                JobsPrefabs.Press("\0", "PrintMemoryUsage");
+                Assert.True(log.Has("UnityEngine.Texture2D : "));
 
                 JobsPrefabs.Type("ScreenManager.ToggleOverlay(\"ProfilerScreen\")");
                 Assert.False(profiler.gameObject.activeSelf);
