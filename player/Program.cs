@@ -1,13 +1,12 @@
 // The start: what Unity's player does for the game's scene and no more. It points the game's data
-// folder and its fixed hosts at this machine, creates the scene's GameObject carrying EngineConfig
-// and Engine (whose Awake boots the game), and runs the player loop. It then does the phone's part:
+// folder and its fixed hosts at this machine, creates the scene's objects (GameScene: the Engine
+// object, whose Awake boots the game, and the objects beside it), and runs the player loop. It then does the phone's part:
 // it prints what the screen shows (Display) and delivers the player's actions, read from standard
 // input one per line, through the engine's EventSystem and Input; after each it runs the game's
 // frames until the game settles. "quit", or the end of the input, quits as the player does.
 using System;
 using System.Globalization;
 using System.IO;
-using com.dalvalin.space;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -18,13 +17,7 @@ static class Program
         Default("SPACE_DATA_DIR", Path.Combine(Directory.GetCurrentDirectory(), "player-data"));
         Default("SPACE_SERVER", "http://127.0.0.1:5055");
 
-        var engineObject = new GameObject("Engine");
-        engineObject.SetActive(false);
-        var config = engineObject.AddComponent<EngineConfig>();
-        config.assetMode = AssetMode.ProductionMode;
-        config.filterItems = true;
-        engineObject.AddComponent<Engine>();
-        engineObject.SetActive(true);
+        GameScene.Create();
 
         Settle(1f);
         Console.WriteLine(Display.Render());

@@ -12,7 +12,7 @@ namespace Space.Tests
 {
     /// <summary>
     /// Runs the game as the start program does: a fresh data folder, the stand-in server on a free
-    /// loopback port, and the scene's Engine object; the game loads its shipped views.
+    /// loopback port, and the scene's objects (GameScene); the game loads its shipped views.
     /// </summary>
     public sealed class GameHost : IDisposable
     {
@@ -35,16 +35,10 @@ namespace Space.Tests
             Environment.SetEnvironmentVariable("SPACE_SERVER", ServerUrl);
         }
 
-        /// <summary>The scene's Engine object with its EngineConfig, as the start creates it; Awake boots the game.</summary>
+        /// <summary>The scene's objects, created by the start's own code; the Engine object's Awake boots the game.</summary>
         public GameHost Boot()
         {
-            EngineObject = new GameObject("Engine");
-            EngineObject.SetActive(false);
-            var config = EngineObject.AddComponent<EngineConfig>();
-            config.assetMode = AssetMode.ProductionMode;
-            config.filterItems = true;
-            EngineObject.AddComponent<Engine>();
-            EngineObject.SetActive(true);
+            EngineObject = GameScene.Create();
             EngineLoop.RunFrames(2);
             return this;
         }

@@ -8,15 +8,14 @@ using UnityEngine.UI;
 namespace Space.Tests
 {
     /// <summary>
-    /// What the navigation, debug, CMS, rendering, device and service jobs' tests share: the room's
-    /// light probes, the typed debug command line, the overlay's buttons and a log recorder.
+    /// What the navigation, debug, CMS, rendering, device and service jobs' tests share: the typed
+    /// debug command line, the overlay's buttons and a log recorder.
     /// </summary>
     public static class JobsPrefabs
     {
-        /// <summary>The game loaded for a returning player, with the room's light probes in the scene.</summary>
+        /// <summary>The game loaded for a returning player.</summary>
         public static GameHost Load(GameHost host)
         {
-            new GameObject("Light Probe Group").AddComponent<LoadLightProbes>();
             PlayerFlows.LoadReturningPlayer(host);
             return host;
         }

@@ -55,6 +55,7 @@ namespace Space.Tests
                 var sent = GameServer.CmsSettings["UpdateLightSettings/204"];
                 Assert.Equal("android", sent["platform"].ToString());
                 Assert.Equal(RenderSettings.ambientIntensity.ToString("0.000"), sent["AI"].ToString());
+                Assert.Equal("1.000", sent["SHScale"].ToString());
                 Assert.Contains("\"intensity\":3,", LightSettingData.JsonUnescapeURL(sent["lights"].ToString()));
             }
         }
@@ -76,6 +77,14 @@ namespace Space.Tests
                 Assert.False(environment.interactable);
                 EventSystem.Tap(panel.resetLighting.gameObject);
                 Assert.Equal(1.5f, RenderSettings.ambientIntensity);
+
+                var probes = Engine.game.GetLightProbes();
+                JobsPrefabs.Press("Rendering", "Disable SH");
+                Assert.False(probes.gameObject.activeSelf);
+                Assert.All(probes.coefficients, c => Assert.Equal(0f, c));
+                JobsPrefabs.Press("Rendering", "Disable SH");
+                Assert.True(probes.gameObject.activeSelf);
+                Assert.Contains(probes.coefficients, c => c != 0f);
 
                 GameServer.Stop();
                 EventSystem.Tap(panel.sendToCMS.gameObject);

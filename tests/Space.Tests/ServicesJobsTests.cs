@@ -52,17 +52,18 @@ namespace Space.Tests
             using (var log = new JobsPrefabs.Log())
             {
                 host.LoadToGame();
-                var kochava = new GameObject("Kochava").AddComponent<KochavaManager>();
+                var kochava = KochavaManager.Instance;
                 string deviceId = Kochava.GetKochavaDeviceId();
                 var partner = WaitForPixel(host, "action_item", "getPartnerID");
                 Assert.Equal(deviceId, partner["deviceid"]);
-                Assert.Equal(deviceId, partner["kochava_id"]);
-                Assert.True(log.Has("Kochava identity link: {\"covetId\":\"" + WebServiceManager.UserId + "\"}"));
+                Assert.All(GameServer.PixelLog.Select(query => HttpUtility.ParseQueryString(query)), pixel => Assert.Equal(deviceId, pixel["kochava_id"]));
 
                 kochava.LinkEvent("42", "facebook");
+                kochava.LinkEvent("43", "");
                 kochava.PurchaseEvent("pack", "USD", 1.99m);
                 kochava.TutorialComplete("nuf");
                 Assert.Single(log.Lines, line => line.StartsWith("Kochava identity link"));
+                Assert.True(log.Has("Kochava identity link: {\"covetId\":\"42\",\"facebookId\":\"facebook\"}"));
                 Assert.True(log.Has("Kochava event Purchase: {\"id\":\"pack\",\"currency\":\"USD\",\"sum\":1.99}"));
                 Assert.True(log.Has("Kochava event Tutorial Complete: {\"name\":\"nuf\"}"));
 

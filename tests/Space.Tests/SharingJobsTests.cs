@@ -14,22 +14,13 @@ namespace Space.Tests
     {
         static readonly Color32 WatermarkRed = new Color32(255, 0, 0, 255);
 
-        /// <summary>
-        /// A returning player's game, with what the scene holds for sharing: the watermark on the
-        /// Engine object's EngineConfig and the object of the native bridge.
-        /// </summary>
+        /// <summary>A returning player's game, the scene's blank watermark painted red so that its stamp shows.</summary>
         static void LoadWithSharing(GameHost host)
         {
-            PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
-            host.Boot();
-            var watermark = new Texture2D(2, 2);
-            watermark.SetPixels32(Enumerable.Repeat(WatermarkRed, 4).ToArray());
+            PlayerFlows.LoadReturningPlayer(host);
+            var watermark = host.EngineObject.GetComponent<EngineConfig>().watermarkImage;
+            watermark.SetPixels32(Enumerable.Repeat(WatermarkRed, watermark.width * watermark.height).ToArray());
             watermark.Apply();
-            host.EngineObject.GetComponent<EngineConfig>().watermarkImage = watermark;
-            new GameObject("NanigansAPI", typeof(NanigansAPI));
-            host.Play();
-            host.RunUntil(() => Engine.CurrentProcessingMode == Engine.ProcessingMode.GAME, "the engine reaching GAME");
-            EngineLoop.RunFrames(2);
         }
 
         /// <summary>The native calls the bridge stand-in is asked to make while the action runs.</summary>
