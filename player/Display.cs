@@ -1,7 +1,8 @@
 // The renderer's plain stand-in, in text: what the canvas shows, layer by layer (screens, overlays,
-// popups, toasters, tutorial), each open one headed "== name", as an indented list of the active
-// objects that show text (Text, InputField) or take a tap or drag, by name; names that several shown objects share are numbered
+// the scrim behind modal popups, popups, toasters, tutorial), each open one headed "== name", as
+// an indented list of the active objects that show text (Text, InputField) or take a tap or drag, by name; names that several shown objects share are numbered
 // (Name#2). Once a room is loaded, its spawners with the item each one holds.
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -17,8 +18,8 @@ static class Display
         var shown = new List<(GameObject, int, string)>();
         var layers = CanvasLayers.Instance;
         if (layers == null || !layers.gameObject.activeInHierarchy) return shown;
-        foreach (var layer in new[] { layers.screens, layers.overlay, layers.popups, layers.effects, layers.tutorial })
-            foreach (Transform child in layer)
+        foreach (var layer in new[] { layers.screens, layers.overlay, layers.scrim.transform, layers.popups, layers.effects, layers.tutorial })
+            foreach (Transform child in layer.gameObject == layers.scrim ? new[] { layer } : (IEnumerable)layer)
                 if (child.gameObject.activeInHierarchy)
                 {
                     shown.Add((child.gameObject, 0, Label(child.gameObject) ?? ""));
@@ -88,7 +89,7 @@ static class Display
     {
         error = null;
         var shown = Shown();
-        var exact = shown.Where(s => s.label.StartsWith(name + " ") || s.label.StartsWith(name + ":") || s.label == name).ToList();
+        var exact = shown.Where(s => s.label.StartsWith(name + " [") || s.label.StartsWith(name + ":") || s.label == name).ToList();
         if (exact.Count == 1) return exact[0].go;
         var named = shown.Where(s => s.go.name == name).ToList();
         if (named.Count > 1) { error = name + " names " + named.Count + " objects: say " + name + "#1 to " + name + "#" + named.Count; return null; }

@@ -37,16 +37,18 @@ static class Program
     static string Act(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        string error = null;
+        string error = null, name;
         GameObject target;
         switch (words[0])
         {
-            case "tap" when words.Length == 2:
-                if ((target = Display.Find(words[1], out error)) != null && !EventSystem.Tap(target)) error = words[1] + " takes no tap";
+            case "tap" when words.Length >= 2:
+                name = string.Join(' ', words, 1, words.Length - 1);
+                if ((target = Display.Find(name, out error)) != null && !EventSystem.Tap(target)) error = name + " takes no tap";
                 break;
-            case "drag" when words.Length == 4 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
-                && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):
-                if ((target = Display.Find(words[1], out error)) != null && !EventSystem.Drag(target, new Vector2(dx, dy))) error = words[1] + " takes no drag";
+            case "drag" when words.Length >= 4 && float.TryParse(words[^2], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
+                && float.TryParse(words[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):
+                name = string.Join(' ', words, 1, words.Length - 3);
+                if ((target = Display.Find(name, out error)) != null && !EventSystem.Drag(target, new Vector2(dx, dy))) error = name + " takes no drag";
                 break;
             case "type" when words.Length >= 3:
                 string text = line.Substring(line.IndexOf(words[1], 5, StringComparison.Ordinal) + words[1].Length + 1);
