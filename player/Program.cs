@@ -1,13 +1,12 @@
 // The start: what Unity's player does for the game's scene and no more. It points the game's data
-// folder and its fixed hosts at this machine, creates the scene's GameObject carrying EngineConfig
-// and Engine (whose Awake boots the game), and runs the player loop. It then does the phone's part:
+// folder and its fixed hosts at this machine, creates the scene's objects (GameScene: the Engine
+// object, whose Awake boots the game, and the objects beside it), and runs the player loop. It then does the phone's part:
 // it prints what the screen shows (Display) and delivers the player's actions, read from standard
 // input one per line, through the engine's EventSystem and Input; after each it runs the game's
 // frames until the game settles. "quit", or the end of the input, quits as the player does.
 using System;
 using System.Globalization;
 using System.IO;
-using com.dalvalin.space;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -18,13 +17,7 @@ static class Program
         Default("SPACE_DATA_DIR", Path.Combine(Directory.GetCurrentDirectory(), "player-data"));
         Default("SPACE_SERVER", "http://127.0.0.1:5055");
 
-        var engineObject = new GameObject("Engine");
-        engineObject.SetActive(false);
-        var config = engineObject.AddComponent<EngineConfig>();
-        config.assetMode = AssetMode.ProductionMode;
-        config.filterItems = true;
-        engineObject.AddComponent<Engine>();
-        engineObject.SetActive(true);
+        GameScene.Create();
 
         Settle(1f);
         Console.WriteLine(Display.Render());
@@ -44,16 +37,18 @@ static class Program
     static string Act(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        string error = null;
+        string error = null, name;
         GameObject target;
         switch (words[0])
         {
-            case "tap" when words.Length == 2:
-                if ((target = Display.Find(words[1], out error)) != null && !EventSystem.Tap(target)) error = words[1] + " takes no tap";
+            case "tap" when words.Length >= 2:
+                name = string.Join(' ', words, 1, words.Length - 1);
+                if ((target = Display.Find(name, out error)) != null && !EventSystem.Tap(target)) error = name + " takes no tap";
                 break;
-            case "drag" when words.Length == 4 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
-                && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):
-                if ((target = Display.Find(words[1], out error)) != null && !EventSystem.Drag(target, new Vector2(dx, dy))) error = words[1] + " takes no drag";
+            case "drag" when words.Length >= 4 && float.TryParse(words[^2], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
+                && float.TryParse(words[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):
+                name = string.Join(' ', words, 1, words.Length - 3);
+                if ((target = Display.Find(name, out error)) != null && !EventSystem.Drag(target, new Vector2(dx, dy))) error = name + " takes no drag";
                 break;
             case "type" when words.Length >= 3:
                 string text = line.Substring(line.IndexOf(words[1], 5, StringComparison.Ordinal) + words[1].Length + 1);

@@ -55,6 +55,7 @@ namespace Space.Tests
                 var sent = GameServer.CmsSettings["UpdateLightSettings/204"];
                 Assert.Equal("android", sent["platform"].ToString());
                 Assert.Equal(RenderSettings.ambientIntensity.ToString("0.000"), sent["AI"].ToString());
+                Assert.Equal("1.000", sent["SHScale"].ToString());
                 Assert.Contains("\"intensity\":3,", LightSettingData.JsonUnescapeURL(sent["lights"].ToString()));
             }
         }
@@ -76,6 +77,14 @@ namespace Space.Tests
                 Assert.False(environment.interactable);
                 EventSystem.Tap(panel.resetLighting.gameObject);
                 Assert.Equal(1.5f, RenderSettings.ambientIntensity);
+
+                var probes = Engine.game.GetLightProbes();
+                JobsPrefabs.Press("Rendering", "Disable SH");
+                Assert.False(probes.gameObject.activeSelf);
+                Assert.All(probes.coefficients, c => Assert.Equal(0f, c));
+                JobsPrefabs.Press("Rendering", "Disable SH");
+                Assert.True(probes.gameObject.activeSelf);
+                Assert.Contains(probes.coefficients, c => c != 0f);
 
                 GameServer.Stop();
                 EventSystem.Tap(panel.sendToCMS.gameObject);
@@ -126,18 +135,21 @@ namespace Space.Tests
         public void ProfilerOverlayCountsTheRoomFromTheCommandLine()
         {
             using (var host = new GameHost())
+            using (var log = new JobsPrefabs.Log())
             {
                 LoadIntoRoom(host);
                 JobsPrefabs.Type("ScreenManager.ToggleOverlay(\"ProfilerScreen\")");
                 var profiler = Engine.screen.GetOverlay("ProfilerScreen").GetComponent<ProfilerScreen>();
                 Assert.True(SpaceGameManager.profilerIsActive);
-                host.RunUntil(() => profiler.profileText.text.Contains("Spawner Count: 5"), "the profiler's counts");
+                host.RunUntil(() => profiler.profileText.text.Contains("Spawner Count: 5") && !profiler.profileText.text.Contains("Texture Memory: 0" + System.Environment.NewLine), "the profiler's counts and texture memory");
                 string text = profiler.profileText.text;
                 Assert.Contains("Light Count: 2", text);
                 Assert.Contains("Ram Quality:VeryHigh Ram: 3072", text);
                 Assert.Contains("Screen Quality:Medium ScreenRes: 1920x1080", text);
                 Assert.Contains("Standard Item Texture Size:512", text);
                 Assert.Contains("Challenge BG Size:1024", text);
+                JobsPrefabs.Press("\0", "PrintMemoryUsage");
+                Assert.True(log.Has("UnityEngine.Texture2D : "));
 
                 JobsPrefabs.Type("ScreenManager.ToggleOverlay(\"ProfilerScreen\")");
                 Assert.False(profiler.gameObject.activeSelf);
