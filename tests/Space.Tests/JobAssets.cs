@@ -41,7 +41,7 @@ namespace Space.Tests
         {
             var feed = (ChallengeFeedScreen)ScreenManager.Instance.OpenScreen;
             var row = Row<ChallengeLayout>(feed.challengeScroll, ChallengeManager.Instance.GetChallengeByID(challengeId));
-            EventSystem.Tap(row.transform.Find("EnterButton").gameObject);
+            EventSystem.Tap(row.transform.Find("ChallengeImageLayout").gameObject);
             host.RunUntil(() => PopupManager.Instance.CurrentPopup is ChallengeInfoPopup, "the challenge's info");
             return (ChallengeInfoPopup)PopupManager.Instance.CurrentPopup;
         }

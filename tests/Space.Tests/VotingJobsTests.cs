@@ -175,7 +175,7 @@ namespace Space.Tests
             var cell = scroll.FindCell(ChallengeManager.Instance.GetChallengeByID(challengeId));
             EventSystem.Drag(scroll.gameObject, new Vector2(0, (cell.position.y - scroll.Scroll.content.anchoredPosition.y) * scroll.transform.lossyScale.y));
             EngineLoop.RunFrames(2);
-            EventSystem.Tap(cell.instances.Single().transform.Find("EnterButton").gameObject);
+            EventSystem.Tap(cell.instances.Single().transform.Find("ChallengeImageLayout").gameObject);
         }
 
         [Fact]
