@@ -45,7 +45,8 @@ namespace Space.Tests
                 host.RunUntil(() => render.isDone, "the design's render");
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, render.bytes.Take(2));
 
-                PlayerFlows.Back();
+                EventSystem.Tap(Popup.transform.Find("ContinueButton").gameObject);
+                EngineLoop.RunFrames(2);
                 Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
                 Assert.Null(ChallengeManager.Instance.CurrentChallenge);
                 Assert.False(ChallengeManager.Instance.SubmissionPending);

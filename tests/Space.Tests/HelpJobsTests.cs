@@ -34,6 +34,8 @@ namespace Space.Tests
                 var mail = Assert.Single(PlayerFlows.Logged("EtceteraAndroid e-mail to ", () => EventSystem.Tap(help.transform.Find("ContactSupportButton").gameObject)));
                 Assert.StartsWith(GameConstants.Strings.SupportFeedbackEmail + ": Support & Feedback", mail);
                 Assert.Contains(UserManager.CollectUserDeviceInfo(), mail);
+                ProfilePrefabs.Tap(help, "CloseButton");
+                Assert.Null(PopupManager.Instance.CurrentPopup);
             }
         }
 

@@ -72,7 +72,8 @@ namespace Space.Tests
                 Assert.False(Directory.Exists(gamedata));
 
                 Directory.CreateDirectory(gamedata);
-                ProfilePrefabs.Back();
+                ProfilePrefabs.Tap(PopupManager.Instance.CurrentPopup, "CloseButton");
+                Assert.Null(PopupManager.Instance.CurrentPopup);
                 var advanced = OpenAdvancedSettings();
                 EventSystem.Tap(advanced.cleanCacheButton.gameObject);
                 EngineLoop.RunFrames(1);
@@ -82,6 +83,8 @@ namespace Space.Tests
                 Assert.False(GameCache.ShouldClear());
                 host.RunUntil(() => advanced.cacheText.text == "CLEAR CACHE", "the button back", 5);
                 Assert.True(advanced.cleanCacheButton.interactable);
+                ProfilePrefabs.Tap(advanced, "CloseButton");
+                Assert.Null(PopupManager.Instance.CurrentPopup);
             }
         }
 

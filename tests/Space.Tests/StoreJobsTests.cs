@@ -144,7 +144,7 @@ namespace Space.Tests
                 var ooc = Assert.IsType<OOCPopup>(PopupManager.Instance.CurrentPopup);
                 Assert.Equal(conversion, ooc.conversionGroup.gameObject.activeSelf);
                 Assert.Equal(packs, ooc.GetComponentsInChildren<StoreButton>().Select(b => b.GetData().key));
-                PlayerFlows.Back();
+                EventSystem.Tap(ooc.transform.Find("CloseButton").gameObject);
                 Assert.True(transaction.IsCancelled);
                 Assert.False(sent);
                 Assert.Null(PopupManager.Instance.CurrentPopup);
