@@ -67,5 +67,21 @@ namespace Space.Tests
                 Assert.True(room.IsEmpty);
             }
         }
+
+        [Fact]
+        public void OneTapOnAFilterValueFiltersTheItemsAndDoneClosesTheLists()
+        {
+            using (var host = new GameHost())
+            {
+                EnterChallenge(host, 204);
+                var searchBar = ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).searchBar;
+                EventSystem.Tap(searchBar.gameObject);
+                EventSystem.Tap(searchBar.dropdown.primaryContentContainer.Find("Item Color").gameObject);
+                EventSystem.Tap(searchBar.dropdown.secondaryContentContainer.Find("Item Blue").gameObject);
+                Assert.Equal(new[] { 1001 }, searchBar.filteredDataList.Select(item => item.id));
+                EventSystem.Tap(searchBar.dropdown.doneButton.gameObject);
+                Assert.False(searchBar.dropdown.secondaryContentContainer.gameObject.activeInHierarchy);
+            }
+        }
     }
 }

@@ -78,6 +78,12 @@ namespace Space.Tests
                     Assert.Equal("OAK & THREAD", brand.headerText.text);
                     Assert.Equal(new[] { "https://brand.example/oak-thread?ref=game" }, WebViews(() => EventSystem.Tap(brand.transform.Find("WebsiteText").gameObject)));
                     host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=brand_clicked") && q.Contains("brand_id=1")), "the brand click logged");
+
+                    // The footer's shop button, from a page opened from the shop, shows the shop again.
+                    EventSystem.Tap(Footer.Instance.buttons[1].gameObject);
+                    EngineLoop.RunFrames(2);
+                    Assert.Same(shop, ScreenManager.Instance.OpenScreen);
+                    Assert.True(shop.gameObject.activeInHierarchy);
                 }
                 finally
                 {
