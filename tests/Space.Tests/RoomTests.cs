@@ -37,6 +37,22 @@ namespace Space.Tests
         }
 
         [Fact]
+        public void OneTapOnAFilterValueFiltersTheItemsAndDoneClosesTheLists()
+        {
+            using (var host = new GameHost())
+            {
+                EnterChallenge(host, 204);
+                var searchBar = ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).searchBar;
+                EventSystem.Tap(searchBar.gameObject);
+                EventSystem.Tap(searchBar.dropdown.primaryContentContainer.Find("Item Color").gameObject);
+                EventSystem.Tap(searchBar.dropdown.secondaryContentContainer.Find("Item Blue").gameObject);
+                Assert.Equal(new[] { 1001 }, searchBar.filteredDataList.Select(item => item.id));
+                EventSystem.Tap(searchBar.dropdown.doneButton.gameObject);
+                Assert.False(searchBar.dropdown.secondaryContentContainer.gameObject.activeInHierarchy);
+            }
+        }
+
+        [Fact]
         public void AnOwnedItemIsPlacedAnUnownedOnePreviewedAndUndoStepsBackThroughBoth()
         {
             using (var host = new GameHost())
@@ -65,22 +81,6 @@ namespace Space.Tests
                 Assert.Same(sofa, manager.CurrentSpawner);
                 EventSystem.Tap(undo.undoButton.gameObject);
                 Assert.True(room.IsEmpty);
-            }
-        }
-
-        [Fact]
-        public void OneTapOnAFilterValueFiltersTheItemsAndDoneClosesTheLists()
-        {
-            using (var host = new GameHost())
-            {
-                EnterChallenge(host, 204);
-                var searchBar = ((RoomDesignScreen)ScreenManager.Instance.OpenScreen).searchBar;
-                EventSystem.Tap(searchBar.gameObject);
-                EventSystem.Tap(searchBar.dropdown.primaryContentContainer.Find("Item Color").gameObject);
-                EventSystem.Tap(searchBar.dropdown.secondaryContentContainer.Find("Item Blue").gameObject);
-                Assert.Equal(new[] { 1001 }, searchBar.filteredDataList.Select(item => item.id));
-                EventSystem.Tap(searchBar.dropdown.doneButton.gameObject);
-                Assert.False(searchBar.dropdown.secondaryContentContainer.gameObject.activeInHierarchy);
             }
         }
     }
