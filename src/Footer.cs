@@ -37,7 +37,16 @@ public class Footer : MonoBehaviour
 
     public void OnFooterButtonPressed(FooterButton button)
     {
-        ScreenManager.Instance.Transition(screenNames[Array.IndexOf(buttons, button)]);
+        string screenName = screenNames[Array.IndexOf(buttons, button)];
+        // While a tutorial step runs, the press goes to the tutorial, as the back key does.
+        if (TutorialManager.CurrentStep != null)
+        {
+            TutorialManager.Instance.RaiseOnFooterPressed(screenName);
+        }
+        else
+        {
+            ScreenManager.Instance.Transition(screenName);
+        }
     }
 
     public FooterButton GetActiveFooter()
