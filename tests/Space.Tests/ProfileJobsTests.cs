@@ -147,7 +147,8 @@ namespace Space.Tests
             {
                 host.LoadToGame();
                 var maple = UserManager.GetUser(500);
-                ScreenManager.Instance.Transition(GameConstants.Screens.ForeignProfileScreen, maple);
+                var board = VotingJobsTests.OpenLeaderboards(host).GetLeaderScroll("TOP").grid;
+                EventSystem.Tap(board.Instances.First(row => ((LeaderboardData)row.Data).userId == 500).gameObject);
                 var screen = (ForeignProfileScreen)ScreenManager.Instance.OpenScreen;
                 Assert.True(maple.LookupPending);
                 host.RunUntil(() => !maple.LookupPending, "the lookup");

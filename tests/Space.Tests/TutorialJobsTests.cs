@@ -46,7 +46,7 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void NewPlayerDesignsTheTutorialRoomEntersItNamesThemselvesAndIsRewarded()
+        public void NewPlayerDesignsTheTutorialRoomEntersItNamesThemselvesIsRewardedAndTapsThroughEveryStep()
         {
             using (var host = new GameHost())
             {
@@ -63,8 +63,11 @@ namespace Space.Tests
                 EventSystem.Type(entry.inputField.gameObject, "Tutee");
                 EventSystem.Tap(entry.transform.Find("ContinueButton").gameObject);
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup is TutorialReward, "the reward");
-                EventSystem.Tap(((TutorialReward)PopupManager.Instance.CurrentPopup).closeButton.gameObject);
-                EngineLoop.RunFrames(3);
+                Assert.Empty(PlayerFlows.Logged("Vote Button not found", () =>
+                {
+                    EventSystem.Tap(((TutorialReward)PopupManager.Instance.CurrentPopup).closeButton.gameObject);
+                    EngineLoop.RunFrames(3);
+                }));
 
                 Assert.Equal("Tutee", UserManager.UserName);
                 Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
@@ -72,7 +75,44 @@ namespace Space.Tests
                 Assert.True(ScreenManager.Instance.GetOverlay("Header").GetComponent<Header>().content.activeSelf);
                 Assert.False(TutorialManager.ShowNufDesign);
                 Assert.Equal("Tutorial.EnterVoting", TutorialManager.CurrentStep.key);
+                TapThroughToTheEnd(host);
             }
+        }
+
+        static void TapCutout() { EventSystem.Tap(Dialog.cutoutButton.center.Find("CutoutButton").gameObject); }
+
+        static void WaitForDialog(GameHost host, string title) { host.RunUntil(() => Dialog.gameObject.activeSelf && Dialog.titleLabel.text == title, title); }
+
+        /// <summary>From the feed after the reward: votes (the footer only hints while voting), enters a live challenge, previews an item, reads the help and ends at the rating popup, which back closes.</summary>
+        static void TapThroughToTheEnd(GameHost host)
+        {
+            WaitForDialog(host, "VOTE");
+            TapCutout();
+            VotingJobsTests.StartVoting(host);
+            VotingJobsTests.VoteTop(host);
+            ProfilePrefabs.Tap(Footer.Instance, "Buttons/HomeButton");
+            WaitForDialog(host, "KEEP VOTING");
+            Assert.IsType<VoteScreen>(ScreenManager.Instance.OpenScreen);
+            PressDialogButton();
+            VotingJobsTests.VoteTop(host);
+            WaitForDialog(host, "WELL DONE");
+            TapCutout();
+            WaitForDialog(host, "NEW CHALLENGE");
+            TapCutout();
+            WaitForDialog(host, "ENTER");
+            TapCutout();
+            host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen && !ChallengeManager.Instance.ChallengeLoading, "the live challenge");
+            JobAssets.TapIcon(ChallengeManager.Instance.RoomData.Spawners.First().name);
+            EventSystem.Tap(ScreenManager.Instance.OpenScreen.GetComponentsInChildren<FurnitureItemButton>().First().selectButton.gameObject);
+            WaitForDialog(host, "BUY ITEMS");
+            PressDialogButton();
+            ProfilePrefabs.Tap(Footer.Instance, "Buttons/HomeButton");
+            WaitForDialog(host, "NEED HELP?");
+            PressDialogButton();
+            host.RunUntil(() => PopupManager.Instance.CurrentPopup is RateAppPopup && TutorialManager.Instance.IsCompleted, "the rating popup and the last step");
+            Assert.Null(TutorialManager.CurrentStep);
+            PlayerFlows.Back();
+            host.RunUntil(() => !PopupManager.PopupExists, "the popup closed");
         }
 
         static void Restart(GameHost host)

@@ -41,20 +41,29 @@ namespace Space.Tests
         }
 
         /// <summary>Taps the vote start screen's vote button once it has pairs to judge.</summary>
-        static void StartVoting(GameHost host)
+        internal static void StartVoting(GameHost host)
         {
             host.RunUntil(() => ScreenManager.Instance.OpenScreen is VoteStartScreen && VotingManager.Instance.CurrentVotingData != null, "the pairs to judge");
             EventSystem.Tap(ScreenManager.Instance.OpenScreen.transform.Find("VoteButton").gameObject);
         }
 
         /// <summary>Taps the vote screen's top design once it shows the pair being judged, and waits for the vote.</summary>
-        static void VoteTop(GameHost host)
+        internal static void VoteTop(GameHost host)
         {
             var voting = VotingManager.Instance;
             var top = ScreenManager.Instance.OpenScreen.GetComponentsInChildren<VotePanel>()[0];
             host.RunUntil(() => top.Data == voting.CurrentPair?[0], "the pair");
             EventSystem.Tap(top.transform.Find("roomImage/VoteButton").gameObject);
             host.RunUntil(() => !voting.VotePending, "the vote");
+        }
+
+        /// <summary>The footer's vote button, tapped in the shop.</summary>
+        static void OpenVoteStartFromTheShop()
+        {
+            ProfilePrefabs.Tap(Footer.Instance, "Buttons/ShopButton");
+            Assert.IsType<ShoppingScreen>(ScreenManager.Instance.OpenScreen);
+            ProfilePrefabs.Tap(Footer.Instance, "Buttons/VoteButton");
+            Assert.IsType<VoteStartScreen>(ScreenManager.Instance.OpenScreen);
         }
 
         [Fact]
@@ -64,7 +73,7 @@ namespace Space.Tests
             {
                 BatchVoting(false);
                 var voting = VotingManager.Instance;
-                ScreenManager.Instance.Transition("VoteStartScreen");
+                OpenVoteStartFromTheShop();
                 host.RunUntil(() => voting.CurrentVotingData != null, "the pairs to judge");
                 Assert.Equal(202, voting.GetCurrentChallenge().Id);
                 Assert.Equal(2, voting.CurrentVotingData.voting_pairs.Length);
@@ -232,9 +241,9 @@ namespace Space.Tests
             }
         }
 
-        static LeaderboardScreen OpenLeaderboards(GameHost host)
+        internal static LeaderboardScreen OpenLeaderboards(GameHost host)
         {
-            ScreenManager.Instance.Transition("LeaderboardScreen");
+            ProfilePrefabs.Tap(Footer.Instance, "Buttons/LeaderboardButton");
             var screen = (LeaderboardScreen)ScreenManager.Instance.OpenScreen;
             host.RunUntil(() => !screen.topDesignSpinner.activeSelf && !screen.leaderboardSpinner.activeSelf, "the leaderboards");
             return screen;
@@ -278,8 +287,7 @@ namespace Space.Tests
                 Assert.False(friends.cover.activeSelf);
                 Assert.Equal(6, PlayerPrefs.GetInt(GameConstants.PlayerPrefKeys.ShowLBFBCount));
 
-                Input.PressKey(KeyCode.Escape);
-                EngineLoop.RunFrames(2);
+                ProfilePrefabs.Tap(Footer.Instance, "Buttons/HomeButton");
                 OpenLeaderboards(host);
                 Assert.Equal(6, PlayerPrefs.GetInt(GameConstants.PlayerPrefKeys.ShowLBFBCount));
             }
