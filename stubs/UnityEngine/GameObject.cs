@@ -261,8 +261,9 @@ namespace UnityEngine
 
         void DestroyHierarchy()
         {
-            for (int i = mTransform.childCount - 1; i >= 0; i--) mTransform.GetChild(i).gameObject.DestroyHierarchy();
+            // As Unity does, the object's own components get OnDestroy before its children's.
             foreach (var c in ComponentList.ToArray()) c.DestroyComponent(false);
+            for (int i = mTransform.childCount - 1; i >= 0; i--) mTransform.GetChild(i).gameObject.DestroyHierarchy();
             Unregister();
             destroyed = true;
         }

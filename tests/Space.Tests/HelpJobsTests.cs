@@ -34,7 +34,8 @@ namespace Space.Tests
                 var mail = Assert.Single(PlayerFlows.Logged("EtceteraAndroid e-mail to ", () => EventSystem.Tap(help.transform.Find("ContactSupportButton").gameObject)));
                 Assert.StartsWith(GameConstants.Strings.SupportFeedbackEmail + ": Support & Feedback", mail);
                 Assert.Contains(UserManager.CollectUserDeviceInfo(), mail);
-                ProfilePrefabs.Tap(help, "CloseButton");
+                // Closing clears the help's scroll as the popup is destroyed, with no exception.
+                Assert.Empty(PlayerFlows.Logged("System.", () => { ProfilePrefabs.Tap(help, "CloseButton"); EngineLoop.RunFrames(2); }));
                 Assert.Null(PopupManager.Instance.CurrentPopup);
             }
         }
