@@ -1315,7 +1315,8 @@ public class ChallengeManager : MonoBehaviour
         if (userData != null)
         {
             SelectFriend(userData);
-            UserManager.Instance.FetchForeignInventory(userData);
+            // Raised again when the inventory arrives, so the panel shows it however soon that is.
+            UserManager.Instance.FetchForeignInventory(userData, RaiseOnFriendSelected);
         }
     }
 

@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity: sign-in is not rebuilt. SPACE_FACEBOOK_USER names the
 // user the phone's Facebook app is signed in as, "<id>:<first name>:<friend id>,<friend id>..."
 // (the friends, those an invite is sent to, may be left out). When it is set, a log-in answers with
-// an access token for that user (the permissions asked for, token "fb-<id>"), which IsLoggedIn and
+// an access token for that user (the permissions asked for, token "fb-<id>-<friend id>-...", from
+// which the game's server reads the user and the friends as it would from Facebook), which IsLoggedIn and
 // CurrentAccessToken follow until LogOut or until the setting names another user; "/me?fields=..."
 // answers the user's id and first name, a DELETE of me/permissions drops the token's permissions,
 // and an app request answers with the friends in "to". When it is not set, nobody is signed in, a
@@ -120,7 +121,7 @@ namespace Facebook.Unity
                 callback?.Invoke(new Result { Cancelled = true });
                 return;
             }
-            AccessToken.CurrentAccessToken = new AccessToken("fb-" + user.Id, user.Id, new List<string>(permissions ?? new string[0]));
+            AccessToken.CurrentAccessToken = new AccessToken("fb-" + string.Join("-", user.Friends.Prepend(user.Id)), user.Id, new List<string>(permissions ?? new string[0]));
             var answer = new Dictionary<string, object> { { "user_id", user.Id }, { "access_token", AccessToken.CurrentAccessToken.TokenString } };
             var result = Result.Answered(answer);
             result.AccessToken = AccessToken.CurrentAccessToken;

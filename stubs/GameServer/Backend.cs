@@ -12,7 +12,9 @@ namespace Space.Server
     class Player
     {
         public int Id, DesignValue, Level = 1, AdsCount;
+        /// <summary>Facebook holds the linked Facebook user's id, FacebookFriends that user's friends' ids.</summary>
         public string Device, Facebook, Name = "", Image = "";
+        public string[] FacebookFriends = new string[0];
         public long Created, NextBorrow, AllowanceDay = -1, AdsDay;
         public readonly int[] Wallet = new int[6];
         public readonly Dictionary<int, int> Inventory = new Dictionary<int, int>();
@@ -81,6 +83,8 @@ namespace Space.Server
                 });
             }
             foreach (var e in entries) e.Id = ++lastId;
+            foreach (var seed in data.List("players"))
+                if (players.TryGetValue(Json.Int(seed, "user_id"), out Player seeded)) seeded.Facebook = Json.Str(seed, "facebook_id");
         }
 
         public Reply Handle(string path, IQueryCollection query, string session, byte[] body)
@@ -121,7 +125,7 @@ namespace Space.Server
                 case "social/inventory":
                     var users = Ints(json["userIds"]).Where(players.ContainsKey).Select(u => (JsonNode)new JsonObject { ["userId"] = u, ["inventory"] = Inventory(players[u]) });
                     return Json.Ok(new JsonObject { ["users"] = new JsonArray(users.ToArray()) });
-                case "social/update-friends": return Json.Ok(new JsonObject { ["friends"] = new JsonArray() });
+                case "social/update-friends": return UpdateFriends(p, Json.Str(json, "facebook_token"));
                 case "PrepForJudging":
                 case "PrepForJudgingBatch": return PrepForJudging(p);
                 case "SubmitVote": return Vote(p, json, false);
@@ -146,7 +150,9 @@ namespace Space.Server
         /// <summary>The player named by the Facebook token, else the stored user id, else the device; a new guest otherwise.</summary>
         Reply Login(JsonObject json)
         {
-            string device = Json.Str(json, "device_id"), facebook = Json.Str(json, "facebook_token");
+            string device = Json.Str(json, "device_id");
+            var facebookUser = FacebookUser(Json.Str(json, "facebook_token"));
+            string facebook = facebookUser.FirstOrDefault();
             if (string.IsNullOrEmpty(device)) return Json.Error(400, "missing_device_id");
             var p = players.Values.FirstOrDefault(o => !string.IsNullOrEmpty(facebook) && o.Facebook == facebook);
             if (p == null && players.TryGetValue(Json.Int(json, "user_id"), out Player stored) && stored.Device == device) p = stored;
@@ -155,8 +161,11 @@ namespace Space.Server
             {
                 players[++lastId] = p = new Player { Id = lastId, Device = device, Created = Now };
                 StartingWallet.CopyTo(p.Wallet, 0);
+                foreach (var m in Data.List("mails"))
+                    AddMail(p, Json.Str(m, "message_type"), Json.Str(m, "subject"), Json.Str(m, "content"), m["transaction"]?.DeepClone() as JsonArray ?? new JsonArray())["link"] = m["link"]?.DeepClone();
             }
             if (!string.IsNullOrEmpty(facebook) && p.Facebook == null && !players.Values.Any(o => o.Facebook == facebook)) p.Facebook = facebook;
+            if (!string.IsNullOrEmpty(facebook) && p.Facebook == facebook) p.FacebookFriends = facebookUser.Skip(1).ToArray();
             UpdateInbox(p);
             string token = Guid.NewGuid().ToString("N");
             sessions[token] = p.Id;
@@ -542,12 +551,37 @@ namespace Space.Server
 
         // ---- social
 
-        /// <summary>The players followed, sorted by the given comma-separated fields and orders, one page.</summary>
+        /// <summary>
+        /// What Facebook answers for an access token: its user's id, then the ids of the user's
+        /// friends (the Facebook stand-in's token is "fb-&lt;id&gt;-&lt;friend id&gt;-..."); none for another token.
+        /// </summary>
+        static string[] FacebookUser(string token)
+        {
+            return token != null && token.StartsWith("fb-") ? token.Substring(3).Split('-', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+        }
+
+        /// <summary>The players linked to the Facebook friends of the player's linked Facebook user.</summary>
+        List<Player> FacebookFriends(Player p)
+        {
+            return players.Values.Where(o => p.Facebook != null && o.Facebook != null && p.FacebookFriends.Contains(o.Facebook)).ToList();
+        }
+
+        /// <summary>Reads the friends from the player's Facebook token again; answers them.</summary>
+        Reply UpdateFriends(Player p, string token)
+        {
+            var facebookUser = FacebookUser(token);
+            if (p.Facebook == null || facebookUser.FirstOrDefault() != p.Facebook) return Json.Refuse("not_linked", "This account is not linked to Facebook");
+            p.FacebookFriends = facebookUser.Skip(1).ToArray();
+            return Json.Ok(new JsonObject { ["friends"] = new JsonArray(FacebookFriends(p).Select(f => (JsonNode)Foreign(f, p)).ToArray()) });
+        }
+
+        /// <summary>The Facebook friends who play, sorted by the given comma-separated fields and orders, one page.</summary>
         Reply Friends(Player p, JsonObject json)
         {
             var sorts = (Json.Str(json, "sort") ?? "").Split(',');
             var orders = (Json.Str(json, "order") ?? "").Split(',');
-            IEnumerable<Player> friends = p.Following.Select(f => players[f]).OrderBy(f => 0);
+            var all = FacebookFriends(p);
+            IEnumerable<Player> friends = all.OrderBy(f => 0);
             for (int i = 0; i < sorts.Length; i++)
             {
                 Func<Player, long> key = sorts[i] == "sleeping" ? f => f.NextBorrow > Now ? 1 : 0 : sorts[i] == "designValue" ? f => f.DesignValue : f => f.Id;
@@ -556,7 +590,7 @@ namespace Space.Server
             }
             int offset = Json.Int(json, "offset"), limit = Json.Int(json, "limit");
             var page = friends.Skip(offset).Take(limit > 0 ? limit : int.MaxValue);
-            return Json.Ok(new JsonObject { ["total"] = p.Following.Count, ["friends"] = new JsonArray(page.Select(f => (JsonNode)Foreign(f, p)).ToArray()) });
+            return Json.Ok(new JsonObject { ["total"] = all.Count, ["friends"] = new JsonArray(page.Select(f => (JsonNode)Foreign(f, p)).ToArray()) });
         }
 
         Reply Toggle(Player p, JsonObject json, HashSet<int> set, bool add)

@@ -182,12 +182,17 @@ namespace Space.Server
         public readonly JsonObject Root;
         readonly byte[] zip;
 
+        /// <summary>Reads gamedata.json; a challenge with "dates_from_start" counts its dates in seconds from now (the server's start).</summary>
         public GameData(string folder)
         {
-            Text = File.ReadAllText(Path.Combine(folder, "gamedata.json"));
+            Root = Json.Parse(File.ReadAllBytes(Path.Combine(folder, "gamedata.json"))).AsObject();
+            long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            foreach (var challenge in List("challenges").Where(c => Json.Long(c, "dates_from_start") != 0))
+                foreach (string key in new[] { "start_date", "end_date", "vote_start_date", "vote_end_date" })
+                    challenge[key] = start + Json.Long(challenge, key);
+            Text = Root.ToJsonString(new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
             var bytes = Encoding.UTF8.GetBytes(Text);
             Md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant();
-            Root = Json.Parse(bytes).AsObject();
             var stream = new MemoryStream();
             using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
             using (var entry = archive.CreateEntry("gamedata.json").Open())

@@ -22,7 +22,7 @@ namespace Space.Tests
 
                 blob.DeserializeBlob(json);
 
-                Assert.Equal(new[] { 201, 202, 203, 204 }, blob.challengeDict.Keys.OrderBy(id => id));
+                Assert.Equal(new[] { 201, 202, 203, 204, 205 }, blob.challengeDict.Keys.OrderBy(id => id));
                 Assert.Equal(blob.challenges.OrderByDescending(c => c.VoteEndTime), blob.challenges);
                 Assert.Same(blob.seriesList[0], blob.challengeIDToSeriesDict[204]);
                 Assert.Equal(new[] { "starter_pack", "diamonds_100", "diamonds_550", "cash_1000", "keys_10" }, blob.storeDatas.Select(s => s.key));

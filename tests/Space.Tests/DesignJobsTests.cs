@@ -145,61 +145,66 @@ namespace Space.Tests
             }
         }
 
-        /// <summary>Follows a designer through the follow button of the designer's profile, once looked up, then goes back.</summary>
-        static UserData Follow(GameHost host, int userId)
+        /// <summary>
+        /// A returning player's game logged in with the phone's Facebook user, whose friends Maple
+        /// and Juniper play (500 and 501); the caller signs out of the phone's Facebook at the end.
+        /// </summary>
+        static GameHost SignedIn(Action beforeLoading = null)
         {
-            var friend = UserManager.GetUser(userId);
-            ScreenManager.Instance.Transition(GameConstants.Screens.ForeignProfileScreen, friend);
-            host.RunUntil(() => !friend.LookupPending, "the designer's profile");
-            EventSystem.Tap(((ForeignProfileScreen)ScreenManager.Instance.OpenScreen).followButtonBG.gameObject);
-            host.RunUntil(() => !friend.FollowPending, "the follow");
-            PlayerFlows.Back();
-            return friend;
+            var host = ProfilePrefabs.Host();
+            beforeLoading?.Invoke();
+            Environment.SetEnvironmentVariable("SPACE_FACEBOOK_USER", "10001:Ada:10500,10501");
+            ProfilePrefabs.LogInWithFacebook(host);
+            return host;
         }
 
-        /// <summary>Opens the borrow panel and the spawner, picks the friend as a friend row does and borrows the item as an item row does.</summary>
-        static void Borrow(GameHost host, RoomDesignScreen screen, UserData friend, string spawner, int itemId)
+        /// <summary>Opens the borrow panel and the spawner, then taps the friend's row and the item's row.</summary>
+        static UserData Borrow(GameHost host, RoomDesignScreen screen, int friendId, string spawner, int itemId)
         {
             var manager = ChallengeManager.Instance;
+            var friends = screen.mBorrowPanel.uiScroll;
             host.RunUntil(() => UserManager.Instance.FriendCount >= 0, "the friends to borrow from");
             EventSystem.Tap(screen.mBorrowPanel.openButton.gameObject);
             JobAssets.TapIcon(spawner);
-            manager.TrySelectFriend(friend); // no friend row in the panel while not signed in
-            host.RunUntil(() => !friend.InventoryPending, "the friend's inventory");
-            manager.SelectBorrowedItem(ItemManager.GetByItemID(itemId)); // no item row either
+            host.RunUntil(() => friends.FindCell(friendId) != null, "the friend's row");
+            EventSystem.Tap(JobAssets.Row<BorrowFriendButton>(friends, friendId).gameObject);
+            var item = ItemManager.GetByItemID(itemId);
+            host.RunUntil(() => friends.FindCell(item) != null, "the friend's inventory");
+            EventSystem.Tap(JobAssets.Row<BorrowButton>(friends, item).gameObject);
             host.RunUntil(() => manager.CurrentSpawner.SpawnedObject != null, "the borrowed item");
+            return UserManager.GetUser(friendId);
         }
 
         [Fact]
-        public void BorrowingAFriendsItemPlacesItWhileThePanelAsksForASignIn()
+        public void SignedInThePanelListsTheFacebookFriendsAndBorrowingAnItemPlacesIt()
         {
-            using (var host = Load())
+            using (var host = SignedIn())
+            try
             {
-                var maple = Follow(host, 500);
                 var screen = JobAssets.Enter(host, 204);
 
-                Borrow(host, screen, maple, "sofa_01", 1001);
+                var maple = Borrow(host, screen, 500, "sofa_01", 1001);
 
-                Assert.Equal(new[] { 500 }, UserManager.Instance.facebookFriends);
+                Assert.Equal(new[] { 500, 501 }, UserManager.Instance.facebookFriends.OrderBy(i => i));
                 Assert.Equal(new[] { 1001, 1005, 1007, 1009, 1011 }, maple.Inventory.Keys.OrderBy(i => i));
                 var borrow = ChallengeManager.Instance.RoomData.GetBorrowedItems.Single();
                 Assert.Equal((500, 1001), (borrow.userId, borrow.itemId));
                 Assert.True(ChallengeManager.IsBorrowed());
-                var notConnected = screen.mBorrowPanel.noBorrowLayout;
-                Assert.True(notConnected.gameObject.activeSelf);
-                Assert.Equal(BorrowState.NotConnected, notConnected.Data);
-                Assert.Equal("SIGN IN TO FACEBOOK TO START BORROWING!", notConnected.label.text);
+            }
+            finally
+            {
+                ProfilePrefabs.SignOutOfThePhonesFacebook();
             }
         }
 
         [Fact]
         public void ADesignWithABorrowedItemStartsTheCooldownsLevelsUpAndRemindsToVote()
         {
-            using (var host = JobAssets.Load(new GameHost(), () => PlayerPrefs.SetInt(GameConstants.PlayerPrefKeys.ChallengesWithoutVoting, 34)))
+            using (var host = SignedIn(() => PlayerPrefs.SetInt(GameConstants.PlayerPrefKeys.ChallengesWithoutVoting, 34)))
+            try
             {
-                var maple = Follow(host, 500);
                 var screen = JobAssets.Enter(host, 204);
-                Borrow(host, screen, maple, "sofa_01", 1001);
+                var maple = Borrow(host, screen, 500, "sofa_01", 1001);
                 JobAssets.Furnish(host, ("chair_01", 1004), ("lamp_01", 1008));
 
                 JobAssets.PressEnter(screen);
@@ -215,6 +220,10 @@ namespace Space.Tests
                 Assert.IsType<SubmitPopup>(Popup);
                 PlayerFlows.Back();
                 Assert.Equal("YOUR VOTES MATTER!", ((GenericPopup.Message)Popup.Data).title);
+            }
+            finally
+            {
+                ProfilePrefabs.SignOutOfThePhonesFacebook();
             }
         }
     }

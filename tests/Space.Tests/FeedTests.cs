@@ -25,9 +25,9 @@ namespace Space.Tests
 
                 var scroll = feed.challengeScroll;
                 var cells = Enumerable.Range(0, scroll.Count).Select(i => scroll[i]).ToList();
-                Assert.Equal(new[] { 0, 3, 5 }, cells.Where(c => c.isHeader).Select(c => c.index));
-                Assert.Equal(new[] { 1, 2, 4, 6 }, new[] { 204, 203, 202, 201 }.Select(id => scroll.FindCell(ChallengeManager.Instance.GetChallengeByID(id)).index));
-                Assert.Equal(204, ((ChallengeData)RowAt(scroll, 1).Data).Id);
+                Assert.Equal(new[] { 0, 4, 6 }, cells.Where(c => c.isHeader).Select(c => c.index));
+                Assert.Equal(new[] { 1, 2, 3, 5, 7 }, new[] { 205, 204, 203, 202, 201 }.Select(id => scroll.FindCell(ChallengeManager.Instance.GetChallengeByID(id)).index));
+                Assert.Equal(205, ((ChallengeData)RowAt(scroll, 1).Data).Id);
             }
         }
 

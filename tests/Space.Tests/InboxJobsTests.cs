@@ -50,7 +50,7 @@ namespace Space.Tests
             {
                 host.LoadToGame();
                 var screen = OpenInbox(host);
-                Assert.Equal(1, MailManager.Instance.UnreadCount);
+                Assert.Equal(2, MailManager.Instance.UnreadCount);
 
                 EventSystem.Tap(Row(screen, "daily_allowance").button.gameObject);
                 host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the message to open");
@@ -58,7 +58,7 @@ namespace Space.Tests
                 Assert.Equal("Daily allowance", content.subjectLabel.text);
                 Assert.Equal(TextFormat.Currency(5, CurrencyCode.Keys), content.rewardLabels[0].text);
                 Assert.Equal(15, UserManager.GetWalletValue(CurrencyCode.Keys));
-                Assert.Equal(0, MailManager.Instance.UnreadCount);
+                Assert.Equal(1, MailManager.Instance.UnreadCount);
                 Assert.Contains(Engine.notification.utManager.ScheduledNotifications, n => n.id == (int)NotificationType.ALLOWANCE);
 
                 // Read again, it opens at once, without a claim.
@@ -70,7 +70,9 @@ namespace Space.Tests
                 Assert.False(MailManager.Instance.ClaimMailPending);
 
                 ProfilePrefabs.Tap(Row(screen, "daily_allowance"), "DeleteButton");
-                host.RunUntil(() => MailManager.Instance.inbox.Count == 0, "the deletion");
+                host.RunUntil(() => MailManager.Instance.inbox.Count == 1 && Rows(screen).Length == 1, "the deletion");
+                ProfilePrefabs.Tap(Row(screen, "message"), "DeleteButton");
+                host.RunUntil(() => MailManager.Instance.inbox.Count == 0, "the store mail's deletion");
                 EngineLoop.RunFrames(2);
                 Assert.Empty(Rows(screen));
                 Assert.True(screen.noMessagesLabel.gameObject.activeSelf);
@@ -87,21 +89,21 @@ namespace Space.Tests
             {
                 host.LoadToGame();
                 TakeSurvey(host);
-                Engine.GameData.config["CLIENT_FETCH_AMOUNT"] = 2;
+                Engine.GameData.config["CLIENT_FETCH_AMOUNT"] = 3;
 
                 var screen = OpenInbox(host);
                 // A full page may have more behind it: its last mail waits for the next page.
-                Assert.Equal(new[] { "gift" }, MailManager.Instance.inbox.Select(m => m.message_type));
+                Assert.Equal(new[] { "gift", "daily_allowance" }, MailManager.Instance.inbox.Select(m => m.message_type));
                 Assert.False(MailManager.Instance.RetrievedAllMessages);
 
                 EventSystem.Drag(screen.uiScroll.gameObject, new Vector2(0, 2000));
-                host.RunUntil(() => MailManager.Instance.RetrievedAllMessages && Rows(screen).Length == 2, "the next page");
-                Assert.Equal(new[] { "gift", "daily_allowance" }, MailManager.Instance.inbox.Select(m => m.message_type));
-                Assert.Equal(2, MailManager.Instance.UnreadCount);
+                host.RunUntil(() => MailManager.Instance.RetrievedAllMessages && Rows(screen).Length == 3, "the next page");
+                Assert.Equal(new[] { "gift", "daily_allowance", "message" }, MailManager.Instance.inbox.Select(m => m.message_type));
+                Assert.Equal(3, MailManager.Instance.UnreadCount);
 
                 MailManager.Instance.FetchMail(false);
                 host.RunUntil(() => !MailManager.Instance.FetchPending, "a fetch past the end");
-                Assert.Equal(2, MailManager.Instance.inbox.Count);
+                Assert.Equal(3, MailManager.Instance.inbox.Count);
             }
         }
 
@@ -140,7 +142,7 @@ namespace Space.Tests
                 Assert.Null(claimed[0]);
                 Assert.False(MailManager.Instance.ClaimMailPending);
                 Assert.False(mail.is_read);
-                Assert.Equal(1, MailManager.Instance.UnreadCount);
+                Assert.Equal(2, MailManager.Instance.UnreadCount);
                 Assert.Equal(keys, UserManager.GetWalletValue(CurrencyCode.Keys));
                 Assert.False(screen.inboxPanel.gameObject.activeSelf);
                 Assert.False(Row(screen, "daily_allowance").loadWheel.activeSelf);

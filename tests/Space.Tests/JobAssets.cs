@@ -93,10 +93,10 @@ namespace Space.Tests
             EventSystem.Tap(((ChallengeInfoPopup)PopupManager.Instance.CurrentPopup).footerButton.gameObject);
         }
 
-        /// <summary>Enters challenge 204, furnishes it with OwnDesign and submits it, ending on the feed.</summary>
-        public static void SubmitDesign(GameHost host)
+        /// <summary>Enters the challenge (204 unless named), furnishes it with OwnDesign and submits it, ending on the feed.</summary>
+        public static void SubmitDesign(GameHost host, int challengeId = 204)
         {
-            var screen = Enter(host, 204);
+            var screen = Enter(host, challengeId);
             Furnish(host, OwnDesign);
             PressEnter(screen);
             host.RunUntil(() => PopupManager.Instance.CurrentPopup is SubmitPopup, "the submit popup");

@@ -17,7 +17,7 @@ namespace Space.Tests
                 Assert.Null(LoadingManager.Instance);
                 Assert.True(IAPManager.Instance.IsLoaded);
                 Assert.True(UserManager.Instance.IsLoaded);
-                Assert.Equal(4, Engine.GameData.challenges.Count);
+                Assert.Equal(5, Engine.GameData.challenges.Count);
                 Assert.NotNull(ChallengeManager.Instance.GetChallengeByID(203));
                 Assert.Equal(1000, UserManager.MyUserData.GetWalletValue(CurrencyCode.Cash));
                 Assert.True(WebServiceManager.UserId > 0);

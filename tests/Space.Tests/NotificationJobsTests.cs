@@ -38,12 +38,12 @@ namespace Space.Tests
                 EventSystem.Tap(JobsPrefabs.Row<DebugButton>("Notification", "_MatchBadgeNumber").button.gameObject);
                 MailManager.Instance.FetchMail();
                 host.RunUntil(() => !MailManager.Instance.FetchPending, "the inbox");
-                Assert.Equal(1, Engine.notification.utManager.Badge);
+                Assert.Equal(2, Engine.notification.utManager.Badge);
 
                 var allowance = MailManager.Instance.inbox.Single(m => m.MessageType == MailData.Type.daily_allowance);
                 MailManager.Instance.ReadMail(allowance, null);
                 host.RunUntil(() => allowance.is_read, "the claim");
-                Assert.Equal(0, Engine.notification.utManager.Badge);
+                Assert.Equal(1, Engine.notification.utManager.Badge);
                 var daily = Scheduled((int)NotificationType.ALLOWANCE);
                 Assert.Equal("Daily Reward Delivered", daily.title);
                 Assert.Equal(9, daily.due.ToLocalTime().Hour);

@@ -52,11 +52,12 @@ namespace Space.Tests
             ReachGame(host);
         }
 
-        /// <summary>Nobody signed in to the phone's Facebook app, and no token kept in the game's statics, which outlive a game.</summary>
+        /// <summary>Nobody signed in to the phone's Facebook app, and no token kept in the game's or the SDK's statics, which outlive a game.</summary>
         public static void SignOutOfThePhonesFacebook()
         {
             Environment.SetEnvironmentVariable("SPACE_FACEBOOK_USER", null);
             WebServiceManager.facebookLoginToken = null;
+            Facebook.Unity.FB.LogOut();
         }
 
         static void ReachGame(GameHost host)

@@ -32,7 +32,7 @@ namespace Space.Tests
                 Environment.SetEnvironmentVariable("SPACE_FACEBOOK_USER", "10001:Ada");
                 ProfilePrefabs.LogInWithFacebook(host);
                 var login = Assert.IsType<GenericToaster>(Active());
-                Assert.Equal("You have a new message", login.text.text);
+                Assert.Equal("You have 2 new messages", login.text.text);
                 Assert.Equal("https://cdn.assets.example/images/storedata/2016/keys_toaster.png", login.imageLoader.textureWrapper.key);
 
                 EventSystem.Tap(SettingsJobsTests.OpenSettings().facebookEditButton.gameObject);

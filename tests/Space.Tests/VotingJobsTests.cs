@@ -116,12 +116,15 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void AResultsMailOpensTheEnteredChallengesResults()
+        public void AResultsMailOpensTheEnteredChallengesResultsAndCollectsItsPrize()
         {
             using (var host = Load())
             {
-                JobAssets.SubmitDesign(host);
-                var challenge = ChallengeManager.Instance.GetChallengeByID(204);
+                // Challenge 205's voting ends minutes after the server's start: the clock is moved on to it.
+                JobAssets.SubmitDesign(host, 205);
+                var challenge = ChallengeManager.Instance.GetChallengeByID(205);
+                Assert.InRange(challenge.VoteEndTime - CSTime.Now, 0, 600);
+                int diamonds = UserManager.GetWalletValue(CurrencyCode.Diamonds);
                 JobAssets.ServerTimeAfter(challenge.VoteEndTime);
                 var mail = MailManager.Instance;
                 mail.FetchMail();
@@ -131,9 +134,10 @@ namespace Space.Tests
                 EventSystem.Tap(InboxJobsTests.Row(inbox, mail.inbox.First(m => m.MessageType == MailData.Type.event_results).message_type).button.gameObject);
                 host.RunUntil(() => ScreenManager.Instance.OpenScreen is ResultsScreen, "the results screen");
                 var results = (ResultsScreen)ScreenManager.Instance.OpenScreen;
-                Assert.Equal("FRESH START", results.challengeLabel.text);
+                Assert.Equal("QUICK REFRESH", results.challengeLabel.text);
                 Assert.Equal("0.0", results.scoreLabel.text);
-                Assert.DoesNotContain(results.prizeGrid.GetComponentsInChildren<PrizeButton>(), p => p.gameObject.activeSelf);
+                Assert.Single(results.prizeGrid.GetComponentsInChildren<PrizeButton>(), p => p.gameObject.activeSelf);
+                Assert.Equal(diamonds + 5, UserManager.GetWalletValue(CurrencyCode.Diamonds));
                 host.RunUntil(() => results.topDesignGrid.GetComponentsInChildren<InfoDesignLayout>().Length == 9, "the top designs");
                 var top = results.topDesignGrid.GetComponentsInChildren<InfoDesignLayout>();
                 Assert.Equal(UserManager.UserId, ((EntryData)top[0].GetData()).user_id);
