@@ -36,7 +36,7 @@ namespace Space.Tests
         /// <summary>Takes the survey from the store's survey button; the server mails its reward and the inbox is fetched again.</summary>
         static void TakeSurvey(GameHost host)
         {
-            PopupManager.Instance.QueuePopup("StorePopup"); // no control in the shipped view
+            PopupManager.Instance.QueuePopup("StorePopup"); // as the store mail's link opens it (StoreJobsTests.OpenStore taps it), before the inbox is first fetched
             var store = (StorePopup)PopupManager.Instance.CurrentPopup;
             // The survey's button comes last among the free rewards.
             EventSystem.Tap(store.rewardGrid.GetComponentsInChildren<RewardButton>().Last().rewardButton.gameObject);

@@ -72,10 +72,14 @@ namespace Space.Tests
             return store.rewardGrid.GetComponentsInChildren<RewardButton>()[index];
         }
 
-        static StorePopup OpenStore()
+        /// <summary>The store, from the link of the store mail that every new player gets: the inbox, the mail's row, its link.</summary>
+        internal static StorePopup OpenStore(GameHost host)
         {
-            PopupManager.Instance.QueuePopup("StorePopup"); // no control in the shipped view: no button opens the store
-            EngineLoop.RunFrames(3);
+            var inbox = InboxJobsTests.OpenInbox(host);
+            if (!inbox.inboxPanel.gameObject.activeSelf) EventSystem.Tap(InboxJobsTests.Row(inbox, "message").button.gameObject);
+            host.RunUntil(() => inbox.inboxPanel.gameObject.activeSelf && !MailManager.Instance.ClaimMailPending, "the store mail");
+            EventSystem.Tap(inbox.inboxPanel.linkGroup);
+            host.RunUntil(() => PopupManager.Instance.CurrentPopup is StorePopup, "the store");
             return (StorePopup)PopupManager.Instance.CurrentPopup;
         }
 
@@ -156,7 +160,7 @@ namespace Space.Tests
         {
             using (var host = Game())
             {
-                var store = OpenStore();
+                var store = OpenStore(host);
                 Func<RectTransform, string[]> keys = grid => grid.GetComponentsInChildren<StoreButton>().Select(b => b.GetData().key).ToArray();
                 Assert.Equal(new[] { "starter_pack" }, keys(store.bundleGrid));
                 Assert.Equal(new[] { "diamonds_100", "diamonds_550" }, keys(store.diamondGrid));
@@ -184,7 +188,7 @@ namespace Space.Tests
         {
             using (var host = Game())
             {
-                var store = OpenStore();
+                var store = OpenStore(host);
                 GoogleIAB.AnswerPaid = true;
                 try
                 {
@@ -238,7 +242,7 @@ namespace Space.Tests
             {
                 // The store takes the day's count from the server.
                 UserManager.Instance.AdsCount = 3;
-                var store = OpenStore();
+                var store = OpenStore(host);
                 host.RunUntil(() => UserManager.Instance.AdsCount == 0, "the day's count");
                 Assert.True(store.videoAdsButton.rewardButton.enabled);
 
@@ -258,7 +262,7 @@ namespace Space.Tests
             using (var host = Game())
             {
                 Engine.GameData.config["ZENMETOR_ADS_MAX_VIDEOS_PER_DAY"] = 1;
-                var store = OpenStore();
+                var store = OpenStore(host);
                 EventSystem.Tap(store.videoAdsButton.rewardButton.gameObject);
                 host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 1, "the ad's reward");
                 var reward = ZenmetorAdsManager.UncollectedRewards[0];
@@ -269,7 +273,7 @@ namespace Space.Tests
                 // Kept as uncollected, the reward is claimed again when the store opens: its used token is refused and it is dropped.
                 PopupManager.Instance.CloseAll();
                 ZenmetorAdsManager.UncollectedRewards.Add(reward);
-                store = OpenStore();
+                store = OpenStore(host);
                 host.RunUntil(() => ZenmetorAdsManager.UncollectedRewards.Count == 0, "the refusal");
                 Assert.False(store.videoAdsButton.rewardButton.enabled);
 
@@ -285,7 +289,7 @@ namespace Space.Tests
         {
             using (var host = Game())
             {
-                var store = OpenStore();
+                var store = OpenStore(host);
                 int shows = 0, fetches = 0;
                 Action<TJPlacement> shown = p => shows++;
                 TJPlacement.OnContentShow += shown;
@@ -316,7 +320,7 @@ namespace Space.Tests
         {
             using (var host = Game())
             {
-                var store = OpenStore();
+                var store = OpenStore(host);
                 var survey = SurveyManager.Instance.CurrentSurvey;
                 Assert.Equal(1, survey.surveyData.id);
                 EventSystem.Tap(FreeButton(store, 2).rewardButton.gameObject);
