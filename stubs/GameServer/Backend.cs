@@ -131,8 +131,8 @@ namespace Space.Server
                 case "SubmitVote": return Vote(p, json, false);
                 case "SubmitVoteBatch": return Vote(p, json, true);
                 case "TopDesigns": return TopDesigns(json);
-                case "TopDesignValues": return Json.Ok(new JsonObject { ["leaderboard"] = Ranking(players.Values, o => o.DesignValue) });
-                case "TopStarScores": return Json.Ok(new JsonObject { ["leaderboard"] = Ranking(players.Values, Score) });
+                case "TopDesignValues": return Json.Ok(new JsonObject { ["leaderboard"] = Ranking(players.Values, o => o.DesignValue, DesignValueBoard) });
+                case "TopStarScores": return Json.Ok(new JsonObject { ["leaderboard"] = Ranking(players.Values, Score, StarBoard) });
                 case "Leaderboards": return Leaderboards(p, json);
                 case "RemoveMapping": return RemoveMapping(p);
                 case "survey/activate": return ActivateSurvey(p, json);
@@ -664,12 +664,15 @@ namespace Space.Server
             return Json.Ok(new JsonObject { ["leaderboard"] = new JsonArray(top.Select(e => (JsonNode)EntryJson(e)).ToArray()) });
         }
 
-        JsonArray Ranking(IEnumerable<Player> group, Func<Player, float> score)
+        /// <summary>A board's type, as LeaderboardLayout shows its score: a design value, or stars.</summary>
+        const int DesignValueBoard = 1, StarBoard = 2;
+
+        JsonArray Ranking(IEnumerable<Player> group, Func<Player, float> score, int type)
         {
             var ranked = group.OrderByDescending(score).ThenBy(o => o.Id).Take(ResultsShown).ToList();
             return new JsonArray(ranked.Select((o, i) => (JsonNode)new JsonObject
             {
-                ["rank"] = i + 1, ["userId"] = o.Id, ["score"] = score(o), ["type"] = 0, ["profile"] = Profile(o)
+                ["rank"] = i + 1, ["userId"] = o.Id, ["score"] = score(o), ["type"] = type, ["profile"] = Profile(o)
             }).ToArray());
         }
 
@@ -677,11 +680,11 @@ namespace Space.Server
         {
             var boards = new JsonArray
             {
-                new JsonObject { ["title"] = "TOP DESIGNERS", ["anchor"] = "TOP", ["leaderboard"] = Ranking(players.Values, o => o.DesignValue) },
-                new JsonObject { ["title"] = "FOLLOWING", ["anchor"] = "FOLLOWING", ["social"] = "following", ["leaderboard"] = Ranking(p.Following.Select(f => players[f]).Append(p), o => o.DesignValue) }
+                new JsonObject { ["title"] = "TOP DESIGNERS", ["anchor"] = "TOP", ["leaderboard"] = Ranking(players.Values, o => o.DesignValue, DesignValueBoard) },
+                new JsonObject { ["title"] = "FOLLOWING", ["anchor"] = "FOLLOWING", ["social"] = "following", ["leaderboard"] = Ranking(p.Following.Select(f => players[f]).Append(p), o => o.DesignValue, DesignValueBoard) }
             };
             if (Json.Long(json, "include_facebook_friends") != 0)
-                boards.Add(new JsonObject { ["title"] = "FRIENDS", ["anchor"] = "FRIENDS", ["social"] = "friends", ["leaderboard"] = Ranking(p.Facebook == null ? new Player[0] : new[] { p }, o => o.DesignValue) });
+                boards.Add(new JsonObject { ["title"] = "FRIENDS", ["anchor"] = "FRIENDS", ["social"] = "friends", ["leaderboard"] = Ranking(p.Facebook == null ? new Player[0] : FacebookFriends(p).Append(p), o => o.DesignValue, DesignValueBoard) });
             return Json.Ok(new JsonObject { ["leaderboards"] = boards });
         }
 

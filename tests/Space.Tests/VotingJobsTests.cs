@@ -267,6 +267,8 @@ namespace Space.Tests
                 Assert.Equal(new[] { 202, 202, 202, 201, 201 }, designs);
 
                 Assert.True(screen.GetLeaderScroll("TOP").gameObject.activeSelf);
+                var leader = (LeaderboardLayout)screen.GetLeaderScroll("TOP").grid.Instances.First();
+                Assert.Equal(TextFormat.DesignValue((int)((LeaderboardData)leader.Data).score), leader.scoreLabel.text);
                 Assert.True(screen.GetLeaderScroll("FOLLOWING").gameObject.activeSelf);
                 var friends = screen.GetLeaderScroll("FRIENDS");
                 Assert.True(friends.cover.activeSelf);
