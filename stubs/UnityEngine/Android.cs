@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: the bridge to Java (AndroidJavaObject, AndroidJavaClass,
-// AndroidJavaProxy). There is no Java side here: a call is logged and returns the default value
-// of its return type, and no proxy is ever called back.
+// AndroidJavaProxy). There is no Java side here: a call is logged with its arguments and returns
+// the default value of its return type, and no proxy is ever called back.
+using System.Linq;
+
 namespace UnityEngine
 {
     public class AndroidJavaObject
@@ -9,10 +11,10 @@ namespace UnityEngine
 
         internal AndroidJavaObject(string className) { this.className = className; }
 
-        void Log(string call, string name) { Debug.Log("[AndroidJava] " + className + "." + call + "(" + name + "): no Java side"); }
+        void Log(string call, string name, params object[] args) { Debug.Log("[AndroidJava] " + className + "." + call + "(" + string.Join(", ", new object[] { name }.Concat(args)) + "): no Java side"); }
 
-        public T Call<T>(string methodName, params object[] args) { Log("Call", methodName); return default(T); }
-        public void CallStatic(string methodName, params object[] args) { Log("CallStatic", methodName); }
+        public T Call<T>(string methodName, params object[] args) { Log("Call", methodName, args); return default(T); }
+        public void CallStatic(string methodName, params object[] args) { Log("CallStatic", methodName, args); }
         public T GetStatic<T>(string fieldName) { Log("GetStatic", fieldName); return default(T); }
     }
 

@@ -26,7 +26,7 @@ namespace Space.Tests
         /// <summary>The native calls the bridge stand-in is asked to make while the action runs.</summary>
         static List<string> NativeCalls(System.Action action)
         {
-            return PlayerFlows.Logged("[AndroidJava] ", action).Select(line => line.Split('(', ')')[1]).ToList();
+            return PlayerFlows.Logged("[AndroidJava] ", action).Select(line => line.Split('(', ')', ',')[1]).ToList();
         }
 
         /// <summary>From the feed, a past challenge's info, then its best design's info screen with its image loaded.</summary>
@@ -47,13 +47,13 @@ namespace Space.Tests
             using (var host = new GameHost())
             {
                 var screen = OpenAWinningDesign(host);
-                var calls = NativeCalls(() =>
+                var calls = PlayerFlows.Logged("[AndroidJava] ", () =>
                 {
                     EventSystem.Tap(screen.shareDesignButton.gameObject);
                     host.RunUntil(() => !screen.shareDesignButton.GetComponent<Button>().interactable && File.Exists(Application.persistentDataPath + "/images/shareimage.jpg"), "the share image");
                     EngineLoop.RunFrames(2);
                 });
-                Assert.Contains("showShareOptions", calls);
+                Assert.Contains(calls, call => call.Contains("(showShareOptions, ") && call.Contains(Application.persistentDataPath + "/images/shareimage.jpg"));
                 host.RunUntil(() => GameServer.PixelLog.Any(q => q.Contains("action_item=share")), "the share logged");
 
                 var shared = new Texture2D(2, 2);
