@@ -57,6 +57,9 @@ static class Program
             case "back" when words.Length == 1:
                 Input.PressKey(KeyCode.Escape);
                 break;
+            case "network" when words.Length == 2 && (words[1] == "off" || words[1] == "on"):
+                Application.internetReachability = words[1] == "on" ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+                break;
             case "wait" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
                 Settle(seconds);
                 return null;
@@ -66,7 +69,7 @@ static class Program
                 Application.Quit();
                 return null;
             default:
-                return "Unknown command: " + line + " (tap <name>, drag <name> <dx> <dy>, type <name> <text>, back, wait <seconds>, screen, quit)";
+                return "Unknown command: " + line + " (tap <name>, drag <name> <dx> <dy>, type <name> <text>, back, network off|on, wait <seconds>, screen, quit)";
         }
         if (error != null) return error;
         Settle(1f);

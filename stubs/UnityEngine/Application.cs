@@ -58,7 +58,8 @@ namespace UnityEngine
         public static string unityVersion { get { return "5.6.7f1"; } }
         public static string identifier { get { return "com.dalvalin.space"; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        /// <summary>The phone's network, set by the host as its back key is; reachable unless the host takes it away.</summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = 30;
         public static bool runInBackground { get; set; }
 

@@ -199,6 +199,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Input.EndFrame();
             Input.SetTouches();
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Time.Restart();
         }
     }
