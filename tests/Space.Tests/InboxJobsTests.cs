@@ -183,5 +183,23 @@ namespace Space.Tests
                 Assert.Equal("ChallengeFeedScreen", ScreenManager.Instance.OpenScreen.name);
             }
         }
+
+        [Fact]
+        public void WithTheNetworkOffTheInboxFetchWaitsBehindTheConnectionPopupUntilItIsBack()
+        {
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                host.RunUntil(() => !MailManager.Instance.FetchPending, "the first inbox");
+                Application.internetReachability = NetworkReachability.NotReachable;
+                var screen = ProfilePrefabs.OpenProfile();
+                EngineLoop.RunFrames(30);
+                Assert.IsType<ConnectionIssuePopup>(PopupManager.Instance.CurrentPopup);
+                Assert.True(MailManager.Instance.FetchPending);
+
+                Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup == null && Rows(screen).Length == 2, "the popup to close and the inbox rows");
+            }
+        }
     }
 }
