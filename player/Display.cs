@@ -1,6 +1,6 @@
 // The renderer's plain stand-in, in text: what the canvas shows, layer by layer (screens, overlays,
 // the scrim behind modal popups, popups, toasters, tutorial), each open one headed "== name", as
-// an indented list of the active objects that show text (Text, InputField) or take a tap or drag, by name; names that several shown objects share are numbered
+// an indented list of the active objects (leaving out what a CanvasGroup has faded to alpha 0) that show text (Text, InputField) or take a tap or drag, by name; names that several shown objects share are numbered
 // (Name#2). Once a room is loaded, its spawners with the item each one holds.
 using System.Collections;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ static class Display
         if (layers == null || !layers.gameObject.activeInHierarchy) return shown;
         foreach (var layer in new[] { layers.screens, layers.overlay, layers.scrim.transform, layers.popups, layers.effects, layers.tutorial })
             foreach (Transform child in layer.gameObject == layers.scrim ? new[] { layer } : (IEnumerable)layer)
-                if (child.gameObject.activeInHierarchy)
+                if (Seen(child))
                 {
                     shown.Add((child.gameObject, 0, Label(child.gameObject) ?? ""));
                     foreach (Transform part in child) Walk(part, 1, shown);
@@ -39,10 +39,16 @@ static class Display
 
     static void Walk(Transform t, int depth, List<(GameObject, int, string)> shown)
     {
-        if (!t.gameObject.activeInHierarchy) return;
+        if (!Seen(t)) return;
         string label = Label(t.gameObject);
         if (label != null) shown.Add((t.gameObject, depth++, label));
         foreach (Transform child in t) Walk(child, depth, shown);
+    }
+
+    /// <summary>Active and not under a CanvasGroup faded to alpha 0, as a phone shows it.</summary>
+    static bool Seen(Transform t)
+    {
+        return t.gameObject.activeInHierarchy && t.GetComponentsInParent<CanvasGroup>().All(g => g.alpha > 0f);
     }
 
     /// <summary>What the object shows or takes, or null if nothing.</summary>

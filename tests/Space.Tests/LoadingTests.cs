@@ -12,7 +12,11 @@ namespace Space.Tests
         {
             using (var host = new GameHost())
             {
-                host.LoadToGame();
+                host.Boot();
+                var profile = Footer.Instance.buttons[2].gameObject;
+                Assert.False(EventSystem.Reaches(profile)); // the overlays hide while the loading screen shows
+                host.Play();
+                host.RunUntil(() => EventSystem.Reaches(profile), "the overlays back after loading");
 
                 Assert.Null(LoadingManager.Instance);
                 Assert.True(IAPManager.Instance.IsLoaded);

@@ -69,6 +69,17 @@ namespace com.dalvalin.space
             }
         }
 
+        private void OnEnable()
+        {
+            // The overlays (footer, header) stay hidden while the loading screen is shown.
+            CanvasLayers.Instance.ShowOverlay(false);
+        }
+
+        private void OnDisable()
+        {
+            CanvasLayers.Instance.ShowOverlay(true);
+        }
+
         private void OnDestroy()
         {
             // Frees the splash texture loaded in Awake.
