@@ -22,6 +22,8 @@ public class Footer : MonoBehaviour
     void Awake()
     {
         Instance = this;
+        // The home screen's button is the active one until a footer screen opens.
+        mActive = buttons[0];
         for (int i = 0; i < buttons.Length; i++)
         {
             screenMap[screenNames[i]] = buttons[i];

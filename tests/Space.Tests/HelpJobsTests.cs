@@ -41,13 +41,15 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void AnOpenedHelpEntryShowsItsBody()
+        public void HelpInTheTutorialsFirstRoomOpensAtTheRoomsSectionAndAnOpenedEntryShowsItsBody()
         {
             using (var host = new GameHost())
             {
-                PlayerFlows.EnterALiveRoom(host);
+                host.LoadToGame();
+                host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen, "the tutorial's first room");
 
                 var help = PressHelp();
+                Assert.Equal(help.helpScroll.FindCell("DESIGNING A ROOM").position.y, ScrolledTo(help));
                 var entry = TutorialManager.Instance.helpList.Find(h => h.section == "RoomDesignScreen" && !h.isHeader);
                 float closed = help.helpScroll.FindCell(entry).size.y;
                 EventSystem.Tap(help.helpScroll.Scroll.content.GetComponentsInChildren<HelpLayout>().First(layout => layout.Data == entry).BG.gameObject);
