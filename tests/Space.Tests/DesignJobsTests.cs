@@ -210,6 +210,12 @@ namespace Space.Tests
                 var borrow = ChallengeManager.Instance.RoomData.GetBorrowedItems.Single();
                 Assert.Equal((500, 1001), (borrow.userId, borrow.itemId));
                 Assert.True(ChallengeManager.IsBorrowed());
+
+                // The inventory's header goes back to the friend list; the borrowed item stays.
+                var header = JobAssets.Row<BackToFriendsBorrowButton>(screen.mBorrowPanel.uiScroll, "MAPLE'S INVENTORY");
+                EventSystem.Tap(header.transform.Find("backButton").gameObject);
+                host.RunUntil(() => screen.mBorrowPanel.uiScroll.FindCell(500) != null, "the friend list");
+                Assert.True(ChallengeManager.IsBorrowed());
             }
             finally
             {
