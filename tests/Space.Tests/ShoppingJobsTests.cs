@@ -123,7 +123,7 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void ACategorysGridListsItsItemsNewestFirstAndRemovingItsFilterGoesBack()
+        public void ACategorysGridListsItsItemsNewestFirstASecondFilterNarrowsItAndRemovingTheFiltersGoesBack()
         {
             using (var host = new GameHost())
             {
@@ -134,8 +134,15 @@ namespace Space.Tests
                 EngineLoop.RunFrames(2);
                 var grid = Open<ShoppingGridScreen>();
                 Assert.Equal(new[] { 1007, 1008 }, Enumerable.Range(0, grid.filteredGrid.Count).Select(i => ((FurnitureData)grid.filteredGrid[i]).id));
+                // The search bar opens its filter menu, and a second filter narrows the grid.
+                EventSystem.Tap(grid.searchBar.gameObject);
+                EventSystem.Tap(grid.searchBar.dropdown.primaryContentContainer.Find("Item Color").gameObject);
+                EventSystem.Tap(grid.searchBar.dropdown.secondaryContentContainer.Find("Item White").gameObject);
+                EngineLoop.RunFrames(2);
+                Assert.Equal(new[] { 1008 }, Enumerable.Range(0, grid.filteredGrid.Count).Select(i => ((FurnitureData)grid.filteredGrid[i]).id));
+                EventSystem.Tap(grid.searchBar.dropdown.doneButton.gameObject);
 
-                EventSystem.Tap(grid.searchBar.termContainer.GetComponentInChildren<FilterButton>().button.gameObject);
+                foreach (var term in grid.searchBar.termContainer.GetComponentsInChildren<FilterButton>()) EventSystem.Tap(term.button.gameObject);
                 EngineLoop.RunFrames(2);
                 Assert.Same(shop, ScreenManager.Instance.OpenScreen);
             }
