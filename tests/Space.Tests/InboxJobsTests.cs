@@ -68,6 +68,12 @@ namespace Space.Tests
                 EngineLoop.RunFrame();
                 Assert.True(screen.inboxPanel.gameObject.activeSelf);
                 Assert.False(MailManager.Instance.ClaimMailPending);
+                // The store mail opened after it shows no reward.
+                Input.PressKey(KeyCode.Escape);
+                host.RunUntil(() => !screen.inboxPanel.gameObject.activeSelf, "the message to close");
+                EventSystem.Tap(Row(screen, "message").button.gameObject);
+                host.RunUntil(() => screen.inboxPanel.gameObject.activeSelf, "the store mail to open");
+                Assert.False(screen.inboxPanel.contentHolder.GetComponentInChildren<InboxContentLayout>().rewardLabels[0].gameObject.activeInHierarchy);
 
                 ProfilePrefabs.Tap(Row(screen, "daily_allowance"), "DeleteButton");
                 host.RunUntil(() => MailManager.Instance.inbox.Count == 1 && Rows(screen).Length == 1, "the deletion");
