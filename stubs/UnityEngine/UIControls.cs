@@ -3,7 +3,7 @@
 // raise their events when a value changes, as Unity's do; a Selectable tints its target graphic
 // with the colour of its state (normal or disabled). A tap the EventSystem delivers clicks a
 // Button or Toggle that is active and interactable (its own flag and its parent CanvasGroups'),
-// selects an InputField, and a drag moves a Slider's value. There is no on-screen keyboard: an
+// selects an InputField, opens a Dropdown's option list (a tap on an option picks it), and a drag moves a Slider's value. There is no on-screen keyboard: an
 // InputField changes through its text (EventSystem.Type). A ScrollRect moves its content when dragged (kept
 // inside the viewport, as the Clamped movement type does), glides with its velocity afterwards,
 // and reports the new normalised position in LateUpdate.
@@ -222,7 +222,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) Select(); }
     }
 
-    public class Dropdown : Selectable
+    public class Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
@@ -268,6 +268,29 @@ namespace UnityEngine.UI
         {
             if (captionText != null) captionText.text = mValue < options.Count ? options[mValue].text : "";
         }
+
+        [NonSerialized] GameObject mList;
+
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) Show(); }
+
+        /// <summary>Opens the option list under the dropdown: an item per option (a Toggle named as Unity names it, with its label), which a tap picks, closing the list.</summary>
+        public void Show()
+        {
+            if (mList != null) return;
+            mList = new GameObject("Dropdown List", typeof(RectTransform));
+            mList.transform.SetParent(transform, false);
+            for (int i = 0; i < options.Count; i++)
+            {
+                int index = i;
+                var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform), typeof(Toggle));
+                item.transform.SetParent(mList.transform, false);
+                new GameObject("Item Label", typeof(RectTransform), typeof(Text)).transform.SetParent(item.transform, false);
+                item.GetComponentInChildren<Text>().text = options[i].text;
+                item.GetComponent<Toggle>().onValueChanged.AddListener(on => { value = index; Hide(); });
+            }
+        }
+
+        public void Hide() { if (mList != null) Destroy(mList); mList = null; }
     }
 
     [RequireComponent(typeof(RectTransform))]

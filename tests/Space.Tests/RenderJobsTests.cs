@@ -23,6 +23,13 @@ namespace Space.Tests
             return ((RoomDesignScreen)Engine.screen.OpenScreen).lightTweakPanel;
         }
 
+        /// <summary>Taps the dropdown, then its option at that index in the list it opens.</summary>
+        static void Pick(Dropdown dropdown, int index)
+        {
+            EventSystem.Tap(dropdown.gameObject);
+            EventSystem.Tap(dropdown.transform.Find("Dropdown List").GetChild(index).gameObject);
+        }
+
         [Fact]
         public void LightTweakPanelChangesALightUndoesItRedoesItAndSendsItToTheCms()
         {
@@ -38,10 +45,18 @@ namespace Space.Tests
                 Assert.Equal(new[] { "None", "key_light", "lamp_light" }, lightList.options.Select(option => option.text));
 
                 float original = key.intensity;
-                lightList.value = 1; // no control in the shipped view
+                Pick(lightList, 1);
                 Assert.Equal(original, value.value);
+                Assert.Equal("Shadow : Soft", info.text);
                 JobsPrefabs.Slide(value, 3f);
                 Assert.Equal(3f, key.intensity);
+                Pick(panel.switchShadowDrop, 1);
+                Assert.Equal(LightShadows.Hard, key.shadows);
+                Pick(panel.switchAttributesDrop, 1);
+                JobsPrefabs.Slide(value, 0.5f);
+                Assert.Equal(0.5f, key.shadowStrength);
+                Pick(panel.environmentDrop, 1);
+                JobsPrefabs.Slide(panel.envirionment.GetComponentInChildren<Slider>(), 0.5f);
 
                 EventSystem.Tap(panel.resetLights.gameObject);
                 Assert.Equal(original, key.intensity);
@@ -55,8 +70,8 @@ namespace Space.Tests
                 var sent = GameServer.CmsSettings["UpdateLightSettings/204"];
                 Assert.Equal("android", sent["platform"].ToString());
                 Assert.Equal(RenderSettings.ambientIntensity.ToString("0.000"), sent["AI"].ToString());
-                Assert.Equal("1.000", sent["SHScale"].ToString());
-                Assert.Contains("\"intensity\":3,", LightSettingData.JsonUnescapeURL(sent["lights"].ToString()));
+                Assert.Equal("0.500", sent["SHScale"].ToString());
+                Assert.Contains("\"intensity\":3,\"strength\":0.5,", LightSettingData.JsonUnescapeURL(sent["lights"].ToString()));
             }
         }
 
