@@ -46,7 +46,7 @@ namespace Space.Tests
         }
 
         [Fact]
-        public void KochavaSendsThePartnerIdLinksThePlayerOnceAndFiresItsEvents()
+        public void KochavaSendsThePartnerIdAndLinksThePlayerOnceAtLogIn()
         {
             using (var host = new GameHost())
             using (var log = new JobsPrefabs.Log())
@@ -58,14 +58,9 @@ namespace Space.Tests
                 Assert.Equal(deviceId, partner["deviceid"]);
                 Assert.All(GameServer.PixelLog.Select(query => HttpUtility.ParseQueryString(query)), pixel => Assert.Equal(deviceId, pixel["kochava_id"]));
 
-                kochava.LinkEvent("42", "facebook");
-                kochava.LinkEvent("43", "");
-                kochava.PurchaseEvent("pack", "USD", 1.99m);
-                kochava.TutorialComplete("nuf");
+                kochava.LinkEvent("43", "facebook");
                 Assert.Single(log.Lines, line => line.StartsWith("Kochava identity link"));
-                Assert.True(log.Has("Kochava identity link: {\"covetId\":\"42\",\"facebookId\":\"facebook\"}"));
-                Assert.True(log.Has("Kochava event Purchase: {\"id\":\"pack\",\"currency\":\"USD\",\"sum\":1.99}"));
-                Assert.True(log.Has("Kochava event Tutorial Complete: {\"name\":\"nuf\"}"));
+                Assert.True(log.Has("Kochava identity link: {\"covetId\":\"" + WebServiceManager.UserId + "\"}"));
 
                 new GameObject("Kochava 2").AddComponent<KochavaManager>();
                 Assert.True(log.Has("DUPLICATE MANAGER ERROR"));

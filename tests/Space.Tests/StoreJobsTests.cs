@@ -192,8 +192,8 @@ namespace Space.Tests
                 GoogleIAB.AnswerPaid = true;
                 try
                 {
-                    EventSystem.Tap(StoreButton(store, "starter_pack").gameObject);
-                    host.RunUntil(() => UserManager.GetPurchaseCount("starter_pack") == 1, "the purchase");
+                    var purchases = PlayerFlows.Logged("Kochava event Purchase: ", () => { EventSystem.Tap(StoreButton(store, "starter_pack").gameObject); host.RunUntil(() => UserManager.GetPurchaseCount("starter_pack") == 1, "the purchase"); });
+                    Assert.Equal(new[] { "{\"id\":\"starter_pack\",\"currency\":\"USD\",\"sum\":2.99}" }, purchases);
                 }
                 finally
                 {

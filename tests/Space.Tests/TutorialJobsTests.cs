@@ -108,8 +108,8 @@ namespace Space.Tests
             PressDialogButton();
             ProfilePrefabs.Tap(Footer.Instance, "Buttons/HomeButton");
             WaitForDialog(host, "NEED HELP?");
-            PressDialogButton();
-            host.RunUntil(() => PopupManager.Instance.CurrentPopup is RateAppPopup && TutorialManager.Instance.IsCompleted, "the rating popup and the last step");
+            var completed = PlayerFlows.Logged("Kochava event Tutorial Complete: ", () => { PressDialogButton(); host.RunUntil(() => PopupManager.Instance.CurrentPopup is RateAppPopup && TutorialManager.Instance.IsCompleted, "the rating popup and the last step"); });
+            Assert.Equal(new[] { "{\"name\":\"Tutorial.Completed\"}" }, completed);
             Assert.Null(TutorialManager.CurrentStep);
             PlayerFlows.Back();
             host.RunUntil(() => !PopupManager.PopupExists, "the popup closed");

@@ -92,6 +92,7 @@ namespace com.dalvalin.space
 					
 					UserManager.Reward( itemReward, true );
 				}
+				KochavaManager.Instance.PurchaseEvent(storeData.productID, "USD", storeData.cost.count_i / 100m);
 				
 				if (OnSuccess != null) {
 					OnSuccess();

@@ -45,9 +45,6 @@ namespace com.dalvalin.space
             eventParams["deviceid"] = PixlogManager.Instance.mKochavaDeviceID;
 
             PixlogManager.Instance.LogAction("Event", eventParams, "https://pixel.example/0s.gif");
-
-            // This triggers lookup and merging by campaigns or additional identification
-            LinkEvent(PixlogManager.Instance.GetUserID(), string.Empty);
         }
 
         public void PurchaseEvent(string id, string currency, decimal sum)

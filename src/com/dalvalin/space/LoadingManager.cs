@@ -72,6 +72,8 @@ namespace com.dalvalin.space
 
             userData = new UserData(response.data);
             PixlogManager.Instance.SetUserID(userData.user_id.ToString());
+            // This triggers lookup and merging by campaigns or additional identification
+            KochavaManager.Instance.LinkEvent(PixlogManager.Instance.GetUserID(), PlayerPrefs.GetString("FacebookID"));
             GamedataManager.Instance.Load(HandleOnGamedataRecieved, RetryLoading);
         }
 

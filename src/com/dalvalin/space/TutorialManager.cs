@@ -824,6 +824,7 @@ namespace com.dalvalin.space
 		{
 			step.StartDelegate = delegate () {
 				mCompleted = true;
+				KochavaManager.Instance.TutorialComplete(step.key);
 				BeginFinishStep();
 			};
 		}
