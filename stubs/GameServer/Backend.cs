@@ -373,7 +373,7 @@ namespace Space.Server
         /// <summary>
         /// Enters a design in a live challenge: debits the entry cost (keys), credits the challenge's
         /// entry rewards and the design value of its items, keeps its screen capture as the entry's
-        /// render and starts the borrow cooldowns.
+        /// render and starts the borrow cooldowns; the tutorial's submit records its first quest.
         /// </summary>
         Reply Submit(Player p, JsonObject json, bool tutorial)
         {
@@ -393,6 +393,7 @@ namespace Space.Server
             {
                 var entry = new Entry { Id = ++lastId, Challenge = id, Version = Json.Int(challenge, "version_i"), User = p.Id, Items = items };
                 entries.Add(entry);
+                if (tutorial) SetQuest(p, "Tutorial.Welcome", 1);
                 if (Json.Str(json, "image") is string image) Uploads["renders/" + entry.Id] = System.Convert.FromBase64String(image);
                 p.DesignValue += items.Sum(i => Json.Int(Data.Find("items", "id", i), "cost_amount_i"));
                 LevelUp(p);
@@ -461,12 +462,17 @@ namespace Space.Server
             {
                 string key = Json.Str(quest, "key");
                 if (string.IsNullOrEmpty(key)) return Json.Error(400, "missing_key");
-                if (!p.Quests.TryGetValue(key, out JsonObject stored))
-                    p.Quests[key] = stored = new JsonObject { ["id"] = p.Quests.Count + 1, ["key"] = key };
-                stored["progress"] = Json.Int(quest, "progress");
-                stored["timestamp"] = Now;
+                SetQuest(p, key, Json.Int(quest, "progress"));
             }
             return Json.Ok(new JsonObject { ["quests"] = Quests(p) });
+        }
+
+        void SetQuest(Player p, string key, int progress)
+        {
+            if (!p.Quests.TryGetValue(key, out JsonObject stored))
+                p.Quests[key] = stored = new JsonObject { ["id"] = p.Quests.Count + 1, ["key"] = key };
+            stored["progress"] = progress;
+            stored["timestamp"] = Now;
         }
 
         Reply SetImage(Player p, byte[] body)
@@ -627,7 +633,7 @@ namespace Space.Server
             });
         }
 
-        /// <summary>Counts the votes of the round's next pair (or, batched, of every pair); the completed round earns keys.</summary>
+        /// <summary>Counts the votes of the round's next pair (or, batched, of every pair); the completed round earns keys and records the tutorial's voting quest.</summary>
         Reply Vote(Player p, JsonObject json, bool batch)
         {
             var round = p.Voting;
@@ -650,6 +656,7 @@ namespace Space.Server
             {
                 p.Voting = null;
                 p.Wallet[Keys] += VotingKeys;
+                SetQuest(p, "Tutorial.EnterVoting", 1);
             }
             return Json.Ok(Wallet(p, new JsonObject { ["completed"] = completed, ["keys_rewarded"] = completed ? VotingKeys : 0 }));
         }

@@ -76,6 +76,12 @@ namespace Space.Tests
                 Assert.False(TutorialManager.ShowNufDesign);
                 Assert.Equal("Tutorial.EnterVoting", TutorialManager.CurrentStep.key);
                 TapThroughToTheEnd(host);
+
+                // The server kept the steps the game never saves: a second start goes to the feed.
+                Restart(host);
+                host.RunUntil(() => ScreenManager.Instance.OpenScreen?.name == "ChallengeFeedScreen" && TutorialManager.Instance.IsCompleted, "the feed again");
+                Assert.Null(TutorialManager.CurrentStep);
+                Assert.False(Dialog.gameObject.activeSelf);
             }
         }
 
