@@ -182,14 +182,14 @@ namespace Space.Server
         public readonly JsonObject Root;
         readonly byte[] zip;
 
-        /// <summary>Reads gamedata.json; a challenge with "dates_from_start" counts its dates in seconds from now (the server's start).</summary>
+        /// <summary>Reads gamedata.json; a challenge or item with "dates_from_start" counts its dates in seconds from now (the server's start).</summary>
         public GameData(string folder)
         {
             Root = Json.Parse(File.ReadAllBytes(Path.Combine(folder, "gamedata.json"))).AsObject();
             long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            foreach (var challenge in List("challenges").Where(c => Json.Long(c, "dates_from_start") != 0))
-                foreach (string key in new[] { "start_date", "end_date", "vote_start_date", "vote_end_date" })
-                    challenge[key] = start + Json.Long(challenge, key);
+            foreach (var dated in List("challenges").Concat(List("items")).Where(c => Json.Long(c, "dates_from_start") != 0))
+                foreach (string key in new[] { "start_date", "end_date", "vote_start_date", "vote_end_date", "store_start_date" }.Where(k => dated[k] != null))
+                    dated[key] = start + Json.Long(dated, key);
             Text = Root.ToJsonString(new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
             var bytes = Encoding.UTF8.GetBytes(Text);
             Md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant();

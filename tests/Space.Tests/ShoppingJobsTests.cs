@@ -100,20 +100,25 @@ namespace Space.Tests
         }
 
         [Theory]
+        [InlineData(0, new[] { 1010, 1012 })]
         [InlineData(1577966400, new[] { 1011, 1007, 1009 })]
         [InlineData(1578049200, new int[0])]
-        public void NewArrivalsAreTodaysItemsAlreadyInTheStoreNewestFirst(long now, int[] arrivals)
+        public void NewArrivalsAreTodaysItemsAlreadyInTheStoreNewestFirstMarkedNew(long now, int[] arrivals)
         {
             using (var host = new GameHost())
             {
                 try
                 {
-                    SetClock(now);
+                    if (now != 0) SetClock(now);
                     OpenTheShop(host);
                     var shop = Open<ShoppingScreen>();
                     Assert.Equal(arrivals.Length == 0 ? 0 : arrivals.Length + 1, shop.arrivalsGrid.Count);
                     for (int i = 0; i < arrivals.Length; i++)
+                    {
                         Assert.Equal(i + 1, shop.arrivalsGrid.FindCell(ItemManager.GetByItemID(arrivals[i])).index);
+                        var row = shop.arrivalsGrid.GetComponentsInChildren<InventoryItemButton>().First(r => r.Data == ItemManager.GetByItemID(arrivals[i]));
+                        Assert.NotEqual(row.lockedIcon.activeSelf, row.newIcon.activeSelf); // new, unless locked to a higher level (1011)
+                    }
                 }
                 finally
                 {
