@@ -609,7 +609,7 @@ namespace Space.Server
 
         Reply RemoveMapping(Player p)
         {
-            if (p.Facebook == null) return Json.Refuse("not_linked", "This account is not linked to Facebook");
+            if (p.Facebook == null) return Json.Error(400, "not_linked");
             p.Facebook = null;
             return Json.Ok(new JsonObject { ["user_id"] = p.Id });
         }

@@ -91,6 +91,17 @@ namespace Space.Tests
         [Fact]
         public void UnlinkingFacebookResetsTheGameSignedOutOrSaysItCouldNot()
         {
+            // A guest's account has no link to break: the server refuses it, and the game says so and stays as it was.
+            using (var host = ProfilePrefabs.Host())
+            {
+                host.LoadToGame();
+                int guest = UserManager.UserId;
+                PressUnlink(OpenSettings(), "UnlinkFacebookButton");
+                host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup message && message.headerLabel.text == "OOPS", "the failure message");
+                Assert.Equal(Engine.ProcessingMode.GAME, Engine.CurrentProcessingMode);
+                Assert.Equal(guest, UserManager.UserId);
+            }
+
             using (var host = ProfilePrefabs.Host())
             try
             {
@@ -102,19 +113,8 @@ namespace Space.Tests
                 Assert.Equal("SIGN OUT", settings.facebookEditButtonText.text);
                 ProfilePrefabs.Back();
 
-                GameServer.Stop();
-                var advanced = OpenAdvancedSettings();
-                Assert.True(advanced.breakFacebookButton.interactable);
-                PressUnlink(advanced);
-                host.RunUntil(() => PopupManager.Instance.CurrentPopup is GenericPopup message && message.headerLabel.text == "OOPS", "the failure message");
-                Assert.True(FacebookManager.Instance.IsLoggedIn);
-
-                // A fresh server: the player it makes has finished the old tutorial on this device.
-                GameServer.Start(new Uri(host.ServerUrl).Port);
-                PlayerPrefs.SetInt(TutorialManager.kLegacyTutorial, 1);
-                ProfilePrefabs.Restart(host);
                 var loader = LoadingManager.Instance;
-                PressUnlink(OpenAdvancedSettings());
+                PressUnlink(OpenAdvancedSettings(), "breakFacebookButton");
                 host.RunUntil(() => LoadingManager.Instance != null && LoadingManager.Instance != loader, "the reset");
                 Assert.False(PlayerPrefs.HasKey("FacebookID"));
                 Assert.False(PlayerPrefs.HasKey("FirstName"));
@@ -126,10 +126,10 @@ namespace Space.Tests
             }
         }
 
-        /// <summary>Unlink, then UNLINK in the confirmation.</summary>
-        static void PressUnlink(AdvancedSettingsPopup advanced)
+        /// <summary>The popup's unlink button, then UNLINK in the confirmation.</summary>
+        static void PressUnlink(PopupBase settings, string unlinkButton)
         {
-            EventSystem.Tap(advanced.breakFacebookButton.gameObject);
+            ProfilePrefabs.Tap(settings, unlinkButton);
             EngineLoop.RunFrames(1);
             var confirm = (GenericPopup)PopupManager.Instance.CurrentPopup;
             Assert.Equal("ARE YOU SURE?", confirm.headerLabel.text);
