@@ -454,7 +454,7 @@ namespace Space.Server
             return Json.Ok(new JsonObject { ["profile"] = Profile(p) });
         }
 
-        /// <summary>Takes {key, progress} or {quests: [...]}; answers every quest of the player.</summary>
+        /// <summary>Takes {key, progress} or {quests: [...]}; answers every quest of the player. The tutorial's last saved step, Tutorial.HelpButton, records Tutorial.Completed.</summary>
         Reply SetQuests(Player p, JsonObject json)
         {
             var list = json["quests"] as JsonArray ?? new JsonArray(json.DeepClone());
@@ -473,6 +473,7 @@ namespace Space.Server
                 p.Quests[key] = stored = new JsonObject { ["id"] = p.Quests.Count + 1, ["key"] = key };
             stored["progress"] = progress;
             stored["timestamp"] = Now;
+            if (key == "Tutorial.HelpButton" && progress == 1) SetQuest(p, "Tutorial.Completed", 1);
         }
 
         Reply SetImage(Player p, byte[] body)

@@ -53,9 +53,10 @@ namespace Space.Tests
                 var room = DesignTheTutorialRoom(host);
                 var challenge = ChallengeManager.Instance.CurrentChallenge;
                 int cash = UserManager.GetWalletValue(CurrencyCode.Cash);
-                EventSystem.Tap(Dialog.cutoutButton.center.Find("CutoutButton").gameObject);
+                TapCutout();
 
                 host.RunUntil(() => PopupManager.Instance.CurrentPopup is TutorialNameEntry, "the name entry");
+                AssertNoDialog();
                 Assert.True(UserManager.ChallengeIsEntered(challenge));
                 Assert.Equal(room.Spawners.Sum(s => NufItemFor(s).costAmount), UserManager.MyUserData.profile.designValue);
                 Assert.Equal(cash + challenge.Rewards[0].count_i, UserManager.GetWalletValue(CurrencyCode.Cash));
@@ -77,15 +78,21 @@ namespace Space.Tests
                 Assert.Equal("Tutorial.EnterVoting", TutorialManager.CurrentStep.key);
                 TapThroughToTheEnd(host);
 
-                // The server kept the steps the game never saves: a second start goes to the feed.
-                Restart(host);
-                host.RunUntil(() => ScreenManager.Instance.OpenScreen?.name == "ChallengeFeedScreen" && TutorialManager.Instance.IsCompleted, "the feed again");
+                // The server kept the steps the game never saves: a second start goes to the feed and logs no second end.
+                Assert.Empty(PlayerFlows.Logged("Kochava event Tutorial Complete: ", () =>
+                {
+                    Restart(host);
+                    host.RunUntil(() => ScreenManager.Instance.OpenScreen?.name == "ChallengeFeedScreen" && TutorialManager.Instance.IsCompleted, "the feed again");
+                }));
                 Assert.Null(TutorialManager.CurrentStep);
                 Assert.False(Dialog.gameObject.activeSelf);
             }
         }
 
         static void TapCutout() { EventSystem.Tap(Dialog.cutoutButton.center.Find("CutoutButton").gameObject); }
+
+        /// <summary>Neither the box nor its highlight is left once the highlight was pressed.</summary>
+        static void AssertNoDialog() { Assert.False(Dialog.gameObject.activeSelf); Assert.False(EventSystem.Tap(Dialog.cutoutButton.center.Find("CutoutButton").gameObject)); }
 
         static void WaitForDialog(GameHost host, string title) { host.RunUntil(() => Dialog.gameObject.activeSelf && Dialog.titleLabel.text == title, title); }
 
@@ -108,6 +115,7 @@ namespace Space.Tests
             WaitForDialog(host, "ENTER");
             TapCutout();
             host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen && !ChallengeManager.Instance.ChallengeLoading, "the live challenge");
+            AssertNoDialog();
             JobAssets.TapIcon(ChallengeManager.Instance.RoomData.Spawners.First().name);
             EventSystem.Tap(ScreenManager.Instance.OpenScreen.GetComponentsInChildren<FurnitureItemButton>().First().selectButton.gameObject);
             WaitForDialog(host, "BUY ITEMS");

@@ -637,6 +637,7 @@ namespace com.dalvalin.space
 			// popup.
 			Action OnFinished = delegate () {
 				infoBox.persistDialog = false;
+				HideDialog();
 				ChallengeInfoPopup challengeInfoPopup = GameObject.Find("ChallengeInfoPopup").GetComponent<ChallengeInfoPopup>();
 				challengeInfoPopup.EnterChallenge();
 

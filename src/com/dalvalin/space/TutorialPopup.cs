@@ -71,11 +71,19 @@ namespace com.dalvalin.space
             }
         }
 
+        /// <summary>
+        /// Closes the box after cutoutDelegate, unless the delegate has shown the next step's box.
+        /// </summary>
         public void OnCutoutPressed()
         {
+            TutorialStep step = mData;
             if (cutoutDelegate != null)
             {
                 cutoutDelegate();
+            }
+            if (mData == step)
+            {
+                StartDismiss();
             }
         }
 
