@@ -90,7 +90,7 @@ static class Display
         return text.ToString().TrimEnd('\n');
     }
 
-    /// <summary>An active object by its shown name (Name#2 where several share it), its unique name, or its path from the canvas.</summary>
+    /// <summary>A shown object by its shown name (Name#2 where several share it), its unique name, or its path from the canvas.</summary>
     public static GameObject Find(string name, out string error)
     {
         error = null;
@@ -102,7 +102,7 @@ static class Display
         var layers = CanvasLayers.Instance;
         var all = layers == null ? new List<Transform>() : layers.GetComponentsInChildren<Transform>().Where(t => t.name == name).ToList();
         var found = layers == null ? null : name.Contains('/') ? layers.transform.Find(name) : all.Count == 1 ? all[0] : null;
-        if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
+        if (found != null && Seen(found)) return found.gameObject;
         error = "No active object " + name;
         return null;
     }
