@@ -212,6 +212,8 @@ public class RoomDesignScreen : UIScreen
             lightTweakPanel.Init(this);
         }
 
+        // A cached screen still holds its last room's challenge; SetData, right after, sets this one's.
+        mCurrentChallenge = null;
         // The shared "TimeChecker" tag keeps Start and OnEnable from running two timer loops at
         // once.
         Timing.RunCoroutineSingleton(_CheckTime(), Segment.SlowUpdate, "TimeChecker", externalChecker: false);
