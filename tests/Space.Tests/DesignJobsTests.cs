@@ -178,20 +178,27 @@ namespace Space.Tests
             return host;
         }
 
-        /// <summary>Opens the borrow panel and the spawner, then taps the friend's row and the item's row.</summary>
-        static UserData Borrow(GameHost host, RoomDesignScreen screen, int friendId, string spawner, int itemId)
+        /// <summary>Opens the borrow panel and the spawner, then taps the friend's row, until the item shows in the friend's inventory.</summary>
+        static FurnitureData OpenInventory(GameHost host, RoomDesignScreen screen, int friendId, string spawner, int itemId)
         {
-            var manager = ChallengeManager.Instance;
             var friends = screen.mBorrowPanel.uiScroll;
             host.RunUntil(() => UserManager.Instance.FriendCount >= 0, "the friends to borrow from");
             EventSystem.Tap(screen.mBorrowPanel.openButton.gameObject);
             JobAssets.TapIcon(spawner);
+            EngineLoop.RunFrame(); // the panel redraws for the spot
             host.RunUntil(() => friends.FindCell(friendId) != null, "the friend's row");
             EventSystem.Tap(JobAssets.Row<BorrowFriendButton>(friends, friendId).gameObject);
             var item = ItemManager.GetByItemID(itemId);
             host.RunUntil(() => friends.FindCell(item) != null, "the friend's inventory");
-            EventSystem.Tap(JobAssets.Row<BorrowButton>(friends, item).gameObject);
-            host.RunUntil(() => manager.CurrentSpawner.SpawnedObject != null, "the borrowed item");
+            return item;
+        }
+
+        /// <summary>Opens the friend's inventory for the spawner and taps the item's row.</summary>
+        static UserData Borrow(GameHost host, RoomDesignScreen screen, int friendId, string spawner, int itemId)
+        {
+            var item = OpenInventory(host, screen, friendId, spawner, itemId);
+            EventSystem.Tap(JobAssets.Row<BorrowButton>(screen.mBorrowPanel.uiScroll, item).gameObject);
+            host.RunUntil(() => ChallengeManager.Instance.CurrentSpawner.SpawnedObject != null, "the borrowed item");
             return UserManager.GetUser(friendId);
         }
 
@@ -202,9 +209,19 @@ namespace Space.Tests
             try
             {
                 var screen = JobAssets.Enter(host, 204);
+                var friends = screen.mBorrowPanel.uiScroll;
+
+                // Juniper's inventory lists her two sofas for sofa_01, and a tap on chair_01 redraws it empty.
+                OpenInventory(host, screen, 501, "sofa_01", 1002);
+                Assert.Equal(2, friends.CountLayouts);
+                JobAssets.TapIcon("chair_01");
+                host.RunUntil(() => friends.CountLayouts == 0, "Juniper's chairs");
+                Assert.True(screen.mBorrowPanel.noItemsLabel.gameObject.activeInHierarchy);
+                EventSystem.Tap(JobAssets.Row<BackToFriendsBorrowButton>(friends, "JUNIPER'S INVENTORY").transform.Find("backButton").gameObject);
 
                 var maple = Borrow(host, screen, 500, "sofa_01", 1001);
 
+                Assert.Equal(1, friends.CountLayouts);
                 Assert.Equal(new[] { 500, 501 }, UserManager.Instance.facebookFriends.OrderBy(i => i));
                 Assert.Equal(new[] { 1001, 1005, 1007, 1009, 1011 }, maple.Inventory.Keys.OrderBy(i => i));
                 var borrow = ChallengeManager.Instance.RoomData.GetBorrowedItems.Single();

@@ -98,5 +98,31 @@ namespace Space.Tests
                 Assert.NotNull(screen.furnitureGrid.FindCell(sofa));
             }
         }
+
+        [Fact]
+        public void ARoomShowsItsOwnChallengesTimeLeftAndNotThePreviousRoomsTimerOrClosing()
+        {
+            using (var host = new GameHost())
+            {
+                // Quick Refresh closes minutes after the server's start: its room counts its time down.
+                EnterChallenge(host, 205);
+                var screen = (RoomDesignScreen)ScreenManager.Instance.OpenScreen;
+                var quick = ChallengeManager.Instance.CurrentChallenge;
+                host.RunUntil(() => screen.timerLabel.gameObject.activeInHierarchy && screen.timerLabel.text == TextFormat.TimeInDigits(quick.EndTime - CSTime.Now), "Quick Refresh's time left");
+                string shown = screen.timerLabel.text;
+                host.RunUntil(() => screen.timerLabel.text != shown, "the countdown");
+                ProfilePrefabs.Tap(Footer.Instance, "Buttons/HomeButton");
+
+                // Once it has closed, the next room opens with neither its closed message nor its timer.
+                JobAssets.ServerTimeAfter(quick.EndTime);
+                EngineLoop.Pause(true);
+                EngineLoop.Pause(false);
+                host.RunUntil(() => CSTime.Now > quick.EndTime, "the server's time");
+                JobAssets.Enter(host, 204);
+                EngineLoop.RunFrames(3);
+                Assert.Null(PopupManager.Instance.CurrentPopup);
+                Assert.False(screen.timerLabel.gameObject.activeInHierarchy);
+            }
+        }
     }
 }
