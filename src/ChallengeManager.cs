@@ -1030,7 +1030,7 @@ public class ChallengeManager : MonoBehaviour
             // Only the first missing required spawner is selected, to point the player at it.
             return () => 
             {
-                SelectSpawner(missingItems[0]); 
+                SelectSpawner(missingItems[0], false, true); 
             };
         }
 

@@ -74,7 +74,14 @@ namespace Space.Tests
                 Assert.Equal("lamp_01", manager.CurrentSpawner.name);
                 Assert.Null(Popup);
 
-                JobAssets.Furnish(host, ("lamp_01", 1008));
+                // ENTER with the selected required spawner only previewing keeps its preview.
+                var lamp = JobAssets.Pick(host, "lamp_01", 1008);
+                JobAssets.PressEnter(screen);
+                Assert.Equal("lamp_01", manager.CurrentSpawner.name);
+                Assert.Same(lamp, manager.RoomData.GetPreview(manager.CurrentSpawner));
+                Assert.Null(Popup);
+                EventSystem.Tap(JobAssets.Row<FurnitureItemButton>(screen.furnitureGrid, lamp).purchaseButton.button.gameObject);
+                host.RunUntil(() => manager.RoomData.GetPreview(manager.CurrentSpawner) == null, "buying the lamp");
                 manager.CurrentChallenge.Cost = 11;
                 JobAssets.PressEnter(screen);
                 Assert.IsType<OOCPopup>(Popup);

@@ -47,9 +47,11 @@ namespace Space.Tests
                 Assert.Same(entry, design.Data);
                 Assert.StartsWith("https://cdn.assets.example/renders/" + entry.challengeEntryId + "_", design.imageLoader.textureWrapper.key);
 
+                string oldName = UserManager.UserName;
                 TypeName(screen, "Ada Lovelace");
                 host.RunUntil(() => Util.GetString(Util.GetDict(ServerUser(host), "profile"), "name") == "Ada Lovelace", "the new name on the server");
                 Assert.Equal("Ada Lovelace", UserManager.UserName);
+                Assert.DoesNotContain(screen.GetComponentsInChildren<UnityEngine.UI.Text>(true), label => label.text == oldName);
                 Assert.Null(PopupManager.Instance.CurrentPopup);
             }
         }

@@ -50,11 +50,11 @@ namespace Space.Tests
                 Assert.Equal("Shadow : Soft", info.text);
                 JobsPrefabs.Slide(value, 3f);
                 Assert.Equal(3f, key.intensity);
-                Pick(panel.switchShadowDrop, 1);
-                Assert.Equal(LightShadows.Hard, key.shadows);
                 Pick(panel.switchAttributesDrop, 1);
                 JobsPrefabs.Slide(value, 0.5f);
                 Assert.Equal(0.5f, key.shadowStrength);
+                Pick(panel.switchShadowDrop, 1); // a shadow change alone, after the last slide
+                Assert.Equal(LightShadows.Hard, key.shadows);
                 Pick(panel.environmentDrop, 1);
                 JobsPrefabs.Slide(panel.envirionment.GetComponentInChildren<Slider>(), 0.5f);
 
@@ -63,6 +63,7 @@ namespace Space.Tests
                 Assert.False(panel.sendToCMS.interactable);
                 EventSystem.Tap(panel.resetLights.gameObject);
                 Assert.Equal(3f, key.intensity);
+                Assert.Equal(LightShadows.Hard, key.shadows);
                 Assert.True(panel.sendToCMS.interactable);
 
                 EventSystem.Tap(panel.sendToCMS.gameObject);
@@ -72,6 +73,8 @@ namespace Space.Tests
                 Assert.Equal(RenderSettings.ambientIntensity.ToString("0.000"), sent["AI"].ToString());
                 Assert.Equal("0.500", sent["SHScale"].ToString());
                 Assert.Contains("\"intensity\":3,\"strength\":0.5,", LightSettingData.JsonUnescapeURL(sent["lights"].ToString()));
+                var sentKey = (System.Collections.Generic.Dictionary<string, object>)((System.Collections.Generic.List<object>)MiniJSON.Json.Deserialize(LightSettingData.JsonUnescapeURL(sent["lights"].ToString())))[0];
+                Assert.Equal(1L, sentKey["shadowType"]);
             }
         }
 

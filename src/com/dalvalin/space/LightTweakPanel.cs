@@ -411,6 +411,8 @@ namespace com.dalvalin.space
             {
                 Light light = lights[lightListDrop.value - 1];
                 light.shadows = (LightShadows)switchShadowDrop.value;
+                if (valueSlider.interactable)
+                    current.SaveLightChange(light, lightListDrop.value - 1);
                 lightInfoText.text = "Shadow : " + lights[lightListDrop.value - 1].shadows;
             }
         }
