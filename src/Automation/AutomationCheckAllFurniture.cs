@@ -31,7 +31,7 @@ namespace Automation
 		{	
 			// The log path is fixed once per component, so every room checked in this session
 			// appends to the same file.
-			filePath = Application.persistentDataPath + "/AutomationLogging " + DateTime.Now.ToString (string.Format ("MMM ddd d HH:mm tt yyyy"));
+			filePath = Application.persistentDataPath + "/AutomationLogging " + DateTime.Now.ToString (string.Format ("MMM ddd d HH-mm tt yyyy"));
 		}
 	
 		public IEnumerator<float> CheckSpawnerItems () {
@@ -279,9 +279,13 @@ namespace Automation
 						}
 					}
 
-					// Leaves the slot filled so the while condition advances; throws if no item in
-					// the search list matches the spawner's category.
-					roomData.SetItem (spawner, spawnerItems [0]);
+					// Leaves the slot filled with the first item that loaded so the while condition
+					// advances; stops if no item in the search list can fill the spawner.
+					int fillIndex = spawnerItems.FindIndex ((FurnitureData f) => !missingItems.Contains (f));
+					if (fillIndex < 0) {
+						break;
+					}
+					roomData.SetItem (spawner, spawnerItems [fillIndex]);
 					yield return Timing.WaitForSeconds (0.8f);
 					Debug.LogError ("EXITED");
 				}
