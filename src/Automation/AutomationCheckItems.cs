@@ -24,7 +24,9 @@ namespace Automation
 			yield return Timing.WaitUntilTrue (() => test.FindGameobject ("ChallengeFeedScreen") || test.FindGameobject ("RoomDesignScreen"));
 
 			List <ChallengeData> liveList = live.LiveChallengesList ();
-			// Throws when there are no live challenges, because Range(0, 0) returns 0.
+			// Stops when there are no live challenges, because Range(0, 0) returns 0.
+			if (liveList.Count == 0)
+				yield break;
 			int k = UnityEngine.Random.Range (0, liveList.Count);
 			yield return Timing.WaitUntilDone (Timing.RunCoroutine (AutoRoutines.ScrollContent (liveList [k].Title)));
 			yield return Timing.WaitUntilDone (Timing.RunCoroutine (AutoRoutines.EnterChallenge (liveList [k].Title)));
@@ -60,6 +62,8 @@ namespace Automation
 
 				// Refills the slot with the first candidate so the spawner counts as furnished and
 				// the loop moves on.
+				if (possibleItems.Count == 0)
+					yield break;
 				roomData.SetItem (spawner, possibleItems [0]);
 			}
 
