@@ -243,7 +243,12 @@ namespace Automation
                         }
                     }
                     // Leaves each slot on its first matching item so the slot stays filled and the
-                    // outer loop moves on; this throws if no item matched the slot's category.
+                    // outer loop moves on; a slot with no matching item ends item selection.
+                    if (spawnerItems.Count == 0)
+                    {
+                        Debug.LogError("No item matches spawner category");
+                        yield break;
+                    }
                     roomData.SetItem(spawner, spawnerItems[0]);
                     yield return Timing.WaitForSeconds(0.8f);
                     Debug.LogError("EXITED");
