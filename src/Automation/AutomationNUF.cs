@@ -67,9 +67,10 @@ public class AutomationNUF : MonoBehaviour
            ButtonBase spawnerItemButtonBase = null;
 
            // Each pass clicks the first icon whose circle is active. If no active circle remains
-           // while SpawnerCount is above zero, this loop never ends.
+           // while SpawnerCount is above zero, the loop stops.
            while (SpawnerCount >0)
            {
+             bool tapped = false;
              foreach (var item in Spawners)                                                                          //loop thru Spawners array where the prefabs exist
              {
                SpawnerDecor =  item.GetComponent<DecorIcon>();
@@ -84,9 +85,12 @@ public class AutomationNUF : MonoBehaviour
                  yield return Timing.WaitUntilDone(Timing.RunCoroutine(AutoRoutines.ChooseRanItem_SelectItem(AutoParam.content,AutoParam.searchbar,AutoParam.buttongroup,AutoParam.container,AutoParam.buybutton,AutoParam.button0)));
                  // Counts down once per purchase, so with 3 icons the loop ends after 3 purchases.
                  SpawnerCount--;
+                 tapped = true;
                  break;
                }
              }
+             if (!tapped)
+               break;
            }
            yield return Timing.WaitForSeconds(.5f);
            // Buying items can bring up another tutorial popup, which has to be dismissed before
