@@ -68,11 +68,10 @@ namespace Automation
                                 voteImageButton.onClick.Invoke();
                             }
 
-                            // Counts votes across all panels. The inner loop keeps restarting
-                            // voting from the start screen at 3.8-second intervals while fewer
-                            // than 50 votes are counted.
+                            // Counts votes across all panels. Each vote restarts voting from the
+                            // start screen after 3.8 seconds while fewer than 50 votes are counted.
                             count++;
-                            while (count < 50)
+                            if (count < 50)
                             {
                                 yield return Timing.WaitForSeconds(3.0f);
                                 voteStartScreen.OnVotePressed();
@@ -82,6 +81,7 @@ namespace Automation
                         }
                     }
 
+                    yield return 0f;
                 }
             }
         }
