@@ -131,16 +131,21 @@ namespace Automation
                 Debug.LogError ("C :" + spawners.Count);
                 var filledCount = room.FurntitureCount;
 
-                // The loop ends only when the room's furniture count equals the number of spawners
-                // that are left. Each pass fills the next free spawner with every matching item in
-                // turn, so the last item placed stays in the slot.
+                // The loop ends when the room's furniture count equals the number of spawners
+                // that are left, or when every free spawner has been tried once. Each pass fills
+                // the next free spawner with every matching item in turn, so the last item placed
+                // stays in the slot.
+                List<ObjectSpawnerBehavior> triedSpawners = new List<ObjectSpawnerBehavior> ();
                 while (room.FurntitureCount != spawners.Count)
                 {
                     // The waits let the room and the UI settle between placements. Shortening them
                     // can let the failure dialog check run before the dialog appears.
                     yield return Timing.WaitForSeconds (3f);
 
-                    var spawner = room.FindFreeSpawner (s => true);
+                    var spawner = room.FindFreeSpawner (s => !triedSpawners.Contains (s));
+                    if (spawner == null)
+                        break;
+                    triedSpawners.Add (spawner);
                     Debug.LogError (spawner.categoryName);
 
                     items = allItems.FindAll (furn => ItemManager.CompareCategory (furn.categoryMask, spawner.category));
