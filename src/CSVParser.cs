@@ -57,7 +57,7 @@ public class CSVParser
     public static void CopyTable (object target, string[] keys, string[] values)
     {
         var type = target.GetType ();
-        for (int i = 0; i < keys.Length; ++i) {
+        for (int i = 0; i < keys.Length && i < values.Length; ++i) {
 			// An empty cell leaves the field at its initial value.
 			if( String.IsNullOrEmpty( values[i] ) ) { continue; }
             // A header like "(Kind)" fills the enum field Kind via Enum.Parse, which throws when
