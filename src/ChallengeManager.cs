@@ -381,6 +381,9 @@ public class ChallengeManager : MonoBehaviour
 
     void OnDestroy()
     {
+        if (Instance != this)
+            return;
+
         // The static events outlive this instance, so handlers are dropped here to keep them from
         // reaching destroyed listeners.
         OnSpawnerSelected = null;
@@ -468,6 +471,7 @@ public class ChallengeManager : MonoBehaviour
                     else
                     {
                         ClearChallenge();
+                        this.mPendingChallenge = null;
                     }
 
                     // Only challenges loaded through AssetManager by id are registered with the
@@ -484,6 +488,8 @@ public class ChallengeManager : MonoBehaviour
                 } else
                 {
                     Engine.log.Log("Enter level failed!", LogLevel.FATAL, LogModule.GAME);
+                    if (challenge == this.mPendingChallenge)
+                        this.mPendingChallenge = null;
                     PopupManager.Instance.DismissPopup();
                 }
             };
