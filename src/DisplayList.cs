@@ -56,9 +56,10 @@ public class DisplayList<T> : IEnumerable, IDisplayList
 		}
 		else
 		{
-			// FindAll returns a new, unsorted list. mComparison is kept, so a later Sort with the
-			// same comparison does nothing.
+			// FindAll returns a new, unsorted list. mComparison is cleared, so a later Sort with the
+			// same comparison sorts the new list.
 			mDisplay = mData.FindAll(parameter);
+			this.mComparison = null;
 		}
 	}
 
