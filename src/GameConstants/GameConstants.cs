@@ -77,8 +77,8 @@ namespace GameConstants
 		public static readonly Color HelpGrey                   = ConvertPhotoshop(245, 245, 245);
 		public static readonly Color IconPurple                 = ConvertPhotoshop(119, 68, 112, 204);
 		public static readonly Color IconGreen                  = ConvertPhotoshop(29, 69, 81, 204);
-		public static readonly Color	IconPurpleLessAlpha = ConvertPhotoshop((int)IconPurple.r, (int)IconPurple.b, (int)IconPurple.g, 100);
-		public static readonly Color	IconGreenLessAlpha = ConvertPhotoshop((int)IconGreen.r, (int)IconGreen.b, (int)IconGreen.g, 100);
+		public static readonly Color	IconPurpleLessAlpha = new Color(IconPurple.r, IconPurple.g, IconPurple.b, 100 / 255.0f);
+		public static readonly Color	IconGreenLessAlpha = new Color(IconGreen.r, IconGreen.g, IconGreen.b, 100 / 255.0f);
 		public static readonly Color OwnedGreen                 = ConvertPhotoshop(0, 152, 125);
 		public static readonly Color ConfirmBlue                = ConvertPhotoshop(0, 87, 106);
 		public static readonly Color Blue                       = ConvertPhotoshop(63, 181, 251);
