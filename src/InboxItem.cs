@@ -130,7 +130,7 @@ public class InboxItem : UIRowBase, IBeginDragHandler, IEndDragHandler, IPointer
     }
 
     private void OnMailClaimedHandler(MailData obj) {
-        if (obj != null && obj.id == mData.id) {
+        if (obj != null && mData != null && obj.id == mData.id) {
             Refresh();
         }
     }
