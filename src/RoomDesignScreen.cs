@@ -523,8 +523,8 @@ public class RoomDesignScreen : UIScreen
     {
         bool isFull = mRoomData.IsFull;
         bool isEmpty = mRoomData.IsEmpty;
-        int totalRequirements = mCurrentChallenge.Requirements != null ? mCurrentChallenge.Requirements.Length : 0;
-        int remainingRequirements = RuleEvaluation.CheckCount(mRoomData, ChallengeManager.Instance.CurrentChallenge);
+        int totalRequirements = mCurrentChallenge != null && mCurrentChallenge.Requirements != null ? mCurrentChallenge.Requirements.Length : 0;
+        int remainingRequirements = mCurrentChallenge != null ? RuleEvaluation.CheckCount(mRoomData, ChallengeManager.Instance.CurrentChallenge) : 0;
 
         // Enter button, instructions, and decor icons.
         if (isFull)
