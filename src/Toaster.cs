@@ -95,7 +95,12 @@ public class Toaster : MonoBehaviour
     /// the queue.
     /// </summary>
     public virtual void OnClosedFinished() {
-    	RemoveToaster();
+    	if (mActive == gameObject) {
+    		RemoveToaster();
+    	} else {
+    		PoolManager.Remove(gameObject);
+    		gameObject.SetActive(false);
+    	}
     }
 
     public void OnBeginDrag(UnityEngine.EventSystems.BaseEventData data) {
