@@ -483,7 +483,7 @@ public abstract class UIContainer : MonoBehaviour
         if(vertical)
             vec.y = mContainerSize - viewSize.y;
         else
-            vec.x = mContainerSize - viewSize.x;
+            vec.x = -(mContainerSize - viewSize.x);
 
         content.anchoredPosition = vec;
     }
@@ -492,7 +492,7 @@ public abstract class UIContainer : MonoBehaviour
     {
         Vector2 viewSize = scroll.viewport.rect.size;
         
-        var end = vertical ? content.anchoredPosition.y + viewSize.y : content.anchoredPosition.x + viewSize.x;
+        var end = vertical ? content.anchoredPosition.y + viewSize.y : -content.anchoredPosition.x + viewSize.x;
         return end > mContainerSize;
     }
 
