@@ -196,12 +196,12 @@ public class UIFixedGrid : UIContainer
 			firstRowIndex = (int)((pos / (itemSize.x + spacing))) * gridCount;
 		}
 
-		// Every pooled row is placed from the first visible index on; GetRow returns null past the
-		// end of the data.
+		// Every pooled row is placed from the first visible index on; rows past the end of the
+		// data are hidden.
 		for (int i = 0; i < realRowsList.Count; i++)
 		{
 			int index = i + firstRowIndex;
-			UIRowBase rowObject = GetRow(index);
+			UIRowBase rowObject = realRowsList[index % realRowsList.Count];
 
 			SetRowPosition(rowObject, index);
 			SetRowData(rowObject, index);
@@ -245,7 +245,7 @@ public class UIFixedGrid : UIContainer
 		while (OnScrollBack(pos) && firstRowIndex > 0)
 		{
 			// Backward steps always move a whole line.
-			for (int i = 0; i < gridCount; i++)
+			for (int i = 0; i < gridCount && firstRowIndex > 0; i++)
 			{
 				firstRowIndex--;
 				lastRowIndex--;
