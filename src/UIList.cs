@@ -46,8 +46,8 @@ public class UIList : UIContainer
 		var size = header.RectTransform.sizeDelta;
 		var pos = Vector2.zero;
 
-		// Content grows downward, so the header sits at minus the length used so far.
-		pos[scrollAxis] = -mContainerSize;		
+		// Vertical content grows downward, so the header sits at minus the length used so far.
+		pos[scrollAxis] = scrollAxis == 1 ? -mContainerSize : mContainerSize;
 		mContainerSize += size[scrollAxis];
 
 		header.RectTransform.localPosition = pos;
@@ -56,7 +56,14 @@ public class UIList : UIContainer
 		header.position = header.RectTransform.anchoredPosition;
 		headerController.RegisterHeader(header);
 
-		RectTransformUtilities.ExpandWidth(header.RectTransform);
+		if (scrollAxis == 1)
+			RectTransformUtilities.ExpandWidth(header.RectTransform);
+		else
+		{
+			var headerSize = header.RectTransform.sizeDelta;
+			headerSize[crossAxis] = scroll.viewport.rect.size[crossAxis];
+			header.RectTransform.sizeDelta = headerSize;
+		}
 		SetDirty();
 	}
 	
