@@ -26,6 +26,7 @@ public class UndoPanel : MonoBehaviour
 
         // Handlers are attached only when the buttons are shown. RefreshVisualState then pushes
         // the initial enabled states.
+        RemoveUndoHandlers();
         if (showUndo)
         {
             ChallengeManager.Instance.undoService.UndoButtonEnabled += SetUndoButtonEnabledState;
@@ -33,6 +34,20 @@ public class UndoPanel : MonoBehaviour
             ChallengeManager.Instance.undoService.SelectItem += OnUndoEvent;
             ChallengeManager.Instance.undoService.RefreshVisualState();
         }
+    }
+
+    private void OnDestroy()
+    {
+        RemoveUndoHandlers();
+    }
+
+    private void RemoveUndoHandlers()
+    {
+        if (ChallengeManager.Instance == null || ChallengeManager.Instance.undoService == null)
+            return;
+        ChallengeManager.Instance.undoService.UndoButtonEnabled -= SetUndoButtonEnabledState;
+        ChallengeManager.Instance.undoService.RedoButtonEnabled -= SetRedoButtonEnabledState;
+        ChallengeManager.Instance.undoService.SelectItem -= OnUndoEvent;
     }
 
     private void SetUndoButtonEnabledState(bool enabled)
