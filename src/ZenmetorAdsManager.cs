@@ -212,12 +212,12 @@ public class ZenmetorAdsManager : MonoBehaviour
 		advertising.RewardReceived += OnRewardReceived;
 
 		//Debug List
-		debugAdNetworksDict.Add("allProd", false);
-		debugAdNetworksDict.Add("allDev", true);
+		debugAdNetworksDict["allProd"] = false;
+		debugAdNetworksDict["allDev"] = true;
 
 		foreach (string network in otherAdNetworks)
 		{
-			debugAdNetworksDict.Add(network, false);
+			debugAdNetworksDict[network] = false;
 		}
 
 
