@@ -78,11 +78,15 @@ namespace com.dalvalin.space
         }
 
         /// <summary>
-        /// Instance is cleared and all cached textures are unloaded. The counter resets so a later
+        /// For the live instance, Instance is cleared and all cached textures are unloaded. The counter resets so a later
         /// instance starts from zero.
         /// </summary>
         private void OnDestroy()
         {
+            if (Instance != this)
+            {
+                return;
+            }
             Instance = null;
             foreach (var kvp in textureDict)
             {
