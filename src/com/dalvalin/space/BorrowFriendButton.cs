@@ -71,6 +71,13 @@ namespace com.dalvalin.space
 
 				}
 	
+				private void OnDestroy ()
+				{
+						if (mUserData != null) {
+								mUserData.OnDataChanged -= Refresh;
+						}
+				}
+	
 				protected override object GetData ()
 				{
 						return mUserData;
