@@ -360,7 +360,7 @@ namespace com.dalvalin.space
 		{
 			// inventory items that don't fit in the bounding box go to the end
 			if(a.fitsInsideBoundingBox != b.fitsInsideBoundingBox)
-				return a.fitsInsideBoundingBox.CompareTo(b.fitsInsideBoundingBox);
+				return b.fitsInsideBoundingBox.CompareTo(a.fitsInsideBoundingBox);
 
 			// secondarily show unborrowable items at the end
 			bool aIsUnborrowable = a.storeEndTime > 0L && a.storeEndTime < CSTime.Now;
