@@ -286,13 +286,13 @@ namespace com.dalvalin.space
     {
       int height = 0;
 
-      SeriesData series = ChallengeManager.Instance.GetSeriesForChallenge(challenge.Id);
+      SeriesData series = challenge.SeriesData;
 
       if (series != null) {
         // 50 for the series group plus 30 when SetSeries shows a prize line.
         height += 50;
 
-        if(challenge.SeriesData.rewards.Count > 0) {
+        if(series.rewards.Count > 0) {
           height += 30;
         }
       }
