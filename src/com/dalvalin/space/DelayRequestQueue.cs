@@ -43,7 +43,7 @@ namespace com.dalvalin.space
                 if (tempnode.isFrameDelay)
                 {
                     tempnode.delayCount--;
-                    if (tempnode.delayCount == 0)
+                    if (tempnode.delayCount <= 0)
                         delayList.Add(tempnode);
                 }
                 else
