@@ -126,12 +126,13 @@ namespace com.dalvalin.space
         /// <returns>The total texture memory of custom type.</returns>
         public float getTotalTextureMemoryOfType(Type type)
         {
-           List<GameObject> list = Engine.world.GetObjectsOfType(System.Type.GetType("UnityEngine.Texture, UnityEngine", true));
+           List<GameObject> list = Engine.world.getIntersectionOfTypeLists(typeof(Renderer), type);
            float total = 0;
 
             foreach (GameObject obj in list)
             {
-                Texture text= obj.GetComponent<Texture>();
+                Renderer rend = obj.GetComponent<Renderer>();
+                Texture text = (rend != null && rend.sharedMaterial != null) ? rend.sharedMaterial.mainTexture : null;
 
                 if (text == null)
                 {
@@ -293,7 +294,7 @@ namespace com.dalvalin.space
 
             foreach (GameObject obj in list)
             {
-                Material m = obj.GetComponent<Renderer>().material;
+                Material m = obj.GetComponent<Renderer>().sharedMaterial;
 
                 if (!materialList.Contains(m))
                 {
