@@ -51,6 +51,7 @@ namespace Facebook.Unity
 
     public interface IGraphResult
     {
+        string Error { get; }
         IDictionary<string, object> ResultDictionary { get; }
     }
 

@@ -78,7 +78,7 @@ namespace com.dalvalin.space
 
 			// if not logged in, do so (set action to also check permissions)
 			} else {
-				LogIn(new Action(RefreshPermissionsIfNeeded) + onDataRecieved );
+				LogIn(() => EnsureFullyLoggedIn(onDataRecieved));
 			}
 		}
 
@@ -105,10 +105,11 @@ namespace com.dalvalin.space
 				// request name
 				FB.API("/me?fields=first_name", HttpMethod.GET, NameRecieved);
 
-				if ( OnDataRecievedCallback != null ) {
-					OnDataRecievedCallback();
-				}
+				Action callback = OnDataRecievedCallback;
 				OnDataRecievedCallback = null;
+				if ( callback != null ) {
+					callback();
+				}
 			}
 		}
 		
@@ -190,7 +191,11 @@ namespace com.dalvalin.space
 		
 		private void NameRecieved(IGraphResult result)
 		{
-			PlayerPrefs.SetString("FirstName", result.ResultDictionary["first_name"].ToString());
+			object firstName;
+			if ( result != null && string.IsNullOrEmpty(result.Error) && result.ResultDictionary != null
+				&& result.ResultDictionary.TryGetValue("first_name", out firstName) && firstName != null ) {
+				PlayerPrefs.SetString("FirstName", firstName.ToString());
+			}
 		}
 		
 		private void CannotConnect(string reason)
