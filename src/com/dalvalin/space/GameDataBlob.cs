@@ -158,7 +158,7 @@ namespace com.dalvalin.space {
             {
                 var surveries = Util.GetList(userInfoDict, "surveys");
                 surveyDatas = new List<SurveyData>();
-                for (int i = 0; i < surveries.Count; i++)
+                for (int i = 0; surveries != null && i < surveries.Count; i++)
                 {
                     var userLevel = new SurveyData(surveries[i] as Dictionary<string, object>);
                     surveyDatas.Add(userLevel);
