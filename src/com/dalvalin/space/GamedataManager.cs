@@ -211,6 +211,10 @@ namespace com.dalvalin.space
                 }
                 lastCheckTime = CSTime.DateTimeNow;
             }
+            else
+            {
+                HandleOnGamedataFailed("Failed to retrieve server MD5. " + response);
+            }
         }
 
         private void ServerMD5FailCallback(string response)
