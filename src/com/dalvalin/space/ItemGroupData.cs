@@ -78,17 +78,17 @@ namespace com.dalvalin.space
 
             if (sizeStrs.Length >= 1)
             {
-                float.TryParse(sizeStrs[0], out size.x);
+                float.TryParse(sizeStrs[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out size.x);
             }
 
             if (sizeStrs.Length >= 2)
             {
-                float.TryParse(sizeStrs[1], out size.z);
+                float.TryParse(sizeStrs[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out size.z);
             }
 
             if (sizeStrs.Length >= 3)
             {
-                float.TryParse(sizeStrs[2], out size.y);
+                float.TryParse(sizeStrs[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out size.y);
             }
 
             if ( "inches" == units.ToLower())
