@@ -156,9 +156,9 @@ namespace com.dalvalin.space {
 			LoadCamera (level.camera);
 
 			LoadInvisibles (levelObject.geometry, levelObject.background);
-			// Uses the scale of whatever LevelData is held at this point, or 0.2 when none is. A
-			// Maya load does not replace mLevelData.
-			LoadSHData (levelObject.shData.text, mLevelData == null ? 0.2f : mLevelData.lightInfo.shCoefficientScale);
+			// Uses the scale of whatever LevelData is held at this point, or 0.2 when none is or
+			// it has no lighting info. A Maya load does not replace mLevelData.
+			LoadSHData (levelObject.shData.text, (mLevelData == null || mLevelData.lightInfo == null) ? 0.2f : mLevelData.lightInfo.shCoefficientScale);
             
 			SetBackground (levelObject.background);
 			SetCubemap (levelObject.cubemap, levelObject.reflectionMap);
@@ -241,9 +241,9 @@ namespace com.dalvalin.space {
 				if (meshRenderer != null) {
 
 					meshRenderer.sharedMaterial = mTransparent;
-					// Only non-negative intensities are applied, and only when LevelData is held.
-					// Otherwise the material keeps its defaults.
-					if (mLevelData != null && mLevelData.lightInfo.mainShadowIntensity >= 0f && mLevelData.lightInfo.addShadowIntensities >= 0f)
+					// Only non-negative intensities are applied, and only when LevelData with
+					// lighting info is held. Otherwise the material keeps its defaults.
+					if (mLevelData != null && mLevelData.lightInfo != null && mLevelData.lightInfo.mainShadowIntensity >= 0f && mLevelData.lightInfo.addShadowIntensities >= 0f)
 					{
 						mTransparent.SetFloat ("_ShadowIntensity", mLevelData.lightInfo.mainShadowIntensity);
 						mTransparent.SetFloat ("_AddShadowIntensity", mLevelData.lightInfo.addShadowIntensities);
