@@ -23,7 +23,7 @@ namespace com.dalvalin.space
         public void ApplyLightSetting()
         {
             // settings apply to editor to for testing in Editor
-            if (!settings.CMSLoadSuccess) return;
+            if (settings == null || !settings.CMSLoadSuccess) return;
 
             // In the macOS editor this applies whatever the platform field says; on devices only
             // the matching platform's entry applies.
@@ -37,7 +37,7 @@ namespace com.dalvalin.space
                 var lights = Engine.world.SceneData.lights;
                 // Scene lights are matched by position, so settings.lights must be in the same
                 // order as SceneData.lights.
-                for (int i = 0; i < settings.lights.Count; i++)
+                for (int i = 0; i < settings.lights.Count && i < lights.Count; i++)
                     settings.ResetLight(lights[i], i);
             }
         }
