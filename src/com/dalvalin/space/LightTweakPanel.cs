@@ -93,6 +93,11 @@ namespace com.dalvalin.space
                 current = new LightSettingData();
                 record = new LightSettingData();
                 record.SaveEnvironment();
+                redoLighting = false;
+                redoLights = false;
+                envSlider.interactable = true;
+                valueSlider.interactable = true;
+                sendToCMS.interactable = true;
                 environmentDrop.value = 0;
                 SafeSet.SetValue(envSlider, RenderSettings.ambientIntensity);
 
@@ -378,8 +383,8 @@ namespace com.dalvalin.space
             // Values are sent with three decimals, the same precision the slider labels show.
             info.Add("AI", RenderSettings.ambientIntensity.ToString("0.000"));
             info.Add("SHScale", Engine.game.GetLightProbes().mCoefficientScale.ToString("0.000"));
-            info.Add("MainShadow", transparentMaterial.GetFloat("_ShadowIntensity").ToString("0.000"));
-            info.Add("AddShadow", transparentMaterial.GetFloat("_AddShadowIntensity").ToString("0.000"));
+            info.Add("MainShadow", ((transparentMaterial == null) ? 0 : transparentMaterial.GetFloat("_ShadowIntensity")).ToString("0.000"));
+            info.Add("AddShadow", ((transparentMaterial == null) ? 0 : transparentMaterial.GetFloat("_AddShadowIntensity")).ToString("0.000"));
             info.Add("lights", LightSettingData.JsonEscapeURL(lightJson));
 
             string url = Util.GetCMSURL("UpdateLightSettings", info);
