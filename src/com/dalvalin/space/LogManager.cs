@@ -155,6 +155,7 @@ namespace com.dalvalin.space
 				logs.Add( DateTime.Now + " [FATAL]: "+message );
 				break;
 			default:
+				levels.Add(level);
 				logs.Add( DateTime.Now + " [OFF]: "+message );
 				break;
 			}
