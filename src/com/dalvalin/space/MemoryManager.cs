@@ -80,7 +80,8 @@ namespace com.dalvalin.space
         private void OnDestroy( )
 		{
 			CleanMemory();
-			Instance = null;
+			if( Instance == this )
+				Instance = null;
 		}
 	}
 }
