@@ -484,12 +484,17 @@ namespace com.dalvalin.space
 			task.postData = postData;
 
 			// The task starts regardless of the concurrency limit. With a positive delay it is
-			// only returned and is added to neither tasks nor pendingTasks.
+			// added to pendingTasks.
 			if ( delayRequestTime <= 0 )
 			{
                 // Start the task if there's no delay
                 task.Start();
 				tasks.Add( task );
+			}
+			else
+			{
+				// Pend task
+				pendingTasks.Enqueue( task );
 			}
 			return task;
 		}
