@@ -323,7 +323,11 @@ namespace com.dalvalin.space {
 			// the pinned message.
 			if (passedSecond <= timeAllowedForResponse) {
 				PopupManager.Instance.DismissPopup ();
-				PopupManager.Instance.Message ("Share To Pinterest", "Image has been pinned to board \"" + pinnedBoardName + "\"");
+				if (IsError (message)) {
+					PopupManager.Instance.Message ("Share To Pinterest", "There was an error trying to pin the image. Please try again!");
+				} else {
+					PopupManager.Instance.Message ("Share To Pinterest", "Image has been pinned to board \"" + pinnedBoardName + "\"");
+				}
 
 				Debug.Log ("Pinterest OnCreatePin: " + message);
 			}
