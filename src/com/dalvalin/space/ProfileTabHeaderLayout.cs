@@ -63,6 +63,7 @@ namespace com.dalvalin.space
         return;
       }
       
+      SetListeners (userData);
       mUserData = userData;
       mUserId = mUserData.user_id;
       
