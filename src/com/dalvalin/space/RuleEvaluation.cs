@@ -212,7 +212,7 @@ namespace com.dalvalin.space
         
         /// <summary>
         /// Scores each item by how many rules it passes under CheckFurniture. The item then goes
-        /// into the list whose key equals that score. Keys run from 0 to rules.Count - 1. Example:
+        /// into the list whose key equals that score. Keys run from 0 to rules.Count. Example:
         /// with 3 rules, an item passing 2 lands under key 2.
         /// </summary>
         public static Dictionary<int, List<FurnitureData>> ScoreAll( List<FurnitureData> items, ChallengeData challengeData )
@@ -227,7 +227,7 @@ namespace com.dalvalin.space
             List<List<Tuple<FurnitureData, int>>> buckets = new List<List<Tuple<FurnitureData, int>>>();
             List<List<FurnitureData>> buckets1 = new List<List<FurnitureData>>();
 
-            for (int i = 0; i < rules.Count; i++ )
+            for (int i = 0; i <= rules.Count; i++ )
             {
                 buckets.Add( new List<Tuple<FurnitureData, int>>() );
                 buckets1.Add( new List<FurnitureData>() );
