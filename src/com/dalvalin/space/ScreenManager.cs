@@ -196,6 +196,8 @@ namespace com.dalvalin.space
                 screenStack.Clear();
                 dataStack.Clear();
                 actionStack.Clear();
+                obj = GetScreen(screenName);
+                open = obj.GetComponent<UIScreen>();
             }
 
             screenStack.Push(open);
