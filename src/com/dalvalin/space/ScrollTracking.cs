@@ -120,6 +120,7 @@ public class ScrollTracking : MonoBehaviour
             movingTime = selector.movingTime - 0.05f;
         }
         StartCoroutine(SmoothSnap(newPosition, movingTime));
+        int previousIndex = currentHeaderIndex;
         // A target that is not in headers still scrolls but leaves the index unchanged.
         for (int i = 0; i < headers.Count; i++)
         {
@@ -128,6 +129,10 @@ public class ScrollTracking : MonoBehaviour
                 SetCurrentHeaderIndex(i, true);
                 break;
             }
+        }
+        if (selector != null && currentHeaderIndex == previousIndex)
+        {
+            OnIndicatorDone();
         }
     }
 
@@ -314,11 +319,11 @@ public class ScrollTracking : MonoBehaviour
         if (start2 <= start1)
         {
             // Only called after IsOverlapping has returned true.
-            return (end2 - start1);
+            return (Mathf.Min(end1, end2) - start1);
         }
         else if (start2 > start1)
         {
-            return (end1 - start2);
+            return (Mathf.Min(end1, end2) - start2);
         }
         else
         {
