@@ -50,6 +50,7 @@ namespace com.dalvalin.space
         dots.Add (t);
       }
 
+      mFocusedPrizeIndex = -1;
       SetDots ();
 
       int totalValue = 0;
