@@ -19,9 +19,14 @@ namespace com.dalvalin.space
       EventManager.RemoveListener (GameEvent.OnSharingCompleted, HandleOnSharingCompleted);
     }
     
+    void OnDisable ()
+    {
+      EventManager.RemoveListener (GameEvent.OnSharingCompleted, HandleOnSharingCompleted);
+    }
+    
     void OnEnable ()
     {
-      // Paired with the removal in OnDestroy. Re-enabling also re-enables the button.
+      // Paired with the removal in OnDisable. Re-enabling also re-enables the button.
       EventManager.AddListener (GameEvent.OnSharingCompleted, HandleOnSharingCompleted);
       
       //button should be interactable when screen is first opened
