@@ -47,8 +47,8 @@ namespace com.dalvalin.space
         {
             base.OpenPopup();
 
-            // Refresh runs before the ad handlers are added below, because Refresh calls Clear,
-            // which removes those handlers.
+            // Refresh runs before the ad handlers are added below. Earlier handlers are removed
+            // first, so none is added twice.
             Refresh();
 
             // Catch any Ads that were missed due to app restart before (completing / confirmation error).
@@ -74,6 +74,7 @@ namespace com.dalvalin.space
                 OnGetAdsCountSuccess();
             });
             
+            RemoveAdHandlers();
             ZenmetorAdsManager.OnLoadStart += OnAdsLoadStart;
             ZenmetorAdsManager.OnMaxAdsError += OnMaxAdsError;
             ZenmetorAdsManager.OnAdsLoadFinishedWithError += OnAdsLoadFinishedWithError;
@@ -153,12 +154,12 @@ namespace com.dalvalin.space
                 if (!prefabDict.ContainsKey(data.layout))
                 {
                     prefabDict[data.layout] = Resources.Load<GameObject>(kPrefabPath + data.layout);
+                }
 
-                    if (prefabDict[data.layout] == null)
-                    {
-                        Debug.LogError("Missing prefab " + data.layout);
-                        continue;
-                    }
+                if (prefabDict[data.layout] == null)
+                {
+                    Debug.LogError("Missing prefab " + data.layout);
+                    continue;
                 }
 
                 GameObject go = PoolManager.SpawnChild(parent, prefabDict[data.layout]);
@@ -181,6 +182,7 @@ namespace com.dalvalin.space
         void OnDisable()
         {
             Clear();
+            RemoveAdHandlers();
         }
 
         void Clear()
@@ -196,7 +198,10 @@ namespace com.dalvalin.space
             buttons = new List<StoreButton>();
             scrollTracking.Clear();
             TapjoyManager.ResetTapjoyButton();
+        }
 
+        private void RemoveAdHandlers()
+        {
             // Ads
             ZenmetorAdsManager.OnLoadStart -= OnAdsLoadStart;
             ZenmetorAdsManager.OnMaxAdsError -= OnMaxAdsError;
