@@ -65,6 +65,7 @@ namespace com.dalvalin.space
 			else 
 			{
 				undoStack.Push(undoEvent);
+				RaiseUndoButtonEnabled(true);
 			}
 			
 			//Wipe out the redo stack
