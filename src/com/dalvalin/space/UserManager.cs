@@ -203,7 +203,7 @@ namespace com.dalvalin.space {
             get { return mProfilePicPending; }
         }
         public bool IsAllFriendsRetrieved {
-            get { return FriendCount >= facebookFriends.Count; }
+            get { return FriendsFetched && facebookFriends.Count >= FriendCount; }
         }
 
         public bool HasMoreFriends (int i) {
@@ -247,6 +247,9 @@ namespace com.dalvalin.space {
         /// IsLoaded turns false.
         /// </summary>
         void OnDestroy() {
+            if (Instance != this) {
+                return;
+            }
 
             OnRewarded = null;
             OnInventoryChanged = null;
