@@ -173,6 +173,11 @@ namespace com.dalvalin.space
         {
             // Static events outlive this object. Clearing them drops handlers from destroyed
             // listeners, and clearing Instance lets a later manager register in Awake.
+            if( Instance != this )
+            {
+                return;
+            }
+
             Instance = null;
 
             OnNewChallenge = null;
