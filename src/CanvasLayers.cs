@@ -78,7 +78,8 @@ public class CanvasLayers : MonoBehaviour
 
   void OnDestroy ()
   {
-    Instance = null;
+    if (Instance == this)
+      Instance = null;
   }
 
   public GameObject AddScreen (GameObject prefab, bool setActive = true)

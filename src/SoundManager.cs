@@ -38,7 +38,8 @@ public class SoundManager : MonoBehaviour
 
     void OnDestroy()
     {
-        Instance = null;
+        if (Instance == this)
+            Instance = null;
     }
 
     public static void SoundStart(int challengeID)

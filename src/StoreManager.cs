@@ -53,7 +53,8 @@ public class StoreManager : MonoBehaviour {
   }
 
   void OnDestroy() {
-    Instance = null;
+    if (Instance == this)
+      Instance = null;
   }
 
   Dictionary<CurrencyCode, int> conversionRates = new Dictionary<CurrencyCode, int>();

@@ -118,6 +118,8 @@ public class SurveyManager : MonoBehaviour
 	
 	void OnDestroy()
 	{
+		if (instance != this)
+			return;
 		instance = null;
 		availableSurveys.Clear();
 		surveyDatas.Clear();

@@ -41,7 +41,8 @@ namespace com.dalvalin.space
 		}
 
 		void OnDestroy () {
-			Instance = null;
+			if (Instance == this)
+				Instance = null;
 		}
 
 

@@ -75,6 +75,9 @@ namespace com.dalvalin.space {
       FetchMail (true);
     }
     void OnDestroy () {
+      if (Instance != this) {
+        return;
+      }
       Instance = null;
       OnMailReceived = null;
     }

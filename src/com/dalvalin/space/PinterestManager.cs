@@ -359,6 +359,9 @@ namespace com.dalvalin.space {
 		}
 
 		void OnDestroy() {
+			if (instance != this) {
+				return;
+			}
 			instance = null;
 			userBoards.Clear ();
 		}

@@ -61,7 +61,8 @@ namespace com.dalvalin.space
 
         void OnDestroy()
         {
-            Instance = null;
+            if (Instance == this)
+                Instance = null;
         }
 
         #endregion

@@ -119,7 +119,8 @@ namespace com.dalvalin.space
 
 		private void OnDestroy()
 		{
-			Instance = null;
+			if (Instance == this)
+				Instance = null;
 		}
 
 		private void TutorialEventHandler(object o)
