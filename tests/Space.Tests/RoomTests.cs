@@ -47,6 +47,10 @@ namespace Space.Tests
                 EventSystem.Tap(searchBar.dropdown.primaryContentContainer.Find("Item Color").gameObject);
                 EventSystem.Tap(searchBar.dropdown.secondaryContentContainer.Find("Item Blue").gameObject);
                 Assert.Equal(new[] { 1001 }, searchBar.filteredDataList.Select(item => item.id));
+                // Clearing the filters is the room's first step that can be undone.
+                var screen = (RoomDesignScreen)ScreenManager.Instance.OpenScreen;
+                EventSystem.Tap(screen.transform.Find("searchBar/dropdown/ClearFiltersButton").gameObject);
+                Assert.True(screen.undoPanel.undoButton.interactable);
                 EventSystem.Tap(searchBar.dropdown.doneButton.gameObject);
                 Assert.False(searchBar.dropdown.secondaryContentContainer.gameObject.activeInHierarchy);
             }
