@@ -75,9 +75,8 @@ public class DisplayList<T> : IEnumerable, IDisplayList
 		}
 		else
 		{
-			var cachedComparison = comparison;
 			this.mComparison = comparison;
-			mDisplay.Sort(cachedComparison);
+			mDisplay.Sort(comparison);
 		}
 	}
 
