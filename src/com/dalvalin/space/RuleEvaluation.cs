@@ -225,12 +225,12 @@ namespace com.dalvalin.space
 
             Dictionary<int, List<FurnitureData>> result = new Dictionary<int, List<FurnitureData>>();
             List<List<Tuple<FurnitureData, int>>> buckets = new List<List<Tuple<FurnitureData, int>>>();
-            List<List<FurnitureData>> buckets1 = new List<List<FurnitureData>>();
+            List<List<FurnitureData>> itemBuckets = new List<List<FurnitureData>>();
 
             for (int i = 0; i <= rules.Count; i++ )
             {
                 buckets.Add( new List<Tuple<FurnitureData, int>>() );
-                buckets1.Add( new List<FurnitureData>() );
+                itemBuckets.Add( new List<FurnitureData>() );
             }
 
             for (int i = 0; i < items.Count; i++)
@@ -239,9 +239,9 @@ namespace com.dalvalin.space
 
                 for (int j = 0; j < rules.Count; j++ )
                 {
-                    bool result1 = CheckFurniture( items[i], rules[j] );
+                    bool passed = CheckFurniture( items[i], rules[j] );
 
-                    if( result1 )
+                    if( passed )
                     {
                         scoredFurniture.Item2++;
                     }
@@ -260,17 +260,17 @@ namespace com.dalvalin.space
             {
                 foreach( Tuple<FurnitureData, int> tup in buckets[i] )
                 {
-                   buckets1[i].Add(tup.Item1);
+                   itemBuckets[i].Add(tup.Item1);
                 }
-                result.Add( i, buckets1[ i ] );
+                result.Add( i, itemBuckets[ i ] );
             }
-            foreach( List<FurnitureData> duck in result.Values )
+            foreach( List<FurnitureData> bucketItems in result.Values )
             {
-                Debug.LogError( " ITEM COUNT : " + duck.Count );
+                Debug.LogError( " ITEM COUNT : " + bucketItems.Count );
 
-                for(int i = 0; i < duck.Count; i++)
+                for(int i = 0; i < bucketItems.Count; i++)
                 {
-                    Debug.LogError( "ItemName : " + duck[i].displayName );
+                    Debug.LogError( "ItemName : " + bucketItems[i].displayName );
                 }
             }
 
