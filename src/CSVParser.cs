@@ -74,11 +74,12 @@ public class CSVParser
                 if (null != fieldInfo) {
 					var intValue = 0;
 					var floatValue = 1.1f;
-                    // The value type comes from the cell text, not the field: "5" sets an int,
-                    // "5.5" a float, anything else a string. The field's type must accept
-                    // whichever one results.
-                    if (int.TryParse (values [i], NumberStyles.Any, CultureInfo.InvariantCulture, out intValue)) {
-                        fieldInfo.SetValue (target, intValue);
+                    // A string field takes the cell text as it is. Otherwise the value type comes
+                    // from the text: "5" sets an int (or the float it equals), "5.5" a float.
+                    if (fieldInfo.FieldType == typeof (string)) {
+                        fieldInfo.SetValue (target, values [i]);
+                    } else if (int.TryParse (values [i], NumberStyles.Any, CultureInfo.InvariantCulture, out intValue)) {
+                        fieldInfo.SetValue (target, Convert.ChangeType (intValue, fieldInfo.FieldType, CultureInfo.InvariantCulture));
                     } else if (float.TryParse (values [i], NumberStyles.Any, CultureInfo.InvariantCulture, out floatValue)) {
                         fieldInfo.SetValue (target, floatValue);
                     } else {

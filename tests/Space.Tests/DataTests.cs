@@ -32,6 +32,16 @@ namespace Space.Tests
         }
 
         [Fact]
+        public void AnIconTableRowFillsFloatAndStringColumnsFromWholeNumbers()
+        {
+            var icon = CSVParser.LoadNew<IconData>(new[] { "name", "icon", "iconSize", "iconAlpha", "iconOffset" }, new[] { "sofa", "007", "86", "1", "2.5" });
+            Assert.Equal("007", icon.icon);
+            Assert.Equal(86, icon.iconSize);
+            Assert.Equal(1f, icon.iconAlpha);
+            Assert.Equal(2.5f, icon.iconOffset);
+        }
+
+        [Fact]
         public void EveryShippedViewLoads()
         {
             EngineLoop.Reset();
