@@ -75,6 +75,15 @@ namespace Space.Tests
                 Assert.Contains("\"intensity\":3,\"strength\":0.5,", LightSettingData.JsonUnescapeURL(sent["lights"].ToString()));
                 var sentKey = (System.Collections.Generic.Dictionary<string, object>)((System.Collections.Generic.List<object>)MiniJSON.Json.Deserialize(LightSettingData.JsonUnescapeURL(sent["lights"].ToString())))[0];
                 Assert.Equal(1L, sentKey["shadowType"]);
+
+                // What the CMS keeps comes back as the challenge's light setting, and the level's reflections stay.
+                float ambient = RenderSettings.ambientIntensity;
+                RenderSettings.ambientIntensity = ambient + 1;
+                RenderSettings.reflectionIntensity = 0.8f;
+                var setting = new DeviceLightSetting(new System.Collections.Generic.Dictionary<string, object> { ["platform"] = "android", ["settings"] = MiniJSON.Json.Deserialize(sent.ToJsonString()) });
+                ChallengeManager.Instance.LoadDeviceLightSettings(new ChallengeData { DeviceLightSettings = new[] { setting } });
+                Assert.Equal(ambient, RenderSettings.ambientIntensity, 3);
+                Assert.Equal(0.8f, RenderSettings.reflectionIntensity);
             }
         }
 

@@ -32,6 +32,8 @@ namespace com.dalvalin.space
             ||   (UnityEngine.RuntimePlatform.OSXEditor == UnityEngine.Application.platform))
             {
                 UnityEngine.Debug.Log("applying : " + platform + " light settings : " + settings.lights.Count);
+                // The CMS sends no reflection intensity, so the level's own stays.
+                settings.ReflectionIntensity = UnityEngine.RenderSettings.reflectionIntensity;
                 settings.ResetEnvironment();
 
                 var lights = Engine.world.SceneData.lights;
