@@ -37,5 +37,21 @@ namespace Space.Tests
                 Assert.Equal(0, Engine.networkTask.GetNumActiveTasks());
             }
         }
+
+        [Fact]
+        public void TheTextureTimeoutSettingLeavesTheRequestLimitAlone()
+        {
+            using (var host = new GameHost())
+            {
+                host.LoadToGame();
+                Engine.GameData.config["NETWORKTASK_WWWTEXTURE_TIMEOUT"] = 1;
+                Engine.networkTask.SetConcurrentLimit();
+                int active = Engine.networkTask.GetNumActiveTasks();
+
+                Engine.networkTask.addDownload(AssetManager.URL + "a.png");
+                Engine.networkTask.addDownload(AssetManager.URL + "b.png");
+                Assert.Equal(active + 2, Engine.networkTask.GetNumActiveTasks());
+            }
+        }
     }
 }

@@ -558,7 +558,7 @@ namespace com.dalvalin.space
 		public void SetConcurrentLimit()
 		{
 			// The current limit is passed as the fallback value for a missing key.
-			DEFAULT_CONCURRENT_LIMIT = Util.GetInt (Engine.GameData.config, "NETWORKTASK_WWWTEXTURE_TIMEOUT", DEFAULT_CONCURRENT_LIMIT);
+			DEFAULT_CONCURRENT_LIMIT = Util.GetInt (Engine.GameData.config, "NETWORKTASK_CONCURRENT_LIMIT", DEFAULT_CONCURRENT_LIMIT);
 		}
 
 		// Kill all tasks
