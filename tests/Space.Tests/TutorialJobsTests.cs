@@ -111,10 +111,15 @@ namespace Space.Tests
             WaitForDialog(host, "WELL DONE");
             TapCutout();
             WaitForDialog(host, "NEW CHALLENGE");
+            // Pooled rows keep no hierarchy order: the highlighted topmost challenge is the one entered.
+            var content = ((ChallengeFeedScreen)ScreenManager.Instance.OpenScreen).challengeScroll.Scroll.content;
+            var top = content.Cast<Transform>().Where(t => t.name == "ChallengeLayout").OrderByDescending(t => t.localPosition.y).First();
+            top.SetAsLastSibling();
             TapCutout();
             WaitForDialog(host, "ENTER");
             TapCutout();
             host.RunUntil(() => ScreenManager.Instance.OpenScreen is RoomDesignScreen && !ChallengeManager.Instance.ChallengeLoading, "the live challenge");
+            Assert.Same(top.GetComponent<ChallengeLayout>().Data, ChallengeManager.Instance.CurrentChallenge);
             AssertNoDialog();
             JobAssets.TapIcon(ChallengeManager.Instance.RoomData.Spawners.First().name);
             EventSystem.Tap(ScreenManager.Instance.OpenScreen.GetComponentsInChildren<FurnitureItemButton>().First().selectButton.gameObject);

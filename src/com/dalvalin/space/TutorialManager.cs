@@ -613,7 +613,7 @@ namespace com.dalvalin.space
 				ChallengeFeedScreen feedScreen = GameObject.Find("ChallengeFeedScreen").GetComponent<ChallengeFeedScreen>();
 				Transform content = feedScreen.challengeScroll.Scroll.content;
 
-				ChallengeLayout challengeLayout = content.Find("ChallengeLayout").GetComponent<ChallengeLayout>();
+				ChallengeLayout challengeLayout = FindFirstChallenge(content).GetComponent<ChallengeLayout>();
 
 				infoBox.StartDismiss();
 				PopupManager.Instance.QueuePopup("ChallengeInfoPopup", (popup) => {
