@@ -197,8 +197,8 @@ namespace com.dalvalin.space
                 isMoving = false;
             }
 
-            mSpawner = spawner;
             SetListeners(spawner, mSpawner);
+            mSpawner = spawner;
             mSpawner.decorIcon = this;
             name = mSpawner.name;
 
