@@ -37,6 +37,9 @@ public class UIList : UIContainer
 		if (!mInitialized)
 			Init();
 
+		if (prefab == null)
+			prefab = defaultHeader;
+
 		// Headers are spawned right away, unlike rows, and they take up the same running length as
 		// rows.
 		var go = PoolManager.SpawnChild(content, prefab);
