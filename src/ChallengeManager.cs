@@ -1272,7 +1272,7 @@ public class ChallengeManager : MonoBehaviour
     {
         // The file is opened in append mode. Calls that land in the same minute write to the same
         // file.
-        using (StreamWriter sr = new StreamWriter(Application.persistentDataPath + "/AutomationLogging " + DateTime.Now.ToString("MMM ddd d HH:mm tt yyyy") + ".txt", true))
+        using (StreamWriter sr = new StreamWriter(Application.persistentDataPath + "/AutomationLogging " + DateTime.Now.ToString("MMM ddd d HH-mm tt yyyy") + ".txt", true))
         {
             sr.WriteLine(sb);
         }

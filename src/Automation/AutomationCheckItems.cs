@@ -45,6 +45,7 @@ namespace Automation
 
 				yield return Timing.WaitForSeconds (1f);
 				Debug.LogError ("Total Items Count : " + possibleItems.Count);
+				FurnitureData loaded = null;
 				for (int i = 0; i < possibleItems.Count; i++) 
 				{
 					roomData.SetItem (spawner, possibleItems [i]);
@@ -58,13 +59,15 @@ namespace Automation
 						Debug.LogError ("Item not Found!!");
 						yield return 0f;
 					}
+					else if (loaded == null)
+						loaded = possibleItems [i];
 				}
 
-				// Refills the slot with the first candidate so the spawner counts as furnished and
-				// the loop moves on.
-				if (possibleItems.Count == 0)
+				// Refills the slot with the first candidate that loaded so the spawner counts as
+				// furnished and the loop moves on.
+				if (loaded == null)
 					yield break;
-				roomData.SetItem (spawner, possibleItems [0]);
+				roomData.SetItem (spawner, loaded);
 			}
 
 		}

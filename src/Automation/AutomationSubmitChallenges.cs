@@ -13,7 +13,7 @@ namespace Automation
 {
     public class AutomationSubmitChallenges : MonoBehaviour
     {
-        private string filePath = Application.persistentDataPath + "/AutomationLogging " + DateTime.Now.ToString(string.Format("MMM ddd d HH:mm tt yyyy"));
+        private string filePath;
 
         private string challengeName;
         private int challengeID;
@@ -28,6 +28,11 @@ namespace Automation
 
         List<int> hignScores = new List<int>();
         List<FurnitureData> possibleHighScores = new List<FurnitureData>();
+
+        private void Awake()
+        {
+            filePath = Application.persistentDataPath + "/AutomationLogging " + DateTime.Now.ToString(string.Format("MMM ddd d HH-mm tt yyyy"));
+        }
 
         public IEnumerator<float> SubmitLiveChallenges()
         {
@@ -291,8 +296,7 @@ namespace Automation
                         //Filter out the items as per the requirement of the spawner. One spawner can fit many items.
                         Predicate<FurnitureData> predicate = (FurnitureData furn) => ItemManager.CompareCategory(furn.categoryMask, spawner.category);
                         // scoredItems is sorted by score, so the first candidate for a spawner is
-                        // the best-scoring item of its category that the sort puts first. Index 0
-                        // assumes at least one item fits the spawner's category.
+                        // the best-scoring item of its category that the sort puts first.
                         List<FurnitureData> possibleItems = scoredItems.FindAll(predicate);
                         possibleHighScores = scoredItemsOnReq.FindAll(predicate);
                         hignScores.Add(possibleHighScores.Count);
@@ -314,6 +318,10 @@ namespace Automation
                             // and two rules, Rules holds two lists of three counts each.
                             Rules[i].Add(itemsPerRule.Count);
                         }
+
+                        // A spawner that no item fits can't be filled, so the filling stops there.
+                        if (possibleItems.Count == 0)
+                            break;
 
                         //Select placing spawner and update first item to the spawner matches with requirement
                         ChallengeManager.Instance.SelectSpawner(spawner, true, true);
@@ -373,6 +381,7 @@ namespace Automation
                             Debug.Log("Requirement Button Length : " + ReqButtons.Length);
 
                             //Fetch the search request as per the rule requirements
+                            bool picked = false;
                             for ( int i = 0; i < ReqButtons.Length; i++)
                             {                       
                                 // Requirements already ticked are skipped. Only the first unmet
@@ -411,11 +420,15 @@ namespace Automation
                                         }
                                         // Stops after one pick so the win check runs again with
                                         // the updated room before another rule is touched.
+                                        picked = true;
                                         break;
                                     }
 
                                 }
                             }
+                            // No rule left to search for: the loop ends instead of repeating.
+                            if (!picked)
+                                match = false;
 
                             // The info popup stays open over a scrim. Closing it returns control
                             // to the room before the next check.

@@ -22,7 +22,7 @@ namespace Automation
             // The log file name carries the local date and time down to the minute, so each run
             // that starts in a different minute writes to its own file, while a run in the same
             // minute appends to the same file.
-            filePath = Application.persistentDataPath + "/AutomationLogging " + System.DateTime.Now.ToString ($"MMM ddd d HH:mm tt yyyy");
+            filePath = Application.persistentDataPath + "/AutomationLogging " + System.DateTime.Now.ToString ($"MMM ddd d HH-mm tt yyyy");
         }
 
         /// <summary>
